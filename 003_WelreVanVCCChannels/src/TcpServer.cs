@@ -1,0 +1,147 @@
+using System;
+using System.Linq;
+using System.Net.Sockets;
+using System.Net;
+using log4net;
+using System.Reflection;
+
+namespace WelreVan.VCC.Channels
+{
+    //
+    // Listens for TCP Client to connect
+    //
+    public class TCPServer : ICommunicationChannel
+    {
+        private static ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        private static string _name =  MethodBase.GetCurrentMethod().DeclaringType.Name;
+
+        TcpListener server;
+        TcpClient channel;
+
+        /// <summary>
+        /// Same port that TCPClient connects to.
+        /// </summary>
+        const int _port = 13001;
+
+        /// <summary>
+        /// Same limit as TCPClient: 2044 + 0 fits the 2048-byte read, leaving 2028 payload bytes
+        /// per packet.
+        /// </summary>
+        private int channelMaxPacketSize = 2044;
+
+        private readonly object sync = new object();
+        private readonly object clientSync = new object();
+
+
+        public string ID { get { return _port.ToString(); } }
+
+        public string Name
+        {
+            get
+            {
+                return _name;
+            }
+        }
+
+
+
+        public bool IsOpened
+        {
+            get
+            {
+                return channel != null && channel.Connected;
+            }
+        }
+
+        public bool IsReady { get { return true; } }
+
+        public string Status { get { return "Ready"; } }
+
+        public int ChannelMaxPacketSize
+        {
+            get
+            {
+                return channelMaxPacketSize;
+            }
+        }
+
+        /// <summary>
+        /// Blocks until one client connects, and only that client is served. While the listener
+        /// exists, a second Open returns at once.
+        /// </summary>
+        public void Open()
+        {
+            if (server != null) return;
+            server = new TcpListener(IPAddress.Loopback, _port);
+            server.Start();
+            channel = server.AcceptTcpClient();
+            if (channel == null)
+            {
+                throw new Exception("AcceptTcpClient returned null");
+            }
+        }
+
+
+
+        /// <summary>
+        /// Copies out only the received bytes, so the return value equals data.Length. Zero bytes
+        /// means the peer closed the stream, and data is left null.
+        /// </summary>
+        public int Read(out byte[] data)
+        {
+            byte[] readData = new byte[2048];
+            int readBytes = channel.GetStream().Read(readData, 0, 2048);
+            if (readBytes == 0)
+            {
+                data = null;
+            }
+            else
+            {
+                data = new byte[readBytes];
+                Array.Copy(readData, data, readBytes);
+            }
+            return readBytes;
+        }
+
+        public bool Write(byte[] data, int length)
+        {
+            channel.GetStream().Write(data, 0, length);
+            return true;
+        }
+
+        /// <summary>
+        /// Does nothing unless Open created the listener. Clearing server lets a later Open listen
+        /// again.
+        /// </summary>
+        public void Close()
+        {
+            
+            if (server == null) return;
+            
+            channel.GetStream().Close();
+            channel.Close();
+ 
+
+            server.Stop();
+            server = null;
+        }
+
+
+        private static long ConvertIPToLong(string ipAddress)
+        {
+            IPAddress address;
+            if (IPAddress.TryParse(ipAddress, out address))
+            {
+                byte[] ipAddressBytes = address.GetAddressBytes();
+                long ipLongValue = ipAddressBytes[0] << 24 |
+                                ipAddressBytes[1] << 16 |
+                                ipAddressBytes[2] << 8 |
+                                ipAddressBytes[3];
+                return ipLongValue;
+            }
+            return 0L;
+        }
+
+    }
+}

@@ -1,0 +1,12 @@
+namespace SelsaLia.Contracts.UI
+{
+    /// <summary>
+    /// Reports the operating system, version and build as strings for display or logging.
+    /// </summary>
+    public interface IAppVersion
+    {
+        string GetOSInfo();
+        string GetVersion();
+        string GetBuild();
+    }
+}

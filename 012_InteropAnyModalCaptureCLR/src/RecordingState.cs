@@ -1,0 +1,14 @@
+namespace Interop.AnyModalCaptureCLR
+{
+    /// <summary>
+    /// The first value is NOTREGISTERED.
+    /// </summary>
+    public enum RecordingState
+    {
+        NOTREGISTERED,
+        SUSPENDED,
+        AMBIENT,
+        ACTIVE,
+        CONVERSATION
+    }
+}

@@ -1,0 +1,16 @@
+namespace ApplicationControl.Core.Recording
+{
+    /// <summary>
+    /// The lower-case names may be used as text outside this code, so keep them as they are.
+    /// </summary>
+    public enum RecognizerState
+    {
+        idle,
+        processing,
+        disconnected,
+        acquiringResources,
+        acquiringResourcesFailed,
+        noSession,
+        noRecognizer,
+    }
+}

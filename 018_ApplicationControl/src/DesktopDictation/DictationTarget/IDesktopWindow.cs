@@ -1,0 +1,16 @@
+using System;
+using WelreVan.Common.WindowsApi.Core.Win32;
+using ApplicationInterfaceLib.Core;
+
+namespace DesktopDictation.DictationTarget
+{
+    /// <summary>
+    /// Gives both the raw handle and the wrapped window for the current focus.
+    /// </summary>
+    public interface IDesktopWindow
+    {
+        IntPtr GetFocusedWindow();
+
+        IAppWindow GetFocusedAppWindow();
+    }
+}

@@ -1,0 +1,7 @@
+namespace DesktopDictation.DictationTarget
+{
+    public interface IGraphicalUserInterface
+    {
+        void Wait();
+    }
+}

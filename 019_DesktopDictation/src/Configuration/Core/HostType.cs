@@ -1,0 +1,17 @@
+namespace Configuration.Core
+{
+    /// <summary>
+    /// The kinds of host the client can run under.
+    /// </summary>
+    public enum HostType
+    {
+        /// <summary>
+        /// Local is the first member, so it is the value 0 and also the default.
+        /// </summary>
+        Local,
+        RDP,
+        XenApp,
+        XenDesktop,
+        VmWare
+    };
+}

@@ -1,0 +1,30 @@
+using Xamarin.Forms.Platform.MacOS;
+using Xamarin.Forms;
+using SelsaLia.macOS.UI.Renderers;
+using System.ComponentModel;
+using SelsaLia.Core.UI.Element;
+using AppKit;
+using CoreGraphics;
+
+namespace SelsaLia.macOS.UI.Renderers
+{
+    /// <summary>
+    /// Passes the shared Placeholder value to the native text field.
+    /// </summary>
+    public class ExtendedEntryRenderer : EntryRenderer
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
+        {
+            base.OnElementChanged(e);
+
+            // This runs without a null check, so it requires a non-null Element and Control.
+            Control.PlaceholderString = this.Element.Placeholder;
+
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+        }
+    }
+}

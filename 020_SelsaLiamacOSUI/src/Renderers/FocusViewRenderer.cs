@@ -1,0 +1,61 @@
+using System.ComponentModel;
+using AppKit;
+using CoreGraphics;
+using Foundation;
+using SelsaLia.Core.UI.Element;
+using SelsaLia.macOS.UI.Renderers;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.MacOS;
+
+namespace SelsaLia.macOS.UI.Renderers
+{
+    /// <summary>
+    /// Covers the element with a transparent subview that forwards mouse-down to
+    /// FocusView.OnMouseDown.
+    /// </summary>
+    public class FocusViewRenderer : ViewRenderer<FocusView, NSView>
+    {
+        private FocusNSView _nsFocusView;
+
+        protected override void OnElementChanged(ElementChangedEventArgs<FocusView> e)
+        {
+            base.OnElementChanged(e);
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+
+            // These if statements prevent this method from being invoked more than necessary
+            if (Element.Width > 1 && Element.Height > 1 && NativeView.TrackingAreas().Length == 0)
+            {
+                _nsFocusView = new FocusNSView(Element, new CGRect(NativeView.Frame.X, NativeView.Frame.Y, Element.Width, Element.Height));
+
+                NativeView.AddSubview(_nsFocusView);
+
+                // The tracking area is sized to match the overlay, using the element's width and
+                // height.
+                var trackingArea = new NSTrackingArea(new CGRect(NativeView.Frame.X, NativeView.Frame.Y, Element.Width, Element.Height), NSTrackingAreaOptions.ActiveAlways | NSTrackingAreaOptions.MouseEnteredAndExited, _nsFocusView, null);
+                _nsFocusView.AddTrackingArea(trackingArea);
+            }
+        }
+
+        class FocusNSView : NSView
+        {
+            private FocusView _focusView;
+
+            public FocusNSView(FocusView focusView, CGRect frame)
+            {
+                _focusView = focusView;
+                Frame = frame;
+            }
+
+            public override void MouseDown(NSEvent theEvent)
+            {
+                // Base handling runs before the element is notified of the click.
+                base.MouseDown(theEvent);
+                _focusView.OnMouseDown();
+            }
+        }
+    }
+}
