@@ -79,7 +79,7 @@ namespace WelreVan.VCC.Channels
         public int Read(out byte[] data)
         {
             data = new byte[2048];
-            return channel.GetStream().Read(data, 0, 2048);
+            return TCPServer.ReadPacket(channel.GetStream(), data);
         }
 
         public bool Write(byte[] data, int length)

@@ -91,7 +91,7 @@ namespace WelreVan.VCC.Channels
         public int Read(out byte[] data)
         {
             byte[] readData = new byte[2048];
-            int readBytes = channel.GetStream().Read(readData, 0, 2048);
+            int readBytes = ReadPacket(channel.GetStream(), readData);
             if (readBytes == 0)
             {
                 data = null;
@@ -127,6 +127,36 @@ namespace WelreVan.VCC.Channels
             server = null;
         }
 
+
+        /// <summary>
+        /// TCP is a byte stream, so one read takes exactly one DataPacket: its 16-byte header, then
+        /// the payload length the header gives. Returns fewer bytes only when the peer closed.
+        /// </summary>
+        internal static int ReadPacket(System.IO.Stream stream, byte[] buffer)
+        {
+            int read = ReadFully(stream, buffer, 0, Runtime.DataPacket.SizeOfMetadata);
+            if (read < Runtime.DataPacket.SizeOfMetadata)
+            {
+                return read;
+            }
+            int payloadLength = Math.Min(BitConverter.ToInt32(buffer, 8), buffer.Length - read);
+            return read + ReadFully(stream, buffer, read, payloadLength);
+        }
+
+        private static int ReadFully(System.IO.Stream stream, byte[] buffer, int offset, int count)
+        {
+            int total = 0;
+            while (total < count)
+            {
+                int n = stream.Read(buffer, offset + total, count - total);
+                if (n == 0)
+                {
+                    break;
+                }
+                total += n;
+            }
+            return total;
+        }
 
         private static long ConvertIPToLong(string ipAddress)
         {

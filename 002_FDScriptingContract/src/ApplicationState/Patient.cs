@@ -9,7 +9,7 @@ namespace FDScriptingContract.ApplicationState
     /// Patient demographics and identifiers taken from the host application.
     /// </summary>
     [ComVisible(true)]
-    public class Patient
+    public partial class Patient
     {
         public Dictionary<string, string> AdditionalProperties { get; } = new Dictionary<string, string>();
 

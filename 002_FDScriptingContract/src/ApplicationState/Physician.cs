@@ -8,7 +8,7 @@ namespace FDScriptingContract.ApplicationState
     /// Physician names tied to the current case, each held as one string.
     /// </summary>
     [ComVisible(true)]
-    public class Physician
+    public partial class Physician
     {
         public Dictionary<string, string> AdditionalProperties { get; } = new Dictionary<string, string>();
 

@@ -1,0 +1,4 @@
+// The channel test harness's namespace, which the test contracts import.
+namespace WelreVan.VCC.ChannelsTest
+{
+}
