@@ -2,7 +2,6 @@ using System;
 
 using ApplicationInterfaceLib.Core;
 using ApplicationInterfaceLib.Core.Macros;
-using ApplicationInterfaceLib.Core.Scripting;
 
 using DesktopDictation.RemoteContract;
 

@@ -1,4 +1,4 @@
-using ApplicationInterfaceLib.Core.Scripting;
+using FDScriptingContract;
 
 namespace ApplicationInterfaceLib.Core.Macros
 {

@@ -8,7 +8,10 @@ namespace ApplicationInterfaceLib.Core.Macros
         public enum FormatType
         {
             Unknown = 0,
+            NoFormatting = Unknown,
             Plain = 1,
+            PlainText = Plain,
+            Text = Plain,
             Rtf = 2 
         }
 

@@ -11,7 +11,11 @@ namespace ApplicationInterfaceLib.Core.Macros
             RichTextCompressed = 1,
             LegacyPlainText = 2,
             //Add new types at the end to maintain backwards compatibility for the backwards pattern matching
-            Unknown = 3
+            Unknown = 3,
+            Rtf = 4,
+            CompressedRtf = 5,
+            TextOnly = 6,
+            DataSerializationMethodNotSet = 7
         }
         public string SerializedData { get; set; }
         public SerializationMethod DataSerializationMethod { get; set; }

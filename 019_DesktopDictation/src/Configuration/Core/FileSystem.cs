@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using DesktopDictation;
+using Config = DesktopDictation.Config;
 using log4net;
 
 namespace Configuration.Core

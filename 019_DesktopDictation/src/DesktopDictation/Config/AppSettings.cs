@@ -36,10 +36,10 @@ namespace DesktopDictation.Config
         private static readonly Dictionary<string, AConfig> _sessionConfigs = new Dictionary<string, AConfig> ();
 
         /// <summary>
-        /// XPath predicate for the element names accepted as entries. local-name() is
+        /// XPath condition (used inside [ ]) for the element names accepted as entries. local-name() is
         /// case-sensitive, so each spelling of lockedConfig is listed separately.
         /// </summary>
-        private const string configNames = "[local-name()='config' or local-name()='add' or local-name()='lockedConfig' or local-name()='lockedconfig' or local-name()='LockedConfig']";
+        private const string configNames = "local-name()='config' or local-name()='add' or local-name()='lockedConfig' or local-name()='lockedconfig' or local-name()='LockedConfig'";
 
         public static void SetFilenamePrefix (string prefix)
         {
