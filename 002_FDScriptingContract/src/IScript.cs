@@ -12,6 +12,8 @@ namespace FDScriptingContract
         IEFunction,
         CSharp,
         VBNet,
+        VBNET = VBNet,
+        AutoItV3,
     }
 
     /// <summary>

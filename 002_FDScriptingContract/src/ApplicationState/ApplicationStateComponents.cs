@@ -55,5 +55,13 @@ namespace FDScriptingContract.ApplicationState
         /// Indicates that all application state components should be considered
         /// </summary>
         All = Patient | Document | User | Physician | Application | AppSchema | RootAdditionalProperties,
+
+        // The names the application-state change manager uses for the same components.
+        PatientState = Patient,
+        UserState = User,
+        PhysicianState = Physician,
+        TargetApplication = Application,
+        AppStructure = AppSchema,
+        AdditionalProperties = RootAdditionalProperties,
     };
 }

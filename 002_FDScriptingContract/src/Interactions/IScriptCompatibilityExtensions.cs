@@ -18,8 +18,12 @@ namespace FDScriptingContract.Interactions
     public enum MouseGridState
     {
         Close,
+        CLOSE = Close,
         RelativeToScreen,
+        SHOW_RELATIVE_TO_SCREEN = RelativeToScreen,
         RelativeToActiveWindow,
+        SHOW_RELATIVE_TO_ACTIVE_WINDOW = RelativeToActiveWindow,
+        MultiTwoClick,
     }
 
     // These members must match to the original ScriptUtils.cs in the TypingAssistant project

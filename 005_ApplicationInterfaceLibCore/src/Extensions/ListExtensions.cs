@@ -1,5 +1,4 @@
 using ApplicationInterfaceLib.Core.Macros;
-using WelreVan.Common.WindowsApi.Core;
 using System.Collections.Generic;
 
 namespace ApplicationInterfaceLib.Core.Extensions

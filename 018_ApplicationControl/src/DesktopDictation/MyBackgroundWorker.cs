@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Reflection;
 using log4net;
-using Guard = DesktopDictation.EmrApplicationChannelAssistance.Guard;
 using System.Diagnostics;
 
 namespace DesktopDictation

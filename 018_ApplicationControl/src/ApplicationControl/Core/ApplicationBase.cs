@@ -6,12 +6,12 @@ namespace ApplicationControl.Core
     using System.Text.RegularExpressions;
     using System.Threading;
     using ApplicationInterfaceLib.Core;
+    using Range = ApplicationInterfaceLib.Core.Range;
     using DesktopDictation;
     using DesktopDictation.Config;
     using DesktopDictation.DictationTarget;
     using log4net;
     using WelreVan.Common.WindowsApi;
-    using WelreVan.RemoteContract;
     using RemoteClient;
 
     /// <summary>
@@ -317,6 +317,13 @@ namespace ApplicationControl.Core
         public string VirtualLeftContext { get; set; }
 
         public string VirtualRightContext { get; set; }
+
+        /// <summary>
+        /// Handlers that keep their own left context override this; the base keeps none.
+        /// </summary>
+        public virtual void ClearLeftContext()
+        {
+        }
 
         public bool AutoCapExistingTextAfterPeriod { get; set; }
 

@@ -263,7 +263,7 @@ namespace ApplicationControl.Core
                 _log.Info("ApplicationDefault does not support text adjustment, just deleting");
             }
 
-            _keyboard.SendDeleteKey();
+            _keyboard.SendDeleteKey(1);
             InternalLeftContext = string.Empty;
             _recentDictation.Clear();
         }

@@ -55,7 +55,7 @@ namespace ApplicationControl.Core
                     {
                         // The roaming XML is pushed to the server only when a user manager is
                         // passed; otherwise it is only set as a property on userSettings.
-                        userManager.saveUserSettingsWithClientInfo(userSettings, new Profile.ClientInfo().ToJsonString());
+                        userManager.saveUserSettingsWithClientInfo(userSettings, new Profile.ClientInfo(null).ToJsonString());
                     }
 
                     _log.Info("saved RoamingWindowsUserSettings to UserSettings");

@@ -114,7 +114,7 @@ namespace ApplicationControl.Core
                             {
                                 // A line that cannot be decrypted or deserialized is logged and
                                 // skipped, and the remaining lines are still replayed.
-                                var rep = JsonConvert.DeserializeObject<OfflineRALRepresentation>(Util.DecryptSharedStringBase64(line));
+                                var rep = JsonConvert.DeserializeObject<OfflineRALRepresentation>(Util.DecryptSharedStringBase64(line, null));
 
                                 if (rec != null)
                                 {

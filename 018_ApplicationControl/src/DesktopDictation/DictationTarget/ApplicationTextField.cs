@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using ApplicationControl.Core;
 using ApplicationInterfaceLib.Core;
+using Range = ApplicationInterfaceLib.Core.Range;
 using DesktopDictation.Config;
 using log4net;
 using WelreVan.Common.WindowsApi;
@@ -259,6 +260,7 @@ namespace DesktopDictation.DictationTarget {
         private readonly IFocusTracker _focusTracker;
         private readonly ICaret _caret;
         private readonly DictationTextProcessing _dtp;
+        private readonly ITextControl _textControl;
 
         private int _savedSelStart;
         private int _savedSelEnd;

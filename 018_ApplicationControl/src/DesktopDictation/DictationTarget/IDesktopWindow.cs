@@ -1,5 +1,4 @@
 using System;
-using WelreVan.Common.WindowsApi.Core.Win32;
 using ApplicationInterfaceLib.Core;
 
 namespace DesktopDictation.DictationTarget

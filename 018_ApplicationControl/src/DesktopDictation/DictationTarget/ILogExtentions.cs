@@ -4,6 +4,8 @@ using log4net.Core;
 
 namespace DesktopDictation.DictationTarget
 {
+	using ILogger = log4net.Core.ILogger;
+
 	// this also shows how you can add information to log4net
 	public static class ILogExtentions
 	{

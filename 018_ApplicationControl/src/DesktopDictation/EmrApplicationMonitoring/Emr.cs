@@ -1,4 +1,3 @@
-using ApplicationControl.EmrApplicationMonitoring;
 
 using System.Linq;
 using System.Security.Cryptography;

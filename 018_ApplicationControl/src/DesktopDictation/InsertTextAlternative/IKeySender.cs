@@ -5,7 +5,7 @@ namespace DesktopDictation.InsertTextAlternative
         /// <summary>
         /// Tries another way to insert text into the field; the result tells whether it worked.
         /// </summary>
-        bool AttemptInsertTextUsingAltMethod(string text, ApplicationInterfaceLib.Core.IApplicationTextField applicationTextField, DesktopDictation.InsertTextAlternative.TextInsertMethod defautMethod = TextInsertMethod.InsertText);
+        bool AttemptInsertTextUsingAltMethod(string text, ApplicationInterfaceLib.Core.ITextControl textControl, DesktopDictation.InsertTextAlternative.TextInsertMethod defautMethod = TextInsertMethod.InsertText);
     }
 
     /// <summary>

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using TextUtil = ApplicationInterfaceLib.Core.TextUtil;
+using Range = ApplicationInterfaceLib.Core.Range;
 
 namespace ApplicationControl.Core.DictationHistory
 {

@@ -2,7 +2,6 @@ using ApplicationInterfaceLib.Core;
 using System;
 using System.Linq;
 using System.Reflection;
-using Applications.Core;
 using ApplicationControl.Core.DictationHistory;
 using DesktopDictation.DictationTarget;
 using DesktopDictation.Config;

@@ -69,17 +69,17 @@ namespace ApplicationControl.Core.Extensions
             return getStringValueFromJsonDetail(detail, "insts");
         }
 
-        public static string GetCommandIdFromJsonDetail(string detail)
+        public static string GetCommandIdFromJsonDetail(this string detail)
         {
             return getStringValueFromJsonDetail(detail, "commandId");
         }
 
-        public static string GetMacroIdFromJsonDetailTags(string detail)
+        public static string GetMacroIdFromJsonDetailTags(this string detail)
         {
             return getStringValueFromJsonDetailTags(detail, "macroId");
         }
 
-        public static string GetEmbeddedMacroIdFromJsonDetailTags(string detail)
+        public static string GetEmbeddedMacroIdFromJsonDetailTags(this string detail)
         {
             return getStringValueFromJsonDetailTags(detail, "embeddedMacroId");
         }
@@ -121,7 +121,7 @@ namespace ApplicationControl.Core.Extensions
         /// Each token must itself be a JSON array, or the cast throws. A detail without the key, or
         /// whose key is not an array, returns null rather than an empty array.
         /// </summary>
-        public static AsyncResultToken[] GetTokensFromJsonDetail(string detail)
+        public static AsyncResultToken[] GetTokensFromJsonDetail(this string detail)
 
         {
             Dictionary<string, object> parsedJsonStr = JsonConvert.DeserializeObject<Dictionary<string, object>>(detail);
@@ -290,7 +290,7 @@ namespace ApplicationControl.Core.Extensions
         /// </summary>
         /// <param name="alt"></param>
         /// <returns></returns>
-        public static long GetWakeWordStartTimeInMs(IAsyncResultAlternative alt)
+        public static long GetWakeWordStartTimeInMs(this IAsyncResultAlternative alt)
         {
             Dictionary<string, object> parsedJsonStr = JsonConvert.DeserializeObject<Dictionary<string, object>>(alt.detail);
             if (parsedJsonStr == null || !parsedJsonStr.ContainsKey("WakeWordStartTimeMs1970"))
@@ -302,7 +302,7 @@ namespace ApplicationControl.Core.Extensions
         }
 
         //For too short audio it can throw exception
-        public static float GetAverageConfidenceFromJsonDetail(string detail)
+        public static float GetAverageConfidenceFromJsonDetail(this string detail)
         {
             try
             {
@@ -351,7 +351,7 @@ namespace ApplicationControl.Core.Extensions
        /// Returns -1 for a missing detail, missing or empty tokens, a malformed last token, or any
        /// parse error.
        /// </summary>
-       public static long GetLastTokenEndTimeOffset(string detail)
+       public static long GetLastTokenEndTimeOffset(this string detail)
             {
                 try
                 {

@@ -15,7 +15,7 @@ namespace ApplicationControl.Core.Extensions
             return (long)((time.Subtract(EPOCH)).TotalMilliseconds);
         }
 
-        public static DateTime FromEPOCHInMilliseconds(long timeSinceEPOCHInMs)
+        public static DateTime FromEPOCHInMilliseconds(this long timeSinceEPOCHInMs)
         {
             return EPOCH.AddMilliseconds(timeSinceEPOCHInMs);
         }

@@ -27,6 +27,7 @@ namespace ApplicationControl.Core.Macros
         private readonly IGraphicalUserInterface _gui;
         private readonly List<DataSet> _dataSets;
         private Thread _incomingThread;
+        private IMacroActionExecutor _runningStep;
         private bool _busy;
 
         public event EventHandler<CommandExecutionFailedArgs> ExecutionFailed;
@@ -72,9 +73,8 @@ namespace ApplicationControl.Core.Macros
         public override void Cancel()
         {
             _cancel = true;
-            // Aborting the calling thread stops a step already in progress; it is captured only
-            // when that thread is not the UI thread.
-            _incomingThread?.Abort();
+            // Cancelling the running step stops a step already in progress at its next check.
+            _runningStep?.Cancel();
         }
 
         private void RunActionTasks(IEnumerable<TaskData> tasks)
@@ -109,6 +109,7 @@ namespace ApplicationControl.Core.Macros
                     }
 
                     _activityLog.AppendLine("ActivityLog.Log.StepHeader", (++step).ToString());
+                    _runningStep = taskData.ActionExecutor;
 
                     if (taskData.MustRunOnMainThread)
                     {

@@ -33,7 +33,9 @@ namespace ApplicationControl.Core.Macros
         RemoteApp,
         RemotePress,
         Script,
-        VoiceCommand
+        VoiceCommand,
+        Voice,
+        UiMacroList
     }
 
     /// <summary>
@@ -49,8 +51,9 @@ namespace ApplicationControl.Core.Macros
         Ambient,
         Keyboard,
         Voice,
-        Programmatic //Command triggered programmatically - not user/device triggered event.  
+        Programmatic, //Command triggered programmatically - not user/device triggered event.  
                      // For example:  applying custom or user-specific auto-format commands after a recognition result. 
+        LostFocusMacro
     }
 
     public interface IMacroExecutionRequestor

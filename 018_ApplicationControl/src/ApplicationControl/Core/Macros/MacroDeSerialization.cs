@@ -9,7 +9,7 @@ using ApplicationControl.Core.DataSets;
 using ApplicationControl.Core.Scripts;
 using ApplicationInterfaceLib.Core;
 using ApplicationInterfaceLib.Core.Macros;
-using ApplicationInterfaceLib.Core.Scripting;
+using FDScriptingContract;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

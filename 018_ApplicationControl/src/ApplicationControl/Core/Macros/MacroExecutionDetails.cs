@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using ApplicationControl.Core.Recording;
 using ApplicationControl.Core.ButtonMapping.Actions;
-using ApplicationInterfaceLib.Core.Enums;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using log4net;

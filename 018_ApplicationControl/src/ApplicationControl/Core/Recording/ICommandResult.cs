@@ -11,7 +11,8 @@ namespace ApplicationControl.Core.Recording
         Custom,
         Embedded,
         CustomParameterized,
-        EmbeddedParameterized
+        EmbeddedParameterized,
+        Undefined
     }
 
     /// <summary>

@@ -16,5 +16,6 @@ namespace ApplicationControl.Core.Recording
         Spelling,
         PronCollection,
         SendToTranscription,
+        None,
     }
 }

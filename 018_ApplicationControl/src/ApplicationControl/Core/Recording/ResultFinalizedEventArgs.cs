@@ -5,6 +5,7 @@ using System.Reflection;
 using ApplicationControl.Core.DictationTarget;
 using ApplicationControl.Core.Extensions;
 using Interop.AnyModalCaptureCLR;
+using IAsyncResult = Interop.AnyModalCaptureCLR.IAsyncResult;
 using log4net;
 
 namespace ApplicationControl.Core.Recording {

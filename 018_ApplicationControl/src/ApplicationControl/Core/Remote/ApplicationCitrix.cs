@@ -1,7 +1,6 @@
 using System;
 using Configuration.Core;
 using DesktopDictation.DictationTarget;
-using WelreVan.Common.WindowsApi.Core;
 
 namespace ApplicationControl.Core.Remote
 {

@@ -1,7 +1,6 @@
 using System;
 using Configuration.Core;
 using DesktopDictation.DictationTarget;
-using DesktopDictation.Win.Core;
 using WelreVan.VCC.Service;
 
 namespace ApplicationControl.Core.Remote;

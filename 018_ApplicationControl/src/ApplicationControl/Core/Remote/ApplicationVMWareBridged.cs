@@ -1,5 +1,4 @@
 using DesktopDictation.DictationTarget;
-using DesktopDictation.Win.Core;
 using WelreVan.VCC.Service;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using ApplicationControl.Core.NotificationDisplay;
 using Configuration.Core;
 using DesktopDictation.DictationTarget;
 using log4net;
-using WelreVan.Common.WindowsApi.Core.Interface;
 using WelreVan.VCC.Channels;
 using Newtonsoft.Json;
 using RemoteClient;

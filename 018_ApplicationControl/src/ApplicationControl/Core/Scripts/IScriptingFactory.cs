@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using ApplicationInterfaceLib.Core;
 using ApplicationInterfaceLib.Core.DataSets;
-using ApplicationInterfaceLib.Core.Scripting;
+using FDScriptingContract;
 using System;
 using FDScriptingContract.Interactions;
 

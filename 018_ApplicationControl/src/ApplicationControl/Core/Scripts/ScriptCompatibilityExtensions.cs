@@ -218,7 +218,7 @@ namespace ApplicationControl.Core.Scripts
 
         public string WindowTitle { get; set; }
 
-        public ApplicationInterfaceLib.Core.Scripting.Script Script { get; set; }
+        public FDScriptingContract.Script Script { get; set; }
 
         /// <summary>
         /// The parameterless constructor still yields a non-null Script, because the main
@@ -227,13 +227,13 @@ namespace ApplicationControl.Core.Scripts
         public ScriptedApplicationHandlerBase() : this(null, null, null) { }
 
         public ScriptedApplicationHandlerBase(string name, string windowTitle,
-            ApplicationInterfaceLib.Core.Scripting.Script script)
+            FDScriptingContract.Script script)
         {
             Name = name;
             WindowTitle = windowTitle;
             // A null script is replaced with an empty Script, so Script is non-null after
             // construction unless it is set to null later.
-            Script = script ?? new ApplicationInterfaceLib.Core.Scripting.Script();
+            Script = script ?? new FDScriptingContract.Script();
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using ApplicationInterfaceLib.Core.Scripting;
+using FDScriptingContract;
 using FDScriptingContract.Interactions;
 using log4net;
 

@@ -1,0 +1,9 @@
+namespace ResourceManagement
+{
+    /// <summary>
+    /// Named by a using alias in 017's enrollment view models; they use no member of it yet.
+    /// </summary>
+    public static class Languages
+    {
+    }
+}

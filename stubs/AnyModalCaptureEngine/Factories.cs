@@ -1,0 +1,74 @@
+// Stand-in for the speech engine's factories, which the tree names (ApplicationControl.Core.AmccFactories)
+// and does not hold. What the engine stand-in cannot build yet reports that the engine is not available.
+using System;
+
+namespace Interop.AnyModalCaptureCLR
+{
+    public partial class AsyncRecognizerFactory : IAsyncRecognizerFactory
+    {
+        public IAmeSpeechControl constructAmeSpeechControl() => throw EngineStandIn.Unavailable();
+        public IAsyncResultAlternative constructAsyncResultAlternative() => throw EngineStandIn.Unavailable();
+        public IAsyncResultSet constructAsyncResultSet() => throw EngineStandIn.Unavailable();
+        public IAudioConsumer constructAudioConsumer(string channel) => throw EngineStandIn.Unavailable();
+        public IAudioProducer constructAudioProducer() => throw EngineStandIn.Unavailable();
+        public ICiaeDocument constructCiaeDocument(IAsyncResultSet arg1, string arg2, string arg3) => throw EngineStandIn.Unavailable();
+        public IAsyncRecognizer constructLocalRecognizer4(int recordingDevice, IServerConnection servConn, ILocalRecognizerConfiguration config, IUserManager manager, string speakerId) => throw EngineStandIn.Unavailable();
+        public ILocalRecognizerConfiguration constructLocalRecognizerConfiguration2(string modeName, IStorageManager storage, string baseEndpoint, string userName, string password, string account) => throw EngineStandIn.Unavailable();
+        public ILocalRecognizerConfiguration constructLocalRecognizerConfiguration4(string modeName, IStorageManager storage, IServerConnection iServerConnection) => throw EngineStandIn.Unavailable();
+        public IRecognizerModeProvider constructRecognizerModeProvider(IStorageManager arg1, IServerConnection arg2, IUserManager arg3) => throw EngineStandIn.Unavailable();
+        public IReplacementRule constructReplacementRule(string arg1, string arg2) => throw EngineStandIn.Unavailable();
+        public IInteractiveTools constructInteractiveTools() => throw EngineStandIn.Unavailable();
+        public IStorageManager constructStorageManager2(string basePath) => throw EngineStandIn.Unavailable();
+        public IAsyncRecognizer constructTestRecognizer() => throw EngineStandIn.Unavailable();
+        public IUserManager constructUserManager(IStorageManager storage, IServerConnection serverConnection) => throw EngineStandIn.Unavailable();
+        public IUserSettings constructUserSettings(string speakerId) => throw EngineStandIn.Unavailable();
+        public IUserWord constructWord(string arg1, string arg2, string arg3, string arg4, float arg5) => throw EngineStandIn.Unavailable();
+        public string getRecognizerChannel(IStorageManager arg1, IServerConnection arg2, string arg3) => throw EngineStandIn.Unavailable();
+        public string getSpeakerLanguage(string arg1, IStorageManager arg2, IServerConnection arg3) => throw EngineStandIn.Unavailable();
+        public string getSpecialtyDisplayName(IStorageManager storage, IServerConnection serverConnection, string specialty, string locale) => throw EngineStandIn.Unavailable();
+        public string getSpecialtyDomain(IStorageManager storage, IServerConnection serverConnection, string specialty) => throw EngineStandIn.Unavailable();
+        public string getSpecialtyDomainWithLocale(IStorageManager storage, IServerConnection serverConnection, string specialty, string locale) => throw EngineStandIn.Unavailable();
+        public string[] getSpecialtyNames(IStorageManager storage, IServerConnection serverConnection, string applicationName) => throw EngineStandIn.Unavailable();
+        public string[] getSpecialtyNamesWithLocale(IStorageManager storage, IServerConnection serverConnection, string applicationName, string locale) => throw EngineStandIn.Unavailable();
+        public string[] getSpecialtyNamesWithLocale2(IStorageManager storage, IServerConnection serverConnection, string locale) => throw EngineStandIn.Unavailable();
+        public void setRecognizerDefaultChannel(string newDefaultChannel) => throw EngineStandIn.Unavailable();
+        public void setRecognizerDefaultLanguage(string newDefaultLanguage) => throw EngineStandIn.Unavailable();
+    }
+
+    public partial class CaptureFactory : ICaptureFactory
+    {
+        public ICaptureProcessor construct(int arg1, int arg2) => throw EngineStandIn.Unavailable();
+        public ICaptureJob constructJob(IAction[] arg1) => throw EngineStandIn.Unavailable();
+        public LocalStorageAction constructLocalStorageAction(string arg1, string arg2, string arg3, string arg4) => throw EngineStandIn.Unavailable();
+        public IJobStorageManager constructLocalStorageManager(string arg1, string arg2, string arg3) => throw EngineStandIn.Unavailable();
+        public IPatientInfo constructPatientInfo(string arg1, string arg2, string arg3, string arg4, string arg5, int arg6, string arg7, string arg8) => throw EngineStandIn.Unavailable();
+        public string[] getAvailablePlaybackDevices() => throw EngineStandIn.Unavailable();
+        public string[] getAvailableRecordingDevices() => throw EngineStandIn.Unavailable();
+        public string getFullRecordingDeviceName(string arg1) => throw EngineStandIn.Unavailable();
+        public IInputStream getWavStreamForEncryptedWavFile(string arg1, string arg2, string arg3) => throw EngineStandIn.Unavailable();
+        public bool isBluetoothDevice(string arg1) => throw EngineStandIn.Unavailable();
+    }
+
+    public partial class CloudFactory : ICloudFactory
+    {
+        public IClientDetails constructClientDetails(string arg1, string arg2) => throw EngineStandIn.Unavailable();
+        public IClientDetails constructClientDetails(string arg1, string arg2, string arg3, string arg4) => throw EngineStandIn.Unavailable();
+        public IAsyncRecognizer constructCloudRecognizer(int arg1, ICloudRecognizerConfiguration arg2) => throw EngineStandIn.Unavailable();
+        public IAsyncRecognizer constructCloudRecognizer2(int arg1, ICloudRecognizerConfiguration arg2, string arg3) => throw EngineStandIn.Unavailable();
+        public ICloudRecognizerConfiguration constructCloudRecognizerConfiguration(IDictationEngineInfo[] arg1, string arg2) => throw EngineStandIn.Unavailable();
+        public ICloudRecognizerConfiguration constructCloudRecognizerConfiguration(IDictationEngineInfo[] arg1, string arg2, string arg3) => throw EngineStandIn.Unavailable();
+        public ICloudRecognizerConfiguration constructCloudRecognizerConfiguration(IServerConnection arg1, string arg2, string arg3, IStorageManager arg4) => throw EngineStandIn.Unavailable();
+        public ICloudRecognizerConfiguration constructCloudRecognizerConfiguration(string arg1, int arg2, string arg3, string arg4) => throw EngineStandIn.Unavailable();
+        public ICloudRecognizerConfiguration constructCloudRecognizerConfiguration(IDictationEngineInfo[] arg1, string arg2, string arg3, IServerConnection arg4, IStorageManager arg5) => throw EngineStandIn.Unavailable();
+        public IDictationEngineInfo constructDictationEngineInfo(string arg1, int arg2) => throw EngineStandIn.Unavailable();
+        public IDictationEngineInfo constructDictationEngineInfo(string arg1, int arg2, string arg3) => throw EngineStandIn.Unavailable();
+    }
+
+    internal static class EngineStandIn
+    {
+        internal static NotSupportedException Unavailable()
+        {
+            return new NotSupportedException("The speech engine is not available (stand-in).");
+        }
+    }
+}
