@@ -42,8 +42,8 @@ namespace WelreVan.VCC.Channels
         {
             get
             {
-                if (channel == null) return false;
-                return channel.Connected;
+                // Opened from Open until Close, as VDClient is, even after the server has gone.
+                return channel != null;
             }
         }
 
@@ -92,7 +92,7 @@ namespace WelreVan.VCC.Channels
         {
             lock (sync)
             {
-                channel.GetStream().Close();
+                // TcpClient.Close also closes its stream; GetStream throws once the server has gone.
                 channel.Close();
                 channel = null;
             }

@@ -50,7 +50,9 @@ namespace WelreVan.VCC.Channels
         {
             get
             {
-                return channel != null && channel.Connected;
+                // Opened from Open until Close, as VDClient is, even after the client has gone, so
+                // that Close still stops the listener.
+                return server != null;
             }
         }
 
@@ -119,7 +121,7 @@ namespace WelreVan.VCC.Channels
             
             if (server == null) return;
             
-            channel.GetStream().Close();
+            // TcpClient.Close also closes its stream; GetStream throws once the client has gone.
             channel.Close();
  
 
