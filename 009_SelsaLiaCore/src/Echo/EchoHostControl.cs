@@ -14,7 +14,6 @@ using FDScriptingContract.ApplicationState;
 using SelsaLia.Core.DictationTarget;
 using DesktopDictation;
 using DesktopDictation.DictationTarget;
-using DesktopDictation.AppTextField;
 using Echo.Contract.Messages;
 using RemoteClient;
 using ApplicationInterfaceLib.Core;

@@ -49,5 +49,55 @@ namespace SelsaLia.Core.DictationTarget.DictationResultGenerator
         {
             _resultAlts.Add(alternative);
         }
+
+        /// <summary>
+        /// A generated result is always final.
+        /// </summary>
+        public bool isPartialResult()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// There is no audio to strip, so the scrubbed result is a plain copy.
+        /// </summary>
+        public Interop.AnyModalCaptureCLR.IAsyncResult scrubResult()
+        {
+            return shallowCopy();
+        }
+
+        /// <summary>
+        /// The copy shares the alternatives with this result.
+        /// </summary>
+        public Interop.AnyModalCaptureCLR.IAsyncResult shallowCopy()
+        {
+            var copy = new DictationResult
+            {
+                configurationId = configurationId,
+                resultAudioLength = resultAudioLength,
+                resultId = resultId,
+                sessionId = sessionId,
+                startTime = startTime,
+            };
+            copy._resultAlts.AddRange(_resultAlts);
+            return copy;
+        }
+
+        public string toString()
+        {
+            return $"resultId={resultId} sessionId={sessionId} text='{getBestResultAlternative()?.text}'";
+        }
+
+        /// <summary>
+        /// The result lives only in managed memory: there is no native object behind it.
+        /// </summary>
+        public IntPtr GetObjectPtr()
+        {
+            return IntPtr.Zero;
+        }
+
+        public void Dispose()
+        {
+        }
     }
 }

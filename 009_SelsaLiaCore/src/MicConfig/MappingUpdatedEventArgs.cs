@@ -1,0 +1,11 @@
+using System;
+
+namespace SelsaLia.Core.MicConfig
+{
+    /// <summary>
+    /// Raised when a button mapping is updated.
+    /// </summary>
+    public class MappingUpdatedEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using ApplicationControl.Core;
+using ApplicationControl.Core.DataSets;
+using ApplicationInterfaceLib.Core;
+using ApplicationInterfaceLib.Core.DataSets;
+using Interop.AnyModalCaptureCLR;
+using log4net;
+using ResourceManagement;
+using SelsaLia.Core.Dictionary;
+
+namespace SelsaLia.Core
+{
+    /// <summary>
+    /// Watches the signed-in user's settings: raises ChangeDetected whenever
+    /// CommonResourceProvider publishes other settings (sign-in, sign-out, a re-fetch), and reads
+    /// the words and data sets out of the current settings.
+    /// </summary>
+    public class UserSettingsMonitor : ICommonResourceSubscriber
+    {
+        private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        private readonly UserSessionDetails _sessionDetails;
+        private readonly ITextConversion _textConversion;
+        private IUserSettings _settings;
+
+        public event EventHandler ChangeDetected;
+
+        public CommonResources DesiredResources => CommonResources.UserSettings;
+
+        /// <summary>
+        /// With subscribe false the monitor does not follow the published settings until
+        /// something subscribes it to CommonResourceProvider.
+        /// </summary>
+        public UserSettingsMonitor(UserSessionDetails sessionDetails, ITextConversion textConversion, bool subscribe)
+        {
+            _sessionDetails = sessionDetails;
+            _textConversion = textConversion;
+
+            if (subscribe)
+            {
+                CommonResourceProvider.Instance.Subscribe(this);
+            }
+        }
+
+        /// <summary>
+        /// The words of the current settings; empty when nobody is signed in.
+        /// </summary>
+        public List<DDUserWord> GetWords()
+        {
+            IUserWord[] words = _settings?.words;
+            return words == null ? new List<DDUserWord>() : words.Select(w => new DDUserWord(w)).ToList();
+        }
+
+        /// <summary>
+        /// The data sets (lists) stored in the current settings; empty when there are none.
+        /// </summary>
+        public List<DataSet> GetDataSets()
+        {
+            IUserSettings settings = _settings;
+            if (settings == null || !settings.hasProperty(UserSettingsConstants.ListsJsonSerialization))
+            {
+                return new List<DataSet>();
+            }
+
+            return DataSetDeSerialization.DeSerialize(settings.getProperty(UserSettingsConstants.ListsJsonSerialization));
+        }
+
+        void ICommonResourceSubscriber.UpdateCommonResources(CommonResourcesBundle bundle)
+        {
+            if (bundle.UserSettings == _settings)
+            {
+                return;
+            }
+
+            _settings = bundle.UserSettings;
+            _log.Info($"settings changed speakerId={_settings?.speakerId} version={_settings?.version}");
+            ChangeDetected?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
