@@ -111,6 +111,8 @@ namespace SelsaLia.Core.Profiles
             _sessionDetails.AreUserSettingsAvailable = true;
 
             CommonResourceProvider.Instance.SetBundle(new CommonResourcesBundle(recognizer, userManager, settings));
+            // Annotation events logged while no recognizer was signed in go to it now.
+            OfflineResultAnnotationLog.Singleton.CommitLogToRAL(recognizer);
             _log.Info($"logged in speakerId={speakerId}");
 
             LoginComplete?.Invoke(this, EventArgs.Empty);
