@@ -1,5 +1,6 @@
 // Stand-in for speech-engine classes that part 012's interfaces name and the tree does not hold:
-// the recognizer, the user manager and the local-storage action. A later step gives them behaviour.
+// the recognizer and the local-storage action. A later step gives them behaviour. (The user manager
+// is in UserManager.cs.)
 using System;
 
 namespace Interop.AnyModalCaptureCLR
@@ -14,10 +15,6 @@ namespace Interop.AnyModalCaptureCLR
         public void Dispose()
         {
         }
-    }
-
-    public partial class UserManager
-    {
     }
 
     public partial class LocalStorageAction

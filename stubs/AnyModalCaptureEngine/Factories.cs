@@ -1,5 +1,7 @@
 // Stand-in for the speech engine's factories, which the tree names (ApplicationControl.Core.AmccFactories)
-// and does not hold. What the engine stand-in cannot build yet reports that the engine is not available.
+// and does not hold. The storage folder, user manager and user settings are built (FileStorageManager.cs,
+// UserManager.cs, UserSettings.cs); what the engine stand-in cannot build yet reports that the engine
+// is not available.
 using System;
 
 namespace Interop.AnyModalCaptureCLR
@@ -18,10 +20,10 @@ namespace Interop.AnyModalCaptureCLR
         public IRecognizerModeProvider constructRecognizerModeProvider(IStorageManager arg1, IServerConnection arg2, IUserManager arg3) => throw EngineStandIn.Unavailable();
         public IReplacementRule constructReplacementRule(string arg1, string arg2) => throw EngineStandIn.Unavailable();
         public IInteractiveTools constructInteractiveTools() => throw EngineStandIn.Unavailable();
-        public IStorageManager constructStorageManager2(string basePath) => throw EngineStandIn.Unavailable();
+        public IStorageManager constructStorageManager2(string basePath) => new FileStorageManager(basePath);
         public IAsyncRecognizer constructTestRecognizer() => throw EngineStandIn.Unavailable();
-        public IUserManager constructUserManager(IStorageManager storage, IServerConnection serverConnection) => throw EngineStandIn.Unavailable();
-        public IUserSettings constructUserSettings(string speakerId) => throw EngineStandIn.Unavailable();
+        public IUserManager constructUserManager(IStorageManager storage, IServerConnection serverConnection) => new UserManager(storage, serverConnection);
+        public IUserSettings constructUserSettings(string speakerId) => new UserSettings(speakerId);
         public IUserWord constructWord(string arg1, string arg2, string arg3, string arg4, float arg5) => throw EngineStandIn.Unavailable();
         public string getRecognizerChannel(IStorageManager arg1, IServerConnection arg2, string arg3) => throw EngineStandIn.Unavailable();
         public string getSpeakerLanguage(string arg1, IStorageManager arg2, IServerConnection arg3) => throw EngineStandIn.Unavailable();

@@ -1,15 +1,28 @@
 // Stand-in for the speech engine's ServerConnection (the native client's login and server settings),
-// which the tree names but does not hold. It keeps what is set on it.
+// which the tree names but does not hold. It keeps what is set on it and needs no native library:
+// it holds the pointer it was given and releases nothing. A file:// baseEndpoint names the folder
+// that stands in for the profile server (see ProfileServer.cs).
 using System;
 
 namespace Interop.AnyModalCaptureCLR
 {
-    public partial class ServerConnection : RefObject, IServerConnection
+    public partial class ServerConnection : IServerConnection
     {
+        private readonly IntPtr _objectPtr;
         private string _globalCdsHome;
         private string _sessionCdsHome;
 
-        public ServerConnection(IntPtr objP) : base(objP)
+        public ServerConnection(IntPtr objP)
+        {
+            _objectPtr = objP;
+        }
+
+        public IntPtr GetObjectPtr()
+        {
+            return _objectPtr;
+        }
+
+        public void Dispose()
         {
         }
 

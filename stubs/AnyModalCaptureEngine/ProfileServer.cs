@@ -1,0 +1,46 @@
+// Stand-in for the profile server that the speech engine asks for speaker settings. The server
+// itself cannot be had: a folder of speaker profiles (one JSON file per speaker, the same JSON as
+// UserSettings.toJson) takes its place. The ServerConnection's baseEndpoint points at that folder as
+// a file:// URL (for example file:///tmp/profiles); any other endpoint, or a folder that does not
+// exist, counts as a server that cannot be reached.
+using System;
+using System.IO;
+
+namespace Interop.AnyModalCaptureCLR
+{
+    internal static class ProfileServer
+    {
+        /// <summary>
+        /// Throws as the engine does when the server does not know the speaker.
+        /// </summary>
+        internal static UserSettings Download(IServerConnection connection, string speakerId)
+        {
+            UserSettings settings = ProfileFiles.Read(FolderOf(connection), speakerId);
+            if (settings == null)
+            {
+                throw new AmccException($"The profile server has no settings for speakerId={speakerId}.");
+            }
+            return settings;
+        }
+
+        internal static void Upload(IServerConnection connection, IUserSettings settings)
+        {
+            ProfileFiles.Write(FolderOf(connection), settings);
+        }
+
+        /// <summary>
+        /// Throws as the engine does when the server cannot be reached.
+        /// </summary>
+        private static string FolderOf(IServerConnection connection)
+        {
+            string endpoint = connection?.baseEndpoint;
+            // A bare path also parses as a file URI, so the scheme is checked on the text itself.
+            if (endpoint != null && endpoint.StartsWith("file://", StringComparison.OrdinalIgnoreCase)
+                && Uri.TryCreate(endpoint, UriKind.Absolute, out Uri uri) && Directory.Exists(uri.LocalPath))
+            {
+                return uri.LocalPath;
+            }
+            throw new AmccException($"The profile server at '{endpoint}' cannot be reached.");
+        }
+    }
+}
