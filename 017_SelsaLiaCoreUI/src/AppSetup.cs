@@ -33,7 +33,6 @@ using SelsaLia.Core.UI.Pages.ProfiileTraining;
 using SelsaLia.Core.UI.ViewModel.Mapping;
 using SelsaLia.Core.UI.ViewModel.ProfileTraining;
 using SelsaLia.Core.UI.Spinner;
-using NativeMacs.Core;
 using Configuration.Core;
 using System.Text;
 using DesktopDictation.DictationTarget.Remote;

@@ -31,7 +31,6 @@ using ApplicationControl.Core.SSO;
 using SelsaLia.Core.BuiltInCommands;
 using SelsaLia.macOS.Lib.AdminSite;
 using WelreVan.Common.Core.Validation;
-using RedmondP5.CoreGraphicsExtensions.ScreenCapture;
 using SelsaLia.Contracts;
 using SelsaLia.macOS.Lib.Permissions;
 using SelsaLia.Core.WelreVan;

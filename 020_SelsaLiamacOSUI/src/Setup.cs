@@ -24,7 +24,6 @@ using SelsaLia.Core;
 using SelsaLia.Core.Model.Entities;
 using SelsaLia.Core.Settings;
 using HidControl;
-using RedmondP5.CoreGraphicsExtensions.ScreenCapture;
 using ResourceManagement;
 using ApplicationInterfaceLib.Core;
 using ApplicationControl.Core.NotificationDisplay;
