@@ -62,6 +62,17 @@ namespace Xamarin.Forms.Platform.MacOS
             element == null ? null : (IVisualElementRenderer)element.GetValue(RendererProperty);
 
         /// <summary>Remembers the element's renderer; an element with a renderer takes part in measuring and layout.</summary>
+        /// <summary>Detaches a disposed renderer from its element, its children's views and the element's renderer slot.</summary>
+        internal static void Release(IVisualElementRenderer renderer, VisualElement element, System.ComponentModel.PropertyChangedEventHandler onPropertyChanged, ref ElementPackager packager)
+        {
+            element.PropertyChanged -= onPropertyChanged;
+            ((IElementController)element).EffectControlProvider = null;
+            packager?.Dispose();
+            packager = null;
+            if (GetRenderer(element) == renderer)
+                SetRenderer(element, null);
+        }
+
         public static void SetRenderer(VisualElement element, IVisualElementRenderer renderer)
         {
             element.SetValue(RendererProperty, renderer);

@@ -81,14 +81,8 @@ namespace Xamarin.Forms.Platform.MacOS
         {
             if (disposing && Element != null)
             {
-                var element = Element;
-                element.PropertyChanged -= OnElementPropertyChanged;
-                ((IElementController)element).EffectControlProvider = null;
-                packager?.Dispose();
-                packager = null;
+                Platform.Release(this, Element, OnElementPropertyChanged, ref packager);
                 Element = null;
-                if (Platform.GetRenderer(element) == this)
-                    Platform.SetRenderer(element, null);
             }
             base.Dispose(disposing);
         }
