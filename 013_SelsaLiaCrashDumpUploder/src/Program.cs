@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Timers;
-using SelsaLia.Client;
 using Newtonsoft.Json;
 using Ionic.Zip;
 using System.Diagnostics;
@@ -17,11 +16,11 @@ using System.Linq;
 using log4net.Repository.Hierarchy;
 using log4net.Layout;
 using log4net.Core;
+using log4net.Appender;
 using log4net;
 using Configuration.Core;
 using DesktopDictation.Config;
 using System.ComponentModel;
-using SelsaLia.Appender;
 
 namespace SelsaLia.CrashDumpUploder
 {
@@ -267,7 +266,7 @@ namespace SelsaLia.CrashDumpUploder
             {
                 // Order matters: files are zipped and uploaded before older uploads are moved and
                 // pruned.
-                List<string> filesToUpload = FileUploader.ZipFiles(FileUploader.FindLogFilesToUpload(UploadLogFiles, NumberOfLogFilesToUpload, RunningInPortableMode));
+                var filesToUpload = FileUploader.ZipFiles(FileUploader.FindLogFilesToUpload(UploadLogFiles, NumberOfLogFilesToUpload, RunningInPortableMode));
                 FileUploader.UploadFiles(filesToUpload, Username, Customer, Server, AuthorOidRoot);
                 FileUploader.CopyOldFilesToUploadedDirectory();
                 FileUploader.DeleteOldUploadedFiles();
