@@ -1,0 +1,29 @@
+using System;
+using SelsaLia.Core.UI.Models;
+using Xamarin.Forms;
+
+namespace SelsaLia.Core.UI.Element
+{
+    /// <summary>
+    /// Key of the spelling keyboard: shows the glyph's text, is drawn borderless by
+    /// SpellModeAlphaNumericButtonEffect and passes each click to the given action with itself as
+    /// sender.
+    /// </summary>
+    public class SpellModeAlphaNumericButton : Button, IDisposable
+    {
+        public SpellModeAlphaNumericButton(SpellingGlyph glyph, Action<object, EventArgs> clicked)
+        {
+            Text = glyph.Text;
+            Effects.Add(new SpellModeAlphaNumericButtonEffect());
+            Clicked += (sender, e) => clicked(sender, e);
+        }
+
+        /// <summary>
+        /// The click action disposes its sender after every click, so the button stays usable
+        /// afterwards; it holds nothing that needs releasing.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+    }
+}
