@@ -40,6 +40,7 @@ namespace ApplicationInterfaceLib.Core
     {
         Information,
         Error,
+        Green,
     }
 
     /// <summary>

@@ -13,6 +13,7 @@ namespace ApplicationInterfaceLib.Core
         AppWindowData AppWindowData { get; }
         bool IsCorrectionBox { get; }
         bool IsSpeechBox { get; }
+        bool CanBoldItalicUnderline { get; }
         bool IsSupportedApp { get; }
         Usage IsFdUndoUsed { get; }
         bool IsTargetWindowSupported { get; }

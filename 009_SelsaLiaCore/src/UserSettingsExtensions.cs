@@ -33,5 +33,22 @@ namespace SelsaLia.Core
             }
             return result;
         }
+
+        /// <summary>
+        /// The int property, or defaultValue when the settings hold none under that name.
+        /// </summary>
+        public static int getIntProperty(this IUserSettings settings, string propName, int defaultValue)
+        {
+            return settings.hasIntProperty(propName) ? settings.getIntProperty(propName) : defaultValue;
+        }
+
+        /// <summary>
+        /// Long values are stored as text properties; defaultValue when there is none or it is not a number.
+        /// </summary>
+        public static long getLongProperty(this IUserSettings settings, string propName, long defaultValue)
+        {
+            long value;
+            return settings.hasProperty(propName) && long.TryParse(settings.getProperty(propName), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
+        }
     }
 }

@@ -6,10 +6,13 @@ using ApplicationControl.Core;
 using ApplicationControl.Core.DataSets;
 using ApplicationInterfaceLib.Core;
 using ApplicationInterfaceLib.Core.DataSets;
+using ApplicationInterfaceLib.Core.Macros;
 using Interop.AnyModalCaptureCLR;
 using log4net;
 using ResourceManagement;
+using SelsaLia.Core.ButtonMapping;
 using SelsaLia.Core.Dictionary;
+using SelsaLia.Core.Macros;
 
 namespace SelsaLia.Core
 {
@@ -66,6 +69,34 @@ namespace SelsaLia.Core
             }
 
             return DataSetDeSerialization.DeSerialize(settings.getProperty(UserSettingsConstants.ListsJsonSerialization));
+        }
+
+        /// <summary>
+        /// The command groups (macros) stored in the current settings; empty when there are none.
+        /// </summary>
+        public List<MacroGroup> GetMacros()
+        {
+            IUserSettings settings = _settings;
+            if (settings == null || !settings.hasProperty(UserSettingsConstants.CoreMacrosJsonSerialization))
+            {
+                return new List<MacroGroup>();
+            }
+
+            return MacroGroupDeSerialization.DeSerialize(settings.getProperty(UserSettingsConstants.CoreMacrosJsonSerialization), _textConversion);
+        }
+
+        /// <summary>
+        /// The button mappings stored in the current settings; empty when there are none.
+        /// </summary>
+        public List<Mapping> GetMappings()
+        {
+            IUserSettings settings = _settings;
+            if (settings == null || !settings.hasProperty(UserSettingsConstants.ShortcutMappings))
+            {
+                return new List<Mapping>();
+            }
+
+            return MappingSerializer.Deserialize(settings.getProperty(UserSettingsConstants.ShortcutMappings));
         }
 
         void ICommonResourceSubscriber.UpdateCommonResources(CommonResourcesBundle bundle)

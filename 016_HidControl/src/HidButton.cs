@@ -110,6 +110,9 @@ namespace HidControl
 		TabBackward = 305,
 
 		[EnumMember]
-		TabForward = 306
+		TabForward = 306,
+
+		// Another spelling of None; not a data member, so None stays the serialized name.
+		NONE = None
 	}
 }

@@ -103,6 +103,27 @@ namespace HidControl
 		Mobile = 4,
 
 		[EnumMember]
-		Ambient = 5
+		Ambient = 5,
+
+		[EnumMember]
+		Logitech = 6,
+
+		[EnumMember]
+		Bluetooth = 7,
+
+		[EnumMember]
+		BluetoothLightspeed = 8,
+
+		[EnumMember]
+		LightspeedLogitech = 9,
+
+		[EnumMember]
+		RECORDER = 10,
+
+		[EnumMember]
+		SpeechMicrophone = 11,
+
+		[EnumMember]
+		SpeechMikeProWireless = 12
 	}
 }

@@ -11,11 +11,13 @@ using SelsaLia.Core.ButtonMapping.HotKey;
 using SelsaLia.Core.DictationTarget;
 using SelsaLia.Core.RecognizerMonitoring;
 using SelsaLia.Core.Specialty;
+using SelsaLia.Core.SystemDai;
 using SelsaLia.Core.UI.NativeWindow;
 using SelsaLia.Core.UI.Pages;
 using SelsaLia.Core.UI.ViewModel;
 using HidControl.Core;
 using Interop.AnyModalCaptureCLR;
+using RecordingState = SelsaLia.Core.RecognizerMonitoring.RecordingState;
 using log4net;
 using WelreVan.Common.Core;
 using System;
@@ -35,12 +37,10 @@ using SelsaLia.Core.UI.ViewModel.ProfileTraining;
 using SelsaLia.Core.UI.Spinner;
 using Configuration.Core;
 using System.Text;
-using DesktopDictation.DictationTarget.Remote;
 using ResourceManagement.Core;
 using ApplicationControl.Core.DictationHistory;
 using SelsaLia.Core.ScreenScraper;
 using SelsaLia.Core.Profiles;
-using SelsaLia.Core.ManualSpellingModification;
 
 namespace SelsaLia.Core.UI
 {

@@ -9,7 +9,6 @@ using ApplicationControl.Core.Remote;
 using DesktopDictation;
 using ApplicationControl.Core.ApplicationState;
 using DesktopDictation.Config;
-using DesktopDictation.InterceptedPortAudio;
 using ApplicationControl.Core.Scripts;
 using log4net;
 using FDScriptingContract;

@@ -1,4 +1,3 @@
-using SelsaLia.Core.UI.ViewModel.Base;
 using Xamarin.Forms;
 
 namespace SelsaLia.Core.UI

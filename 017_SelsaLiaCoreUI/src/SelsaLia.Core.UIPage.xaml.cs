@@ -12,12 +12,9 @@ using Xamarin.Forms;
 using SkiaSharp.Views.Forms;
 using SelsaLia.Contracts;
 using SelsaLia.Contracts.UI;
-using DesktopDictation.Scripting;
-using SelsaLia.Core.Scripting;
 using SelsaLia.Core.UI.Element;
 using SelsaLia.Core.UI.Layouts;
 using SelsaLia.Core.Profiles;
-using SelsaLia.Core.UI.Theme;
 using SelsaLia.Core.UI.Pages;
 using SelsaLia.Core.UI.NativeWindow;
 using SelsaLia.Core.UI.ViewModel;
@@ -33,6 +30,8 @@ using System.Linq.Expressions;
 
 namespace SelsaLia.Core.UI
 {
+    using Device = Xamarin.Forms.Device;
+
     public partial class SelsaLia_Core_UIPage : ContentPage
     {
         private static ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
@@ -152,6 +151,43 @@ namespace SelsaLia.Core.UI
 
         public MainViewModel ViewModel => BindingContext as MainViewModel;
         public AuthViewModel AuthViewModel => this.ViewModel.AuthViewModel;
+
+        /// <summary>
+        /// The pill's services come from the container. Its voice commands stay active as long as
+        /// the pill exists, so its field manager is built here with no activity condition. The
+        /// last user is signed in again once the page is built.
+        /// </summary>
+        public SelsaLia_Core_UIPage(INativeWindow window, IWindowManager windowManager, MainViewModel mainViewModel, TargetBar targetBarView,
+            TrayHelpMenuPageViewModel trayHelpMenuPageVm, IApplicationTextFieldMonitor textFieldMonitor, IAdvancedModeIndicator advancedModeIndicator,
+            INotificationDisplay notificationDisplay, UserSessionDetails userSessionDetails, ApplicationControl.Core.Recording.IRecordingControl recordingControl,
+            DictationResultManager dictationResultManager, LoginManager loginManager, IDataProtection dataProtection)
+        {
+            _window = window;
+            _windowManager = windowManager;
+            _trayHelpMenuPageVm = trayHelpMenuPageVm;
+            _textFieldMonitor = textFieldMonitor;
+            _advancedModeIndicator = advancedModeIndicator;
+            _notificationDisplay = notificationDisplay;
+            _userSessionDetails = userSessionDetails;
+            _fieldManagerGeneric = new FieldManagerGeneric(recordingControl, dictationResultManager, FieldCommand.Priority.Normal);
+            _dataProtection = dataProtection;
+            WindowIdentifier = Guid.NewGuid().ToString();
+
+            BindingContext = mainViewModel;
+            InitializeComponent();
+
+            targetBar.Content = targetBarView;
+            targetBarView.ViewModel.ClearTargetRequested += HandleClearTarget;
+            _textFieldMonitor.TargetSet += ApplicationMonitor_TargetSet;
+
+            _window.MouseEnter += HandleMouseEnter;
+            _window.MouseLeave += HandleMouseLeaveAsync;
+            _window.ApplicationDidFinishLaunching += HandleWindowMoved;
+            _window.WindowLoseFocus += HandleWindowLoseFocusAsync;
+
+            mapVoiceCommands();
+            AutoLogin(loginManager, userSessionDetails, dataProtection);
+        }
 
 
         public void RaiseToggleTray() => ToggleTray(this, EventArgs.Empty);

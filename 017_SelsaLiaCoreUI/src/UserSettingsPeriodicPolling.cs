@@ -1,7 +1,6 @@
 namespace SelsaLia.Core.UI
 {
     using System.Timers;
-    using Core.Language;
     using Core.Profiles;
     using ResourceManagement;
 

@@ -36,12 +36,10 @@ using SelsaLia.Core.UI.ViewModel.MacroEditor.Actions;
 using SelsaLia.Core.UI.ViewModel.Mapping;
 using SelsaLia.Core.UI.ViewModel.ProfileTraining;
 using SelsaLia.Core.UI.ViewModel.Settings;
-using SelsaLia.Core.UI.ViewModel.Speechbox;
-using SelsaLia.Core.UI.ViewModel.Speechbox.SwitchPanel;
-using SelsaLia.Core.UI.Views;
+using SelsaLia.Core.WelreVan;
 
-using Interop.AnyModalCapture;
 using Interop.AnyModalCaptureCLR;
+using RecordingState = SelsaLia.Core.RecognizerMonitoring.RecordingState;
 using log4net;
 using WelreVan.Common;
 using ResourceManagement;
@@ -49,7 +47,6 @@ using ResourceManagement.UI;
 using Xamarin.Forms;
 using static SelsaLia.Core.ButtonMapping.ButtonMappingModel;
 using Color = System.Drawing.Color;
-using Keyboard = SelsaLia.Core.UI.ViewModel.Mapping.Keyboard;
 
 namespace SelsaLia.Core.UI
 {
@@ -180,7 +177,7 @@ namespace SelsaLia.Core.UI
         {
             UiThreadUtil.Invoke(() =>
             {
-                var scratchpad = _pageFactory.Create<FormattingPage, FormattingViewModel>();
+                var scratchpad = _pageFactory.Create<ActivityLogView, ActivityLogViewModel>();
                 scratchpad.Show();
             });
         }

@@ -3,6 +3,7 @@
 // UserManager.cs, UserSettings.cs); what the engine stand-in cannot build yet reports that the engine
 // is not available.
 using System;
+using System.Text.Json.Nodes;
 
 namespace Interop.AnyModalCaptureCLR
 {
@@ -18,13 +19,15 @@ namespace Interop.AnyModalCaptureCLR
         public ILocalRecognizerConfiguration constructLocalRecognizerConfiguration2(string modeName, IStorageManager storage, string baseEndpoint, string userName, string password, string account) => throw EngineStandIn.Unavailable();
         public ILocalRecognizerConfiguration constructLocalRecognizerConfiguration4(string modeName, IStorageManager storage, IServerConnection iServerConnection) => throw EngineStandIn.Unavailable();
         public IRecognizerModeProvider constructRecognizerModeProvider(IStorageManager arg1, IServerConnection arg2, IUserManager arg3) => throw EngineStandIn.Unavailable();
-        public IReplacementRule constructReplacementRule(string arg1, string arg2) => throw EngineStandIn.Unavailable();
+        public IReplacementRule constructReplacementRule(string arg1, string arg2) => new PlainReplacementRule { sourceText = arg1, targetText = arg2 };
         public IInteractiveTools constructInteractiveTools() => throw EngineStandIn.Unavailable();
         public IStorageManager constructStorageManager2(string basePath) => new FileStorageManager(basePath);
         public IAsyncRecognizer constructTestRecognizer() => throw EngineStandIn.Unavailable();
         public IUserManager constructUserManager(IStorageManager storage, IServerConnection serverConnection) => new UserManager(storage, serverConnection);
         public IUserSettings constructUserSettings(string speakerId) => new UserSettings(speakerId);
-        public IUserWord constructWord(string arg1, string arg2, string arg3, string arg4, float arg5) => throw EngineStandIn.Unavailable();
+        // A word kept in the user settings: internal form, spoken form, written form and word cost (arg4 is not kept).
+        public IUserWord constructWord(string arg1, string arg2, string arg3, string arg4, float arg5) =>
+            PlainUserWord.FromJson(new JsonObject { ["internalForm"] = arg1, ["spokenForm"] = arg2, ["writtenForm"] = arg3, ["wordCost"] = arg5 });
         public string getRecognizerChannel(IStorageManager arg1, IServerConnection arg2, string arg3) => throw EngineStandIn.Unavailable();
         public string getSpeakerLanguage(string arg1, IStorageManager arg2, IServerConnection arg3) => throw EngineStandIn.Unavailable();
         public string getSpecialtyDisplayName(IStorageManager storage, IServerConnection serverConnection, string specialty, string locale) => throw EngineStandIn.Unavailable();

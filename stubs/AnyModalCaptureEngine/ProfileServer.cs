@@ -31,7 +31,7 @@ namespace Interop.AnyModalCaptureCLR
         /// <summary>
         /// Throws as the engine does when the server cannot be reached.
         /// </summary>
-        private static string FolderOf(IServerConnection connection)
+        internal static string FolderOf(IServerConnection connection)
         {
             string endpoint = connection?.baseEndpoint;
             // A bare path also parses as a file URI, so the scheme is checked on the text itself.

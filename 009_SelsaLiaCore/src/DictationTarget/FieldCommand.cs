@@ -38,6 +38,20 @@ namespace SelsaLia.Core.DictationTarget
         }
 
         /// <summary>
+        /// The action runs only while canExecute allows it; otherwise saying the pattern does nothing.
+        /// </summary>
+        public FieldCommand(string pattern, Action<object> action, Func<object, bool> canExecute)
+            : this(pattern, o =>
+            {
+                if (canExecute(o))
+                {
+                    action(o);
+                }
+            })
+        {
+        }
+
+        /// <summary>
         /// Saying any one of the patterns runs the action. The field id is made unique per command.
         /// </summary>
         public FieldCommand(IEnumerable<string> patterns, Action<object> action)

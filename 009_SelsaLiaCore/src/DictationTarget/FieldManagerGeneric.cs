@@ -86,6 +86,35 @@ namespace SelsaLia.Core.DictationTarget
             }
         }
 
+        /// <summary>
+        /// Removes every command, e.g. when a window or wizard step stops listening. This manager
+        /// keeps one kind of command, so both flags lead to the same removal.
+        /// </summary>
+        public void RemoveAll(bool removeNonGenericCommands, bool removeGenericCommands = true)
+        {
+            IAsyncRecognizer recognizer;
+            List<string> ids;
+            lock (_lock)
+            {
+                ids = _commands.Keys.ToList();
+                _commands.Clear();
+                recognizer = _recognizer;
+            }
+
+            bool removed = false;
+            if (recognizer != null)
+            {
+                foreach (var id in ids)
+                {
+                    removed |= RemoveField(recognizer, id);
+                }
+            }
+            if (removed)
+            {
+                _recordingControl.CommitChanges();
+            }
+        }
+
         void ICommonResourceSubscriber.UpdateCommonResources(CommonResourcesBundle bundle)
         {
             List<FieldCommand> commands;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using SelsaLia.Core.Settings;
-using SelsaLia.Core.UI.Element.DropDown;
+using static SelsaLia.Core.UI.Element.DropDown;
 using Xamarin.Forms;
 
 namespace SelsaLia.Core.UI.Converters

@@ -4,7 +4,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using System.Text.RegularExpressions;
-using SelsaLia.Core.UI.Element.FormattedLabel;
+using static SelsaLia.Core.UI.Element.FormattedLabel;
 
 namespace SelsaLia.Core.UI.Converters
 {

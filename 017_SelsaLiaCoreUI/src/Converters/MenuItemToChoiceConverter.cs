@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using SelsaLia.Core.Settings;
-using SelsaLia.Core.UI.Element.DropDown;
+using static SelsaLia.Core.UI.Element.DropDown;
 using Xamarin.Forms;
 
 namespace SelsaLia.Core.UI.Converters

@@ -1,3 +1,4 @@
+using System;
 using Xamarin.Forms;
 
 namespace SelsaLia.Core.UI.Element
@@ -39,6 +40,19 @@ namespace SelsaLia.Core.UI.Element
         {
             get => (bool)GetValue(HasErrorsProperty);
             set => SetValue(HasErrorsProperty, value);
+        }
+
+        public event EventHandler EnableRecordingAndMappings;
+        public event EventHandler DisableRecordingAndMappings;
+
+        /// <summary>
+        /// As with KeyMapTextBox, recording and mappings pause while keys are captured here, so a
+        /// captured key does not also start dictation or run its mapping.
+        /// </summary>
+        public MacroKeyMapTextBox()
+        {
+            Focused += (s, a) => DisableRecordingAndMappings?.Invoke(this, EventArgs.Empty);
+            Unfocused += (s, a) => EnableRecordingAndMappings?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -1,3 +1,4 @@
+using SelsaLia.Core.UI.ViewModel;
 using Xamarin.Forms;
 
 namespace SelsaLia.Core.UI.Element
@@ -7,8 +8,16 @@ namespace SelsaLia.Core.UI.Element
     /// targetAppNameLabel and targetXButton; the platform renderer narrows it to RenderWidth,
     /// hiding the name and the X button in micro mode.
     /// </summary>
-    public class TargetBar : ContentView
+    public partial class TargetBar : ContentView
     {
+        public TargetBar(TargetBarViewModel viewModel)
+        {
+            InitializeComponent();
+            BindingContext = viewModel;
+        }
+
+        public TargetBarViewModel ViewModel => BindingContext as TargetBarViewModel;
+
         public static readonly BindableProperty RenderForWidthProperty = BindableProperty.Create(
             "RenderForWidth",
             typeof(double),

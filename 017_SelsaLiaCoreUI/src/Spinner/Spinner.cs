@@ -5,8 +5,10 @@ using ApplicationControl.Core.Recording;
 using DesktopDictation.DictationTarget;
 using SelsaLia.Core.RecognizerMonitoring;
 using Interop.AnyModalCaptureCLR;
+using RecordingState = SelsaLia.Core.RecognizerMonitoring.RecordingState;
 using log4net;
 using ResourceManagement;
+using IAsyncResult = Interop.AnyModalCaptureCLR.IAsyncResult;
 
 namespace SelsaLia.Core.UI.Spinner
 {

@@ -44,7 +44,7 @@ namespace SelsaLia.Core.UI.Validations
                     IValidator derivedValidator;
                     if (_derivedValidators.TryGetValue(derivedType, out derivedValidator))
                     {
-                        ValidationContext validationContext = context.ParentContext.CloneForChildValidator(runtimeValue);
+                        IValidationContext validationContext = ValidationContext<object>.GetFromNonGenericContext(context.ParentContext).CloneForChildValidator(runtimeValue);
 
                         // Gives failures paths like "Rules[2]…", so they map to the item. i
                         // advances for skipped items too, keeping the index equal to the position.

@@ -210,7 +210,7 @@ namespace SelsaLia.Core.UI.ViewModel
         {
             if (_validator == null)
                 return null;
-            var result = _validator.Validate( this );
+            var result = _validator.Validate( new ValidationContext<object>( this ) );
             if (setHasErrors)
             {
                 InternalValidate(result);
@@ -250,7 +250,7 @@ namespace SelsaLia.Core.UI.ViewModel
         public virtual ValidationResult ValidateProperty([CallerMemberName]string propertyName = null)
         {
             // only validate the changed property and not all rules
-            var vc = new ValidationContext( this , new PropertyChain() , ValidatorOptions.ValidatorSelectors.MemberNameValidatorSelectorFactory( new[] { propertyName } ) );
+            var vc = new ValidationContext<object>( this , new PropertyChain() , ValidatorOptions.Global.ValidatorSelectors.MemberNameValidatorSelectorFactory( new[] { propertyName } ) );
             var result = new ValidationResult(_validator?.Validate(vc)?.Errors.Where(x => x.PropertyName == propertyName));
 
             return result;

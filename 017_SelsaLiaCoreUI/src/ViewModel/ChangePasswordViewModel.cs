@@ -13,7 +13,6 @@ using ApplicationInterfaceLib.Core;
 using SelsaLia.Core;
 using SelsaLia.Core.Extensions;
 using SelsaLia.Core.Profiles;
-using SelsaLia.Core.UI.Extensions;
 using SelsaLia.Core.UI.Validations;
 using FluentValidation;
 using FluentValidation.Results;

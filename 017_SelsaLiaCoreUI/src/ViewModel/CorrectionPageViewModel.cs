@@ -16,6 +16,7 @@ using System.Windows.Input;
 using ApplicationControl.Core;
 using SelsaLia.Core.Dictionary;
 using Xamarin.Forms;
+using FluentValidation;
 
 namespace SelsaLia.Core.UI.ViewModel
 {

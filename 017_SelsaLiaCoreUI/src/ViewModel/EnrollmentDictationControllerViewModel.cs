@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using ApplicationControl.Core;
-using ApplicationControl.Core.Logging;
 using ApplicationControl.Core.Recording;
 using DesktopDictation.Config;
-using SelsaLia.Core.UI.Element.RtfLabel;
+using Range = SelsaLia.Core.UI.Element.RtfLabel.Range;
 using Interop.AnyModalCaptureCLR;
 using log4net;
 using WelreVan.Common;
@@ -74,10 +73,10 @@ namespace SelsaLia.Core.UI.ViewModel
                 NotifyPropertyChanged(nameof(EnrollmentDictationField));
             }
         }
-        public event EventHandler<WelreVan.Common.EventArgs<int>> CurrentPageChanged;
+        public event EventHandler<global::WelreVan.Common.EventArgs<int>> CurrentPageChanged;
         protected void OnCurrentPageChanged()
         {
-            CurrentPageChanged?.Invoke(this, new WelreVan.Common.EventArgs<int>(_currentSnippetX));
+            CurrentPageChanged?.Invoke(this, new global::WelreVan.Common.EventArgs<int>(_currentSnippetX));
         }
         public event EventHandler EnrollmentComplete;
         protected void OnEnrollmentComplete()

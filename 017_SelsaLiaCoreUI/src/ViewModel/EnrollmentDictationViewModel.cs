@@ -7,7 +7,7 @@ using ApplicationControl.Core.Extensions;
 using ApplicationControl.Core.Recording;
 using DesktopDictation.Config;
 using SelsaLia.Core.Enrollment;
-using SelsaLia.Core.UI.Element.RtfLabel;
+using Range = SelsaLia.Core.UI.Element.RtfLabel.Range;
 using Interop.AnyModalCaptureCLR;
 using log4net;
 using Newtonsoft.Json;

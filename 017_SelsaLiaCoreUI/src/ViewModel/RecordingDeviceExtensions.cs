@@ -1,5 +1,5 @@
 using SelsaLia.Core.RecognizerMonitoring;
-using SelsaLia.Core.UI.Element.DropDown;
+using static SelsaLia.Core.UI.Element.DropDown;
 
 namespace SelsaLia.Core.UI.ViewModel
 {

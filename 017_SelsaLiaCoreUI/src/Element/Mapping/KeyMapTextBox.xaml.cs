@@ -10,7 +10,6 @@ using SelsaLia.Core.Device;
 using SelsaLia.Core.RecognizerMonitoring;
 using SelsaLia.Core.RecognizerMonitoring.EventArgs;
 using SelsaLia.Core.UI.Behaviors;
-using SelsaLia.Core.UI.ValidatingView;
 using SelsaLia.Core.UI.ViewModel.Mapping;
 using HidControl;
 using log4net;

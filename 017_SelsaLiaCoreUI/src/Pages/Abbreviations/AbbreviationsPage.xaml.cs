@@ -5,7 +5,6 @@ using SelsaLia.Core.DictationTarget;
 using SelsaLia.Core.UI.Element;
 using SelsaLia.Core.UI.NativeWindow;
 using SelsaLia.Core.UI.Repository;
-using SelsaLia.Core.UI.Utilities;
 using SelsaLia.Core.UI.ViewModel.Abbreviations;
 using SelsaLia.Contracts.UI;
 using log4net;

@@ -8,7 +8,6 @@ using SelsaLia.Core.Extensions;
 using SelsaLia.Core.UI.Element;
 using SelsaLia.Core.UI.NativeWindow;
 using SelsaLia.Core.UI.ViewModel.Dictionary;
-using SelsaLia.Core.UI.ViewModel.TextControl;
 using SelsaLia.Contracts.UI;
 using log4net;
 using WelreVan.Common;

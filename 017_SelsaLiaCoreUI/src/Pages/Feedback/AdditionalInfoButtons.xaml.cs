@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SelsaLia.Core.UI.Pages.Feedback
 {
-    [XamlFilePath("Pages/Feedback/AdditionalInfoButtons.xaml")]
     public partial class AdditionalInfoButtons : ContentView
     {
         public event EventHandler Back;

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SelsaLia.Core.UI.Pages.Feedback
 {
-    [XamlFilePath("Pages/Feedback/AdditionalInfoView.xaml")]
     public partial class AdditionalInfoView : ContentView
     {
         public AdditionalInfoViewViewModel ViewModel => BindingContext as AdditionalInfoViewViewModel;

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SelsaLia.Core.UI.Pages.Feedback
 {
-    [XamlFilePath("Pages/Feedback/CategorySelectButtons.xaml")]
     public partial class CategorySelectButtons : ContentView
     {
         public event EventHandler Cancel;

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SelsaLia.Core.UI.Pages.Feedback
 {
-    [XamlFilePath("Pages/Feedback/CategorySelectView.xaml")]
     public partial class CategorySelectView : ContentView
     {
         public CategorySelectViewViewModel ViewModel => (CategorySelectViewViewModel)BindingContext;

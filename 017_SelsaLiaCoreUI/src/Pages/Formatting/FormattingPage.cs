@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SelsaLia.Core.DictationTarget;
-using SelsaLia.Core.Keyboard;
 using SelsaLia.Core.UI.NativeWindow;
 using SelsaLia.Core.UI.ViewModel.Formatting;
 using Xamarin.Forms;
@@ -11,7 +10,6 @@ using ApplicationControl.Core.Recording;
 
 namespace SelsaLia.Core.UI.Pages.Formatting
 {
-    [XamlFilePath("Pages/Formatting/FormattingPage.xaml")]
     public partial class FormattingPage : ContentPage, IClosablePage, IVoiceActivated
     {
         private IWindowManager _windowManager;

@@ -1,3 +1,4 @@
+using SelsaLia.Contracts.UI;
 using SelsaLia.Core.UI.NativeWindow;
 using SelsaLia.Core.UI.ViewModel.InitialSetup;
 using WelreVan.Common;

@@ -4,7 +4,6 @@ using SelsaLia.Core.DictationTarget;
 using SelsaLia.Core.UI.Pages.MicrophoneSetup;
 using SelsaLia.Core.UI.ViewModel;
 using SelsaLia.Core.UI.ViewModel.InitialSetup;
-using SelsaLia.Core.UtilityClasses;
 using WelreVan.Common;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -12,7 +11,6 @@ using static SelsaLia.Core.DictationTarget.DelayedCommandOrchestrator;
 
 namespace SelsaLia.Core.UI.Pages.InitialSetup
 {
-    [XamlFilePath("Pages/InitialSetup/MicSetupPage.xaml")]
     public partial class MicSetupPage : ContentView, IWizardPage, INotifyPropertyChanged, IHelp
     {
         public event EventHandler<CancelEventArgs<WizardNavAction>> PerformAction;

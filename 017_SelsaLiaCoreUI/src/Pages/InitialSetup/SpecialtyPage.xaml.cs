@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 
 namespace SelsaLia.Core.UI.Pages.InitialSetup
 {
-    [XamlFilePath("Pages/InitialSetup/SpecialtyPage.xaml")]
     public partial class SpecialtyPage : ContentView, IWizardPage,  IHelp
     {
         public event EventHandler<CancelEventArgs<WizardNavAction>> PerformAction;

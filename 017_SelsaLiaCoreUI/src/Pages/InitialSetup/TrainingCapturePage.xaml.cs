@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel;
-using AnyModalCaptureCLR;
 using ApplicationControl.Core;
-using Contracts;
 using SelsaLia.Core.DictationTarget;
 using SelsaLia.Core.UI.ViewModel;
 using SelsaLia.Core.UI.ViewModel.InitialSetup;
@@ -13,7 +11,6 @@ using static SelsaLia.Core.DictationTarget.DelayedCommandOrchestrator;
 
 namespace SelsaLia.Core.UI.Pages.InitialSetup
 {
-    [XamlFilePath("Pages/InitialSetup/TrainingCapturePage.xaml")]
     public partial class TrainingCapturePage : ContentView, IWizardPage, IHelp
     {
         public event EventHandler<CancelEventArgs<WizardNavAction>> PerformAction;

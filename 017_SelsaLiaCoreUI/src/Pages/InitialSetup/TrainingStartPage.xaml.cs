@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel;
-using AnyModalCaptureCLR;
 using ApplicationControl.Core;
-using Contracts;
 using SelsaLia.Core.DictationTarget;
 using SelsaLia.Core.UI.ViewModel.InitialSetup;
 using WelreVan.Common;
@@ -12,7 +10,6 @@ using static SelsaLia.Core.DictationTarget.DelayedCommandOrchestrator;
 
 namespace SelsaLia.Core.UI.Pages.InitialSetup
 {
-    [XamlFilePath("Pages/InitialSetup/TrainingStartPage.xaml")]
     public partial class TrainingStartPage : ContentView, IWizardPage, IHelp
     {
         public event EventHandler<CancelEventArgs<WizardNavAction>> PerformAction;

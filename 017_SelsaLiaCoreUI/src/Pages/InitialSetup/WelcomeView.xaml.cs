@@ -9,7 +9,6 @@ using SelsaLia.Core.UI.ViewModel.InitialSetup;
 
 namespace SelsaLia.Core.UI.Pages.InitialSetup
 {
-    [XamlFilePath("Pages/InitialSetup/WelcomeView.xaml")]
     public partial class WelcomeView : ContentView, IWizardPage, IHelp
     {
         public event EventHandler<CancelEventArgs<WizardNavAction>> PerformAction;

@@ -1,5 +1,4 @@
 using System;
-using SelsaLia.Core.UI.Element.Selectors;
 using SelsaLia.Core.UI.NativeWindow;
 using SelsaLia.Core.UI.ViewModel.MacroEditor.Actions;
 using Xamarin.Forms;
@@ -28,7 +27,7 @@ namespace SelsaLia.Core.UI.Pages.MacroEditor
         /// </summary>
         public void HandleCommandSelection(object sender, EventArgs e)
         {
-            UiThreadUtil.DelayedInvokeIfRequired(ViewModel.NotifyListRefresh);
+            UiThreadUtil.DelayedInvokeIfRequired(ViewModel.NotifyListRefresh, 0);
         }      
     }
 }

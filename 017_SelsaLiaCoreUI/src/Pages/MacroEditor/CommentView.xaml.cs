@@ -1,4 +1,3 @@
-using SelsaLia.Core.UI.Element.Selectors;
 using SelsaLia.Core.UI.NativeWindow;
 using SelsaLia.Core.UI.ViewModel.MacroEditor.Actions;
 using Xamarin.Forms;

@@ -18,6 +18,11 @@ namespace SelsaLia.Core.UI.Pages.MacroEditor
 
         public MacroFieldViewModel ViewModel => BindingContext as MacroFieldViewModel;
 
+        public FieldManagerGeneric GetFieldManagerGeneric(IRecordingControl recordingControl, DictationResultManager dictationResultManager)
+        {
+            return new FieldManagerGeneric(recordingControl, dictationResultManager, () => IsVisible && IsEnabled);
+        }
+
         #region Voice Commands
 
         public List<FieldCommand> VoiceCommands

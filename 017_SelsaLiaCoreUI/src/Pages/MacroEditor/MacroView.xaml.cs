@@ -317,7 +317,7 @@ namespace SelsaLia.Core.UI.Pages.MacroEditor
 			}
 		}
 
-		public void Handle_ItemDropRaised(object sender, WelreVan.Common.EventArgs<DropItemData> e)
+		public void Handle_ItemDropRaised(object sender, global::WelreVan.Common.EventArgs<DropItemData> e)
 		{
 			var dragView = sender as IDragSourceView;
 			// The drop source may not be a StyleButton; then a null command is passed along with

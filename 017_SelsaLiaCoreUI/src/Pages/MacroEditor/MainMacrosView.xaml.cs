@@ -10,7 +10,6 @@ using SelsaLia.Core.UI.ViewModel.MacroEditor;
 using WelreVan.Common;
 using ApplicationControl.Core.NotificationDisplay;
 using ApplicationControl.Core.Recording;
-using SelsaLia.Core.UI.Utils;
 using ResourceManagement;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using SelsaLia.Core.DictationTarget;
+using SelsaLia.Contracts.UI;
 using SelsaLia.Core.UI.NativeWindow;
 using SelsaLia.Core.UI.ViewModel.MacroEditor;
 using ApplicationControl.Core.Recording;

@@ -11,7 +11,6 @@ using Xamarin.Forms;
 using ApplicationControl.Core.Recording;
 using ApplicationControl.Core;
 using SelsaLia.Core.RecognizerMonitoring;
-using ApplicationControl.Core.RecordingButton;
 using Xamarin.Forms.Xaml;
 using Configuration.Core;
 

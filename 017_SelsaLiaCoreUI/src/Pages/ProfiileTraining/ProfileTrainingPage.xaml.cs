@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ApplicationControl.Core.Recording;
-using SelsaLia.Contracts.Core;
 using SelsaLia.Contracts.UI;
 using SelsaLia.Core.DictationTarget;
 using SelsaLia.Core.UI.NativeWindow;

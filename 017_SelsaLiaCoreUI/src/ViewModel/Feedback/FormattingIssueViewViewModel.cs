@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using SelsaLia.Core.Feedback;
-using SelsaLia.Core.UI.Element.DropDown;
+using static SelsaLia.Core.UI.Element.DropDown;
 using ResourceManagement;
 using Xamarin.Forms;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SelsaLia.Core.UI.Element.DropDown;
+using static SelsaLia.Core.UI.Element.DropDown;
 
 namespace SelsaLia.Core.UI.ViewModel.Feedback
 {

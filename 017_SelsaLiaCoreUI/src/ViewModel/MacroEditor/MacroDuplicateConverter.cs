@@ -26,7 +26,7 @@ namespace SelsaLia.Core.UI.ViewModel.MacroEditor
         /// Returns true when saving should go ahead: either no duplicate exists, or the user chose
         /// Save Anyway. Only an explicit No cancels.
         /// </summary>
-        public bool DisplayDuplicateWarningPopUp(string newName, Guid? MacroID, MacroGroup group, MacroDuplicationList dupeList, FluencyForm view)
+        public bool DisplayDuplicateWarningPopUp(string newName, Guid? MacroID, MacroGroup group, MacroDuplicationList dupeList, IFluencyForm view = null)
         {
             string error = WarnIfDuplicate(newName, MacroID, group, dupeList);
             if (!string.IsNullOrEmpty(error))

@@ -13,11 +13,9 @@ namespace SelsaLia.Core.UI.ViewModel.MacroEditor
     using ApplicationControl.Core;
     using ApplicationInterfaceLib.Core.Macros;
 
-    using SelsaLia.Core.Instrumentation;
     using SelsaLia.Core.Macros;
-    using SelsaLia.Core.Native;
     using SelsaLia.Core.UI.Converters;
-    using SelsaLia.Core.UI.Element.MMListView;
+    using static SelsaLia.Core.UI.Element.MMListView;
     using SelsaLia.Core.UI.ViewModel.MacroEditor.Actions;
 
     using FluentValidation;
@@ -27,7 +25,8 @@ namespace SelsaLia.Core.UI.ViewModel.MacroEditor
 
     using log4net;
 
-    using WelreVan.Common.Core;
+    using global::WelreVan.Common.Core;
+    using WelreVan = global::WelreVan;
 
     using ResourceManagement;
 
@@ -1165,7 +1164,7 @@ namespace SelsaLia.Core.UI.ViewModel.MacroEditor
                         Type = mouseAction.ActionType.GetValueOrDefault(),
                         OriginalWindowWidth = mouseAction.OriginalWindowWidth,
                         OriginalWindowHeight = mouseAction.OriginalWindowHeight,
-                        Origin = (CoordinatesOrigin)mouseAction.Origin,
+                        Origin = (CoordinatesOrigin)mouseAction.Origin.Value,
                     };
                 }
                 else if (action is WindowViewModel)

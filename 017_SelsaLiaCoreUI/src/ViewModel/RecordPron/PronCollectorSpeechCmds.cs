@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using System.Timers;
 using ApplicationControl.Core;
+using ApplicationControl.Core.Recording;
 using SelsaLia.Core.RecognizerMonitoring;
 using Interop.AnyModalCaptureCLR;
 using log4net;

@@ -9,7 +9,6 @@ using SelsaLia.Core;
 using SelsaLia.Core.UI.Pages;
 using SelsaLia.Core.UI.Pages.Settings;
 using SelsaLia.Core.UI.UserControls.Controls.BaseClasses;
-using SelsaLia.Core.UI.ViewModel.RecognizerMonitoring;
 using WelreVan.Common;
 using WelreVan.Common.Core;
 using ResourceManagement;

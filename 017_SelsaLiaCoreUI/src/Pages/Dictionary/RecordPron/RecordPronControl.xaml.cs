@@ -1,16 +1,11 @@
 using System.Collections.Generic;
 using ApplicationControl.Core.Recording;
-using SelsaLia.Core.Config;
 using SelsaLia.Core.DictationTarget;
 using SelsaLia.Core.Dictionary;
-using SelsaLia.Core.Entities;
 using SelsaLia.Core.Extensions;
-using SelsaLia.Core.UI.Communication;
 using SelsaLia.Core.UI.Element;
 using SelsaLia.Core.UI.NativeWindow;
 using SelsaLia.Core.UI.Repository;
-using SelsaLia.Core.UI.ViewModel.Dictionary.RecordPron;
-using SelsaLia.Core.UI.ViewModel.TextControl;
 using log4net;
 using WelreVan.Common;
 using Xamarin.Forms;

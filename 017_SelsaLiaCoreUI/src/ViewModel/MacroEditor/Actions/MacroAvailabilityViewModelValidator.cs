@@ -1,4 +1,5 @@
 using System.Linq;
+using SelsaLia.Core.Macros;
 using SelsaLia.Core.UI.Validations;
 using FluentValidation;
 using ResourceManagement;

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using ApplicationInterfaceLib.Core.Macros;
 using Autofac;
-using SelsaLia.Core.UI.Element.DropDown;
+using static SelsaLia.Core.UI.Element.DropDown;
 using SelsaLia.Core.UI.Pages.MacroEditor;
 using FluentValidation;
 using ResourceManagement;

@@ -84,7 +84,7 @@ namespace ApplicationControl.Core.Extensions
             return getStringValueFromJsonDetailTags(detail, "embeddedMacroId");
         }
 
-        public static string getValueFromJsonDetail(string detail)
+        public static string getValueFromJsonDetail(this string detail)
         {
             return getStringValueFromJsonDetail(detail, "$value");
         }
@@ -160,7 +160,7 @@ namespace ApplicationControl.Core.Extensions
         /// The value must be a JSON string or null; a number or an object under the key makes the
         /// cast throw.
         /// </summary>
-        public static string getStringValueFromJsonDetail(string detail, string propertyName)
+        public static string getStringValueFromJsonDetail(this string detail, string propertyName)
         {
             if (detail == null)
             {

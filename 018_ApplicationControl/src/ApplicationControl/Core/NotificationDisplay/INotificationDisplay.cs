@@ -13,6 +13,7 @@ namespace ApplicationControl.Core.NotificationDisplay
         Cancel = 2,
         Yes = 6,
         No = 7,
+        Button1 = 8,
     }
 
     /// <summary>

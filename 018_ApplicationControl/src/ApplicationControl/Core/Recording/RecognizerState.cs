@@ -12,5 +12,6 @@ namespace ApplicationControl.Core.Recording
         acquiringResourcesFailed,
         noSession,
         noRecognizer,
+        Processing = processing,
     }
 }

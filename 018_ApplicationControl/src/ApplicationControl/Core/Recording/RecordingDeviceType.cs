@@ -7,6 +7,7 @@ namespace ApplicationControl.Core.Recording
     {
         Microphone,
         Keyboard,
-        Mobile
+        Mobile,
+        SpeechMike
     }
 }

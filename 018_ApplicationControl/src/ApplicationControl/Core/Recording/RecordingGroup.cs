@@ -17,5 +17,9 @@ namespace ApplicationControl.Core.Recording
         PronCollection,
         SendToTranscription,
         None,
+        SecureField,
+        CommandAndControl = CommandOnly,
+        Dictation = DictationOnly,
+        Spellmode = Spelling,
     }
 }

@@ -10,7 +10,11 @@ namespace ApplicationControl.Core.SSO
         AuthFailed = 2,
         PolicyError = 3,
         NoPermission = 4,
-        UnknownError = 5
+        UnknownError = 5,
+        ServerConnectException = 6,
+        Success = OK,
+        UserDoesNotExist = NotFound,
+        ConnectionFailure = ServerConnectException
     }
 
     public interface IActiveDirectoryMethods

@@ -9,5 +9,7 @@ namespace ApplicationControl.Core.Speechbox
         Floating,
         TopmostFloating,
         BottomMostFloating,
+        Topmost = TopmostFloating,
+        Bottommost = BottomMostFloating,
     }
 }

@@ -1,0 +1,7 @@
+namespace SelsaLia.Core.UI
+{
+    public interface IApplicationMonitor
+    {
+        void Start();
+    }
+}

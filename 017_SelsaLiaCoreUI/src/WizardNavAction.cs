@@ -1,0 +1,10 @@
+namespace SelsaLia.Core.UI
+{
+    public enum WizardNavAction
+    {
+        Next,
+        Finish,
+        Cancel,
+        Back
+    }
+}
