@@ -5,6 +5,7 @@ using System.Reflection;
 using ApplicationControl.Core;
 using ApplicationControl.Core.ButtonMapping.Actions;
 using ApplicationControl.Core.Recording;
+using ApplicationInterfaceLib.Core;
 using HidControl;
 using log4net;
 using Newtonsoft.Json;
@@ -15,7 +16,7 @@ namespace SelsaLia.Core.ButtonMapping
 {
     /// <summary>
     /// Reads and writes the button mappings kept in the user setting "DD.Shortcuts": a JSON array
-    /// with one object per mapping, {"Trigger": {"Type": ..., "Key" or "Button": ...}, "Action":
+    /// with one object per mapping, {"Trigger": {"Type": ..., "Key" (the FdKey as a number) or "Button": ...}, "Action":
     /// {"Type": ..., ...}}. Action types are the actions' BackwardCompatableType names. A mapping
     /// that cannot be read keeps its JSON in FailingJson and is written back as it was.
     /// </summary>
@@ -87,7 +88,7 @@ namespace SelsaLia.Core.ButtonMapping
             switch (trigger)
             {
                 case MapTriggerKeyboard keyboard:
-                    json["Key"] = keyboard.Key.ToString();
+                    json["Key"] = (long)keyboard.Key.Key;
                     break;
                 case MapTriggerSpeechmike speechmike:
                     json["Button"] = speechmike.Button.ToString();
@@ -111,7 +112,7 @@ namespace SelsaLia.Core.ButtonMapping
             switch (type)
             {
                 case TriggerDeviceType.KEYBOARD:
-                    return new MapTriggerKeyboard(new VirtualKey((string)json["Key"]));
+                    return new MapTriggerKeyboard(new VirtualKey((FdKey)(long)json["Key"]));
                 case TriggerDeviceType.SPEECHMIKE:
                     return new MapTriggerSpeechmike(ParseButton(json));
                 case TriggerDeviceType.FOOTPEDAL:
@@ -145,7 +146,7 @@ namespace SelsaLia.Core.ButtonMapping
                     return new JObject
                     {
                         ["Type"] = MapActionKeyPress.BackwardCompatableType,
-                        ["Keys"] = new JArray(keyPress.VirtualKeys?.Select(k => k.ToString()) ?? Enumerable.Empty<string>())
+                        ["Keys"] = new JArray(keyPress.VirtualKeys?.Select(k => (long)k.Key) ?? Enumerable.Empty<long>())
                     };
                 case MapActionMacro macro:
                     return new JObject
@@ -174,7 +175,7 @@ namespace SelsaLia.Core.ButtonMapping
                 case MapActionBuiltInCommand.BackwardCompatableType:
                     return new MapActionBuiltInCommand((string)json["CommandId"], (string)json["CommandParameter"]);
                 case MapActionKeyPress.BackwardCompatableType:
-                    return new MapActionKeyPress(json["Keys"].Select(k => new VirtualKey((string)k)).ToList());
+                    return new MapActionKeyPress(json["Keys"].Select(k => new VirtualKey((FdKey)(long)k)).ToList());
                 case MapActionMacro.BackwardCompatableType:
                     return new MapActionMacro((string)json["Name"]);
                 case MapActionRecording.BackwardCompatableType:

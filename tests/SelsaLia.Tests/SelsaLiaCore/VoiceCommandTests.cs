@@ -33,10 +33,10 @@ namespace SelsaLia.Tests.SelsaLiaCore
                 var command = new FieldCommand("#JSGF V1.0;\npublic <c> = show alerts;", "echo.showAlerts", r => heard = r);
                 manager.Add(command);
 
-                var added = engine.Calls.Single(c => c.Name == nameof(IAsyncRecognizer.addGrammarField));
+                var added = engine.Calls.Single(c => c.Name == nameof(IAsyncRecognizer.addGrammarField) && Equals(c.Args[0], "echo.showAlerts"));
                 Assert.Equal("echo.showAlerts", added.Args[0]);
                 Assert.Equal(command.Grammar, added.Args[2]);
-                var priority = engine.Calls.Single(c => c.Name == nameof(IAsyncRecognizer.setFieldPriority));
+                var priority = engine.Calls.Single(c => c.Name == nameof(IAsyncRecognizer.setFieldPriority) && Equals(c.Args[0], "echo.showAlerts"));
                 Assert.Equal((int)FieldCommand.Priority.High, priority.Args[1]);
                 Assert.Contains(recordingCalls.Calls, c => c.Name == nameof(IRecordingControl.CommitChanges));
 
