@@ -53,7 +53,8 @@ namespace SelsaLia.Tests.Editors
         {
             AppKit.NSApplication.Init();
             Forms.Init();
-            UiThreadUtil.SetMainUiThread();
+            if (!UiThreadUtil.IsMainUiThreadSet())
+                UiThreadUtil.SetMainUiThread();
 
             var userManager = Fake.Create<IUserManager>(out _userManager);
             var bundle = new CommonResourcesBundle(null, userManager, _settings);
