@@ -37,7 +37,7 @@ namespace SelsaLia.Core.UI.Pages.Dictionary
 
         public WordViewModel ViewModel => BindingContext as WordViewModel;
 
-        public void Show(string parentIdentifier)
+        public void Show(string parentIdentifier = null)
         {
             // Closes any window this page already holds before opening a new one. If a
             // pronunciation overlay is open, this only resets the tabs and the old window stays.

@@ -156,7 +156,7 @@ namespace SelsaLia.Core.UI.Pages.MacroEditor
 			Close();
 		}
 
-		public void Show(string parentIdentifier)
+		public void Show(string parentIdentifier = null)
 		{
 			// A window that is still alive is only activated; a stale identifier falls through and
 			// a new window is opened.
