@@ -3,7 +3,7 @@
 // profile server stand-in's folder (ProfileServer.cs), in its "accounts" subfolder, one JSON file
 // per login name (the name escaped for a file name, plus ".json"):
 //   { "loginName": "alice", "objectId": "2.16.840.1.113883.3.7.1.42", "enabled": true,
-//     "passwordExpiration": 0, "passwords": [ "<newest>", "<older>", ... ],
+//     "language": "en-US", "passwordExpiration": 0, "passwords": [ "<newest>", "<older>", ... ],
 //     "preferences": [ { "name": "CDS_KEY_USRMAPPING", "type": "STRING", "value": "..." } ] }
 // A password is kept only as the lower-case hex SHA-256 of "loginName:password"; the first entry is
 // the current password, the rest its history. Every call of the user manager service checks the
@@ -305,16 +305,23 @@ namespace Interop.AnyModalCaptureCLR
         /// </summary>
         internal static JsonObject ReadById(IServerConnection connection, IObjectId objectId)
         {
-            string folder = Folder(connection);
-            foreach (string path in Directory.Exists(folder) ? Directory.GetFiles(folder, "*.json") : new string[0])
+            foreach (JsonObject entry in All(connection))
             {
-                JsonObject entry = JsonNode.Parse(File.ReadAllText(path)).AsObject();
                 if ((string)entry["objectId"] == objectId?.ToString())
                 {
                     return entry;
                 }
             }
             throw new AmccException($"The profile server has no account with id {objectId}.");
+        }
+
+        internal static IEnumerable<JsonObject> All(IServerConnection connection)
+        {
+            string folder = Folder(connection);
+            foreach (string path in Directory.Exists(folder) ? Directory.GetFiles(folder, "*.json") : new string[0])
+            {
+                yield return JsonNode.Parse(File.ReadAllText(path)).AsObject();
+            }
         }
 
         internal static void Write(IServerConnection connection, JsonObject entry)

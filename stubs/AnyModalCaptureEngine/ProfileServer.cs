@@ -2,9 +2,13 @@
 // itself cannot be had: a folder of speaker profiles (one JSON file per speaker, the same JSON as
 // UserSettings.toJson) takes its place. The ServerConnection's baseEndpoint points at that folder as
 // a file:// URL (for example file:///tmp/profiles); any other endpoint, or a folder that does not
-// exist, counts as a server that cannot be reached.
+// exist, counts as a server that cannot be reached. Like the server, it answers only a connection
+// whose user name and password its user directory accepts (the accounts subfolder, see Cds.cs);
+// a user's account there also gives the speaker's language ("language", for example "en-US"),
+// for the speaker that is the account itself or the author it maps to (CDS_KEY_USRMAPPING).
 using System;
 using System.IO;
+using System.Linq;
 
 namespace Interop.AnyModalCaptureCLR
 {
@@ -15,6 +19,7 @@ namespace Interop.AnyModalCaptureCLR
         /// </summary>
         internal static UserSettings Download(IServerConnection connection, string speakerId)
         {
+            UserDirectory.Authenticate(connection);
             UserSettings settings = ProfileFiles.Read(FolderOf(connection), speakerId);
             if (settings == null)
             {
@@ -25,7 +30,25 @@ namespace Interop.AnyModalCaptureCLR
 
         internal static void Upload(IServerConnection connection, IUserSettings settings)
         {
+            UserDirectory.Authenticate(connection);
             ProfileFiles.Write(FolderOf(connection), settings);
+        }
+
+        /// <summary>
+        /// Throws as the engine does when the server does not know the speaker's language.
+        /// </summary>
+        internal static string Language(IServerConnection connection, string speakerId)
+        {
+            UserDirectory.Authenticate(connection);
+            IUserAccount account = UserDirectory.All(connection).Select(UserDirectory.ToAccount)
+                .FirstOrDefault(a => a.objectId.ToString() == speakerId
+                                     || a.preferences.Any(p => p.name == "CDS_KEY_USRMAPPING" && p.value == speakerId));
+            string language = account == null ? null : (string)UserDirectory.Read(connection, account.loginName)?["language"];
+            if (string.IsNullOrEmpty(language))
+            {
+                throw new AmccException($"The profile server has no language for speakerId={speakerId}.");
+            }
+            return language;
         }
 
         /// <summary>

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using ApplicationControl.Core;
 using Interop.AnyModalCaptureCLR;
 using SelsaLia.Core;
@@ -27,7 +29,7 @@ namespace SelsaLia.Tests.SelsaLiaCore
         static IUserManager UserManager(string cache, string endpoint)
         {
             var factory = AmccFactories.RecognizerFactory;
-            var connection = new ServerConnection(IntPtr.Zero) { baseEndpoint = endpoint };
+            var connection = new ServerConnection(IntPtr.Zero) { baseEndpoint = endpoint, userName = "admin", password = "secret" };
             return factory.constructUserManager(factory.constructStorageManager2(Path.Combine(Root, cache)), connection);
         }
 
@@ -42,6 +44,10 @@ namespace SelsaLia.Tests.SelsaLiaCore
         public void ProvidersTakeCacheOrServerAsTheirNamesSay()
         {
             string server = new Uri(Directory.CreateDirectory(Path.Combine(Root, "server")).FullName).AbsoluteUri;
+            // The server answers only a user of its directory (stubs/AnyModalCaptureEngine/Cds.cs).
+            string hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes("admin:secret"))).ToLowerInvariant();
+            Directory.CreateDirectory(Path.Combine(Root, "server", "accounts"));
+            File.WriteAllText(Path.Combine(Root, "server", "accounts", "admin.json"), $"{{ \"loginName\": \"admin\", \"passwords\": [ \"{hash}\" ] }}");
             var admin = UserManager("admin", server);
             var client = UserManager("client", server);
             var speaker = new SpeakerId();
