@@ -25,5 +25,11 @@ namespace SelsaLia.Core
         public static readonly string AutoLoginAccount = "AutoLogin.Account";
         public static readonly string AutoLoginPassword = "AutoLogin.Password";
         public static readonly string AutoLoginPasswordSalt = "AutoLogin.PasswordSalt";
+
+        /// <summary>
+        /// LocalCredentialVerifier's record of a user's last accepted password, kept per login name
+        /// as "name_LocalCredential": the speaker id, a salt and a salted hash, never the password.
+        /// </summary>
+        public static readonly string LocalCredential = "LocalCredential";
     }
 }

@@ -13,6 +13,7 @@ using ResourceManagement;
 using SelsaLia.Core.ButtonMapping;
 using SelsaLia.Core.Dictionary;
 using SelsaLia.Core.Macros;
+using SelsaLia.Core.Settings;
 
 namespace SelsaLia.Core
 {
@@ -98,6 +99,33 @@ namespace SelsaLia.Core
 
             return MappingSerializer.Deserialize(settings.getProperty(UserSettingsConstants.ShortcutMappings));
         }
+
+        /// <summary>
+        /// The current choice of each FdSetting, read from the user settings key it is stored
+        /// under; a setting that is not stored (or nobody signed in) has a choice with a null Value.
+        /// </summary>
+        public Dictionary<FdSetting, SettingChoice> GetSettings()
+        {
+            IUserSettings settings = _settings;
+            var choices = new Dictionary<FdSetting, SettingChoice>();
+            foreach (FdSetting setting in Enum.GetValues(typeof(FdSetting)))
+            {
+                string key = SettingKeys[setting];
+                string value = settings != null && settings.hasProperty(key) ? settings.getProperty(key) : null;
+                choices[setting] = new SettingChoice { Display = value, Value = value };
+            }
+
+            return choices;
+        }
+
+        /// <summary>
+        /// Both settings say whether window positions follow the user across computers ("global").
+        /// </summary>
+        private static readonly Dictionary<FdSetting, string> SettingKeys = new Dictionary<FdSetting, string>
+        {
+            { FdSetting.WindowLocation, UserSettingsConstants.WinPositionsAcrossComputers },
+            { FdSetting.UserType, UserSettingsConstants.WinPositionsAcrossComputers },
+        };
 
         void ICommonResourceSubscriber.UpdateCommonResources(CommonResourcesBundle bundle)
         {

@@ -8,7 +8,6 @@ using DesktopDictation.DictationTarget;
 using log4net;
 using Newtonsoft.Json;
 using ApplicationInterfaceLib.Core;
-using SelsaLia.Core.Analytics;
 using SelsaLia.macOS.Lib.TextControls;
 using Foundation;
 using ApplicationControl.Core.NotificationDisplay;

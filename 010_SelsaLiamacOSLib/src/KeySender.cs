@@ -9,5 +9,14 @@ namespace SelsaLia.macOS.Lib
         public KeySender()
         {
         }
+
+        /// <summary>
+        /// macOS has no other way to insert text into a web page field than the browser extension,
+        /// so this declines and the caller sends the text through the extension.
+        /// </summary>
+        public bool AttemptInsertTextUsingAltMethod(string text, ITextControl textControl, TextInsertMethod defautMethod = TextInsertMethod.InsertText)
+        {
+            return false;
+        }
     }
 }

@@ -35,6 +35,7 @@ namespace SelsaLia.macOS.Lib
             this.audioTrackerForEmr = audioTrackerForEmr;
             this.screenScraper = screenScraper;
             this.windowsDictationControl = windowsDictationControl;
+            this.buttonMappingExecutor.ExecuteBuiltInCommand += OnExecuteBuiltInCommand;
         }
 
         private void OnExecuteBuiltInCommand(MapActionBuiltInCommand action, bool isFromRemote)

@@ -5,7 +5,6 @@ using log4net;
 using System.Reflection;
 using ApplicationControl.Core;
 using ApplicationInterfaceLib.Core;
-using ApplicationInterfaceLib.Core.Keyboard;
 using Autofac;
 using AppKit;
 using CoreFoundation;

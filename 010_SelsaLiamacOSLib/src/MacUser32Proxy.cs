@@ -1,6 +1,7 @@
 using System.Drawing;
 using ApplicationInterfaceLib.Core;
 using WelreVan.Common.WindowsApi;
+using DesktopDictation.DictationTarget;
 using System;
 using System.Text;
 

@@ -37,7 +37,7 @@ namespace SelsaLia.macOS.Lib
             FieldManagers fieldManagers)
             : base(recordingControl, textFieldMonitor, history, screenScraper, fieldExecutorTextField, fieldExecutorAme, fieldManagers)
         {
-            
+            remoteAppManager.ExecuteBuiltInCommand += RemoteAppManager_ExecuteBuiltInCommand;
         }
 
         protected override FieldExecutionResult ExecutePlatformSpecific(

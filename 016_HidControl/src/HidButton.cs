@@ -113,6 +113,47 @@ namespace HidControl
 		TabForward = 306,
 
 		// Another spelling of None; not a data member, so None stays the serialized name.
-		NONE = None
+		NONE = None,
+
+		// The names the macOS device handlers give the same buttons; not data members either.
+		NoButton = None,
+		RecordButton = Record,
+		PlayPauseButton = PlayStopToggle,
+		FastForwardButton = FwdStart,
+		RewindButton = RwdStart,
+		EndOfLineButton = EOL,
+		InsertButton = Overwrite,
+		IButton = Instr,
+		F1Button = F1,
+		F2Button = F2,
+		F3Button = F3,
+		F4Button = F4,
+		OKButton = Command,
+
+		// The channel numbers of the Olympus handler (its comments give the values).
+		CHANNEL_07 = PlayStopToggle,
+		CHANNEL_08 = Overwrite,
+		CHANNEL_09 = FwdStart,
+		CHANNEL_11 = RwdStart,
+		CHANNEL_12 = Record,
+		CHANNEL_15 = F1,
+		CHANNEL_16 = F2,
+		CHANNEL_17 = F3,
+		CHANNEL_18 = F4,
+		CHANNEL_27 = HandControlLeft,
+		CHANNEL_29 = HandControlRight,
+		BUTTON_21 = VolumeUp,
+		BUTTON_22 = VolumeDown,
+
+		// The PowerMic buttons.
+		MicrophoneRecord = Record,
+		MicrophoneText = TransText,
+		MicrophoneTabBack = TabBackward,
+		MicrophoneTabForward = TabForward,
+		MicrophonePlayPause = PlayStopToggle,
+		MicrophoneCheck = Checkmark,
+		MicrophoneCustomLeft = CustomLeft,
+		MicrophoneCustomRight = CustomRight,
+		MicrophoneCustomLower = CustomBottom
 	}
 }

@@ -81,7 +81,13 @@ namespace HidControl
 		Dictaphone = 3,
 
 		[EnumMember]
-		WelreVan = 4
+		WelreVan = 4,
+
+		[EnumMember]
+		Normenex = 5,
+
+		// Another spelling of Olympus; not a data member.
+		OLYMPUS = Olympus
 	}
 
 	[DataContract]

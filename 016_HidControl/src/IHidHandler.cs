@@ -15,7 +15,10 @@ namespace HidControl
 	{
 		Unknown = 0,
 		Driver = 1,
-		Keyboard = 2
+		Keyboard = 2,
+		// The two modes of a microphone's back button: correction with backup, or tagging.
+		CorrectionWithBackup = 3,
+		Tagging = 4
 	}
 
 	/// <summary>

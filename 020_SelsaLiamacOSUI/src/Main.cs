@@ -16,7 +16,6 @@ using SelsaLia.macOS.UI.NativeWindow;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using SelsaLia.macOS.UI.Commands;
 using SelsaLia.Contracts.UI;
 using SelsaLia.macOS.Lib.HID;
 using Configuration.Core;
@@ -24,18 +23,13 @@ using log4net;
 using ResourceManagement;
 using DesktopDictation;
 using DesktopDictation.DictationTarget;
-using SelsaLia.Core.Enums;
 using ApplicationControl.Core;
 using ApplicationControl.Core.NotificationDisplay;
 using ApplicationControl.Core.SSO;
 using SelsaLia.Core.BuiltInCommands;
-using SelsaLia.macOS.Lib.AdminSite;
 using WelreVan.Common.Core.Validation;
 using SelsaLia.Contracts;
-using SelsaLia.macOS.Lib.Permissions;
 using SelsaLia.Core.WelreVan;
-using SelsaLia.Core.UI.Components;
-using SelsaLia.Core.UI.DisplayMode;
 using SelsaLia.Core.UI.Pages;
 
 

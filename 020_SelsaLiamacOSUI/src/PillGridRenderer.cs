@@ -12,6 +12,7 @@ using SelsaLia.macOS.UI;
 using SelsaLia.Core.UI;
 using Foundation;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Layouts.PillGrid), typeof(SelsaLia.macOS.UI.PillGridRenderer))]
 namespace SelsaLia.macOS.UI
 {
 	/// <summary>

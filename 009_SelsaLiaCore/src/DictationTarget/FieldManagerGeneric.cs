@@ -22,6 +22,9 @@ namespace SelsaLia.Core.DictationTarget
         private readonly DictationResultManager _dictationResultManager;
         private readonly FieldCommand.Priority _priority;
         private readonly Func<bool> _isActive;
+        private readonly double _fuzzyThreshold;
+        private readonly double _stickyThreshold;
+        private int _resultsSinceFocusLost = -1;
         private readonly object _lock = new object();
         private readonly Dictionary<string, FieldCommand> _commands = new Dictionary<string, FieldCommand>();
         private IAsyncRecognizer _recognizer;
@@ -30,24 +33,32 @@ namespace SelsaLia.Core.DictationTarget
         public CommonResources DesiredResources => CommonResources.AsyncRecognizer;
 
         public FieldManagerGeneric(IRecordingControl recordingControl, DictationResultManager dictationResultManager, FieldCommand.Priority priority)
-            : this(recordingControl, dictationResultManager, priority, () => true)
+            : this(recordingControl, dictationResultManager, priority, () => true, 0, 0)
         {
         }
 
         /// <summary>
-        /// Commands run only while isActive returns true, e.g. while their window is visible.
+        /// Commands run only while fieldActiveStateChecker returns true, e.g. while their window is
+        /// visible. fuzzyThreshold is the tolerance the recognizer is given for matching the spoken
+        /// text against each command's grammar (0 = the recognizer's default). stickyThreshold is
+        /// how many final results the FieldCommandKeepActive commands stay registered after the
+        /// window lost focus (0 = until it regains focus or closes).
         /// </summary>
-        public FieldManagerGeneric(IRecordingControl recordingControl, DictationResultManager dictationResultManager, Func<bool> isActive)
-            : this(recordingControl, dictationResultManager, FieldCommand.Priority.Normal, isActive)
+        public FieldManagerGeneric(IRecordingControl recordingControl, DictationResultManager dictationResultManager, Func<bool> fieldActiveStateChecker,
+            double fuzzyThreshold = 0, double stickyThreshold = 0)
+            : this(recordingControl, dictationResultManager, FieldCommand.Priority.Normal, fieldActiveStateChecker, fuzzyThreshold, stickyThreshold)
         {
         }
 
-        private FieldManagerGeneric(IRecordingControl recordingControl, DictationResultManager dictationResultManager, FieldCommand.Priority priority, Func<bool> isActive)
+        private FieldManagerGeneric(IRecordingControl recordingControl, DictationResultManager dictationResultManager, FieldCommand.Priority priority, Func<bool> isActive,
+            double fuzzyThreshold, double stickyThreshold)
         {
             _recordingControl = recordingControl;
             _dictationResultManager = dictationResultManager;
             _priority = priority;
             _isActive = isActive;
+            _fuzzyThreshold = fuzzyThreshold;
+            _stickyThreshold = stickyThreshold;
 
             _dictationResultManager.ResultFinalized += DictationResultManager_ResultFinalized;
             CommonResourceProvider.Instance.Subscribe(this);
@@ -87,8 +98,10 @@ namespace SelsaLia.Core.DictationTarget
         }
 
         /// <summary>
-        /// Removes every command, e.g. when a window or wizard step stops listening. This manager
-        /// keeps one kind of command, so both flags lead to the same removal.
+        /// Removes the commands, e.g. when a window or wizard step stops listening. Plain commands
+        /// go with either flag; the FieldCommandKeepActive commands (the non-generic ones) only with
+        /// removeNonGenericCommands, so a window losing focus (RemoveAll(false)) keeps them for
+        /// stickyThreshold results.
         /// </summary>
         public void RemoveAll(bool removeNonGenericCommands, bool removeGenericCommands = true)
         {
@@ -96,8 +109,10 @@ namespace SelsaLia.Core.DictationTarget
             List<string> ids;
             lock (_lock)
             {
-                ids = _commands.Keys.ToList();
-                _commands.Clear();
+                ids = _commands.Values.Where(c => !(c is FieldCommandKeepActive) || removeNonGenericCommands)
+                    .Select(c => c.Id).ToList();
+                ids.ForEach(id => _commands.Remove(id));
+                _resultsSinceFocusLost = removeNonGenericCommands ? -1 : 0;
                 recognizer = _recognizer;
             }
 
@@ -153,9 +168,16 @@ namespace SelsaLia.Core.DictationTarget
             }
 
             FieldCommand command;
+            bool stickyExpired;
             lock (_lock)
             {
                 _commands.TryGetValue(args.FieldId, out command);
+                stickyExpired = _resultsSinceFocusLost >= 0 && _stickyThreshold > 0 && ++_resultsSinceFocusLost >= _stickyThreshold;
+            }
+
+            if (stickyExpired)
+            {
+                RemoveAll(true, false);
             }
 
             if (command == null || !_isActive())
@@ -171,7 +193,7 @@ namespace SelsaLia.Core.DictationTarget
         {
             try
             {
-                recognizer.addGrammarField(command.Id, false, command.Grammar, 0f);
+                recognizer.addGrammarField(command.Id, false, command.Grammar, (float)_fuzzyThreshold);
                 recognizer.setFieldPriority(command.Id, (int)_priority);
                 return true;
             }

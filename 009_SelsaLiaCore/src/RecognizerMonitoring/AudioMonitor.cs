@@ -11,7 +11,8 @@ namespace SelsaLia.Core.RecognizerMonitoring
     /// <summary>
     /// Watches that recording gives results: when a signed-in user records for the whole interval
     /// without any result coming back, it is logged once per silent spell, since the audio is then
-    /// probably not reaching the recognizer.
+    /// probably not reaching the recognizer, and ShowDeviceConfigurationWindow asks for the
+    /// microphone setup to be shown.
     /// </summary>
     public class AudioMonitor : IDisposable
     {
@@ -22,6 +23,8 @@ namespace SelsaLia.Core.RecognizerMonitoring
         private readonly RecordingControl _recordingControl;
         private readonly DictationResultManager _dictationResultManager;
         private readonly Timer _timer;
+
+        public event EventHandler ShowDeviceConfigurationWindow;
 
         public AudioMonitor(int intervalMs, UserSessionDetails sessionDetails, RecordingControl recordingControl, DictationResultManager dictationResultManager)
         {
@@ -63,6 +66,7 @@ namespace SelsaLia.Core.RecognizerMonitoring
             if (_sessionDetails.IsUserLoggedIn && _recordingControl.IsCurrentlyRecording())
             {
                 _log.Warn($"recording from '{_recordingControl.GetRecordingDevice()}' gave no result for {_intervalMs} ms");
+                ShowDeviceConfigurationWindow?.Invoke(this, System.EventArgs.Empty);
             }
         }
 

@@ -6,5 +6,7 @@ namespace SelsaLia.Core.Settings
     public class SettingChoice
     {
         public string Display { get; set; }
+
+        public object Value { get; set; }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using SelsaLia.Core.Core;
 using HidControl;
 using Foundation;
 using log4net;

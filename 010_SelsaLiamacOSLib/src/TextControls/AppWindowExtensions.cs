@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ApplicationControl.Core.Application;
 using AppKit;
 using ApplicationControl.Core;
 using DesktopDictation.DictationTarget;
 using Foundation;
 using SelsaLia.Core.UI.ViewModel;
-using SelsaLia.macOS.Lib.SpeechBoxWindow;
 using log4net;
 using ResourceManagement;
 

@@ -293,7 +293,7 @@ namespace SelsaLia.macOS.Lib.TextControls
                         keepOutIsUsedToDetermineClipboardMsg = GetText()?.Length ?? 0;
                     }
 
-                    _clipboard.SetText(text);
+                    _clipboard.SetText(text, DesktopDictation.TextDataFormat.Text);
                     // Gives the pasteboard time to take the new text before the paste shortcut is
                     // posted.
                     Thread.Sleep(50);
@@ -327,7 +327,7 @@ namespace SelsaLia.macOS.Lib.TextControls
                     //if insert is too big don't insert using AX, use clipboard
                     if (mutableText.Length + text.Length > 2040)
                     {
-                        _clipboard.SetText(text);
+                        _clipboard.SetText(text, DesktopDictation.TextDataFormat.Text);
                         Thread.Sleep(50);
                         var processId = AppElement.GetProcessId();
                         SendKeyCode(NSKey.V, CGEventFlags.MaskCommand, processId);

@@ -58,8 +58,9 @@ namespace SelsaLia.macOS.Lib.TextFields
             // Timings are collected for each strategy tried but are not returned or logged.
             var metrics = new Dictionary<string, long>();
 
-            // Stays null here, so the web-socket control gets no key sender.
-            IKeySender keySender = null;
+            // The Mac key sender declines every other insertion method, so the web-socket control
+            // inserts through the browser extension.
+            IKeySender keySender = new KeySender();
 
             if (_remoteApps != null && AppSettings.Get(SettingKeys.RemoteHandlerEnabled, defaultValue: true))
             {

@@ -10,7 +10,7 @@ namespace SelsaLia.macOS.Lib.UI
 		/// Replays the elements in order. A CurveTo uses three points: two control points, then the
 		/// end point. Any other element kind is skipped. An empty path gives an empty CGPath.
 		/// </summary>
-		public static CGPath ToCGPath(NSBezierPath nsPath)
+		public static CGPath ToCGPath(this NSBezierPath nsPath)
 		{
 			var cgPath = new CGPath();
 			CGPoint[] pts = null;

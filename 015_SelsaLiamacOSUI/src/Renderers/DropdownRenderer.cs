@@ -2,12 +2,14 @@ using System;
 using System.Linq;
 using AppKit;
 using CoreGraphics;
+using Foundation;
 using SelsaLia.Core.UI.Element;
 using SelsaLia.macOS.Lib;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 using static SelsaLia.macOS.UI.Renderers.DropDownItemExtensions;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.DropDown), typeof(SelsaLia.macOS.UI.Renderers.DropDownRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

@@ -7,6 +7,7 @@ using Foundation;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Picker), typeof(SelsaLia.macOS.UI.Renderers.MacPickerRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>
@@ -206,7 +207,7 @@ namespace SelsaLia.macOS.UI.Renderers
             {
                 // Detaching before base swaps the element keeps the old picker from firing into
                 // this renderer.
-                e.OldElement.Items.CollectionChanged -= OnItemsChanged;
+                ((INotifyCollectionChanged)e.OldElement.Items).CollectionChanged -= OnItemsChanged;
                 e.OldElement.SizeChanged -= OnElementSizeChanged;
             }
 
@@ -214,7 +215,7 @@ namespace SelsaLia.macOS.UI.Renderers
 
             if (e.NewElement != null)
             {
-                e.NewElement.Items.CollectionChanged += OnItemsChanged;
+                ((INotifyCollectionChanged)e.NewElement.Items).CollectionChanged += OnItemsChanged;
                 e.NewElement.SizeChanged += OnElementSizeChanged;
             }
 
@@ -495,7 +496,7 @@ namespace SelsaLia.macOS.UI.Renderers
 
                 if (Element != null)
                 {
-                    Element.Items.CollectionChanged -= OnItemsChanged;
+                    ((INotifyCollectionChanged)Element.Items).CollectionChanged -= OnItemsChanged;
                     Element.SizeChanged -= OnElementSizeChanged;
                 }
             }

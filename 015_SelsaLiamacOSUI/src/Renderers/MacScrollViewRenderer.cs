@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ScrollView), typeof(SelsaLia.macOS.UI.Renderers.MacScrollViewRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

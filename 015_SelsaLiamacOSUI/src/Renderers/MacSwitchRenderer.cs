@@ -5,6 +5,7 @@ using CoreGraphics;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Switch), typeof(SelsaLia.macOS.UI.Renderers.MacSwitchRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

@@ -61,7 +61,7 @@ namespace SelsaLia.Core.UI.Element
         /// Never replaced, only cleared and refilled, so that it mirrors ItemsSource whenever one
         /// is set.
         /// </summary>
-        public IList<DropDownItem> Items { get; } = new ObservableCollection<DropDownItem>();
+        public ObservableCollection<DropDownItem> Items { get; } = new ObservableCollection<DropDownItem>();
 
         public DropDown()
         {

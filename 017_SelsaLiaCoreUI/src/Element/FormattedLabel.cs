@@ -25,7 +25,9 @@ namespace SelsaLia.Core.UI.Element
                 Command = 0x2,
                 SemiBold = 0x4,
                 Bold = 0x8,
-                Underline = 0x10
+                Underline = 0x10,
+                Link = Command,
+                Italic = 0x20
             };
 
             internal FormattedLabelText(string text, string command, int start, FormatType formatType)

@@ -40,7 +40,7 @@ namespace SelsaLia.Core.UI.NativeWindow
 
         void FadeInWindow(string identifier, double duration);
 
-        void FadeOutWindow(string identifier, double duration);
+        void FadeOutWindow(string identifier, double duration = 1);
 
         WindowFrame GetWindowFrame(string identifier);
 

@@ -4,6 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 using System.ComponentModel;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(SelsaLia.macOS.UI.Effects.EntryCursorSelectionEffect), "EntryCursorSelectionEffect")]
 namespace SelsaLia.macOS.UI.Effects
 {
     /// <summary>

@@ -4,6 +4,7 @@ using SelsaLia.Core.UI.ViewModel.MacroEditor.Actions;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(SelsaLia.macOS.UI.Effects.FocusEffect), "FocusEffect")]
 namespace SelsaLia.macOS.UI.Effects
 {
     /// <summary>

@@ -9,6 +9,7 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.MacOS;
 using Point = Xamarin.Forms.Point;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(SelsaLia.macOS.UI.Effects.FormattedTextEffect), "FormattedTextEffect")]
 namespace SelsaLia.macOS.UI.Effects
 {
     /// <summary>

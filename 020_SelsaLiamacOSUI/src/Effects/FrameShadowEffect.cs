@@ -3,6 +3,7 @@ using AppKit;
 using CoreGraphics;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(SelsaLia.macOS.UI.Effects.FrameShadowEffect), "FrameShadowEffect")]
 namespace SelsaLia.macOS.UI.Effects
 {
     /// <summary>

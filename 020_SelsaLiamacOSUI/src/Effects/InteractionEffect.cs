@@ -8,6 +8,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 using Point = System.Drawing.Point;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(SelsaLia.macOS.UI.Effects.InteractionEffect), "InteractionEffect")]
 namespace SelsaLia.macOS.UI.Effects
 {
     /// <summary>

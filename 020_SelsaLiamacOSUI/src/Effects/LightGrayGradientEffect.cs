@@ -9,6 +9,7 @@ using ObjCRuntime;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(SelsaLia.macOS.UI.Effects.LightGrayGradientEffect), "LightGrayGradientEffect")]
 namespace SelsaLia.macOS.UI.Effects
 {
     /// <summary>

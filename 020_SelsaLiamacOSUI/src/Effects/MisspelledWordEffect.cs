@@ -8,6 +8,7 @@ using SelsaLia.Core.UI.Effects;
 using SelsaLia.macOS.Lib.UI;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(SelsaLia.macOS.UI.Effects.MisspelledWordEffect), "MisspelledWordEffect")]
 namespace SelsaLia.macOS.UI.Effects
 {
     /// <summary>

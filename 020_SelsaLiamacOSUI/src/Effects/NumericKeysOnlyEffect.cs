@@ -4,6 +4,7 @@ using AppKit;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(SelsaLia.macOS.UI.Effects.NumericKeysOnlyEffect), "NumericKeysOnlyEffect")]
 namespace SelsaLia.macOS.UI.Effects
 {
     /// <summary>

@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 using static SelsaLia.Core.UI.Behaviors.AvailabilityBehavior;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(SelsaLia.macOS.UI.Effects.StrikethroughAvailabilityTextEffect), "StrikethroughAvailabilityTextEffect")]
 namespace SelsaLia.macOS.UI.Effects
 {
     /// <summary>

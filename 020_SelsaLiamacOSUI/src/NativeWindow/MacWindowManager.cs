@@ -9,7 +9,6 @@ using SelsaLia.Core.UI;
 using SelsaLia.Core.UI.NativeWindow;
 using SelsaLia.Core.UI.Pages;
 using SelsaLia.macOS.Lib;
-using SelsaLia.macOS.UI.NativeWindow.Dialogs;
 using Foundation;
 using log4net;
 using System;

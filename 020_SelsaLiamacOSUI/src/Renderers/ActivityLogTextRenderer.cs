@@ -12,6 +12,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 using System.Linq;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.ActivityLogText), typeof(SelsaLia.macOS.UI.Renderers.ActivityLogTextRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

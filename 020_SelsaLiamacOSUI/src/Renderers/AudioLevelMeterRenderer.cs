@@ -3,6 +3,7 @@ using AppKit;
 using SelsaLia.Core.UI.Element;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.AudioLevelMeter), typeof(SelsaLia.macOS.UI.Renderers.AudioLevelMeterRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>

@@ -7,6 +7,7 @@ using Xamarin.Forms.Platform.MacOS;
 using Button = Xamarin.Forms.Button;
 using SelsaLia.macOS.UI.Controls;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.ClickArea), typeof(SelsaLia.macOS.UI.Renderers.ClickAreaRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>

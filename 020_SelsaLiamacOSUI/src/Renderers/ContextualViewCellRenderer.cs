@@ -4,6 +4,7 @@ using SelsaLia.Core.UI.Element;
 using AppKit;
 using ObjCRuntime;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.ContextualViewCell), typeof(SelsaLia.macOS.UI.Renderers.ContextualViewCellRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>
@@ -97,7 +98,7 @@ namespace SelsaLia.macOS.UI.Renderers
                     // menu was built.
                     if (menuItem.Command != null && menuItem.Command.CanExecute(menuItem.CommandParameter))
                     {
-                        menuItem.Activate();
+                        ((IMenuItemController)menuItem).Activate();
                     }
                 };
                 if (!string.IsNullOrEmpty(menuItem.Icon))

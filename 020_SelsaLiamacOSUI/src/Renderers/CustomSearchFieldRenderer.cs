@@ -10,6 +10,7 @@ using Foundation;
 
 using Color = Xamarin.Forms.Color;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.CustomSearchField), typeof(SelsaLia.macOS.UI.Renderers.CustomSearchFieldRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

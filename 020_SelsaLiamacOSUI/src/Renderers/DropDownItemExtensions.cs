@@ -1,5 +1,4 @@
-using SelsaLia.Core.UI.Element.DropDown;
-using SelsaLia.macOS.Lib.Extensions;
+using static SelsaLia.Core.UI.Element.DropDown;
 using System;
 using System.Text.RegularExpressions;
 using AppKit;

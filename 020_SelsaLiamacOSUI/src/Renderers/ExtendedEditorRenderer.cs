@@ -4,6 +4,7 @@ using SelsaLia.Core.UI.Element;
 using SelsaLia.macOS.UI.Renderers;
 using System.ComponentModel;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.ExtendedEditor), typeof(SelsaLia.macOS.UI.Renderers.ExtendedEditorRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>

@@ -6,6 +6,7 @@ using SelsaLia.Core.UI.Element;
 using AppKit;
 using CoreGraphics;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.ExtendedEntry), typeof(SelsaLia.macOS.UI.Renderers.ExtendedEntryRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

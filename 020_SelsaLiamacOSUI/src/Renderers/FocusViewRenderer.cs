@@ -7,6 +7,7 @@ using SelsaLia.macOS.UI.Renderers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.FocusView), typeof(SelsaLia.macOS.UI.Renderers.FocusViewRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

@@ -8,6 +8,7 @@ using SelsaLia.Core.UI.Element;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.FormattedEntry), typeof(SelsaLia.macOS.UI.Renderers.FormattedEntryRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     public class FormattedEntryRenderer : EntryRenderer

@@ -3,7 +3,6 @@ using CoreGraphics;
 using SelsaLia.Core.UI;
 using SelsaLia.Core.UI.Element;
 using SelsaLia.macOS.UI.Effects;
-using SelsaLia.macOS.UI.Extensions;
 using Foundation;
 using WelreVan.Common;
 using System;
@@ -12,6 +11,7 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.FormattedLabel), typeof(SelsaLia.macOS.UI.Renderers.FormattedLabelRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

@@ -7,6 +7,7 @@ using SelsaLia.Core.UI.Element;
 using SelsaLia.macOS.UI.Controls;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.GrayWindowHeader), typeof(SelsaLia.macOS.UI.Renderers.GrayWindowHeaderRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>

@@ -9,6 +9,7 @@ using Rectangle = CoreGraphics.CGRect;
 using Foundation;
 using CoreGraphics;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.HyperLinkLabel), typeof(SelsaLia.macOS.UI.Renderers.HyperLinkLabelRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>

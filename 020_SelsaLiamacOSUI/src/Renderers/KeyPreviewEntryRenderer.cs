@@ -12,6 +12,7 @@ using WelreVan.Common;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.Mapping.KeyPreviewEntry), typeof(SelsaLia.macOS.UI.Renderers.KeyPreviewEntryRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

@@ -6,6 +6,7 @@ using Foundation;
 using System;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.LightGrayWindowBody), typeof(SelsaLia.macOS.UI.Renderers.LightGrayWindowBodyRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

@@ -19,6 +19,7 @@ using Color = Xamarin.Forms.Color;
 using Rectangle = CoreGraphics.CGRect;
 
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.ListViewHeaderItem), typeof(SelsaLia.macOS.UI.Renderers.ListViewHeaderItemRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

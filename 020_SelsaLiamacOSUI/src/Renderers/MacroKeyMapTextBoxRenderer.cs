@@ -7,6 +7,7 @@ using WelreVan.Common;
 using Foundation;
 using CoreGraphics;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.MacroKeyMapTextBox), typeof(SelsaLia.macOS.UI.Renderers.MacroKeyMapTextBoxRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     [Register("PaddingTextFieldCell")]

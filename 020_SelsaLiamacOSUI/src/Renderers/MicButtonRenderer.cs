@@ -10,6 +10,7 @@ using System.Reflection;
 using CoreGraphics;
 using Foundation;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.MicButton), typeof(SelsaLia.macOS.UI.Renderers.MicButtonRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>

@@ -4,6 +4,7 @@ using SelsaLia.Core.UI.Element;
 using SelsaLia.macOS.UI.Controls;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.MinimizeButton), typeof(SelsaLia.macOS.UI.Renderers.MinimizeButtonRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>

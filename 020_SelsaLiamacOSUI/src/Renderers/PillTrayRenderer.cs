@@ -9,7 +9,7 @@ using Foundation;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
-[assembly: ExportRenderer(typeof(StackLayout), typeof(PillTrayRenderer))]
+[assembly: ExportRenderer(typeof(SelsaLia.Core.UI.Layouts.PillTray), typeof(PillTrayRenderer))]
 
 namespace SelsaLia.macOS.UI.Renderers
 {

@@ -6,6 +6,7 @@ using System;
 using AppKit;
 using RadioButton = SelsaLia.Core.UI.Element.RadioButton;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.RadioButton), typeof(SelsaLia.macOS.UI.Renderers.RadioButtonRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

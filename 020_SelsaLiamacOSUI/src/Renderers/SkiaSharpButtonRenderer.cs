@@ -11,6 +11,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 using Frame = Xamarin.Forms.Frame;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.SkiaSharpButton), typeof(SelsaLia.macOS.UI.Renderers.SkiaSharpButtonRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

@@ -7,13 +7,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 using SelsaLia.macOS.UI.Renderers;
 
-[assembly: ExportRenderer(typeof(SelsaLia_Core_UIPage), typeof(SpeechBoxPageRenderer))]
+[assembly: ExportRenderer(typeof(SelsaLia.Core.UI.Pages.SpeechBoxPage), typeof(SpeechBoxPageRenderer))]
 
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>
-	/// Also registered for the same page type as PillPageRenderer. It adds nothing to the base
-	/// PageRenderer.
+	/// Registered for the SpeechBoxPage. It adds nothing to the base PageRenderer.
 	/// </summary>
 	public class SpeechBoxPageRenderer : PageRenderer
 	{

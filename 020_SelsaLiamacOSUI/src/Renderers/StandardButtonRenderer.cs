@@ -9,6 +9,7 @@ using Xamarin.Forms.Platform.MacOS;
 using SelsaLia.Core.UI.Element;
 using ApplicationControl.Core;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.StandardButton), typeof(SelsaLia.macOS.UI.Renderers.StandardButtonRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>

@@ -5,6 +5,7 @@ using AppKit;
 using System.ComponentModel;
 using System;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.StickyButton), typeof(SelsaLia.macOS.UI.Renderers.StickyButtonRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

@@ -10,6 +10,7 @@ using Rectangle = CoreGraphics.CGRect;
 
 using Size = CoreGraphics.CGSize;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.SupportButton), typeof(SelsaLia.macOS.UI.Renderers.SupportButtonRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

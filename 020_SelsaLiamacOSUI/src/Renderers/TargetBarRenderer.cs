@@ -3,8 +3,10 @@ using CoreAnimation;
 using CoreGraphics;
 using SelsaLia.Core.UI.Element;
 using SelsaLia.Core.UI.ViewModel;
+using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.TargetBar), typeof(SelsaLia.macOS.UI.Renderers.TargetBarRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

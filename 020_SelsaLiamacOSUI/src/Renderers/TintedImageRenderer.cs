@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 using SelsaLia.Core.UI.Element;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.TintedImage), typeof(SelsaLia.macOS.UI.Renderers.TintedImageRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>

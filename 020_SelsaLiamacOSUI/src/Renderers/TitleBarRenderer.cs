@@ -9,6 +9,7 @@ using Foundation;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.TitleBar), typeof(SelsaLia.macOS.UI.Renderers.TitleBarRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

@@ -5,6 +5,7 @@ using Foundation;
 using SelsaLia.Core.UI.Element;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.TrayButton), typeof(SelsaLia.macOS.UI.Renderers.TrayButtonRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>

@@ -10,11 +10,11 @@ using CoreGraphics;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
-[assembly: ExportRenderer(typeof(Button), typeof(TrayCloseButtonRenderer))]
+[assembly: ExportRenderer(typeof(SelsaLia.Core.UI.Element.TrayCloseButton), typeof(TrayCloseButtonRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>
-	/// Renderer for every Forms Button: gives it a flat, borderless look, a grey hover highlight
+	/// Renderer for the tray's close button (TrayCloseButton): gives it a flat, borderless look, a grey hover highlight
 	/// and a layer mask whose shape follows where the tray sits relative to the screen edges.
 	/// </summary>
 	public class TrayCloseButtonRenderer : ButtonRenderer

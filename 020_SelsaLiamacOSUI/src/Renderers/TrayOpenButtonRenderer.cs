@@ -8,6 +8,7 @@ using Xamarin.Forms;
 using SelsaLia.Core.UI;
 using Foundation;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.TrayOpenButton), typeof(SelsaLia.macOS.UI.Renderers.TrayOpenButtonRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
 	/// <summary>

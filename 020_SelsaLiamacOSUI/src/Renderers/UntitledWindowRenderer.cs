@@ -4,6 +4,7 @@ using Xamarin.Forms.Platform.MacOS;
 using AppKit;
 using CoreAnimation;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ContentPage), typeof(SelsaLia.macOS.UI.Renderers.UntitledWindowRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

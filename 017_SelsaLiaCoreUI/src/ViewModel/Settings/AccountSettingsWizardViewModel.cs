@@ -204,8 +204,13 @@ namespace SelsaLia.Core.UI.ViewModel.Settings
             switch (args.Value)
             {
                 case WizardNavAction.Next:
-                    NextPage();
-                    break;
+                    // Next on the last page (the standalone settings window has only one) finishes.
+                    if (GetCurrentPageIndex() < _pages.Count - 1)
+                    {
+                        NextPage();
+                        break;
+                    }
+                    goto case WizardNavAction.Finish;
                 case WizardNavAction.Finish:
                     _view?.Close();
                     Close?.Invoke();

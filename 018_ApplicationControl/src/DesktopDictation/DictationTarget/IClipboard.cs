@@ -32,5 +32,6 @@ namespace DesktopDictation
         Rtf,
         Html,
         CommaSeparatedValue,
+        OemText,
     }
 }

@@ -12,6 +12,10 @@ namespace Configuration.Core
         RDP,
         XenApp,
         XenDesktop,
-        VmWare
+        VmWare,
+        /// <summary>
+        /// A machine of its own (not a remote or virtual desktop): the local host.
+        /// </summary>
+        Dedicated = Local
     };
 }

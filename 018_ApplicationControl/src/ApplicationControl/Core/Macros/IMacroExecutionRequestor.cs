@@ -35,7 +35,9 @@ namespace ApplicationControl.Core.Macros
         Script,
         VoiceCommand,
         Voice,
-        UiMacroList
+        UiMacroList,
+        // A command sent from the remote session's side.
+        ExecuteOnRemote = RemoteApp
     }
 
     /// <summary>
@@ -53,7 +55,9 @@ namespace ApplicationControl.Core.Macros
         Voice,
         Programmatic, //Command triggered programmatically - not user/device triggered event.  
                      // For example:  applying custom or user-specific auto-format commands after a recognition result. 
-        LostFocusMacro
+        LostFocusMacro,
+        // The mobile microphone (phone) of a remote session.
+        MmhPhone = Mobile
     }
 
     public interface IMacroExecutionRequestor

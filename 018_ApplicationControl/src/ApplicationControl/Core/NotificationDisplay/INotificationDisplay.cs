@@ -25,6 +25,7 @@ namespace ApplicationControl.Core.NotificationDisplay
         OKCancel = 1,
         YesNoCancel = 3,
         YesNo = 4,
+        Ok = OK,
     }
 
     public interface INotificationDisplay

@@ -12,7 +12,8 @@ namespace ApplicationControl.Core.Recording
         Embedded,
         CustomParameterized,
         EmbeddedParameterized,
-        Undefined
+        Undefined,
+        Builtin = BuiltIn
     }
 
     /// <summary>

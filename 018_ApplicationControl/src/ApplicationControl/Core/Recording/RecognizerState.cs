@@ -12,6 +12,9 @@ namespace ApplicationControl.Core.Recording
         acquiringResourcesFailed,
         noSession,
         noRecognizer,
+        // The states the engine's recognizerStateChanged reports around an utterance (PronCollectorSpeechCmds).
+        Stable,
+        Settling,
         Processing = processing,
     }
 }

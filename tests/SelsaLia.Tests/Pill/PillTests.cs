@@ -1,0 +1,181 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using ApplicationControl.Core;
+using ApplicationControl.Core.CDS;
+using ApplicationControl.Core.NotificationDisplay;
+using ApplicationControl.Core.Profile;
+using ApplicationControl.Core.Recording;
+using AppKit;
+using Autofac;
+using DesktopDictation.DictationTarget;
+using Interop.AnyModalCaptureCLR;
+using SelsaLia.Contracts.UI;
+using SelsaLia.Core;
+using SelsaLia.Core.DictationTarget;
+using SelsaLia.Core.Profiles;
+using SelsaLia.Core.UI;
+using SelsaLia.Core.UI.Element;
+using SelsaLia.Core.UI.Layouts;
+using SelsaLia.Core.UI.NativeWindow;
+using SelsaLia.Core.UI.Pages;
+using SelsaLia.Core.UI.ViewModel;
+using Xamarin.Forms;
+using Xunit;
+
+namespace SelsaLia.Tests.Pill
+{
+    [Collection("settings")]
+    public class PillTests : IDisposable
+    {
+        readonly IServerConnectionFactory _engineConnections = AmccFactories.ServerConnectionFactory;
+        readonly Fake _windowManager;
+        readonly Fake _notifications;
+        readonly SelsaLia_Core_UIPage _pill;
+
+        /// <summary>
+        /// The pill as the host builds it: from the container, on a profile server (a folder) whose
+        /// directory holds the account alice with the password "secret-1".
+        /// </summary>
+        public PillTests()
+        {
+            lock (typeof(PillTests))
+            {
+                if (!UiThreadUtil.IsMainUiThreadSet())
+                {
+                    var main = new Thread(() => { NSApplication.Init(); UiThreadUtil.SetMainUiThread(); });
+                    main.Start();
+                    main.Join();
+                }
+                Forms.Init();
+            }
+
+            string server = Path.Combine(Path.GetTempPath(), "SelsaLiaPill-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(server, "accounts"));
+            string hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes("alice:secret-1"))).ToLowerInvariant();
+            File.WriteAllText(Path.Combine(server, "accounts", "alice.json"),
+                $"{{ \"loginName\": \"alice\", \"objectId\": \"2.16.840.1.113883.3.7.42\", \"enabled\": true, \"passwords\": [ \"{hash}\" ] }}");
+            // The engine stand-in has no server-connection factory yet (issue 10): connections are
+            // made here as the engine would, on the endpoint and with the user given.
+            var connections = Fake.Create<IServerConnectionFactory>(out var connectionsFake);
+            connectionsFake.Answers["constructServerConnection"] = args => new ServerConnection(IntPtr.Zero)
+            {
+                baseEndpoint = (string)args[0], userName = (string)args[1], password = (string)args[2], account = (string)args[3],
+            };
+            AmccFactories.ServerConnectionFactory = connections;
+            var session = new UserSessionDetails { ServerConnection = new ServerConnection(IntPtr.Zero) { baseEndpoint = new Uri(server).AbsoluteUri } };
+            // alice's author profile on the server.
+            var engine = AmccFactories.RecognizerFactory;
+            engine.constructUserManager(engine.constructStorageManager2(server + "-admin"), session.ServerConnection)
+                .saveUserSettingsWithClientInfo(engine.constructUserSettings("2.16.840.1.113883.3.7.42"), "{}");
+
+            var window = Fake.Create<INativeWindow>(out var windowFake);
+            windowFake.Answers["get_WindowFrame"] = _ => new WindowFrame { X = 100, Y = 100, Width = 250, Height = 55 };
+            windowFake.Answers["get_ScreenFrame"] = _ => new WindowFrame { X = 0, Y = 0, Width = 1440, Height = 900 };
+            windowFake.Answers["get_VisibleScreenFrame"] = _ => new WindowFrame { X = 0, Y = 0, Width = 1440, Height = 875 };
+            var dataProtection = Fake.Create<IDataProtection>(out var protectionFake);
+            protectionFake.Answers["Protect"] = args => args[0];
+            protectionFake.Answers["Unprotect"] = args => args[0];
+            var windowManager = Fake.Create<IWindowManager>(out _windowManager);
+            _windowManager.Answers["CloseAll"] = _ => true;
+            var notifications = Fake.Create<INotificationDisplay>(out _notifications);
+            Notification.NotificationDisplay = notifications;
+
+            var cb = new ContainerBuilder();
+            cb.RegisterInstance(session);
+            cb.RegisterInstance(window).As<INativeWindow>();
+            cb.RegisterInstance(windowManager).As<IWindowManager>();
+            cb.RegisterInstance(notifications).As<INotificationDisplay>();
+            cb.RegisterInstance(dataProtection).As<IDataProtection>();
+            cb.RegisterInstance(new Windows.PageFactory()).As<IPageFactory>();
+            cb.RegisterInstance(Fake.Create<IApplicationTextFieldMonitor>(out _)).As<IApplicationTextFieldMonitor>();
+            cb.RegisterInstance(Fake.Create<IAdvancedModeIndicator>(out _)).As<IAdvancedModeIndicator>();
+            cb.RegisterInstance(Fake.Create<IRecordingControl>(out _)).As<IRecordingControl>();
+            cb.RegisterType<DictationResultManager>().SingleInstance();
+            cb.RegisterType<CdsFactory>().As<ICdsFactory>().SingleInstance();
+            cb.RegisterType<CdsCredentialVerifier>().As<ICredentialVerifier>();
+            cb.RegisterType<LoginManager>().SingleInstance();
+            cb.RegisterType<SelsaLia_Core_UIPage>();
+            cb.RegisterType<MainViewModel>();
+            cb.RegisterType<AuthViewModel>();
+            cb.RegisterType<TargetBar>();
+            cb.RegisterType<TargetBarViewModel>();
+            cb.RegisterType<TrayHelpMenuPageViewModel>();
+            cb.RegisterType<AboutPage>();
+            AppContainer.Container = cb.Build();
+
+            _pill = AppContainer.Container.Resolve<SelsaLia_Core_UIPage>();
+        }
+
+        public void Dispose()
+        {
+            AmccFactories.ServerConnectionFactory = _engineConnections;
+        }
+
+        void SignIn(string userName, string password)
+        {
+            _pill.FindByName<TrayOpenButton>("downArrow").SendClicked();
+            _pill.FindByName<TrayEntry>("usernameEntry").Text = userName;
+            _pill.FindByName<TrayEntry>("passwordEntry").Text = password;
+            _pill.FindByName<TrayEntry>("passwordEntry").SendCompleted();
+        }
+
+        [Fact]
+        public void AWrongPasswordLeavesThePillSignedOutAndShowsTheError()
+        {
+            SignIn("alice", "wrong");
+
+            Assert.False(_pill.IsLoggedIn);
+            Assert.Equal(PillSharedData.DISPLAY_PLEASESIGNIN, _pill.ViewModel.DisplayText);
+            var dialog = (DialogRequest)_notifications.Calls.Single(c => c.Name == "ShowDialog").Args[0];
+            Assert.Equal(ResourceManagement.Localization.Get("Login.FailedAuthentication"), dialog.Message);
+            Assert.Equal(string.Empty, _pill.FindByName<TrayEntry>("passwordEntry").Text);
+        }
+
+        [Fact(Skip = "The engine stand-in builds no recognizer yet (AsyncRecognizerFactory.getSpeakerLanguage, issue 10): LoginManager.Login throws after the credentials are accepted.")]
+        public void TheRightPasswordSignsIn()
+        {
+            SignIn("alice", "secret-1");
+
+            Assert.DoesNotContain(_notifications.Calls, c => c.Name == "ShowDialog");
+            Assert.True(_pill.IsLoggedIn);
+            Assert.Equal("alice", _pill.ViewModel.DisplayText);
+        }
+
+        [Fact]
+        public void SignOutSignsOutAndForgetsTheAutoLogin()
+        {
+            // alice signed in earlier (LoginManager.Login fills the session so) and is kept for auto-login.
+            var session = AppContainer.Container.Resolve<UserSessionDetails>();
+            session.LoginName = "alice";
+            MachineUserSettings.Set(MachineUserSettingsKeys.AutoLoginUserName, "alice");
+
+            _pill.FindByName<Button>("signOutButton").SendClicked();
+
+            Assert.False(_pill.IsLoggedIn);
+            Assert.Equal(PillSharedData.DISPLAY_PLEASESIGNIN, _pill.ViewModel.DisplayText);
+            Assert.Equal(string.Empty, MachineUserSettings.Get(MachineUserSettingsKeys.AutoLoginUserName, "?"));
+            Assert.Contains(_windowManager.Calls, c => c.Name == "CloseAll");
+        }
+
+        [Fact]
+        public void TheTrayOpensTheHelpSubmenuAndItsAboutButtonOpensAbout()
+        {
+            _pill.FindByName<TrayOpenButton>("downArrow").SendClicked();
+            Assert.True(_pill.TrayIsOpen);
+
+            var help = _pill.FindByName<PillTray>("loginTray").Children.OfType<TrayButton>().Last();
+            help.RaiseMouseEntered();
+
+            var submenu = (TrayHelpMenuPage)_windowManager.Calls.Single(c => c.Name == "ShowModalWindow").Args[0];
+            var about = ((StackLayout)submenu.Content).Children.OfType<TrayButton>().First();
+            about.SendClicked();
+
+            Assert.IsType<AboutPage>(_windowManager.Calls.Last(c => c.Name == "ShowModalWindow").Args[0]);
+            Assert.False(_pill.TrayIsOpen);
+        }
+    }
+}
