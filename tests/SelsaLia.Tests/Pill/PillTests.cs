@@ -90,7 +90,7 @@ namespace SelsaLia.Tests.Pill
             cb.RegisterInstance(windowManager).As<IWindowManager>();
             cb.RegisterInstance(notifications).As<INotificationDisplay>();
             cb.RegisterInstance(dataProtection).As<IDataProtection>();
-            cb.RegisterInstance(new Windows.PageFactory()).As<IPageFactory>();
+            cb.RegisterInstance(new SelsaLia.macOS.UI.PageFactory()).As<IPageFactory>();
             cb.RegisterInstance(Fake.Create<IApplicationTextFieldMonitor>(out _)).As<IApplicationTextFieldMonitor>();
             cb.RegisterInstance(Fake.Create<IAdvancedModeIndicator>(out _)).As<IAdvancedModeIndicator>();
             cb.RegisterInstance(Fake.Create<IRecordingControl>(out _)).As<IRecordingControl>();
