@@ -52,7 +52,7 @@ namespace SelsaLia.Tests.Macros
                 var completed = new ManualResetEventSlim();
                 manager.MacroCompleted += (s, e) => completed.Set();
 
-                var field = engine.Calls.Single(c => c.Name == nameof(IAsyncRecognizer.addGrammarField));
+                var field = engine.Calls.Single(c => c.Name == nameof(IAsyncRecognizer.addGrammarField) && ((string)c.Args[2]).Contains("sign note"));
                 Assert.Contains("sign note", (string)field.Args[2]);
                 var result = new DictationResult();
                 result.AddResultAlternative(new DictationResultAlternative { fieldId = (string)field.Args[0], text = "sign note" });

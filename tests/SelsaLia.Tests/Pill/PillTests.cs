@@ -23,6 +23,7 @@ using SelsaLia.Core.UI.Layouts;
 using SelsaLia.Core.UI.NativeWindow;
 using SelsaLia.Core.UI.Pages;
 using SelsaLia.Core.UI.ViewModel;
+using SelsaLia.Tests.EngineStandIn;
 using Xamarin.Forms;
 using Xunit;
 
@@ -31,7 +32,7 @@ namespace SelsaLia.Tests.Pill
     [Collection("settings")]
     public class PillTests : IDisposable
     {
-        readonly IServerConnectionFactory _engineConnections = AmccFactories.ServerConnectionFactory;
+        readonly SpeakerServer _server;
         readonly Fake _windowManager;
         readonly Fake _notifications;
         readonly SelsaLia_Core_UIPage _pill;
@@ -53,24 +54,9 @@ namespace SelsaLia.Tests.Pill
                 Forms.Init();
             }
 
-            string server = Path.Combine(Path.GetTempPath(), "SelsaLiaPill-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(server, "accounts"));
-            string hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes("alice:secret-1"))).ToLowerInvariant();
-            File.WriteAllText(Path.Combine(server, "accounts", "alice.json"),
-                $"{{ \"loginName\": \"alice\", \"objectId\": \"2.16.840.1.113883.3.7.42\", \"enabled\": true, \"passwords\": [ \"{hash}\" ] }}");
-            // The engine stand-in has no server-connection factory yet (issue 10): connections are
-            // made here as the engine would, on the endpoint and with the user given.
-            var connections = Fake.Create<IServerConnectionFactory>(out var connectionsFake);
-            connectionsFake.Answers["constructServerConnection"] = args => new ServerConnection(IntPtr.Zero)
-            {
-                baseEndpoint = (string)args[0], userName = (string)args[1], password = (string)args[2], account = (string)args[3],
-            };
-            AmccFactories.ServerConnectionFactory = connections;
-            var session = new UserSessionDetails { ServerConnection = new ServerConnection(IntPtr.Zero) { baseEndpoint = new Uri(server).AbsoluteUri } };
-            // alice's author profile on the server.
-            var engine = AmccFactories.RecognizerFactory;
-            engine.constructUserManager(engine.constructStorageManager2(server + "-admin"), session.ServerConnection)
-                .saveUserSettingsWithClientInfo(engine.constructUserSettings("2.16.840.1.113883.3.7.42"), "{}");
+            // alice (password "secret-1") on a profile server folder of the engine stand-in.
+            _server = new SpeakerServer();
+            var session = new UserSessionDetails { ServerConnection = AmccFactories.ServerConnectionFactory.constructServerConnection(_server.Endpoint, null, null, null) };
 
             var window = Fake.Create<INativeWindow>(out var windowFake);
             windowFake.Answers["get_WindowFrame"] = _ => new WindowFrame { X = 100, Y = 100, Width = 250, Height = 55 };
@@ -107,12 +93,14 @@ namespace SelsaLia.Tests.Pill
             cb.RegisterType<AboutPage>();
             AppContainer.Container = cb.Build();
 
+            // No auto-login left from an earlier test's sign-in.
+            AutoLogin.EraseAutoLoginInformation(dataProtection);
             _pill = AppContainer.Container.Resolve<SelsaLia_Core_UIPage>();
         }
 
         public void Dispose()
         {
-            AmccFactories.ServerConnectionFactory = _engineConnections;
+            _server.Dispose();
         }
 
         void SignIn(string userName, string password)
@@ -135,7 +123,7 @@ namespace SelsaLia.Tests.Pill
             Assert.Equal(string.Empty, _pill.FindByName<TrayEntry>("passwordEntry").Text);
         }
 
-        [Fact(Skip = "The engine stand-in builds no recognizer yet (AsyncRecognizerFactory.getSpeakerLanguage, issue 10): LoginManager.Login throws after the credentials are accepted.")]
+        [Fact]
         public void TheRightPasswordSignsIn()
         {
             SignIn("alice", "secret-1");
@@ -148,10 +136,8 @@ namespace SelsaLia.Tests.Pill
         [Fact]
         public void SignOutSignsOutAndForgetsTheAutoLogin()
         {
-            // alice signed in earlier (LoginManager.Login fills the session so) and is kept for auto-login.
-            var session = AppContainer.Container.Resolve<UserSessionDetails>();
-            session.LoginName = "alice";
-            MachineUserSettings.Set(MachineUserSettingsKeys.AutoLoginUserName, "alice");
+            SignIn("alice", "secret-1");
+            Assert.Equal("alice", MachineUserSettings.Get(MachineUserSettingsKeys.AutoLoginUserName, "?"));
 
             _pill.FindByName<Button>("signOutButton").SendClicked();
 
