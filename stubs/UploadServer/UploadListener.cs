@@ -15,6 +15,7 @@ namespace UploadServer
         readonly HttpListener _listener = new HttpListener();
         readonly string _folder;
         Thread _thread;
+        volatile bool _stopping;
 
         /// <summary>Raised with the full path of each file stored.</summary>
         public event Action<string> FileStored;
@@ -38,6 +39,7 @@ namespace UploadServer
 
         public void Dispose()
         {
+            _stopping = true;
             _listener.Close();
             _thread?.Join(2000);
         }
@@ -51,7 +53,7 @@ namespace UploadServer
                 {
                     context = _listener.GetContext();
                 }
-                catch (Exception) when (!_listener.IsListening)
+                catch (Exception) when (_stopping || !_listener.IsListening)
                 {
                     return;
                 }

@@ -48,13 +48,16 @@ namespace CoreFoundation
         public void Dispose() { }
     }
 
-    /// <summary>A mach port; here the port of an event tap, which no system event reaches.</summary>
+    /// <summary>A mach port; here the port of an event tap, reached by the events posted with CGEvent.Post.</summary>
     public class CFMachPort : INativeObject, IDisposable
     {
         internal CFMachPort(CGEvent.CGEventTapCallback callback) { Handle = HandleTable.NewHandle(this); Callback = callback; }
         public IntPtr Handle { get; }
         internal CGEvent.CGEventTapCallback Callback { get; }
         internal bool Enabled { get; set; }
+        internal CGEventMask Mask { get; set; }
+        internal IntPtr UserInfo { get; set; }
+        internal bool ListenOnly { get; set; }
         public bool IsValid { get; private set; } = true;
         public CFRunLoopSource CreateRunLoopSource() => new CFRunLoopSource(this);
         public void Invalidate() => IsValid = false;
@@ -63,7 +66,8 @@ namespace CoreFoundation
 
     /// <summary>
     /// A run loop. The main one is the application's main loop. Another thread's Run waits until
-    /// that loop is stopped or the application terminates (its sources get no events here).
+    /// that loop is stopped or the application terminates (event taps get their events from
+    /// CGEvent.Post on the posting thread).
     /// </summary>
     public class CFRunLoop : INativeObject
     {
@@ -92,6 +96,9 @@ namespace CoreFoundation
                 return;
             }
             stopped.Reset();
+            // As on macOS, where the process ends with its main thread, a thread serving a run loop
+            // does not keep the process alive.
+            Thread.CurrentThread.IsBackground = true;
             WaitHandle.WaitAny(new[] { stopped.WaitHandle, MainLoop.TerminatedHandle });
         }
 

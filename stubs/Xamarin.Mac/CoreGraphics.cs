@@ -168,6 +168,7 @@ namespace CoreGraphics
     {
         Null = 0, LeftMouseDown = 1, LeftMouseUp = 2, RightMouseDown = 3, RightMouseUp = 4, MouseMoved = 5,
         LeftMouseDragged = 6, RightMouseDragged = 7, KeyDown = 10, KeyUp = 11, FlagsChanged = 12,
+        OtherMouseDown = 25, OtherMouseUp = 26, OtherMouseDragged = 27,
         TapDisabledByTimeout = 0xFFFFFFFE, TapDisabledByUserInput = 0xFFFFFFFF,
     }
 
@@ -187,34 +188,103 @@ namespace CoreGraphics
     {
     }
 
-    /// <summary>A keyboard or mouse event. Events are built and posted; no event arrives here.</summary>
+    public enum CGMouseButton : uint { Left = 0, Right = 1, Center = 2 }
+
+    /// <summary>
+    /// A keyboard or mouse event. Keyboard events are made by the system-library stand-in, so
+    /// P/Invokes on their handle (key code field, flags, Unicode string) read them; mouse events
+    /// are kept here. Post hands an event to the enabled event taps (in creation order, on the
+    /// posting thread) and then to the system, where no other application receives it.
+    /// </summary>
     public class CGEvent : INativeObject, IDisposable
     {
         public delegate IntPtr CGEventTapCallback(IntPtr tapProxyEvent, CGEventType eventType, IntPtr eventRef, IntPtr userInfo);
 
-        public CGEvent(IntPtr handle) { Handle = handle; }
+        const string Lib = Constants.CoreGraphicsLibrary;
+        [System.Runtime.InteropServices.DllImport(Lib)] static extern IntPtr CGEventCreateKeyboardEvent(IntPtr source, ushort virtualKey, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.I1)] bool keyDown);
+        [System.Runtime.InteropServices.DllImport(Lib)] static extern ulong CGEventGetFlags(IntPtr evt);
+        [System.Runtime.InteropServices.DllImport(Lib)] static extern void CGEventSetFlags(IntPtr evt, ulong flags);
+        [System.Runtime.InteropServices.DllImport(Lib)] static extern int CGEventGetType(IntPtr evt);
+        [System.Runtime.InteropServices.DllImport(Lib, EntryPoint = "CGEventPost")] static extern void CGEventPostNative(int tap, IntPtr evt);
+
+        static readonly List<CFMachPort> taps = new List<CFMachPort>();
+        readonly bool native;
+        CGEventFlags flags;
+
+        public CGEvent(IntPtr handle) { Handle = handle; native = HandleTable.Lookup(handle) == null; }
         public CGEvent(CGEventSource source, ushort virtualKey, bool keyDown)
         {
-            Handle = HandleTable.NewHandle(this);
             VirtualKey = virtualKey;
             KeyDown = keyDown;
+            try
+            {
+                Handle = CGEventCreateKeyboardEvent(IntPtr.Zero, virtualKey, keyDown);
+                native = Handle != IntPtr.Zero;
+            }
+            catch (DllNotFoundException) { }
+            catch (EntryPointNotFoundException) { }
+            if (!native)
+                Handle = HandleTable.NewHandle(this);
+            EventType = keyDown ? CGEventType.KeyDown : CGEventType.KeyUp;
+        }
+        public CGEvent(CGEventSource source, CGEventType mouseType, CGPoint mouseCursorPosition, CGMouseButton mouseButton)
+        {
+            Handle = HandleTable.NewHandle(this);
+            EventType = mouseType;
+            Location = mouseCursorPosition;
+            MouseButton = mouseButton;
         }
 
         public IntPtr Handle { get; }
         public ushort VirtualKey { get; }
         public bool KeyDown { get; }
-        public CGEventFlags Flags { get; set; }
+        public CGPoint Location { get; set; }
+        public CGMouseButton MouseButton { get; }
+        CGEventType EventType { get; }
 
-        /// <summary>Creates an event tap. Taps are created (the process is trusted); no system event reaches them here.</summary>
+        public CGEventFlags Flags
+        {
+            get => native ? (CGEventFlags)CGEventGetFlags(Handle) : flags;
+            set { if (native) CGEventSetFlags(Handle, (ulong)value); else flags = value; }
+        }
+
+        /// <summary>Creates an event tap. Taps are created (the process is trusted); they see the events posted through Post.</summary>
         public static CFMachPort CreateTap(CGEventTapLocation location, CGEventTapPlacement place, CGEventTapOptions options,
             CGEventMask mask, CGEventTapCallback cback, IntPtr data)
         {
-            return new CFMachPort(cback);
+            var port = new CFMachPort(cback) { Mask = mask, UserInfo = data, ListenOnly = options == CGEventTapOptions.ListenOnly };
+            lock (taps)
+            {
+                if (place == CGEventTapPlacement.HeadInsertEventTap) taps.Insert(0, port);
+                else taps.Add(port);
+            }
+            return port;
         }
 
         public static void TapEnable(CFMachPort machPort) => machPort.Enabled = true;
         public static void TapDisable(CFMachPort machPort) => machPort.Enabled = false;
         public static bool IsTapEnabled(CFMachPort machPort) => machPort.Enabled;
+
+        /// <summary>
+        /// Posts the event: each enabled, valid tap whose mask holds the event's type sees it, and
+        /// a tap (not listen-only) that returns zero drops it.
+        /// </summary>
+        public static void Post(CGEvent evt, CGEventTapLocation location)
+        {
+            var type = evt.native ? (CGEventType)CGEventGetType(evt.Handle) : evt.EventType;
+            CFMachPort[] current;
+            lock (taps) current = taps.ToArray();
+            foreach (var tap in current)
+            {
+                if (!tap.Enabled || !tap.IsValid || ((ulong)tap.Mask & (1UL << (int)type)) == 0)
+                    continue;
+                var result = tap.Callback(IntPtr.Zero, type, evt.Handle, tap.UserInfo);
+                if (result == IntPtr.Zero && !tap.ListenOnly)
+                    return;
+            }
+            if (evt.native)
+                CGEventPostNative((int)location, evt.Handle);
+        }
 
         public void Dispose() { }
     }

@@ -60,11 +60,18 @@ namespace ObjCRuntime
         static long next = 0x1000;
         static readonly ConcurrentDictionary<IntPtr, WeakReference<object>> table = new ConcurrentDictionary<IntPtr, WeakReference<object>>();
 
+        /// <summary>
+        /// The newest objects are also held strongly for a while, as macOS keeps an object alive
+        /// while a system call it was handed to runs (a temporary CFString passed by handle).
+        /// </summary>
+        static readonly object[] recent = new object[4096];
+
         public static IntPtr NewHandle(object owner)
         {
             var n = Interlocked.Increment(ref next);
             var h = new IntPtr((n << 1) | 1);
             table[h] = new WeakReference<object>(owner);
+            recent[n % recent.Length] = owner;
             if ((n & 0x3FFF) == 0)
                 foreach (var kv in table)
                     if (!kv.Value.TryGetTarget(out _)) table.TryRemove(kv.Key, out _);
@@ -160,8 +167,33 @@ namespace ObjCRuntime
                 return loaded;
             var path = Find();
             if (path != null && NativeLibrary.TryLoad(path, out var handle))
+            {
+                if (NativeLibrary.TryGetExport(handle, "MacStandIn_SetHandleReader", out var setReader))
+                    unsafe { ((delegate* unmanaged[Cdecl]<IntPtr, void>)setReader)((IntPtr)(delegate* unmanaged[Cdecl]<IntPtr, IntPtr, int, int>)&ReadHandle); }
                 loaded = handle;
+            }
             return loaded;
+        }
+
+        /// <summary>
+        /// Called by the stand-in library for a handle made here (a string or number passed to a
+        /// system call): writes its UTF-8 text with a closing zero into buf when it fits and returns
+        /// its length; -1 when the handle is no string or number.
+        /// </summary>
+        [UnmanagedCallersOnly(CallConvs = new[] { typeof(CallConvCdecl) })]
+        static int ReadHandle(IntPtr handle, IntPtr buf, int buflen)
+        {
+            var o = HandleTable.Lookup(handle);
+            string text = o is NSString || o is NSNumber ? o.ToString() : null;
+            if (text == null)
+                return -1;
+            var bytes = System.Text.Encoding.UTF8.GetBytes(text);
+            if (bytes.Length < buflen)
+            {
+                Marshal.Copy(bytes, 0, buf, bytes.Length);
+                Marshal.WriteByte(buf, bytes.Length, 0);
+            }
+            return bytes.Length;
         }
 
         /// <summary>Next to this assembly, in the program's folder, then in stubs/MacSystemLibraries/bin of an enclosing folder.</summary>

@@ -49,10 +49,14 @@ namespace AppKit
         /// <summary>Prepares the application on the calling thread, which becomes the main thread.</summary>
         public static void Init() => MainLoop.Adopt();
 
-        /// <summary>Launches the delegate and runs the main loop until Terminate; then returns.</summary>
+        /// <summary>
+        /// Launches the delegate and runs the main loop until Terminate; then returns. With no menu
+        /// to choose Quit from on this host, Ctrl-C in the terminal quits the same way (Terminate).
+        /// </summary>
         public static void Main(string[] args)
         {
             MainLoop.Adopt();
+            Console.CancelKeyPress += (s, e) => { e.Cancel = true; MainLoop.Post(() => shared.Terminate(shared)); };
             MainLoop.Post(shared.FinishLaunching);
             MainLoop.Run(DateTime.MaxValue);
         }

@@ -68,12 +68,15 @@ namespace Foundation
         public NSObject() { handle = HandleTable.NewHandle(this); }
         protected NSObject(NSObjectFlag x) : this() { }
         public NSObject(IntPtr handle) : this(handle, false) { }
-        public NSObject(IntPtr handle, bool alloced) { this.handle = handle != IntPtr.Zero ? handle : HandleTable.NewHandle(this); }
+        public NSObject(IntPtr handle, bool alloced) { this.handle = handle != IntPtr.Zero ? handle : HandleTable.NewHandle(this); wraps = handle != IntPtr.Zero; }
         [Export("initWithCoder:")]
         public NSObject(NSCoder coder) : this() { }
 
+        readonly bool wraps;
+
         public IntPtr Handle => handle;
-        public virtual string Description => GetType().Name;
+        /// <summary>An object made for an existing handle describes the object behind that handle, as on macOS.</summary>
+        public virtual string Description => wraps && Runtime.GetNSObject(handle) is NSObject o && !ReferenceEquals(o, this) ? o.ToString() : GetType().Name;
         public override string ToString() => Description;
 
         public void Dispose()
