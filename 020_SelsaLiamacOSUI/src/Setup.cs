@@ -10,6 +10,7 @@ using SelsaLia.Core.ButtonMapping.HotKey;
 using DesktopDictation;
 using SelsaLia.macOS.Lib.UI;
 using SelsaLia.macOS.Lib.TextFields;
+using SelsaLia.macOS.Lib.HID;
 using DesktopDictation.DictationTarget;
 using SelsaLia.macOS.Lib.TextControls;
 using SelsaLia.macOS.UI.Controls;

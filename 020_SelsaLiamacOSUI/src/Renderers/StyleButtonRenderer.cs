@@ -9,6 +9,7 @@ using SelsaLia.Core.UI.Element;
 using SelsaLia.macOS.UI.Controls;
 using System.ComponentModel;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaLia.Core.UI.Element.StyleButton), typeof(SelsaLia.macOS.UI.Renderers.StyleButtonRenderer))]
 namespace SelsaLia.macOS.UI.Renderers
 {
     /// <summary>

@@ -300,11 +300,12 @@ namespace AppKit
         public virtual NSViewLayerContentsRedrawPolicy LayerContentsRedrawPolicy { get; set; }
 
         public virtual bool WantsLayer { get; set; }
+        /// <summary>A view under a view that wants a layer is layer-backed too, and gets its own backing layer.</summary>
         public virtual CALayer Layer
         {
             get
             {
-                if (layer == null && WantsLayer) layer = MakeBackingLayer();
+                if (layer == null && (WantsLayer || Superview?.Layer != null)) layer = MakeBackingLayer();
                 return layer;
             }
             set
