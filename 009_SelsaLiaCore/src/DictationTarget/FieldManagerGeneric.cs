@@ -50,6 +50,15 @@ namespace SelsaLia.Core.DictationTarget
         {
         }
 
+        /// <summary>
+        /// For a manager built before the recording control: it commits its changes on the
+        /// recognizer itself (see CommitChanges).
+        /// </summary>
+        protected FieldManagerGeneric(DictationResultManager dictationResultManager)
+            : this(null, dictationResultManager, FieldCommand.Priority.Normal, () => true, 0, 0)
+        {
+        }
+
         private FieldManagerGeneric(IRecordingControl recordingControl, DictationResultManager dictationResultManager, FieldCommand.Priority priority, Func<bool> isActive,
             double fuzzyThreshold, double stickyThreshold)
         {
@@ -75,7 +84,7 @@ namespace SelsaLia.Core.DictationTarget
 
             if (recognizer != null && AddField(recognizer, command))
             {
-                _recordingControl.CommitChanges();
+                CommitChanges(recognizer);
             }
         }
 
@@ -93,7 +102,7 @@ namespace SelsaLia.Core.DictationTarget
 
             if (recognizer != null && RemoveField(recognizer, id))
             {
-                _recordingControl.CommitChanges();
+                CommitChanges(recognizer);
             }
         }
 
@@ -126,7 +135,7 @@ namespace SelsaLia.Core.DictationTarget
             }
             if (removed)
             {
-                _recordingControl.CommitChanges();
+                CommitChanges(recognizer);
             }
         }
 
@@ -156,7 +165,7 @@ namespace SelsaLia.Core.DictationTarget
 
             if (added)
             {
-                _recordingControl.CommitChanges();
+                CommitChanges(bundle.AsyncRecognizer);
             }
         }
 
@@ -186,7 +195,19 @@ namespace SelsaLia.Core.DictationTarget
             }
 
             _log.Info($"running voice command fieldId={command.Id}");
-            command.Action(args);
+            try
+            {
+                command.Action(args);
+            }
+            catch (Exception ex)
+            {
+                _log.Error($"voice command fieldId={command.Id} failed", ex);
+            }
+        }
+
+        protected virtual void CommitChanges(IAsyncRecognizer recognizer)
+        {
+            _recordingControl.CommitChanges();
         }
 
         private bool AddField(IAsyncRecognizer recognizer, FieldCommand command)
@@ -246,7 +267,7 @@ namespace SelsaLia.Core.DictationTarget
 
                 if (removed)
                 {
-                    _recordingControl.CommitChanges();
+                    CommitChanges(recognizer);
                 }
             }
         }
