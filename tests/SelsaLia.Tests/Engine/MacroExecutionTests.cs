@@ -13,13 +13,6 @@ namespace SelsaLia.Tests.Engine
     public class MacroExecutionTests
     {
         /// <summary>The executor factory with no host services, as the wait steps need none.</summary>
-        class Factory : MacroActionExecutorFactory
-        {
-            public Factory() : base(null, null, new ActivityLogCollector(), null, null, null, null, null, null) { }
-            protected override void SequenceAction_ExecutionFailed(object sender, CommandExecutionFailedArgs args) { }
-            protected override void ActionTextExecutor_AddRalEventEntry(string name, string value) { }
-        }
-
         [Fact]
         public void CancelStopsTheRunningStepAndTheRestOfTheSequence()
         {
@@ -29,7 +22,7 @@ namespace SelsaLia.Tests.Engine
             {
                 UiThreadUtil.SetMainUiThread();
             }
-            var executor = new Factory().Create(sequence, null, null);
+            var executor = new QuietMacroActionExecutorFactory().Create(sequence, null, null);
             var clock = Stopwatch.StartNew();
 
             var run = Task.Run(() => executor.Play(null));

@@ -132,27 +132,16 @@ namespace SelsaLia.Tests.EngineStandIn
             }
         }
 
-        class Factory : MacroActionExecutorFactory
-        {
-            public Factory(IBuiltInCommandExecutor commands) : base(commands, null, new ActivityLogCollector(), null, null, null, null, null, null) { }
-            protected override void SequenceAction_ExecutionFailed(object sender, CommandExecutionFailedArgs args) { }
-            protected override void ActionTextExecutor_AddRalEventEntry(string name, string value) { }
-        }
-
-        // A command group "Notes" with the command "sign note", whose step runs the built-in command NEW_PARAGRAPH.
-        const string Groups = "[[[{\"DisplayForm\":\"Notes\"},{\"Macros\":[[[{\"Guid\":\"3f2504e0-4f89-11d3-9a0c-0305e82c3301\"},{\"DisplayForm\":\"sign note\"}," +
-                              "{\"Action\":[{\"ClassFullName\":\"ApplicationInterfaceLib.Core.Macros.ActionBuiltInCommand\"},[{\"CommandId\":\"NEW_PARAGRAPH\"}]]}]]]}]]]";
-
         [Fact]
         public void SpokenCommandRunsInsteadOfBeingTyped()
         {
-            using (var server = new SpeakerServer((UserSettingsConstants.CoreMacrosJsonSerialization, Groups)))
+            using (var server = new SpeakerServer((UserSettingsConstants.CoreMacrosJsonSerialization, TestMacros.SignNoteGroup)))
             using (var dictation = new Dictation("Plan:"))
             {
                 var commands = Fake.Create<IBuiltInCommandExecutor>(out var commandCalls);
                 var settingsMonitor = new UserSettingsMonitor(dictation.Session, null, true);
                 var commandFields = new FieldManagerMacros(dictation.Results);
-                var macros = new MacroManager(commandFields, new Factory(commands), dictation.Monitor, settingsMonitor,
+                var macros = new MacroManager(commandFields, new QuietMacroActionExecutorFactory(commands), dictation.Monitor, settingsMonitor,
                     new ActivityLogCollector(), Fake.Create<IMacroAvailabilityDescription>(out _), null, new IMacroExecutionRequestor[0], new IActionExecutionRequestor[0]);
                 var completed = new ManualResetEventSlim();
                 macros.MacroCompleted += (s, e) => completed.Set();

@@ -30,14 +30,6 @@ namespace SelsaLia.Tests.MacroEditor
     [Collection("settings")]
     public class MacroEditorTests
     {
-        class Factory : MacroActionExecutorFactory
-        {
-            public Factory(IApplicationTextFieldMonitor monitor, IKeyboard keyboard, ITextConversion textConversion)
-                : base(null, monitor, new ActivityLogCollector(), null, null, keyboard, null, null, textConversion) { }
-            protected override void SequenceAction_ExecutionFailed(object sender, CommandExecutionFailedArgs args) { }
-            protected override void ActionTextExecutor_AddRalEventEntry(string name, string value) { }
-        }
-
         /// <summary>
         /// A thread with its own message loop, as the view models expect of the thread that makes
         /// them: what they post back to it runs there, in order.
@@ -109,7 +101,7 @@ namespace SelsaLia.Tests.MacroEditor
             var results = new DictationResultManager();
             try
             {
-                var manager = new MacroManager(new FieldManagerMacros(results), new Factory(monitor, keyboard, textConversion), monitor, settingsMonitor,
+                var manager = new MacroManager(new FieldManagerMacros(results), new QuietMacroActionExecutorFactory(null, monitor, keyboard, textConversion), monitor, settingsMonitor,
                     new ActivityLogCollector(), Fake.Create<IMacroAvailabilityDescription>(out _), null, new IMacroExecutionRequestor[0], new IActionExecutionRequestor[0]);
                 var completed = new ManualResetEventSlim();
                 manager.MacroCompleted += (s, e) => completed.Set();

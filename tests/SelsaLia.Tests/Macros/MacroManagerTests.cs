@@ -22,23 +22,12 @@ namespace SelsaLia.Tests.Macros
     [Collection("settings")]
     public class MacroManagerTests
     {
-        class Factory : MacroActionExecutorFactory
-        {
-            public Factory(IBuiltInCommandExecutor commands) : base(commands, null, new ActivityLogCollector(), null, null, null, null, null, null) { }
-            protected override void SequenceAction_ExecutionFailed(object sender, CommandExecutionFailedArgs args) { }
-            protected override void ActionTextExecutor_AddRalEventEntry(string name, string value) { }
-        }
-
-        // A command group "Notes" with the command "sign note", whose step runs the built-in command NEW_PARAGRAPH.
-        const string Groups = "[[[{\"DisplayForm\":\"Notes\"},{\"Macros\":[[[{\"Guid\":\"3f2504e0-4f89-11d3-9a0c-0305e82c3301\"},{\"DisplayForm\":\"sign note\"}," +
-                              "{\"Action\":[{\"ClassFullName\":\"ApplicationInterfaceLib.Core.Macros.ActionBuiltInCommand\"},[{\"CommandId\":\"NEW_PARAGRAPH\"}]]}]]]}]]]";
-
         [Fact]
         public void RecognizedCommandRunsItsStepsAndCompletes()
         {
             var recognizer = Fake.Create<IAsyncRecognizer>(out var engine);
             var userSettings = AmccFactories.RecognizerFactory.constructUserSettings("spk");
-            userSettings.setProperty(UserSettingsConstants.CoreMacrosJsonSerialization, Groups);
+            userSettings.setProperty(UserSettingsConstants.CoreMacrosJsonSerialization, TestMacros.SignNoteGroup);
             var settingsMonitor = new UserSettingsMonitor(null, null, false);
             ((ICommonResourceSubscriber)settingsMonitor).UpdateCommonResources(new CommonResourcesBundle(null, null, userSettings));
             CommonResourceProvider.Instance.SetBundle(new CommonResourcesBundle(recognizer, null, null));
@@ -46,7 +35,7 @@ namespace SelsaLia.Tests.Macros
             var commands = Fake.Create<IBuiltInCommandExecutor>(out var commandCalls);
             try
             {
-                var manager = new MacroManager(new FieldManagerMacros(results), new Factory(commands), Fake.Create<IApplicationTextFieldMonitor>(out _),
+                var manager = new MacroManager(new FieldManagerMacros(results), new QuietMacroActionExecutorFactory(commands), Fake.Create<IApplicationTextFieldMonitor>(out _),
                     settingsMonitor, new ActivityLogCollector(), Fake.Create<IMacroAvailabilityDescription>(out _), null,
                     new IMacroExecutionRequestor[0], new IActionExecutionRequestor[0]);
                 var completed = new ManualResetEventSlim();
