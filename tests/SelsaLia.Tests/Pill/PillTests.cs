@@ -43,16 +43,7 @@ namespace SelsaLia.Tests.Pill
         /// </summary>
         public PillTests()
         {
-            lock (typeof(PillTests))
-            {
-                if (!UiThreadUtil.IsMainUiThreadSet())
-                {
-                    var main = new Thread(() => { NSApplication.Init(); UiThreadUtil.SetMainUiThread(); });
-                    main.Start();
-                    main.Join();
-                }
-                Forms.Init();
-            }
+            UiHost.Start();
 
             // alice (password "secret-1") on a profile server folder of the engine stand-in.
             _server = new SpeakerServer();

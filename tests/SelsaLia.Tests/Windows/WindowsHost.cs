@@ -32,16 +32,7 @@ namespace SelsaLia.Tests.Windows
 
         public WindowsHost(string text)
         {
-            lock (typeof(WindowsHost))
-            {
-                if (!UiThreadUtil.IsMainUiThreadSet())
-                {
-                    var main = new Thread(() => { NSApplication.Init(); UiThreadUtil.SetMainUiThread(); });
-                    main.Start();
-                    main.Join();
-                }
-                Forms.Init();
-            }
+            UiHost.Start();
 
             Control = new MemoryTextControl(text);
             Field = ApplicationTextField.GetInstance(Control, Window, null, null, null, null, new DictationTextProcessing());
