@@ -1,4 +1,3 @@
-extern alias uploader;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -6,7 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using uploader::SelsaLia.CrashDumpUploder;
+using SelsaLia.CrashDumpUploder;
 using UploadServer;
 using Xunit;
 
