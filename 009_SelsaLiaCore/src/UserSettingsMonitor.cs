@@ -19,8 +19,8 @@ namespace SelsaLia.Core
 {
     /// <summary>
     /// Watches the signed-in user's settings: raises ChangeDetected whenever
-    /// CommonResourceProvider publishes other settings (sign-in, sign-out, a re-fetch), and reads
-    /// the words and data sets out of the current settings.
+    /// CommonResourceProvider publishes other settings (sign-in, sign-out, a re-fetch) or the
+    /// current settings are saved, and reads the words and data sets out of the current settings.
     /// </summary>
     public class UserSettingsMonitor : ICommonResourceSubscriber
     {
@@ -46,6 +46,28 @@ namespace SelsaLia.Core
             if (subscribe)
             {
                 CommonResourceProvider.Instance.Subscribe(this);
+                UserSettingsSaverAsync.GetSingleton().SettingsSaved += OnSettingsSaved;
+            }
+        }
+
+        /// <summary>
+        /// A saved change of the current settings is seen at once, as published settings are.
+        /// </summary>
+        private void OnSettingsSaved(IUserSettings settings)
+        {
+            if (settings == null || settings != _settings)
+            {
+                return;
+            }
+
+            _log.Info($"settings saved speakerId={settings.speakerId}");
+            try
+            {
+                ChangeDetected?.Invoke(this, EventArgs.Empty);
+            }
+            catch (Exception ex)
+            {
+                _log.Error("a reader of the saved settings failed", ex);
             }
         }
 

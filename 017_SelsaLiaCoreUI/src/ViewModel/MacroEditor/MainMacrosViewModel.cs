@@ -23,8 +23,7 @@ namespace SelsaLia.Core.UI.ViewModel.MacroEditor
     /// <summary>
     /// The command manager: the user's command groups and their commands, read from the user
     /// settings. Adding or editing a group or a command opens its editor; what the editors save is
-    /// written back into the user settings, which are saved and published, so the commands work
-    /// at once.
+    /// written back into the user settings, which are saved, so the commands work at once.
     /// </summary>
     public class MainMacrosViewModel : BaseViewModel, IDisposable
     {
@@ -152,6 +151,11 @@ namespace SelsaLia.Core.UI.ViewModel.MacroEditor
             }
 
             var macro = original == null ? new Macro() : original.Macro.CloneShallow();
+            // The edited command keeps the original's id, so it replaces the original below.
+            if (original != null)
+            {
+                macro.MacroID = original.Macro.MacroID;
+            }
             macro.DisplayForm = vm.Name?.Trim();
             macro.Grammar = vm.Grammar;
             macro.Description = vm.Description;
@@ -226,9 +230,8 @@ namespace SelsaLia.Core.UI.ViewModel.MacroEditor
         }
 
         /// <summary>
-        /// The user's own groups and commands (inherited ones stay with their owner) go into a
-        /// copy of the user settings, which is saved and then published in place of the ones in
-        /// use, so every settings monitor (and with it the command manager) reads them again.
+        /// The user's own groups and commands (inherited ones stay with their owner) go into the
+        /// user settings, which are saved; the settings monitor then tells the command manager.
         /// </summary>
         private bool SaveGroups()
         {
@@ -245,7 +248,7 @@ namespace SelsaLia.Core.UI.ViewModel.MacroEditor
                 own.Macros = g.Macros.Where(m => !m.IsInherited).ToList();
                 return own;
             });
-            var settings = bundle.UserSettings.deepCopy();
+            var settings = bundle.UserSettings;
             settings.setProperty(UserSettingsConstants.CoreMacrosJsonSerialization, MacroGroupSerialization.Serialize(groups));
             if (bundle.UserManager != null)
             {
@@ -253,7 +256,6 @@ namespace SelsaLia.Core.UI.ViewModel.MacroEditor
             }
 
             _log.Info($"saving {Groups.Count} command groups");
-            CommonResourceProvider.Instance.SetBundle(new CommonResourcesBundle(bundle.AsyncRecognizer, bundle.UserManager, settings));
             return true;
         }
 

@@ -1,3 +1,4 @@
+using System;
 using Interop.AnyModalCaptureCLR;
 using log4net;
 using DesktopDictation;
@@ -13,6 +14,12 @@ namespace ApplicationControl.Core
         private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         private static readonly UserSettingsSaverAsync _singleton = new UserSettingsSaverAsync();
+
+        /// <summary>
+        /// Raised on the caller's thread once settings are queued to be saved; the settings object
+        /// already holds the change.
+        /// </summary>
+        public event Action<IUserSettings> SettingsSaved;
 
         public static UserSettingsSaverAsync GetSingleton()
         {
@@ -39,6 +46,7 @@ namespace ApplicationControl.Core
             };
 
             _worker.queueTask(task);
+            SettingsSaved?.Invoke(settings);
         }
 
         public void QueueTask(MyBackgroundWorker.TaskDelegate task)
