@@ -92,6 +92,8 @@ namespace SelsaLia.Tests.Pill
         public void Dispose()
         {
             _server.Dispose();
+            // The pill's voice commands would otherwise join the recognizers of later tests.
+            ((FieldManagerGeneric)typeof(SelsaLia_Core_UIPage).GetField("_fieldManagerGeneric", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_pill)).Dispose();
         }
 
         void SignIn(string userName, string password)

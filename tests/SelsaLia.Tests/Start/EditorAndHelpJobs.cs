@@ -25,7 +25,7 @@ using Xunit;
 
 namespace SelsaLia.Tests.Start
 {
-    /// <summary>The started program's editors, with alice signed in through the program's own sign-in.</summary>
+    /// <summary>The started program's editors and help, with alice signed in through the program's own sign-in.</summary>
     public partial class StartTests
     {
         /// <summary>Signs alice in, runs the job and signs her out again.</summary>
@@ -129,6 +129,25 @@ namespace SelsaLia.Tests.Start
 
                 Assert.Equal("vitals stable", saved.DisplayForm);
                 Assert.Equal(original.MacroID, saved.MacroID);
+            });
+        }
+
+        [Fact]
+        public void Job3c_SpokenOpenHelpHandsTheHelpAddressToTheWorkspace()
+        {
+            SignedIn(server =>
+            {
+                var recording = program.OnMain(() => AppContainer.Container.Resolve<RecordingControl>());
+                server.Say("open help");
+                recording.ResumeRecordingForFieldGroup(RecordingGroup.All, "test");
+                try
+                {
+                    StartedProgram.WaitFor(() => NSWorkspace.SharedWorkspace.OpenedUrls.Any(u => u.StartsWith(HelpProvider.HelpUrl + "/index.html?lang=en&")));
+                }
+                finally
+                {
+                    recording.PauseRecording("test");
+                }
             });
         }
     }

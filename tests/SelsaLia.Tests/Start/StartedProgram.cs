@@ -34,9 +34,7 @@ namespace SelsaLia.Tests.Start
             var settings = Path.Combine(folder.ProgramDataDirectory, "localSettings.config");
             if (!File.Exists(settings))
                 File.WriteAllText(settings, "<AppSettings/>");
-            var strings = Path.Combine(folder.LocalizationDirectory, "en.json");
-            if (!File.Exists(strings))
-                File.Copy(Path.Combine(AppContext.BaseDirectory, "Localization", "en.json"), strings);
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Localization", "en.json"), Path.Combine(folder.LocalizationDirectory, "en.json"), true);
             // The program registers its own main thread as the UI thread, as at a real start.
             UiThreadUtil.UnsetMainUiThread();
             var main = typeof(AppDelegate).Assembly.EntryPoint;
