@@ -8,6 +8,7 @@ using SelsaLia.Contracts.UI;
 using log4net;
 using SelsaLia.Core.ButtonMapping.HotKey;
 using DesktopDictation;
+using DesktopDictation.Config;
 using SelsaLia.macOS.Lib.UI;
 using SelsaLia.macOS.Lib.TextFields;
 using SelsaLia.macOS.Lib.HID;
@@ -92,7 +93,7 @@ namespace SelsaLia.macOS.UI
             cb.RegisterType<PageFactory>().As<IPageFactory>().SingleInstance();
             cb.RegisterType<MacFileSystemPaths>().As<IFileSystemPaths>().SingleInstance();
             cb.RegisterType<MacAppWindowFactory>().As<IAppWindowFactory>();
-            cb.RegisterType<MacActiveDirectoryMethods>().As<IActiveDirectoryMethods>();
+            cb.Register(c => new MacActiveDirectoryMethods(AppSettings.Get(SettingKeys.LDAPDomain))).As<IActiveDirectoryMethods>();
             cb.RegisterType<MacNotificationDisplay>().As<INotificationDisplay>();
             cb.RegisterType<MacBenchmark>().As<IBenchmark>().SingleInstance();
             cb.RegisterType<MacPowerManagement>().As<IPowerManagement>().SingleInstance();

@@ -1,8 +1,8 @@
 // Stand-in for the speech engine's factories, which the tree names (ApplicationControl.Core.AmccFactories)
 // and does not hold. The storage folder, user manager and user settings are built (FileStorageManager.cs,
 // UserManager.cs, UserSettings.cs), the recognizer with its configuration (Recognizer.cs), the editor
-// speech control (AmeSpeechControl.cs), the recording devices (Microphone.cs) and the specialty lists
-// (Specialties.cs); what nothing in the program calls reports that the engine is not available.
+// speech control (AmeSpeechControl.cs), the recording devices (Microphone.cs), the specialty lists
+// (Specialties.cs) and the remote-audio consumer (AudioRelay.cs); what nothing in the program calls reports that the engine is not available.
 using System;
 using System.Text.Json.Nodes;
 
@@ -13,7 +13,7 @@ namespace Interop.AnyModalCaptureCLR
         public IAmeSpeechControl constructAmeSpeechControl() => new AmeSpeechControl();
         public IAsyncResultAlternative constructAsyncResultAlternative() => throw EngineStandIn.Unavailable();
         public IAsyncResultSet constructAsyncResultSet() => throw EngineStandIn.Unavailable();
-        public IAudioConsumer constructAudioConsumer(string channel) => throw EngineStandIn.Unavailable();
+        public IAudioConsumer constructAudioConsumer(string channel) => new AudioRelayConsumer(channel);
         public IAudioProducer constructAudioProducer() => throw EngineStandIn.Unavailable();
         public ICiaeDocument constructCiaeDocument(IAsyncResultSet arg1, string arg2, string arg3) => throw EngineStandIn.Unavailable();
         public IAsyncRecognizer constructLocalRecognizer4(int recordingDevice, IServerConnection servConn, ILocalRecognizerConfiguration config, IUserManager manager, string speakerId) =>

@@ -82,6 +82,7 @@ namespace Interop.AnyModalCaptureCLR
         public IUserManager userManager { get; }
         public string currentSessionId { get; private set; }
         public string recognizerChannel => _configuration.getRecognizerChannel();
+        public LocalRecognizerConfiguration Configuration => _configuration;
 
         /// <summary>
         /// Empty: the recognizer runs here, not in the cloud.
@@ -476,8 +477,10 @@ namespace Interop.AnyModalCaptureCLR
         public ICorrectionAction[] userTextCorrection(string arg1, string arg2, string arg3, string arg4, bool arg5, IUserSettings arg6) => throw EngineStandIn.Unavailable();
         public int redecodeRecordedSessionLog(string sessionLogFileName, int sleepTimeBetweenRecordings, int fromAudioId, int toAudioId) => throw EngineStandIn.Unavailable();
         public int redecodeRecordedSessionLogViaARS(AudioProducer audioProducer, string sessionLogFileName, int sleepTimeBetweenRecordings, int fromAudioId, int toAudioId) => throw EngineStandIn.Unavailable();
-        public void addAudioConsumer(IAudioConsumer audioConsumer) => throw EngineStandIn.Unavailable();
-        public void removeAudioConsumer(IAudioConsumer audioConsumer) => throw EngineStandIn.Unavailable();
+        // Remote audio (AudioRelay.cs) comes through the consumers added here; none sends any here.
+        private readonly List<IAudioConsumer> _audioConsumers = new List<IAudioConsumer>();
+        public void addAudioConsumer(IAudioConsumer audioConsumer) { lock (_lock) _audioConsumers.Add(audioConsumer); }
+        public void removeAudioConsumer(IAudioConsumer audioConsumer) { lock (_lock) _audioConsumers.Remove(audioConsumer); }
         public long getAudioConsumerCount() => throw EngineStandIn.Unavailable();
         public void enableLocalMicrophoneSampleRateCompensation() => throw EngineStandIn.Unavailable();
         public bool isLocalMicrophoneSampleRateCompensationEnabled() => throw EngineStandIn.Unavailable();
@@ -499,8 +502,8 @@ namespace Interop.AnyModalCaptureCLR
     }
 
     /// <summary>
-    /// The recognizer's configuration: the channel it records on. Making it brings the server's
-    /// specialty list into the storage (see Specialties.cs).
+    /// The recognizer's configuration: the channel it records on and the domain it dictates in.
+    /// Making it brings the server's specialty list into the storage (see Specialties.cs).
     /// </summary>
     public class LocalRecognizerConfiguration : ILocalRecognizerConfiguration
     {
@@ -515,7 +518,13 @@ namespace Interop.AnyModalCaptureCLR
         public void setRecognizerChannel(string channel) => throw EngineStandIn.Unavailable();
         public void setCreatePartialResults(bool flag) => throw EngineStandIn.Unavailable();
         public void setDataTransferConfiguration(int config) => throw EngineStandIn.Unavailable();
-        public void setRecognizerDomain2(string domain) => throw EngineStandIn.Unavailable();
+        /// <summary>
+        /// The recognizer domain (the vocabulary of a specialty) that the recognizer dictates in;
+        /// null until the program sets one.
+        /// </summary>
+        public string RecognizerDomain { get; private set; }
+
+        public void setRecognizerDomain2(string domain) => RecognizerDomain = domain;
         public void setRecordingStrategy(int strategy) => throw EngineStandIn.Unavailable();
 
         public IntPtr GetObjectPtr() => IntPtr.Zero;

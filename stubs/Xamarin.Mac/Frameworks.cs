@@ -2,6 +2,8 @@
 // as the project uses them.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Foundation;
 
@@ -76,20 +78,42 @@ namespace Security
         public void Dispose() { }
     }
 
-    /// <summary>The keychain: generic passwords kept in memory for the life of the process.</summary>
+    /// <summary>
+    /// The keychain: generic passwords, kept in the user's keychain file
+    /// (~/Library/Keychains/stand-in.keychain, JSON, readable by the user only), so they outlive the
+    /// program as a keychain does. Each call reads the file, so other processes' changes are seen.
+    /// </summary>
     public static class SecKeyChain
     {
-        static readonly Dictionary<(string, string), byte[]> items = new Dictionary<(string, string), byte[]>();
+        public static readonly string FileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library", "Keychains", "stand-in.keychain");
+        static readonly object gate = new object();
+
+        static Dictionary<(string, string), byte[]> Read()
+        {
+            var items = new Dictionary<(string, string), byte[]>();
+            if (File.Exists(FileName))
+                foreach (var item in JsonNode.Parse(File.ReadAllText(FileName)).AsArray())
+                    items[((string)item["service"], (string)item["account"])] = Convert.FromBase64String((string)item["password"]);
+            return items;
+        }
+
+        static SecStatusCode Write(Dictionary<(string, string), byte[]> items)
+        {
+            var list = new JsonArray();
+            foreach (var item in items)
+                list.Add(new JsonObject { ["service"] = item.Key.Item1, ["account"] = item.Key.Item2, ["password"] = Convert.ToBase64String(item.Value) });
+            Directory.CreateDirectory(Path.GetDirectoryName(FileName));
+            File.WriteAllText(FileName, list.ToJsonString());
+            File.SetUnixFileMode(FileName, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+            return SecStatusCode.Success;
+        }
 
         public static SecStatusCode FindGenericPassword(string serviceName, string accountName, out byte[] password)
         {
-            lock (items)
+            lock (gate)
             {
-                if (items.TryGetValue((serviceName ?? "", accountName ?? ""), out var p))
-                {
-                    password = (byte[])p.Clone();
+                if (Read().TryGetValue((serviceName ?? "", accountName ?? ""), out password))
                     return SecStatusCode.Success;
-                }
             }
             password = null;
             return SecStatusCode.ItemNotFound;
@@ -97,12 +121,13 @@ namespace Security
 
         public static SecStatusCode AddGenericPassword(string serviceName, string accountName, byte[] password)
         {
-            lock (items)
+            lock (gate)
             {
+                var items = Read();
                 var key = (serviceName ?? "", accountName ?? "");
                 if (items.ContainsKey(key)) return SecStatusCode.DuplicateItem;
                 items[key] = (byte[])(password ?? new byte[0]).Clone();
-                return SecStatusCode.Success;
+                return Write(items);
             }
         }
 
@@ -114,18 +139,22 @@ namespace Security
 
         public static SecStatusCode Remove(SecRecord record)
         {
-            lock (items)
-                return items.Remove((record?.Service ?? "", record?.Account ?? "")) ? SecStatusCode.Success : SecStatusCode.ItemNotFound;
+            lock (gate)
+            {
+                var items = Read();
+                return items.Remove((record?.Service ?? "", record?.Account ?? "")) ? Write(items) : SecStatusCode.ItemNotFound;
+            }
         }
 
         public static SecStatusCode Update(SecRecord query, SecRecord attributesToUpdate)
         {
-            lock (items)
+            lock (gate)
             {
+                var items = Read();
                 var key = (query?.Service ?? "", query?.Account ?? "");
                 if (!items.ContainsKey(key)) return SecStatusCode.ItemNotFound;
                 items[key] = attributesToUpdate?.ValueData?.ToArray() ?? new byte[0];
-                return SecStatusCode.Success;
+                return Write(items);
             }
         }
 

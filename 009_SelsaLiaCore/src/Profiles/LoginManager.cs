@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using ApplicationControl.Core;
+using ApplicationControl.Core.CDS;
+using ApplicationControl.Core.Profile;
 using Configuration.Core;
 using Interop.AnyModalCaptureCLR;
 using log4net;
 using ResourceManagement;
+using SelsaLia.Core.Specialty;
 
 namespace SelsaLia.Core.Profiles
 {
@@ -27,13 +30,18 @@ namespace SelsaLia.Core.Profiles
         private const int DefaultRecordingDevice = 0;
 
         private readonly UserSessionDetails _sessionDetails;
+        private readonly SpecialtyManager _specialtyManager;
 
         public event EventHandler LoginComplete;
         public event EventHandler LogoutComplete;
 
-        public LoginManager(UserSessionDetails sessionDetails)
+        /// <summary>
+        /// The specialty manager (when given) sets the recognizer's domain at sign-in.
+        /// </summary>
+        public LoginManager(UserSessionDetails sessionDetails, SpecialtyManager specialtyManager = null)
         {
             _sessionDetails = sessionDetails;
+            _specialtyManager = specialtyManager;
         }
 
         /// <summary>
@@ -84,6 +92,7 @@ namespace SelsaLia.Core.Profiles
                 // The speaker's language names the recognizer mode.
                 string language = factory.getSpeakerLanguage(speakerId, storage, serverConnection);
                 config = factory.constructLocalRecognizerConfiguration4(language, storage, serverConnection);
+                _specialtyManager?.ConfigureRecognizer(config, storage, settings);
                 recognizer = factory.constructLocalRecognizer4(DefaultRecordingDevice, serverConnection, config, userManager, speakerId);
             }
             catch (Exception ex)
@@ -108,6 +117,9 @@ namespace SelsaLia.Core.Profiles
             {
                 _sessionDetails.IsAdmin = IsAdmin(settings, userManager);
             }
+            // The account's status and the password rules, as the change-password window reads them.
+            _sessionDetails.AccountSettings = new UserAccountStatusManager(new CdsFactory()).GetUserAccountSettings(serverConnection, args.LoginName, true, _sessionDetails.IsAdmin);
+            _sessionDetails.UserDefaults = new UserDefaults(true);
             _sessionDetails.AreUserSettingsAvailable = true;
 
             CommonResourceProvider.Instance.SetBundle(new CommonResourcesBundle(recognizer, userManager, settings));

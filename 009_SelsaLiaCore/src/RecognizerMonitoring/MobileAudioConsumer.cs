@@ -16,9 +16,9 @@ namespace SelsaLia.Core.RecognizerMonitoring
 
         public bool IsEnabled => !string.IsNullOrEmpty(RelayServerAddress);
 
-        private static string RelayServerAddress => AppSettings.Get<string>(SettingKeys.RemoteHid_Relay_Address, null);
+        private static string RelayServerAddress => AppSettings.Get(SettingKeys.RemoteHid_Relay_Address);
 
-        private static int RelayServerPort => AppSettings.Get<int>(SettingKeys.RemoteHid_Relay_Port, 0);
+        private static int RelayServerPort => AppSettings.Get(SettingKeys.RemoteHid_Relay_Port, 0);
 
         /// <summary>
         /// Connects the signed-in speaker to the relay server, on the recognizer of the bundle

@@ -5,10 +5,18 @@ using System.Linq;
 using System.Threading;
 using AppKit;
 using ApplicationControl.Core;
+using ApplicationControl.Core.ButtonMapping.Actions;
+using ApplicationControl.Core.Recording;
 using Configuration.Core;
+using DesktopDictation.Config;
+using HidControl;
+using SelsaLia.Core.ButtonMapping;
+using SelsaLia.Core.ButtonMapping.Triggers;
+using SelsaLia.Core.Profiles;
 using SelsaLia.Core.UI;
 using SelsaLia.macOS.Lib;
 using SelsaLia.macOS.UI;
+using SelsaLia.Tests.EngineStandIn;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
@@ -25,15 +33,30 @@ namespace SelsaLia.Tests.Start
     {
         public readonly Thread MainThread;
 
+        /// <summary>
+        /// The profile server the local settings name: alice, who chose the specialty Cardiology and
+        /// has a record button for the microphone.
+        /// </summary>
+        public readonly SpeakerServer Server = new SpeakerServer((UserSettingsConstants.SpecialtyId, "Cardiology"), (UserSettingsConstants.ShortcutMappings, MappingSerializer.Serialize(new List<Mapping>
+        {
+            new Mapping { Trigger = new MapTriggerSpeechmike(HidButton.Record), Action = new MapActionRecording(RecordingDeviceType.Microphone, RecordingGroup.All, RecordingBehavior.ToggleToTalk) },
+        })));
+        readonly string settingsFile, userSettings;
+
         public StartedProgram()
         {
-            // What the installer puts in the program's folder: the local settings the start loads (an
-            // empty one is enough) and the strings.
+            // What the installer puts in the program's folder: the local settings the start loads (here
+            // naming the profile server) and the strings.
             var folder = new MacFileSystemPaths();
             Directory.CreateDirectory(folder.LocalizationDirectory);
-            var settings = Path.Combine(folder.ProgramDataDirectory, "localSettings.config");
-            if (!File.Exists(settings))
-                File.WriteAllText(settings, "<AppSettings/>");
+            var settings = settingsFile = Path.Combine(folder.ProgramDataDirectory, "localSettings.config");
+            userSettings = File.Exists(settings) ? File.ReadAllText(settings) : "<AppSettings/>";
+            File.WriteAllText(settings, $"<AppSettings><config key='{SettingKeys.ServerConnEndpoint}' value='{Server.Endpoint}'/></AppSettings>");
+            File.WriteAllText(Path.Combine(Server.Folder, "specialties.json"), "{\"Cardiology\":{\"domain\":\"cardiology\",\"displayNames\":{\"en-US\":\"Cardiology\"}}}");
+            // No auto-login left from an earlier run: the program starts signed out.
+            FileSystem.Paths = folder;
+            MachineUserSettings.LoadFromFile(false);
+            AutoLogin.EraseAutoLoginInformation(null);
             var strings = Path.Combine(folder.LocalizationDirectory, "en.json");
             if (!File.Exists(strings))
                 File.Copy(Path.Combine(AppContext.BaseDirectory, "Localization", "en.json"), strings);
@@ -79,6 +102,8 @@ namespace SelsaLia.Tests.Start
             // thread; the other tests use their own.
             FileSystem.Paths = new TestPaths();
             UiThreadUtil.UnsetMainUiThread();
+            File.WriteAllText(settingsFile, userSettings);
+            Server.Dispose();
         }
     }
 
