@@ -31,20 +31,18 @@ namespace SelsaLia.Tests.Start
         /// <summary>Signs alice in, runs the job and signs her out again.</summary>
         void SignedIn(Action<SpeakerServer> job)
         {
-            using (var server = new SpeakerServer())
+            var server = program.Server;
+            var login = program.OnMain(() => AppContainer.Container.Resolve<LoginManager>());
+            program.OnMain(() => { server.Login(login, SpeakerServer.Password); return 0; });
+            try
             {
-                var login = program.OnMain(() => AppContainer.Container.Resolve<LoginManager>());
-                program.OnMain(() => { server.Login(login, SpeakerServer.Password); return 0; });
-                try
-                {
-                    job(server);
-                }
-                finally
-                {
-                    var recognizer = CommonResourceProvider.CurrentRecognizer;
-                    program.OnMain(() => { login.Logout(); return 0; });
-                    recognizer?.Dispose();
-                }
+                job(server);
+            }
+            finally
+            {
+                var recognizer = CommonResourceProvider.CurrentRecognizer;
+                program.OnMain(() => { login.Logout(); return 0; });
+                recognizer?.Dispose();
             }
         }
 
