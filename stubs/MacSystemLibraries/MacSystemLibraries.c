@@ -189,14 +189,16 @@ static size_t utf8_offset(const char *s, int64_t units) {
 
 void MacStandIn_FocusTextField(const char *appName, const char *text) {
     pthread_mutex_lock(&lock);
+    /* Another application than the last one has a window and text area of its own. */
+    int other = field_app_name && strcmp(field_app_name, appName ? appName : "TextEdit") != 0;
     free(field_app_name); free(field_text);
     field_app_name = strdup(appName ? appName : "TextEdit");
     field_text = strdup(text ? text : "");
     sel_location = utf16_length(field_text); sel_length = 0;
     pthread_mutex_unlock(&lock);
     if (!field_app) field_app = element_for(FIELD_PID);
-    if (!field_window) field_window = make(KIND_ELEMENT, FIELD_PID, (void *)"AXWindow");
-    if (!field_area) field_area = make(KIND_ELEMENT, FIELD_PID, (void *)"AXTextArea");
+    if (!field_window || other) field_window = make(KIND_ELEMENT, FIELD_PID, (void *)"AXWindow");
+    if (!field_area || other) field_area = make(KIND_ELEMENT, FIELD_PID, (void *)"AXTextArea");
     field_open = 1;
 }
 
@@ -581,4 +583,14 @@ int sysctlbyname(const char *name, void *oldp, size_t *oldlenp, void *newp, size
         return give_int((int64_t)sysconf(_SC_NPROCESSORS_ONLN), oldp, oldlenp);
     errno = ENOENT;
     return -1;
+}
+
+/* ---- Start-up scene ---- */
+
+/* MAC_STAND_IN_FOCUS names an application whose text field has the focus from the start (as
+   MacStandIn_FocusTextField opens it), holding MAC_STAND_IN_FOCUS_TEXT, so that a program started
+   from a shell finds it focused, for example a remote-desktop viewer ("Citrix Viewer"). */
+__attribute__((constructor)) static void focus_from_environment(void) {
+    const char *app = getenv("MAC_STAND_IN_FOCUS");
+    if (app && *app) MacStandIn_FocusTextField(app, getenv("MAC_STAND_IN_FOCUS_TEXT"));
 }

@@ -69,7 +69,18 @@ namespace SelsaLia.Core.Profiles
                 connection.account = args.B2BAccount;
             }
 
-            IObjectId speakerOid = _credentialVerifier.GetAuthorIdForLoginName(connection, args.UserId);
+            IObjectId speakerOid;
+            try
+            {
+                speakerOid = _credentialVerifier.GetAuthorIdForLoginName(connection, args.UserId);
+            }
+            catch (AmccException ex)
+            {
+                // The server refuses the user or cannot be reached; the caller (a remote session's
+                // field lookup among them) goes on without the sign-in.
+                _log.Warn($"SSO user '{args.UserId}' not signed in: {ex.Message}");
+                return;
+            }
             if (speakerOid == null)
             {
                 _log.Warn($"SSO user '{args.UserId}' has no author on the server");

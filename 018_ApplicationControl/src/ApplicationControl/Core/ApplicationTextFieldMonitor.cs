@@ -489,8 +489,10 @@ namespace ApplicationControl.Core
                 catch (Exception ex)
                 {
                     // Exceptions are logged and the loop continues, so one bad pass does not end
-                    // focus tracking.
+                    // focus tracking. An active app that no longer answers (its remote helper has
+                    // gone) is dropped, so that the next pass takes the focused window.
                     _log.Error(ex);
+                    VerifyActiveAppIsValid();
                 }
             }
         }
