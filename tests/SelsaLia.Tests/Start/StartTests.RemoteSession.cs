@@ -94,6 +94,8 @@ namespace SelsaLia.Tests.Start
                 helper.Send("command UPPERCASE_SELECTION");
 
                 helper.WaitForField("PLAN: REST");
+                // The program answered the command once it had run it.
+                StartedProgram.WaitFor(() => helper.Lines.Contains("command sent: UPPERCASE_SELECTION"));
             }
         }
 
