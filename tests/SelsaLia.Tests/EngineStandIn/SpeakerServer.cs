@@ -23,6 +23,7 @@ namespace SelsaLia.Tests.EngineStandIn
 
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "SelsaLiaSpeakers-" + Guid.NewGuid().ToString("N"));
         public readonly string UtteranceFile;
+        readonly string _previousUtteranceFile = Environment.GetEnvironmentVariable("ANY_MODAL_CAPTURE_UTTERANCES");
 
         public SpeakerServer(params (string Key, string Value)[] settings)
         {
@@ -62,7 +63,7 @@ namespace SelsaLia.Tests.EngineStandIn
         {
             CommonResourceProvider.Instance.GetBundle().AsyncRecognizer?.Dispose();
             CommonResourceProvider.Instance.SetBundle(new CommonResourcesBundle(null, null, null));
-            Environment.SetEnvironmentVariable("ANY_MODAL_CAPTURE_UTTERANCES", null);
+            Environment.SetEnvironmentVariable("ANY_MODAL_CAPTURE_UTTERANCES", _previousUtteranceFile);
         }
     }
 }
