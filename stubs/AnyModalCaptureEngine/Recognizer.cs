@@ -4,13 +4,24 @@
 // raises it, on the recognizer's own thread. The fields it is given say what it can recognize:
 //  - a grammar field (addGrammarField) recognizes the utterance when it is a sentence of the field's
 //    grammar (Grammar.cs); among several, the field with the higher priority (setFieldPriority) wins;
+//  - a read-along field (addReadAlongField) holds a text to be read aloud: it recognizes an
+//    utterance whose words (without case and punctuation) are words of the text in a row, looked
+//    for from the word after the last ones read; its result is that stretch of the text, and the
+//    detail gives its characters as "rangeStart" and "rangeEnd" (end exclusive);
 //  - a dictation field (addDictationField) recognizes any utterance, as its words.
 // Field changes take effect at commitChanges. A field is active while it is in the active group:
 // the group "" takes every field; otherwise a field belongs to the group set for it (setFieldGroup)
-// or, with none set, dictation fields to "dictation" and grammar fields to "commands". The best alternative is the winning field; the other active fields that recognize the
-// utterance follow as alternatives. Each word gets a time span from its length (Results.cs has the
-// detail's form). An utterance that no active field recognizes gives no result. What nothing in the
-// program calls reports that the engine is not available.
+// or, with none set, dictation fields to "dictation", grammar fields to "commands" and read-along
+// fields to "enrollment"; a read-along field is also always in "enrollment", the group the program
+// records in while a text is read. The best alternative is the winning field (commands first, then
+// read-along, then dictation); the other active fields that recognize the utterance follow as
+// alternatives. Each word gets a time span from its length (Results.cs has the detail's form). An
+// utterance that no active field recognizes gives no result.
+// An utterance line may carry correction alternatives after its text, "text|alternative|...": the
+// text is what is said; the recognizer keeps the alternatives with the result and getTextAlternatives
+// answers them for that text. isValidWordClassArray knows the written forms of the speaker's words
+// (of any class but the excluded words') and the words dictated so far. What nothing in the program
+// calls reports that the engine is not available.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -28,8 +39,11 @@ namespace Interop.AnyModalCaptureCLR
 
         private const string DictationFieldType = "DICTATION";
         private const string GrammarFieldType = "GRAMMAR";
+        private const string ReadAlongFieldType = "READALONG";
         private const string DictationGroup = "dictation";
         private const string CommandGroup = "commands";
+        private const string EnrollmentGroup = "enrollment";
+        private const string ExcludedWordClass = "ExcludedWord\\";
         private const int PollIntervalMs = 50;
         // How long a word is taken to be spoken: a base plus a share per letter.
         private const int WordBaseMs = 120;
@@ -41,6 +55,7 @@ namespace Interop.AnyModalCaptureCLR
             internal string Id;
             internal string Type;
             internal Grammar Grammar;
+            internal ReadAlongText ReadAlong;
             internal bool SuspendOnResult;
             internal int Priority;
             internal string[] Groups = new string[0];
@@ -55,6 +70,9 @@ namespace Interop.AnyModalCaptureCLR
         private Dictionary<string, Field> _fields = new Dictionary<string, Field>();
         private readonly ConcurrentQueue<string> _markers = new ConcurrentQueue<string>();
         private readonly List<(int Id, string Key, string Value)> _annotations = new List<(int, string, string)>();
+        // The texts of the results with alternatives, newest last, and the words dictated so far.
+        private readonly List<(string Text, string[] Alternatives)> _textAlternatives = new List<(string, string[])>();
+        private readonly HashSet<string> _dictatedWords = new HashSet<string>(StringComparer.Ordinal);
         private Thread _listener;
         private bool _recording;
         private bool _suspended;
@@ -132,6 +150,46 @@ namespace Interop.AnyModalCaptureCLR
         public void addGrammarField(string id, bool suspendOnResult, string grammar, float confidence)
         {
             SetPending(new Field { Id = id, Type = GrammarFieldType, Grammar = Grammar.Parse(grammar), SuspendOnResult = suspendOnResult });
+        }
+
+        /// <summary>
+        /// The text is read from its start; arg4 and arg5 are not used.
+        /// </summary>
+        public void addReadAlongField(string arg1, bool arg2, string arg3, int arg4, float arg5)
+        {
+            SetPending(new Field { Id = arg1, Type = ReadAlongFieldType, ReadAlong = new ReadAlongText(arg3), SuspendOnResult = arg2 });
+        }
+
+        /// <summary>
+        /// The alternatives given with the newest result whose text is this one (without case and
+        /// the punctuation and spaces around it); none when no result had this text.
+        /// </summary>
+        public string[] getTextAlternatives(string leftContext, string text, string rightContext)
+        {
+            string wanted = ReadAlongText.Normalize(text);
+            lock (_lock)
+            {
+                for (int i = _textAlternatives.Count - 1; i >= 0; i--)
+                {
+                    if (ReadAlongText.Normalize(_textAlternatives[i].Text) == wanted)
+                    {
+                        return _textAlternatives[i].Alternatives.ToArray();
+                    }
+                }
+            }
+            return new string[0];
+        }
+
+        public bool[] isValidWordClassArray(string[] arg1)
+        {
+            var known = new HashSet<string>(StringComparer.Ordinal);
+            IUserWord[] words = userManager?.getCachedSettings(speakerId)?.words ?? new IUserWord[0];
+            known.UnionWith(words.Where(w => w.wordClass != ExcludedWordClass).Select(w => w.writtenForm));
+            lock (_lock)
+            {
+                known.UnionWith(_dictatedWords);
+            }
+            return arg1.Select(w => w != null && known.Contains(w)).ToArray();
         }
 
         public void validateGrammar(string arg1)
@@ -298,7 +356,14 @@ namespace Interop.AnyModalCaptureCLR
 
         private static string[] GroupsOf(Field field)
         {
-            return field.Groups.Length > 0 ? field.Groups : new[] { field.Type == DictationFieldType ? DictationGroup : CommandGroup };
+            string own = field.Type == DictationFieldType ? DictationGroup : field.Type == GrammarFieldType ? CommandGroup : EnrollmentGroup;
+            string[] groups = field.Groups.Length > 0 ? field.Groups : new[] { own };
+            return field.Type == ReadAlongFieldType ? groups.Append(EnrollmentGroup).ToArray() : groups;
+        }
+
+        private static int Rank(Field field)
+        {
+            return field.Type == GrammarFieldType ? 0 : field.Type == ReadAlongFieldType ? 1 : 2;
         }
 
         private void SetState(int state)
@@ -355,30 +420,51 @@ namespace Interop.AnyModalCaptureCLR
             }
         }
 
-        private void Recognize(string utterance)
+        private void Recognize(string line)
         {
-            string[] words = utterance.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            string[] parts = line.Split('|');
+            string[] words = parts[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             long startTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             List<Field> heard;
             string group;
+            var read = new Dictionary<Field, (int Start, int End)>();
             lock (_lock)
             {
                 group = _activeGroup;
+                foreach (Field f in _fields.Values.Where(f => f.Type == ReadAlongFieldType))
+                {
+                    if (f.ReadAlong.Find(words, out int start, out int end))
+                    {
+                        read[f] = (start, end);
+                    }
+                }
                 heard = _fields.Values
                     .Where(f => group.Length == 0 || GroupsOf(f).Contains(group))
-                    .Where(f => f.Type == DictationFieldType || f.Grammar.Matches(words))
-                    // Commands before dictation, then the higher priority, then in id order.
-                    .OrderBy(f => f.Type == GrammarFieldType ? 0 : 1)
+                    .Where(f => f.Type == DictationFieldType || (f.Type == GrammarFieldType ? f.Grammar.Matches(words) : read.ContainsKey(f)))
+                    // Commands, then read-along, then dictation; then the higher priority, then in id order.
+                    .OrderBy(Rank)
                     .ThenByDescending(f => f.Priority)
                     .ThenBy(f => f.Id, StringComparer.Ordinal)
                     .ToList();
-                if (heard.Count == 0)
+                if (heard.Count == 0 || words.Length == 0)
                 {
                     return;
                 }
                 if (heard[0].SuspendOnResult)
                 {
                     _suspended = true;
+                }
+                if (heard[0].Type == ReadAlongFieldType)
+                {
+                    heard[0].ReadAlong.MarkRead(read[heard[0]].End);
+                }
+                if (heard[0].Type == DictationFieldType)
+                {
+                    _dictatedWords.UnionWith(words);
+                }
+                if (parts.Length > 1)
+                {
+                    _textAlternatives.Add((string.Join(" ", words), parts.Skip(1).Select(a => a.Trim()).Where(a => a.Length > 0).ToArray()));
                 }
             }
 
@@ -391,20 +477,30 @@ namespace Interop.AnyModalCaptureCLR
                 time = end + PauseBetweenWordsMs;
             }
             int audioLength = Math.Max(0, time - PauseBetweenWordsMs);
-            string detail = new JsonObject
+            var alternatives = heard.Select(f =>
             {
-                ["tokensWithTimeStamps"] = tokens,
-                ["numTokens"] = words.Length,
-                ["activeGroup"] = group,
-            }.ToJsonString();
-
-            var alternatives = heard.Select(f => (IAsyncResultAlternative)new AsyncResultAlternative
-            {
-                fieldId = f.Id,
-                fieldType = f.Type,
-                text = string.Join(" ", words),
-                confidence = 1f,
-                detail = detail,
+                var detail = new JsonObject
+                {
+                    ["tokensWithTimeStamps"] = tokens.DeepClone(),
+                    ["numTokens"] = words.Length,
+                    ["activeGroup"] = group,
+                };
+                string text = string.Join(" ", words);
+                if (f.Type == ReadAlongFieldType)
+                {
+                    (int start, int end) = read[f];
+                    detail["rangeStart"] = start;
+                    detail["rangeEnd"] = end;
+                    text = f.ReadAlong.Text.Substring(start, end - start);
+                }
+                return (IAsyncResultAlternative)new AsyncResultAlternative
+                {
+                    fieldId = f.Id,
+                    fieldType = f.Type,
+                    text = text,
+                    confidence = 1f,
+                    detail = detail.ToJsonString(),
+                };
             }).ToArray();
             var result = new AsyncResult(alternatives)
             {
@@ -443,7 +539,6 @@ namespace Interop.AnyModalCaptureCLR
         public void addAudioMarkerForRemoteAudio(string arg1) => throw EngineStandIn.Unavailable();
         public void addEmbeddedGrammarField(string arg1, bool arg2, string arg3, float arg4) => throw EngineStandIn.Unavailable();
         public void addPronunciationField(string arg1, bool arg2, string arg3) => throw EngineStandIn.Unavailable();
-        public void addReadAlongField(string arg1, bool arg2, string arg3, int arg4, float arg5) => throw EngineStandIn.Unavailable();
         public void addSpellingField(string arg1, bool arg2, string arg3) => throw EngineStandIn.Unavailable();
         public void addTextSelectionField(string id, bool suspendOnResult, string grammar, string text, float confidence) => throw EngineStandIn.Unavailable();
         public void addWord(string arg1, string arg2, string arg3, string arg4, float arg5) => throw EngineStandIn.Unavailable();
@@ -453,13 +548,11 @@ namespace Interop.AnyModalCaptureCLR
         public void finalizeResult(int arg1, int arg2, int arg3, IAsyncResultAlternative arg4) => throw EngineStandIn.Unavailable();
         public int getConnectionState() => throw EngineStandIn.Unavailable();
         public int getVadLoadState() => throw EngineStandIn.Unavailable();
-        public string[] getTextAlternatives(string leftContext, string text, string rightContext) => throw EngineStandIn.Unavailable();
         [Obsolete("Inefficient method that was intended for a now-removed dictionary autocomplete feature in FD (per FD-7680)")]
         public IUserWord[] getWordsByPrefix(string arg1, int arg2) => throw EngineStandIn.Unavailable();
         public IUserWord[] getWordSequence(string arg1) => throw EngineStandIn.Unavailable();
         public bool isSameChannel(string arg1) => throw EngineStandIn.Unavailable();
         public bool isValidWordClass(string writtenForm) => throw EngineStandIn.Unavailable();
-        public bool[] isValidWordClassArray(string[] arg1) => throw EngineStandIn.Unavailable();
         public void logFinalCorrectedText(string arg1, string arg2, IAsyncResult[] arg3) => throw EngineStandIn.Unavailable();
         public void logResultTarget(int arg1, string arg2) => throw EngineStandIn.Unavailable();
         public void releaseRecordingDevice() => throw EngineStandIn.Unavailable();
