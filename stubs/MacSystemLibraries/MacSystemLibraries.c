@@ -1,13 +1,18 @@
 /*
  * Stand-in for the macOS system libraries (ApplicationServices/Accessibility, CoreFoundation,
  * CoreGraphics, QuartzCore, libSystem, Foundation) that the program P/Invokes. It answers as a
- * Mac on which no other application is open: the process is trusted for accessibility, no
- * element has focus (AX reads fail with "no value"), no other window is listed, sysctl gives
- * plain values of this machine, and NSUserName gives the current user.
+ * Mac on which no other application is open until one is opened: the process is trusted for
+ * accessibility, no element has focus (AX reads fail with "no value"), no other window is listed,
+ * sysctl gives plain values of this machine, and NSUserName gives the current user.
  *
- * MacStandIn_FocusTextField opens one other application with one window whose text area has the
- * keyboard focus (as a user clicking into a text editor); accessibility then reads and writes that
- * field (AXValue, AXSelectedTextRange, AXSelectedText, AXRole, ...) until MacStandIn_CloseTextField.
+ * MacStandIn_FocusTextField opens another application by name, or brings it back to the front, with
+ * its own process id, window and text area, which has the keyboard focus (as a user clicking into a
+ * text editor); accessibility then reads and writes that field (AXValue, AXSelectedTextRange,
+ * AXSelectedText, AXRole, ...), and key events posted to the system type into it, until
+ * MacStandIn_CloseTextField. MacStandIn_FocusProcessTextField does the same for an application that a
+ * process of the caller stands for. This program itself is the focused application while the
+ * managed side says so (one of its windows is key and it is active); the managed side answers for
+ * its elements and hears when another application comes to the front (MacStandIn_SetSelfHandlers).
  * Strings and numbers the managed side passes in by handle are read through the reader it
  * registers with MacStandIn_SetHandleReader.
  *
@@ -31,6 +36,7 @@ typedef struct {
     int kind;
     int64_t count;  /* array: item count; number: value; element: pid (-1 for system wide) */
     void *data;     /* array: items; string: UTF-8 text */
+    int64_t token;  /* an element of this program: the managed side's token for it */
 } Obj;
 
 #define MAX_OBJS 1024
@@ -68,7 +74,7 @@ static Obj *empty_array(void) {
 static Obj *element_for(int64_t pid) {
     Obj *found = NULL;
     pthread_mutex_lock(&lock);
-    for (int i = 0; i < nobjs; i++) if (objs[i]->kind == KIND_ELEMENT && objs[i]->count == pid) { found = objs[i]; break; }
+    for (int i = 0; i < nobjs; i++) if (objs[i]->kind == KIND_ELEMENT && objs[i]->count == pid && !objs[i]->data) { found = objs[i]; break; }
     pthread_mutex_unlock(&lock);
     return found ? found : make(KIND_ELEMENT, pid, NULL);
 }
@@ -88,6 +94,15 @@ typedef int (*HandleReader)(const void *handle, char *buf, int buflen);
 static HandleReader reader;
 
 void MacStandIn_SetHandleReader(HandleReader r) { reader = r; }
+
+/*
+ * The managed side answers for this program's own elements: the attribute of the element it knows
+ * by token (0: the application) as -1 (none), 0 (an element: its token in *value), 1 (text: its
+ * UTF-8 length in *value, written with a closing zero into buf when it fits) or 2 (a number in
+ * *value). It hears when another application comes to the front.
+ */
+typedef int (*SelfReader)(int64_t token, const char *attribute, char *buf, int buflen, int64_t *value);
+typedef void (*Activated)(int pid, const char *name);
 
 /* The text of a string handed out here or of a managed object; the caller frees it. NULL if neither. */
 static char *text_of(const void *p) {
@@ -159,12 +174,28 @@ void *AXValueCreate(int type, const void *value);
 #define kAXErrorAttributeUnsupported (-25205)
 #define kAXErrorNoValue (-25212)
 
-/* The other application's text field: its app, window and text area, the text and the selection (UTF-16 units). */
-#define FIELD_PID 4242
-static int field_open;
-static Obj *field_app, *field_window, *field_area;
-static char *field_app_name, *field_text;
-static int64_t sel_location, sel_length;
+/*
+ * The other applications, each with its app, window and text area elements, the text and the
+ * selection (UTF-16 units). One of them may be in front; this program is in front instead while
+ * the managed side says so (one of its windows is key and it is active).
+ */
+#define MAX_APPS 32
+#define FIRST_PID 4242
+typedef struct {
+    char *name, *text;
+    int pid, open;
+    Obj *app, *window, *area;
+    int64_t sel_location, sel_length;
+} App;
+static App apps[MAX_APPS];
+static int napps;
+static App *front;
+
+/* This program's own elements are answered by the managed side (see MacStandIn_SetSelfHandlers). */
+static SelfReader self_reader;
+static Activated activated;
+
+void MacStandIn_SetSelfHandlers(SelfReader r, Activated a) { self_reader = r; activated = a; }
 
 /* The UTF-16 length of UTF-8 text, and the byte offset of a UTF-16 position. */
 static int64_t utf16_length(const char *s) {
@@ -187,20 +218,104 @@ static size_t utf8_offset(const char *s, int64_t units) {
     return (size_t)(p - (const unsigned char *)s);
 }
 
-void MacStandIn_FocusTextField(const char *appName, const char *text) {
-    pthread_mutex_lock(&lock);
-    free(field_app_name); free(field_text);
-    field_app_name = strdup(appName ? appName : "TextEdit");
-    field_text = strdup(text ? text : "");
-    sel_location = utf16_length(field_text); sel_length = 0;
-    pthread_mutex_unlock(&lock);
-    if (!field_app) field_app = element_for(FIELD_PID);
-    if (!field_window) field_window = make(KIND_ELEMENT, FIELD_PID, (void *)"AXWindow");
-    if (!field_area) field_area = make(KIND_ELEMENT, FIELD_PID, (void *)"AXTextArea");
-    field_open = 1;
+/*
+ * The managed side's answer about one of this program's elements: -1 none, 0 an element (its token
+ * in *value), 1 text (in *text, to be freed), 2 a number (in *value).
+ */
+static int self_answer(int64_t token, const char *name, char **text, int64_t *value) {
+    char small[256];
+    int kind;
+    *text = NULL;
+    if (!self_reader) return -1;
+    kind = self_reader(token, name, small, sizeof small, value);
+    if (kind != 1) return kind;
+    if (*value < (int64_t)sizeof small) { *text = strdup(small); return 1; }
+    *text = malloc((size_t)*value + 1);
+    int64_t length = *value;
+    if (self_reader(token, name, *text, (int)length + 1, value) != 1 || *value != length) { free(*text); *text = NULL; return -1; }
+    return 1;
 }
 
-void MacStandIn_CloseTextField(void) { field_open = 0; }
+static int self_in_front(void) {
+    char *text;
+    int64_t value = 0;
+    int kind = self_answer(0, "AXFrontmost", &text, &value);
+    free(text);
+    return kind == 2 && value != 0;
+}
+
+/* This program's element for a managed token (0 is the application itself). */
+static const char self_mark[] = "self";
+
+static Obj *self_element(int64_t token) {
+    Obj *found = NULL;
+    pthread_mutex_lock(&lock);
+    for (int i = 0; i < nobjs; i++)
+        if (objs[i]->kind == KIND_ELEMENT && objs[i]->data == self_mark && objs[i]->token == token) { found = objs[i]; break; }
+    pthread_mutex_unlock(&lock);
+    if (!found && (found = make(KIND_ELEMENT, getpid(), (void *)self_mark))) found->token = token;
+    return found;
+}
+
+static int is_self(const Obj *e) { return e && e->kind == KIND_ELEMENT && e->data == self_mark; }
+
+static App *app_of(const Obj *e) {
+    for (int i = 0; i < napps; i++)
+        if (e == apps[i].app || e == apps[i].window || e == apps[i].area) return &apps[i];
+    return NULL;
+}
+
+/* Brings an application to the front; the managed side hears of it (this program is inactive then). */
+static void bring_to_front(App *a) {
+    pthread_mutex_lock(&lock);
+    a->open = 1;
+    front = a;
+    pthread_mutex_unlock(&lock);
+    if (activated) activated(a->pid, a->name);
+}
+
+/*
+ * Opens the application named appName, or brings it back to the front, with its own window and
+ * text area, which has the keyboard focus. text (when not NULL) becomes the area's text, with the
+ * caret at its end. pid > 0: the process (one the caller started) that stands for the application.
+ */
+void MacStandIn_FocusProcessTextField(const char *appName, const char *text, int pid) {
+    const char *name = appName ? appName : "TextEdit";
+    App *a = NULL;
+    pthread_mutex_lock(&lock);
+    for (int i = 0; i < napps && !a; i++) if (!strcmp(apps[i].name, name)) a = &apps[i];
+    if (!a && napps < MAX_APPS) {
+        a = &apps[napps];
+        a->name = strdup(name);
+        a->text = strdup("");
+        a->pid = FIRST_PID + napps;
+        napps++;
+    }
+    if (a && pid > 0) a->pid = pid;
+    if (a && text) {
+        free(a->text);
+        a->text = strdup(text);
+        a->sel_location = utf16_length(a->text); a->sel_length = 0;
+    }
+    pthread_mutex_unlock(&lock);
+    if (!a) return;
+    if (!a->app) a->app = make(KIND_ELEMENT, a->pid, NULL);
+    if (!a->window) a->window = make(KIND_ELEMENT, a->pid, (void *)"AXWindow");
+    if (!a->area) a->area = make(KIND_ELEMENT, a->pid, (void *)"AXTextArea");
+    if (!a->app || !a->window || !a->area) return;
+    a->app->count = a->window->count = a->area->count = a->pid;
+    bring_to_front(a);
+}
+
+void MacStandIn_FocusTextField(const char *appName, const char *text) { MacStandIn_FocusProcessTextField(appName, text, 0); }
+
+/* Closes the application in front; no other application has the focus then. */
+void MacStandIn_CloseTextField(void) {
+    pthread_mutex_lock(&lock);
+    if (front) front->open = 0;
+    front = NULL;
+    pthread_mutex_unlock(&lock);
+}
 
 static int give(void **value, Obj *o) {
     if (!value || !o) return kAXErrorFailure;
@@ -208,27 +323,37 @@ static int give(void **value, Obj *o) {
     return kAXErrorSuccess;
 }
 
-static int copy_field_attribute(Obj *e, const char *name, void **value) {
-    if (!field_open) return kAXErrorNoValue;
-    if (e == field_app) {
-        if (!strcmp(name, "AXFocusedUIElement")) return give(value, field_area);
-        if (!strcmp(name, "AXFocusedWindow") || !strcmp(name, "AXMainWindow")) return give(value, field_window);
-        if (!strcmp(name, "AXTitle")) return give(value, ring_string(field_app_name));
+static int copy_self_attribute(Obj *e, const char *name, void **value) {
+    char *text;
+    int64_t answer = 0;
+    int kind = self_answer(e->token, name, &text, &answer), result = kAXErrorNoValue;
+    if (kind == 0) result = give(value, self_element(answer));
+    else if (kind == 1) result = give(value, ring_string(text));
+    free(text);
+    return result;
+}
+
+static int copy_field_attribute(App *a, Obj *e, const char *name, void **value) {
+    if (!a->open) return kAXErrorNoValue;
+    if (e == a->app) {
+        if (!strcmp(name, "AXFocusedUIElement")) return give(value, a->area);
+        if (!strcmp(name, "AXFocusedWindow") || !strcmp(name, "AXMainWindow")) return give(value, a->window);
+        if (!strcmp(name, "AXTitle")) return give(value, ring_string(a->name));
         if (!strcmp(name, "AXRole")) return give(value, ring_string("AXApplication"));
         return kAXErrorNoValue;
     }
-    if (e == field_window) {
+    if (e == a->window) {
         if (!strcmp(name, "AXRole")) return give(value, ring_string("AXWindow"));
         if (!strcmp(name, "AXTitle")) return give(value, ring_string("Untitled"));
-        if (!strcmp(name, "AXParent")) return give(value, field_app);
+        if (!strcmp(name, "AXParent")) return give(value, a->app);
         return kAXErrorNoValue;
     }
-    if (e == field_area) {
+    if (e == a->area) {
         if (!strcmp(name, "AXRole")) return give(value, ring_string("AXTextArea"));
         if (!strcmp(name, "AXValue")) {
             Obj *o;
             pthread_mutex_lock(&lock);
-            char *copy = strdup(field_text);
+            char *copy = strdup(a->text);
             pthread_mutex_unlock(&lock);
             o = ring_string(copy);
             free(copy);
@@ -237,21 +362,21 @@ static int copy_field_attribute(Obj *e, const char *name, void **value) {
         if (!strcmp(name, "AXSelectedText")) {
             Obj *o;
             pthread_mutex_lock(&lock);
-            size_t from = utf8_offset(field_text, sel_location);
-            size_t to = from + utf8_offset(field_text + from, sel_length);
-            char *part = strndup(field_text + from, to - from);
+            size_t from = utf8_offset(a->text, a->sel_location);
+            size_t to = from + utf8_offset(a->text + from, a->sel_length);
+            char *part = strndup(a->text + from, to - from);
             pthread_mutex_unlock(&lock);
             o = ring_string(part);
             free(part);
             return give(value, o);
         }
         if (!strcmp(name, "AXSelectedTextRange")) {
-            int64_t range[2] = { sel_location, sel_length };
+            int64_t range[2] = { a->sel_location, a->sel_length };
             if (!value) return kAXErrorFailure;
             *value = AXValueCreate(4, range);
             return kAXErrorSuccess;
         }
-        if (!strcmp(name, "AXTopLevelUIElement") || !strcmp(name, "AXWindow") || !strcmp(name, "AXParent")) return give(value, field_window);
+        if (!strcmp(name, "AXTopLevelUIElement") || !strcmp(name, "AXWindow") || !strcmp(name, "AXParent")) return give(value, a->window);
         return kAXErrorNoValue;
     }
     return kAXErrorNoValue;
@@ -260,7 +385,12 @@ static int copy_field_attribute(Obj *e, const char *name, void **value) {
 int AXIsProcessTrustedWithOptions(const void *options) { (void)options; return 1; }
 int AXIsProcessTrusted(void) { return 1; }
 void *AXUIElementCreateSystemWide(void) { return element_for(-1); }
-void *AXUIElementCreateApplication(int pid) { return element_for(pid); }
+
+void *AXUIElementCreateApplication(int pid) {
+    if (pid == getpid()) return self_element(0);
+    for (int i = 0; i < napps; i++) if (apps[i].pid == pid && apps[i].app) return apps[i].app;
+    return element_for(pid);
+}
 
 void AXUIElementCopyAttributeNames(const void *element, void **names) {
     (void)element;
@@ -269,16 +399,21 @@ void AXUIElementCopyAttributeNames(const void *element, void **names) {
 
 int AXUIElementCopyAttributeValue(const void *element, const void *attribute, void **value) {
     Obj *e = known(element);
+    App *a;
     char *name;
     int result = kAXErrorNoValue;
-    if (!e || e->kind != KIND_ELEMENT || !field_open) return e ? kAXErrorNoValue : kAXErrorInvalidUIElement;
+    if (!e || e->kind != KIND_ELEMENT) return e ? kAXErrorNoValue : kAXErrorInvalidUIElement;
     name = text_of(attribute);
     if (!name) return kAXErrorIllegalArgument;
     if (e->count == -1) {
-        if (!strcmp(name, "AXFocusedApplication")) result = give(value, field_app);
-        else if (!strcmp(name, "AXFocusedUIElement")) result = give(value, field_area);
-    } else {
-        result = copy_field_attribute(e, name, value);
+        int self = self_in_front();
+        App *f = front;
+        if (!strcmp(name, "AXFocusedApplication")) result = self ? give(value, self_element(0)) : f ? give(value, f->app) : kAXErrorNoValue;
+        else if (!strcmp(name, "AXFocusedUIElement")) result = self ? copy_self_attribute(self_element(0), name, value) : f ? give(value, f->area) : kAXErrorNoValue;
+    } else if (is_self(e)) {
+        result = copy_self_attribute(e, name, value);
+    } else if ((a = app_of(e))) {
+        result = copy_field_attribute(a, e, name, value);
     }
     free(name);
     return result;
@@ -301,38 +436,45 @@ int AXUIElementCopyElementAtPosition(const void *application, float x, float y, 
 
 int AXUIElementSetAttributeValue(const void *element, const void *attribute, const void *value) {
     Obj *e = known(element);
+    App *a = app_of(e);
     char *name;
     int result = kAXErrorFailure;
     if (!e) return kAXErrorInvalidUIElement;
-    if (!field_open || (e != field_area && e != field_app && e != field_window)) return kAXErrorFailure;
     name = text_of(attribute);
     if (!name) return kAXErrorIllegalArgument;
-    if (e == field_area && !strcmp(name, "AXValue")) {
+    if (!strcmp(name, "AXFocused") || !strcmp(name, "AXFrontmost") || !strcmp(name, "AXMain")) {
+        /* An element of another application brings it to the front; this program's have the focus already. */
+        char *flag = text_of(value);
+        int on = value && !(flag && (!strcmp(flag, "0") || !strcasecmp(flag, "false")));
+        free(flag);
+        if (a && on) bring_to_front(a);
+        result = a || is_self(e) ? kAXErrorSuccess : kAXErrorFailure;
+    } else if (!a || !a->open || e != a->area) {
+        result = a || is_self(e) ? kAXErrorAttributeUnsupported : kAXErrorFailure;
+    } else if (!strcmp(name, "AXValue")) {
         char *text = text_of(value);
         if (text) {
             pthread_mutex_lock(&lock);
-            free(field_text);
-            field_text = text;
-            int64_t length = utf16_length(field_text);
-            if (sel_location > length) sel_location = length;
-            if (sel_location + sel_length > length) sel_length = length - sel_location;
+            free(a->text);
+            a->text = text;
+            int64_t length = utf16_length(a->text);
+            if (a->sel_location > length) a->sel_location = length;
+            if (a->sel_location + a->sel_length > length) a->sel_length = length - a->sel_location;
             pthread_mutex_unlock(&lock);
             result = kAXErrorSuccess;
         }
-    } else if (e == field_area && !strcmp(name, "AXSelectedTextRange")) {
+    } else if (!strcmp(name, "AXSelectedTextRange")) {
         AxValue *v = axvalue_of(value);
         if (v && v->type == 4) {
             int64_t range[2];
             memcpy(range, v->bytes, sizeof range);
             pthread_mutex_lock(&lock);
-            int64_t length = utf16_length(field_text);
-            sel_location = range[0] < 0 ? 0 : (range[0] > length ? length : range[0]);
-            sel_length = range[1] < 0 ? 0 : (sel_location + range[1] > length ? length - sel_location : range[1]);
+            int64_t length = utf16_length(a->text);
+            a->sel_location = range[0] < 0 ? 0 : (range[0] > length ? length : range[0]);
+            a->sel_length = range[1] < 0 ? 0 : (a->sel_location + range[1] > length ? length - a->sel_location : range[1]);
             pthread_mutex_unlock(&lock);
             result = kAXErrorSuccess;
         } else result = kAXErrorIllegalArgument;
-    } else if (!strcmp(name, "AXFocused") || !strcmp(name, "AXFrontmost") || !strcmp(name, "AXMain")) {
-        result = kAXErrorSuccess;  /* it has the focus already */
     } else {
         result = kAXErrorAttributeUnsupported;
     }
@@ -486,9 +628,88 @@ int64_t CGEventGetIntegerValueField(const void *event, int field) {
     return e && field == kCGKeyboardEventKeycode ? e->keycode : 0;
 }
 
-/* No other application is running, so an event posted to the system or a process reaches nobody. */
-void CGEventPost(int tap, const void *event) { (void)tap; (void)event; }
-void CGEventPostToPid(int pid, const void *event) { (void)pid; (void)event; }
+/*
+ * A key typed into the text area of another application changes its text as a keyboard does: the
+ * event's Unicode string, or else the character of its key (US layout, Shift for the upper one), is
+ * typed over the selection; Return gives a line break, Tab a tab, Delete (backspace) and Forward
+ * Delete remove the selection or one character before or after the caret. Key-up events, keys held
+ * with Command or Control and the other keys change nothing.
+ */
+#define kCGEventFlagMaskShift 0x20000
+#define kCGEventFlagMaskControl 0x40000
+#define kCGEventFlagMaskCommand 0x100000
+static const struct { int code; char plain, shifted; } key_chars[] = {
+    {0,'a','A'}, {1,'s','S'}, {2,'d','D'}, {3,'f','F'}, {4,'h','H'}, {5,'g','G'}, {6,'z','Z'}, {7,'x','X'},
+    {8,'c','C'}, {9,'v','V'}, {11,'b','B'}, {12,'q','Q'}, {13,'w','W'}, {14,'e','E'}, {15,'r','R'},
+    {16,'y','Y'}, {17,'t','T'}, {18,'1','!'}, {19,'2','@'}, {20,'3','#'}, {21,'4','$'}, {22,'6','^'},
+    {23,'5','%'}, {24,'=','+'}, {25,'9','('}, {26,'7','&'}, {27,'-','_'}, {28,'8','*'}, {29,'0',')'},
+    {30,']','}'}, {31,'o','O'}, {32,'u','U'}, {33,'[','{'}, {34,'i','I'}, {35,'p','P'}, {37,'l','L'},
+    {38,'j','J'}, {39,'\'','"'}, {40,'k','K'}, {41,';',':'}, {42,'\\','|'}, {43,',','<'}, {44,'/','?'},
+    {45,'n','N'}, {46,'m','M'}, {47,'.','>'}, {49,' ',' '}, {50,'`','~'},
+};
+
+/* Replaces the UTF-16 range [from, to) of the application's text with ins; the caret follows it. */
+static void replace_range(App *a, int64_t from, int64_t to, const char *ins) {
+    size_t start = utf8_offset(a->text, from), end = utf8_offset(a->text, to), n = strlen(ins);
+    char *text = malloc(strlen(a->text) - (end - start) + n + 1);
+    memcpy(text, a->text, start);
+    memcpy(text + start, ins, n);
+    strcpy(text + start + n, a->text + end);
+    free(a->text);
+    a->text = text;
+    a->sel_location = from + utf16_length(ins);
+    a->sel_length = 0;
+}
+
+static void type_key(App *a, const Event *e) {
+    char typed[4 * 64 + 1] = "";
+    size_t n = 0;
+    if (!a || !a->open || e->type != 10 || (e->flags & (kCGEventFlagMaskCommand | kCGEventFlagMaskControl))) return;
+    for (long i = 0; i < e->textlen; i++) {  /* UTF-16 to UTF-8 */
+        uint32_t c = e->text[i];
+        if (c >= 0xD800 && c < 0xDC00 && i + 1 < e->textlen) c = 0x10000 + ((c - 0xD800) << 10) + (e->text[++i] - 0xDC00);
+        if (c < 0x80) typed[n++] = (char)c;
+        else if (c < 0x800) { typed[n++] = (char)(0xC0 | c >> 6); typed[n++] = (char)(0x80 | (c & 0x3F)); }
+        else if (c < 0x10000) { typed[n++] = (char)(0xE0 | c >> 12); typed[n++] = (char)(0x80 | ((c >> 6) & 0x3F)); typed[n++] = (char)(0x80 | (c & 0x3F)); }
+        else { typed[n++] = (char)(0xF0 | c >> 18); typed[n++] = (char)(0x80 | ((c >> 12) & 0x3F)); typed[n++] = (char)(0x80 | ((c >> 6) & 0x3F)); typed[n++] = (char)(0x80 | (c & 0x3F)); }
+    }
+    typed[n] = 0;
+    if (!n) {
+        if (e->keycode == 36 || e->keycode == 76) strcpy(typed, "\n");
+        else if (e->keycode == 48) strcpy(typed, "\t");
+        for (size_t k = 0; k < sizeof key_chars / sizeof key_chars[0] && !typed[0]; k++)
+            if (key_chars[k].code == e->keycode) typed[0] = (e->flags & kCGEventFlagMaskShift) ? key_chars[k].shifted : key_chars[k].plain;
+    }
+    pthread_mutex_lock(&lock);
+    int64_t from = a->sel_location, to = a->sel_location + a->sel_length;
+    if (typed[0]) {
+        replace_range(a, from, to, typed);
+    } else if ((e->keycode == 51 || e->keycode == 117) && from == to) {
+        const char *caret = a->text + utf8_offset(a->text, from);
+        if (e->keycode == 51 && from > 0) {
+            const unsigned char *p = (const unsigned char *)caret;
+            do p--; while ((*p & 0xC0) == 0x80);
+            replace_range(a, from - (*p >= 0xF0 ? 2 : 1), to, "");
+        } else if (e->keycode == 117 && *caret) {
+            replace_range(a, from, to + ((unsigned char)*caret >= 0xF0 ? 2 : 1), "");
+        }
+    } else if (e->keycode == 51 || e->keycode == 117) {
+        replace_range(a, from, to, "");
+    }
+    pthread_mutex_unlock(&lock);
+}
+
+/* An event posted to the system reaches the application in front (none when it is this program). */
+void CGEventPost(int tap, const void *event) {
+    Event *e = event_of(event);
+    (void)tap;
+    if (e && !self_in_front()) type_key(front, e);
+}
+
+void CGEventPostToPid(int pid, const void *event) {
+    Event *e = event_of(event);
+    for (int i = 0; i < napps && e; i++) if (apps[i].pid == pid) type_key(&apps[i], e);
+}
 
 /* No other window is on screen. */
 void *CGWindowListCopyWindowInfo(uint32_t option, uint32_t relativeToWindow) {

@@ -170,6 +170,7 @@ namespace ObjCRuntime
             {
                 if (NativeLibrary.TryGetExport(handle, "MacStandIn_SetHandleReader", out var setReader))
                     unsafe { ((delegate* unmanaged[Cdecl]<IntPtr, void>)setReader)((IntPtr)(delegate* unmanaged[Cdecl]<IntPtr, IntPtr, int, int>)&ReadHandle); }
+                AppKit.SelfAccessibility.Register(handle);
                 loaded = handle;
             }
             return loaded;

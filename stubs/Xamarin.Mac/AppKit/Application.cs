@@ -309,17 +309,37 @@ namespace AppKit
         public NSRunningApplication Application => Notification.UserInfo?["NSWorkspaceApplicationKey"] as NSRunningApplication;
     }
 
-    /// <summary>The running applications: only this process is known here.</summary>
+    /// <summary>
+    /// The running applications: this process, and the other applications of the system-library
+    /// stand-in as they come to the front (Accessibility.cs).
+    /// </summary>
     public class NSRunningApplication : NSObject
     {
         static readonly NSRunningApplication current = new NSRunningApplication();
+        static readonly Dictionary<int, NSRunningApplication> others = new Dictionary<int, NSRunningApplication>();
+        readonly int pid = Environment.ProcessId;
+        readonly string name;
 
         NSRunningApplication() { }
 
+        internal static NSRunningApplication ForProcess(int pid, string name)
+        {
+            lock (others)
+            {
+                if (!others.TryGetValue(pid, out var app) || app.name != name)
+                    others[pid] = app = new NSRunningApplication(pid, name);
+                return app;
+            }
+        }
+
+        NSRunningApplication(int pid, string name) { this.pid = pid; this.name = name; }
+
+        bool IsCurrent => this == current;
+
         public static NSRunningApplication CurrentApplication => current;
-        public int ProcessIdentifier => Environment.ProcessId;
-        public string BundleIdentifier => NSBundle.MainBundle.BundleIdentifier;
-        public string LocalizedName => NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleName")?.ToString();
+        public int ProcessIdentifier => pid;
+        public string BundleIdentifier => IsCurrent ? NSBundle.MainBundle.BundleIdentifier : null;
+        public string LocalizedName => IsCurrent ? NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleName")?.ToString() : name;
         public NSUrl BundleUrl => NSBundle.MainBundle.BundleUrl;
         public NSUrl ExecutableUrl => NSUrl.FromFilename(Environment.ProcessPath ?? "");
         public NSApplicationActivationPolicy ActivationPolicy => NSApplication.SharedApplication.Policy;
@@ -334,13 +354,32 @@ namespace AppKit
         public static NSRunningApplication[] GetRunningApplications(string bundleIdentifier) =>
             bundleIdentifier == current.BundleIdentifier ? new[] { current } : new NSRunningApplication[0];
 
-        /// <summary>Activating this application makes it frontmost and posts the workspace's did-activate notification.</summary>
+        [System.Runtime.InteropServices.DllImport(ObjCRuntime.Constants.ApplicationServicesLibrary)]
+        static extern IntPtr AXUIElementCreateApplication(int pid);
+        [System.Runtime.InteropServices.DllImport(ObjCRuntime.Constants.ApplicationServicesLibrary)]
+        static extern int AXUIElementSetAttributeValue(IntPtr element, IntPtr attribute, IntPtr value);
+
+        /// <summary>
+        /// Activating this application makes it frontmost and posts the workspace's did-activate
+        /// notification; another application is brought to the front through the system-library
+        /// stand-in, which then tells this one.
+        /// </summary>
         public bool Activate(NSApplicationActivationOptions options)
+        {
+            if (!IsCurrent)
+            {
+                using var frontmost = new NSString("AXFrontmost");
+                return AXUIElementSetAttributeValue(AXUIElementCreateApplication(pid), frontmost.Handle, (IntPtr)1) == 0;
+            }
+            PostActivated();
+            return true;
+        }
+
+        internal void PostActivated()
         {
             var info = new NSMutableDictionary();
             info["NSWorkspaceApplicationKey"] = this;
             NSWorkspace.SharedWorkspace.NotificationCenter.PostNotificationName(NSWorkspace.DidActivateApplicationNotification, NSWorkspace.SharedWorkspace, info);
-            return true;
         }
 
         /// <summary>Terminating this application ends it as NSApplication.Terminate does.</summary>
