@@ -114,15 +114,15 @@ namespace SelsaLia.Tests.Start
                     editor.AddTextActionCommand.Execute(null);
                     ((TextSnippetViewModel)editor.Actions[0]).Text = "Vital signs are within normal limits.";
                     editor.SaveCommand.Execute(null);
-                    return settings.GetMacros().SelectMany(g => g.Macros).Single();
+                    return settings.GetMacros().SelectMany(g => g.Macros).Single(m => m.DisplayForm == "vitals normal");
                 });
                 var saved = program.OnMain(() =>
                 {
-                    macros.SelectedMacro = macros.CurrentGroup.Macros.Single();
+                    macros.SelectedMacro = macros.CurrentGroup.Macros.Single(m => m.Macro.MacroID == original.MacroID);
                     TypeName("vitals stable");
                     editor.SaveCommand.Execute(null);
                     macros.CloseCommand.Execute(null);
-                    return settings.GetMacros().SelectMany(g => g.Macros).Single();
+                    return settings.GetMacros().SelectMany(g => g.Macros).Single(m => m.DisplayForm.StartsWith("vitals"));
                 });
 
                 Assert.Equal("vitals stable", saved.DisplayForm);

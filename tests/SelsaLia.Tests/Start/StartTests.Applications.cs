@@ -37,28 +37,19 @@ namespace SelsaLia.Tests.Start
         static extern void MacStandIn_FocusTextField(string appName, string text);
 
         // Alice's command "close the note": the text "Signed", then the key ENTER.
-        const string CloseNoteGroup = "[[[{\"DisplayForm\":\"Notes\"},{\"Macros\":[[[{\"Guid\":\"7c9e6679-7425-40de-944b-e07fc1f90ae7\"},{\"DisplayForm\":\"close the note\"}," +
+        internal const string CloseNoteGroup = "[[[{\"DisplayForm\":\"Notes\"},{\"Macros\":[[[{\"Guid\":\"7c9e6679-7425-40de-944b-e07fc1f90ae7\"},{\"DisplayForm\":\"close the note\"}," +
             "{\"Action\":[{\"ClassFullName\":\"ApplicationInterfaceLib.Core.Macros.ActionSequence\"},[[" +
             "[{\"ClassFullName\":\"ApplicationInterfaceLib.Core.Macros.ActionText\"},[{\"PlainText\":\"Signed\"},{\"Format\":1}]]," +
             "[{\"ClassFullName\":\"ApplicationInterfaceLib.Core.Macros.ActionPressKeys\"},[[\"Enter\"]]]]]]}]]]}]]]";
 
-        static SpeakerServer speakers;
-
         static T Get<T>() => AppContainer.Container.Resolve<T>();
 
-        /// <summary>Alice, signed in once through the program's login manager, records from the stand-in microphone.</summary>
+        /// <summary>Alice, signed in through the program's login manager, records from the stand-in microphone.</summary>
         SpeakerServer Recording()
         {
-            if (speakers == null)
-            {
-                // Her dictation microphone's record button toggles recording.
-                var record = new Mapping { Trigger = new MapTriggerSpeechmike(HidButton.Record), Action = new MapActionRecording(RecordingDeviceType.Microphone, RecordingGroup.All, RecordingBehavior.ToggleToTalk) };
-                speakers = new SpeakerServer((UserSettingsConstants.CoreMacrosJsonSerialization, CloseNoteGroup),
-                    (UserSettingsConstants.ShortcutMappings, MappingSerializer.Serialize(new List<Mapping> { record })));
-                speakers.Login(Get<LoginManager>(), SpeakerServer.Password);
-            }
+            program.SignIn();
             Get<IRecordingControl>().ResumeRecordingForFieldGroup(RecordingGroup.All, "test");
-            return speakers;
+            return program.Server;
         }
 
         /// <summary>Brings the other application to the front; once the program follows, its text area.</summary>
@@ -72,7 +63,7 @@ namespace SelsaLia.Tests.Start
 
         static string Text(IntPtr field) => new AccessibilityService().GetText(field).ToString();
 
-        T Page<T>() where T : class
+        T WaitForPage<T>() where T : class
         {
             T page = null;
             StartedProgram.WaitFor(() => (page = program.OnMain(() => Get<IWindowManager>().RetrieveExistingPageIfNotDisposed(typeof(T)) as T)) != null);
@@ -90,9 +81,9 @@ namespace SelsaLia.Tests.Start
         {
             var server = Recording();
             Get<IBuiltInCommandExecutor>().Execute(Client_BuiltInCommandExecutor.ShowMicSetupId, "", null);
-            var setup = Page<MicrophoneSetupPage>();
+            var setup = WaitForPage<MicrophoneSetupPage>();
             program.OnMain(() => { ((MicrophoneSetupPageViewModel)setup.BindingContext).OpenCalibration.Execute(null); return 0; });
-            var calibration = Page<MicrophoneCalibrationPage>();
+            var calibration = WaitForPage<MicrophoneCalibrationPage>();
             var text = calibration.ViewModel.EnrollmentDictationView.ViewModel;
             StartedProgram.WaitFor(() => text.IsDictationEnabled);
 
@@ -109,7 +100,7 @@ namespace SelsaLia.Tests.Start
         {
             var server = Recording();
             Get<IBuiltInCommandExecutor>().Execute(Client_BuiltInCommandExecutor.ShowProfileTrainingId, "", null);
-            var training = Page<ProfileTrainingPage>();
+            var training = WaitForPage<ProfileTrainingPage>();
             program.OnMain(() => { training.ViewModel.BeginCommand.Execute(null); return 0; });
             var pages = ((TrainingCaptureView)training.ViewModel.CurrentView).ViewModel.CaptureTrainingViewModel.EnrollmentController;
             var first = pages.EnrollmentDictationField.Text;
@@ -134,7 +125,7 @@ namespace SelsaLia.Tests.Start
             new AccessibilityService().SetSelectedTextRange(field, new NSRange(18, 5));
             program.OnMain(() => Get<IBuiltInCommandExecutor>().Execute(Client_BuiltInCommandExecutor.ShowCorrectionId, "", null));
 
-            var correction = (CorrectionPageViewModel)Page<CorrectionPage>().BindingContext;
+            var correction = (CorrectionPageViewModel)WaitForPage<CorrectionPage>().BindingContext;
             Assert.Equal(new[] { "coffee", "cuff" }, correction.Alternatives.Select(a => a.Text));
             program.OnMain(() => { correction.CancelCommand.Execute(null); return 0; });
         }
@@ -145,7 +136,7 @@ namespace SelsaLia.Tests.Start
             var server = Recording();
             var field = Focus("TextEdit", "Plan: ");
             Get<IBuiltInCommandExecutor>().Execute(Client_BuiltInCommandExecutor.ShowSpeechBoxId, "", null);
-            var box = (SpeechBoxViewModel)Page<SpeechBoxPage>().BindingContext;
+            var box = (SpeechBoxViewModel)WaitForPage<SpeechBoxPage>().BindingContext;
             StartedProgram.WaitFor(() => Get<IApplicationTextFieldMonitor>().GetActiveApp()?.AppWindowData?.ProcessId == (uint)Environment.ProcessId);
 
             server.Say("rest and fluids");

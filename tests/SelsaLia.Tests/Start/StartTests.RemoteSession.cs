@@ -28,15 +28,13 @@ namespace SelsaLia.Tests.Start
     /// </summary>
     public partial class StartTests
     {
-        const string AppServices = "/System/Library/Frameworks/ApplicationServices.framework/ApplicationServices";
         const string Viewer = "Citrix Viewer";
 
-        [DllImport(AppServices)] static extern void MacStandIn_FocusTextField(string appName, string text);
         // The driver reads its port from the process environment.
         [DllImport("libc", EntryPoint = "setenv")] static extern int SetNativeEnvironment(string name, string value, int overwrite);
 
         /// <summary>A command group "Editing" with the command "undo that", whose step runs the built-in command UNDO.</summary>
-        const string UndoThatGroup = "[[[{\"DisplayForm\":\"Editing\"},{\"Macros\":[[[{\"Guid\":\"9a4c3f1e-2b7d-4e58-8c61-5d0f2a9b7e34\"},{\"DisplayForm\":\"undo that\"}," +
+        internal const string UndoThatGroup = "[[[{\"DisplayForm\":\"Editing\"},{\"Macros\":[[[{\"Guid\":\"9a4c3f1e-2b7d-4e58-8c61-5d0f2a9b7e34\"},{\"DisplayForm\":\"undo that\"}," +
                                      "{\"Action\":[{\"ClassFullName\":\"ApplicationInterfaceLib.Core.Macros.ActionBuiltInCommand\"},[{\"CommandId\":\"UNDO\"}]]}]]]}]]]";
 
         static IApplicationTextFieldMonitor Monitor => AppContainer.Container.Resolve<IApplicationTextFieldMonitor>();
@@ -57,15 +55,18 @@ namespace SelsaLia.Tests.Start
         [Fact]
         public void Job3_Remote2_UtterancesArriveInTheHelpersFieldAndUndoRemovesTheLast()
         {
-            using (var server = new SpeakerServer((UserSettingsConstants.CoreMacrosJsonSerialization, UndoThatGroup)))
+            var server = program.Server;
+            using (var log = new LogWatch())
             using (var helper = new Helper("USER", SpeakerServer.LoginName, "History:"))
             {
                 var login = AppContainer.Container.Resolve<LoginManager>();
-                server.Login(login, SpeakerServer.Password);
+                program.SignIn();
                 var recording = AppContainer.Container.Resolve<IRecordingControl>();
                 try
                 {
                     helper.Focus();
+                    // The program has loaded the field (and its undo history) before anyone speaks.
+                    StartedProgram.WaitFor(() => log.Messages.Any(m => m.StartsWith("FocusAppUpdated done") && m.Contains(Viewer)));
                     recording.ResumeRecordingForFieldGroup(RecordingGroup.All, "test");
 
                     server.Say("no acute distress");

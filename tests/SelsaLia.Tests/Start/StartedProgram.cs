@@ -4,10 +4,12 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using AppKit;
+using Autofac;
 using ApplicationControl.Core;
 using ApplicationControl.Core.ButtonMapping.Actions;
 using ApplicationControl.Core.Recording;
 using Configuration.Core;
+using ResourceManagement;
 using DesktopDictation.Config;
 using HidControl;
 using SelsaLia.Core.ButtonMapping;
@@ -34,13 +36,13 @@ namespace SelsaLia.Tests.Start
         public readonly Thread MainThread;
 
         /// <summary>
-        /// The profile server the local settings name: alice, who chose the specialty Cardiology and
-        /// has a record button for the microphone.
+        /// The profile server the local settings name: alice, who chose the specialty Cardiology, has
+        /// a record button for the microphone and the command groups of the jobs.
         /// </summary>
         public readonly SpeakerServer Server = new SpeakerServer((UserSettingsConstants.SpecialtyId, "Cardiology"), (UserSettingsConstants.ShortcutMappings, MappingSerializer.Serialize(new List<Mapping>
         {
             new Mapping { Trigger = new MapTriggerSpeechmike(HidButton.Record), Action = new MapActionRecording(RecordingDeviceType.Microphone, RecordingGroup.All, RecordingBehavior.ToggleToTalk) },
-        })));
+        })), (UserSettingsConstants.CoreMacrosJsonSerialization, "[" + StartTests.CloseNoteGroup[1..^1] + "," + StartTests.UndoThatGroup[1..^1] + "]"));
         readonly string settingsFile, userSettings;
 
         public StartedProgram()
@@ -69,6 +71,13 @@ namespace SelsaLia.Tests.Start
         public AppDelegate Delegate => NSApplication.SharedApplication.Delegate as AppDelegate;
 
         public PillWindow Pill => (PillWindow)Delegate.MainWindow;
+
+        /// <summary>Signs alice in through the program's login manager, unless someone is signed in.</summary>
+        public void SignIn()
+        {
+            if (CommonResourceProvider.CurrentUserSettings == null)
+                OnMain(() => { Server.Login(AppContainer.Container.Resolve<LoginManager>(), SpeakerServer.Password); return 0; });
+        }
 
         /// <summary>Runs the work on the program's main thread and returns its result.</summary>
         public T OnMain<T>(Func<T> work)
