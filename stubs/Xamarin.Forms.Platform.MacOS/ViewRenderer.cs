@@ -23,7 +23,7 @@ namespace Xamarin.Forms.Platform.MacOS
 
         internal override NSView EffectControl => (NSView)Control ?? this;
 
-        /// <summary>Makes the control the element's native control, below any child views, sized to the renderer.</summary>
+        /// <summary>Makes the control the element's native control, above the child views it covers, sized to the renderer.</summary>
         protected void SetNativeControl(TNativeView control)
         {
             Control?.RemoveFromSuperview();
@@ -32,7 +32,7 @@ namespace Xamarin.Forms.Platform.MacOS
                 return;
             control.Frame = new CGRect(CGPoint.Empty, Bounds.Size);
             control.AutoresizingMask = NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable;
-            AddSubview(control, NSWindowOrderingMode.Below, null);
+            AddSubview(control);
             if (Element != null)
             {
                 UpdateIsEnabled();

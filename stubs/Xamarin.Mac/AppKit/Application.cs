@@ -50,12 +50,14 @@ namespace AppKit
         public static void Init() => MainLoop.Adopt();
 
         /// <summary>
-        /// Launches the delegate and runs the main loop until Terminate; then returns. With no menu
-        /// to choose Quit from on this host, Ctrl-C in the terminal quits the same way (Terminate).
+        /// Launches the delegate and runs the main loop, which the main thread's SynchronizationContext
+        /// posts to, until Terminate; then returns. With no menu to choose Quit from on this host,
+        /// Ctrl-C in the terminal quits the same way (Terminate).
         /// </summary>
         public static void Main(string[] args)
         {
             MainLoop.Adopt();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new MainLoopSynchronizationContext());
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; MainLoop.Post(() => shared.Terminate(shared)); };
             MainLoop.Post(shared.FinishLaunching);
             MainLoop.Run(DateTime.MaxValue);

@@ -415,7 +415,7 @@ namespace AppKit
     {
         readonly List<NSLayoutManager> managers = new List<NSLayoutManager>();
         int batch;
-        bool pending;
+        bool pending, processing;
 
         public NSTextStorage() { }
         public NSTextStorage(string str) : base(str) { }
@@ -435,12 +435,19 @@ namespace AppKit
         internal NSFont FontAt(int i) =>
             (i >= 0 && i < attrs.Count ? attrs[i].ObjectForKey(NSStringAttributeKey.Font) as NSFont : null) ?? NSFont.SystemFontOfSize(NSFont.SystemFontSize);
 
+        /// <summary>Changes the handlers make while the edit is processed raise no new round, as in AppKit.</summary>
         internal void Edited()
         {
+            if (processing) return;
             if (batch > 0) { pending = true; return; }
             var args = new NSTextStorageEventArgs(NSTextStorageEditActions.Characters | NSTextStorageEditActions.Attributes, new NSRange(0, Length), 0);
-            WillProcessEditing?.Invoke(this, args);
-            DidProcessEditing?.Invoke(this, args);
+            processing = true;
+            try
+            {
+                WillProcessEditing?.Invoke(this, args);
+                DidProcessEditing?.Invoke(this, args);
+            }
+            finally { processing = false; }
         }
 
         public override void BeginEditing() => batch++;

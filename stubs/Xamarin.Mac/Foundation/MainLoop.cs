@@ -182,6 +182,14 @@ namespace Foundation
         }
     }
 
+    /// <summary>The main thread's context (as AppKit's): Post queues the work on the main loop, Send runs it there and waits.</summary>
+    internal sealed class MainLoopSynchronizationContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object state) => MainLoop.Post(() => d(state));
+        public override void Send(SendOrPostCallback d, object state) => MainLoop.Invoke(() => d(state));
+        public override SynchronizationContext CreateCopy() => this;
+    }
+
     public enum NSRunLoopMode
     {
         Default,
