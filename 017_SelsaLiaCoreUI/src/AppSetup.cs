@@ -113,8 +113,10 @@ namespace SelsaLia.Core.UI
             cb.RegisterType<Xamarin.Forms.Application>().SingleInstance();
             cb.RegisterType<Spinner.Spinner>().SingleInstance();
             // Each collector is given its own new StringBuilder as the log buffer. It is exposed
-            // as both the concrete type and IActivityLogCollector under one singleton.
-            cb.RegisterType<ActivityLogCollector>().AsSelf().UsingConstructor().UsingConstructor(typeof(StringBuilder)).WithParameter(new TypedParameter(typeof(StringBuilder), new StringBuilder())).As<IActivityLogCollector>().SingleInstance();
+            // as both the concrete type and IActivityLogCollector under one singleton, and collects
+            // from the start, so the log window lists what ran before it was opened.
+            cb.RegisterType<ActivityLogCollector>().AsSelf().UsingConstructor().UsingConstructor(typeof(StringBuilder)).WithParameter(new TypedParameter(typeof(StringBuilder), new StringBuilder())).As<IActivityLogCollector>().SingleInstance()
+                .OnActivated(args => args.Instance.AllowCollection = true);
             cb.RegisterType<ApplicationTextFieldMonitor>().As<IApplicationTextFieldMonitor>().SingleInstance()
                 .OnActivated(args =>
                 {

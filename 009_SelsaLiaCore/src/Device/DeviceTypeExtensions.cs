@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using ApplicationControl.Core.ButtonMapping.Actions;
 using ApplicationControl.Core.Recording;
+using HidControl;
 using SelsaLia.Core.ButtonMapping;
+using SelsaLia.Core.ButtonMapping.Triggers;
 
 namespace SelsaLia.Core.Device
 {
@@ -21,11 +23,16 @@ namespace SelsaLia.Core.Device
 
         /// <summary>
         /// The first recording mapping of this kind of device, which the microphone setup shows as
-        /// the device's trigger; null when there is none.
+        /// the device's trigger. When there is none, a recording mapping of this kind with an empty
+        /// trigger (no button) for the setup to fill in.
         /// </summary>
         public static Mapping GetPrimaryMapping(this RecordingDeviceType deviceType, IList<Mapping> mappings)
         {
-            return deviceType.GetFullMappings(mappings).FirstOrDefault();
+            return deviceType.GetFullMappings(mappings).FirstOrDefault() ?? new Mapping
+            {
+                Trigger = new MapTriggerSpeechmike(HidButton.None),
+                Action = new MapActionRecording(deviceType, RecordingGroup.All, RecordingBehavior.ToggleToTalk),
+            };
         }
     }
 }

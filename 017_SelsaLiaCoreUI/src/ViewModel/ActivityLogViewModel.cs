@@ -12,8 +12,7 @@ namespace SelsaLia.Core.UI.ViewModel
 {
     /// <summary>
     /// The activity log window: the command log the ActivityLogCollector gathers, kept up to date
-    /// while the window is open, and copied to the clipboard on request. Opening the log turns
-    /// collection on.
+    /// while the window is open, and copied to the clipboard on request.
     /// </summary>
     public class ActivityLogViewModel : BaseViewModel
     {
@@ -33,7 +32,6 @@ namespace SelsaLia.Core.UI.ViewModel
             _activityLogCollector = activityLogCollector;
             _clipboard = clipboard;
 
-            _activityLogCollector.AllowCollection = true;
             _activityLogCollector.LogUpdated += (sender, e) => UiThreadUtil.BeginInvokeIfRequired(() => NotifyPropertyChanged(nameof(LogText)));
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using ApplicationControl.Core;
+using ApplicationControl.Core.Recording;
 using SelsaLia.Core.Profiles;
 using SelsaLia.Core.UI.Pages;
 using SelsaLia.Core.UI.Pages.Abbreviations;
@@ -40,7 +41,7 @@ namespace SelsaLia.Core.UI.ViewModel
         private bool _nearLeft;
         private bool _trayIsAbove;
 
-        public MainViewModel(AuthViewModel authViewModel, IPageFactory pageFactory, UserSessionDetails sessionDetails, LoginManager loginManager)
+        public MainViewModel(AuthViewModel authViewModel, IPageFactory pageFactory, UserSessionDetails sessionDetails, LoginManager loginManager, IRecordingControl recordingControl)
         {
             AuthViewModel = authViewModel;
             _pageFactory = pageFactory;
@@ -52,6 +53,8 @@ namespace SelsaLia.Core.UI.ViewModel
             loginManager.LogoutComplete += (sender, e) => UpdateLoginState();
             UpdateLoginState();
 
+            // The pill's microphone button toggles recording as a mapped recording key does.
+            ToggleRecordingCommand = new Command(() => recordingControl.ToggleRecordingForFieldGroup(RecordingGroup.All, "pill microphone button"));
             OpenAbbreviations = new Command(() => UiThreadUtil.Invoke(() =>
             {
                 var abbrevs = _pageFactory.Create<AbbreviationsPage, AbbreviationsPageViewModel>();
@@ -111,6 +114,7 @@ namespace SelsaLia.Core.UI.ViewModel
 
         public AuthViewModel AuthViewModel { get; }
 
+        public ICommand ToggleRecordingCommand { get; }
         public ICommand OpenAbbreviations { get; }
         public ICommand OpenAdvancedLogin { get; }
         public ICommand OpenChangePassword { get; }

@@ -741,6 +741,12 @@ namespace SelsaLia.Core.UI.ViewModel
                 // The primary mapping is looked up in the stored list by equality with the mapping
                 // loaded or saved last, so changes are made to the list that gets serialized.
                 var primaryMapping = localMappings.FirstOrDefault(m => m.Equals(_mappingForMainTrigger));
+                // A device kind the user had no recording mapping for gets the one the page shows.
+                if (primaryMapping == null)
+                {
+                    primaryMapping = _mappingForMainTrigger;
+                    localMappings.Add(primaryMapping);
+                }
 
                 // If a dictation recording mapping already uses the chosen trigger for the current
                 // device type, nothing is saved. Keyboard triggers compare only the first captured
@@ -785,6 +791,7 @@ namespace SelsaLia.Core.UI.ViewModel
                 switch (TriggerDeviceType)
                 {
                     case TriggerDeviceType.KEYBOARD:
+                    case TriggerDeviceType.Keyboard:
                         if (TriggerKeyStrokes.Count > 0)
                         {
                             primaryMapping.Trigger = new MapTriggerKeyboard(TriggerKeyStrokes[0]);

@@ -335,15 +335,17 @@ namespace SelsaLia.macOS.UI.NativeWindow
         private static readonly Dictionary<string, Tuple<NSWindow, ContentPage, ModalWindowOptions>> windowDictionary = new Dictionary<string, Tuple<NSWindow, ContentPage, ModalWindowOptions>>();
 
         /// <summary>
-        /// The mapping raises each level one step: Alert opens at Floating, Floating at Status, and
-        /// PopUpMenu at ModalPanel. Any WindowLevel not listed makes ShowModalWindow throw
-        /// KeyNotFoundException.
+        /// The mapping raises each level one step: Alert opens at Floating, Floating at Status,
+        /// PopUpMenu at ModalPanel, Modal at MainMenu (above ModalPanel) and TopToAll at
+        /// ScreenSaver, the highest. Every WindowLevel is listed.
         /// </summary>
         private static readonly Dictionary<WindowLevel, NSWindowLevel> WindowLevelDict = new Dictionary<SelsaLia.Core.UI.NativeWindow.WindowLevel, AppKit.NSWindowLevel>()
         {
             {WindowLevel.Alert, NSWindowLevel.Floating},
             {WindowLevel.Floating, NSWindowLevel.Status},
             {WindowLevel.PopUpMenu, NSWindowLevel.ModalPanel},
+            {WindowLevel.Modal, NSWindowLevel.MainMenu},
+            {WindowLevel.TopToAll, NSWindowLevel.ScreenSaver},
             {WindowLevel.Normal, NSWindowLevel.Normal}
         };
 

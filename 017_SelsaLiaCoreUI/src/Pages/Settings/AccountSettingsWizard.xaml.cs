@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 using ApplicationControl.Core.Recording;
 using SelsaLia.Contracts.UI;
 using SelsaLia.Core.DictationTarget;
 using SelsaLia.Core.UI.NativeWindow;
 using SelsaLia.Core.UI.Repository;
+using SelsaLia.Core.UI.UserControls.Controls.BaseClasses;
 using SelsaLia.Core.UI.ViewModel.Settings;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -24,6 +26,7 @@ namespace SelsaLia.Core.UI.Pages.Settings
         private readonly IWindowManager windowManager;
         private readonly IAdvancedModeIndicator advancedModeIndicator;
         private readonly WindowPositionRepository windowPositionRepository;
+        private WizardWindow window;
 
         public bool WindowLocationSharable => true;
 
@@ -77,12 +80,17 @@ namespace SelsaLia.Core.UI.Pages.Settings
                 {
                     location.Height = MinimumHeightRequest;
                 }
+                var options = ModalWindowOptions.StandardDialog;
+                window = new WizardWindow(this, options);
                 // The identifier is assigned before the view model receives it, because the close
                 // and minimize handlers use it.
                 windowIdentifier = windowManager.ShowModalWindow(this,
                     new WindowFrame { X = location.Left, Y = location.Top, Width = location.Width, Height = location.Height },
-                    ModalWindowOptions.StandardDialog);
+                    options);
                 ViewModel.WindowIdentifier = windowIdentifier;
+                // The view model closes the window when the user signs out, so it gets the window
+                // before anything can raise that.
+                ViewModel.SetView(window);
                 (BindingContext as AccountSettingsWizardViewModel).AdvancedMode = fdAdvancedMode;
                 // A stored location equal to Rectangle.Zero opens the window maximized.
                 if (location == Xamarin.Forms.Rectangle.Zero)
@@ -126,6 +134,41 @@ namespace SelsaLia.Core.UI.Pages.Settings
         {
             windowPositionRepository.PersistLocation(windowIdentifier, this);
             windowManager.CloseWindow(windowIdentifier);
+            window?.RaiseClosed();
+        }
+
+        /// <summary>
+        /// The wizard's window as its view model sees it: active while it is the key window, closed
+        /// (once) when the page closes it.
+        /// </summary>
+        private class WizardWindow : FluencyForm
+        {
+            private readonly AccountSettingsWizard page;
+            private bool isActive;
+
+            public WizardWindow(AccountSettingsWizard page, ModalWindowOptions options)
+            {
+                this.page = page;
+                options.OnWindowBecomeKey += (s, e) => { isActive = true; Activated?.Invoke(this, EventArgs.Empty); };
+                options.OnKeyWindowForfeit += (s, e) => { isActive = false; Deactivated?.Invoke(this, EventArgs.Empty); };
+            }
+
+            public override event EventHandler Activated;
+            public override event EventHandler Deactivated;
+            public override event EventHandler Closed;
+
+            public override bool IsActive => isActive;
+
+            public override IntPtr Handle => IntPtr.Zero;
+
+            public override void Close() => page.Close();
+
+            public void RaiseClosed()
+            {
+                var closed = Closed;
+                Closed = null;
+                closed?.Invoke(this, EventArgs.Empty);
+            }
         }
 
         private void OnOpenHelp()
