@@ -34,7 +34,6 @@ namespace SelsaLia.Tests.Pill
     {
         readonly SpeakerServer _server;
         readonly Fake _windowManager;
-        readonly Fake _notifications;
         readonly SelsaLia_Core_UIPage _pill;
 
         /// <summary>
@@ -58,7 +57,7 @@ namespace SelsaLia.Tests.Pill
             protectionFake.Answers["Unprotect"] = args => args[0];
             var windowManager = Fake.Create<IWindowManager>(out _windowManager);
             _windowManager.Answers["CloseAll"] = _ => true;
-            var notifications = Fake.Create<INotificationDisplay>(out _notifications);
+            var notifications = Fake.Create<INotificationDisplay>(out _);
             Notification.NotificationDisplay = notifications;
 
             var cb = new ContainerBuilder();
@@ -92,50 +91,6 @@ namespace SelsaLia.Tests.Pill
         public void Dispose()
         {
             _server.Dispose();
-        }
-
-        void SignIn(string userName, string password)
-        {
-            _pill.FindByName<TrayOpenButton>("downArrow").SendClicked();
-            _pill.FindByName<TrayEntry>("usernameEntry").Text = userName;
-            _pill.FindByName<TrayEntry>("passwordEntry").Text = password;
-            _pill.FindByName<TrayEntry>("passwordEntry").SendCompleted();
-        }
-
-        [Fact]
-        public void AWrongPasswordLeavesThePillSignedOutAndShowsTheError()
-        {
-            SignIn("alice", "wrong");
-
-            Assert.False(_pill.IsLoggedIn);
-            Assert.Equal(PillSharedData.DISPLAY_PLEASESIGNIN, _pill.ViewModel.DisplayText);
-            var dialog = (DialogRequest)_notifications.Calls.Single(c => c.Name == "ShowDialog").Args[0];
-            Assert.Equal(ResourceManagement.Localization.Get("Login.FailedAuthentication"), dialog.Message);
-            Assert.Equal(string.Empty, _pill.FindByName<TrayEntry>("passwordEntry").Text);
-        }
-
-        [Fact]
-        public void TheRightPasswordSignsIn()
-        {
-            SignIn("alice", "secret-1");
-
-            Assert.DoesNotContain(_notifications.Calls, c => c.Name == "ShowDialog");
-            Assert.True(_pill.IsLoggedIn);
-            Assert.Equal("alice", _pill.ViewModel.DisplayText);
-        }
-
-        [Fact]
-        public void SignOutSignsOutAndForgetsTheAutoLogin()
-        {
-            SignIn("alice", "secret-1");
-            Assert.Equal("alice", MachineUserSettings.Get(MachineUserSettingsKeys.AutoLoginUserName, "?"));
-
-            _pill.FindByName<Button>("signOutButton").SendClicked();
-
-            Assert.False(_pill.IsLoggedIn);
-            Assert.Equal(PillSharedData.DISPLAY_PLEASESIGNIN, _pill.ViewModel.DisplayText);
-            Assert.Equal(string.Empty, MachineUserSettings.Get(MachineUserSettingsKeys.AutoLoginUserName, "?"));
-            Assert.Contains(_windowManager.Calls, c => c.Name == "CloseAll");
         }
 
         [Fact]

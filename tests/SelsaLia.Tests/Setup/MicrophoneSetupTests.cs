@@ -1,14 +1,8 @@
-using System.Collections.Generic;
 using System.Linq;
 using ApplicationControl.Core;
-using ApplicationControl.Core.ButtonMapping.Actions;
-using ApplicationControl.Core.Recording;
-using HidControl;
 using Interop.AnyModalCaptureCLR;
 using ResourceManagement;
 using SelsaLia.Core;
-using SelsaLia.Core.ButtonMapping;
-using SelsaLia.Core.ButtonMapping.Triggers;
 using SelsaLia.Core.DictationTarget;
 using SelsaLia.Core.RecognizerMonitoring;
 using SelsaLia.Core.UI.Element;
@@ -26,13 +20,8 @@ namespace SelsaLia.Tests.Setup
         {
             new WindowsHost("");
 
-            // The user's recording button for plain microphones.
-            var mappings = new List<Mapping>
-            {
-                new Mapping { Trigger = new MapTriggerSpeechmike(HidButton.Record), Action = new MapActionRecording(RecordingDeviceType.Microphone, RecordingGroup.All, RecordingBehavior.ToggleToTalk) },
-            };
+            // A new user: no recording button yet.
             var userSettings = AmccFactories.RecognizerFactory.constructUserSettings("spk");
-            userSettings.setProperty(UserSettingsConstants.ShortcutMappings, MappingSerializer.Serialize(mappings));
             var recognizer = Fake.Create<IAsyncRecognizer>(out var engine);
             CommonResourceProvider.Instance.SetBundle(new CommonResourcesBundle(recognizer, null, userSettings));
             var settingsMonitor = new UserSettingsMonitor(new UserSessionDetails(), null, false);

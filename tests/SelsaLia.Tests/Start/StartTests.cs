@@ -20,7 +20,7 @@ namespace SelsaLia.Tests.Start
     /// <summary>The program started by its entry point on the host stand-in; the jobs run in name order, Terminate last.</summary>
     [Collection("settings")]
     [TestCaseOrderer("SelsaLia.Tests.Start.ByNameOrderer", "SelsaLia.Tests")]
-    public class StartTests : IClassFixture<StartedProgram>
+    public partial class StartTests : IClassFixture<StartedProgram>
     {
         readonly StartedProgram program;
 
