@@ -51,8 +51,8 @@ namespace AppKit
 
         /// <summary>
         /// Launches the delegate and runs the main loop, which the main thread's SynchronizationContext
-        /// posts to, until Terminate; then returns. With no menu
-        /// to choose Quit from on this host, Ctrl-C in the terminal quits the same way (Terminate).
+        /// posts to, until Terminate; then returns. With no menu to choose Quit from on this host,
+        /// Ctrl-C in the terminal quits the same way (Terminate).
         /// </summary>
         public static void Main(string[] args)
         {

@@ -53,7 +53,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3a_ANewlyMappedKeyTogglesRecordingAtOnce()
+        public void Job3b_1_ANewlyMappedKeyTogglesRecordingAtOnce()
         {
             SignedIn(server =>
             {
@@ -84,7 +84,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3b_AnEditedCommandReplacesTheOriginal()
+        public void Job3b_2_AnEditedCommandReplacesTheOriginal()
         {
             SignedIn(server =>
             {
@@ -131,7 +131,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3c_SpokenOpenHelpHandsTheHelpAddressToTheWorkspace()
+        public void Job3b_3_SpokenOpenHelpHandsTheHelpAddressToTheWorkspace()
         {
             SignedIn(server =>
             {

@@ -45,7 +45,7 @@ namespace SelsaLia.Tests.Start
         T Page<T>() where T : Page => program.OnMain(() => (T)Windows.RetrieveExistingPageIfNotDisposed(typeof(T)));
 
         [Fact]
-        public void Job3m_SignInGivesTheRecognizerTheDomainOfTheChosenSpecialty()
+        public void Job3c_1_SignInGivesTheRecognizerTheDomainOfTheChosenSpecialty()
         {
             program.OnMain(() =>
             {
@@ -62,7 +62,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3n_ChangePasswordOpensWithItsRulesAndRefusesAMismatchedConfirmation()
+        public void Job3c_2_ChangePasswordOpensWithItsRulesAndRefusesAMismatchedConfirmation()
         {
             Tray(vm => vm.OpenChangePassword);
 
@@ -86,7 +86,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3o_AnAccountSettingChangedOnThePageIsSaved()
+        public void Job3c_3_AnAccountSettingChangedOnThePageIsSaved()
         {
             Tray(vm => vm.OpenSettings);
 
@@ -106,7 +106,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3p_PairingOpensWithARelayAddressSet()
+        public void Job3c_4_PairingOpensWithARelayAddressSet()
         {
             AppSettings.Set(SettingKeys.RemoteHid_Relay_Address, "localhost");
             AppSettings.Set(SettingKeys.RemoteHid_Relay_Port, "9443");
@@ -139,7 +139,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3q_TheNextStartSignsTheAutoLoginUserIn()
+        public void Job3c_5_TheNextStartSignsTheAutoLoginUserIn()
         {
             // This start kept alice's sign-in; the next one runs as its own process.
             Assert.Equal(SpeakerServer.LoginName, MachineUserSettings.Get(MachineUserSettingsKeys.AutoLoginUserName, string.Empty));

@@ -36,13 +36,11 @@ namespace SelsaLia.Tests.Start
         public readonly Thread MainThread;
 
         /// <summary>
-        /// The profile server the local settings name: alice, who chose the specialty Cardiology, has
-        /// a record button for the microphone and the command groups of the jobs.
+        /// The profile server the local settings name: alice, a new user who chose the specialty
+        /// Cardiology, with the command groups of the jobs.
         /// </summary>
-        public readonly SpeakerServer Server = new SpeakerServer((UserSettingsConstants.SpecialtyId, "Cardiology"), (UserSettingsConstants.ShortcutMappings, MappingSerializer.Serialize(new List<Mapping>
-        {
-            new Mapping { Trigger = new MapTriggerSpeechmike(HidButton.Record), Action = new MapActionRecording(RecordingDeviceType.Microphone, RecordingGroup.All, RecordingBehavior.ToggleToTalk) },
-        })), (UserSettingsConstants.CoreMacrosJsonSerialization, "[" + StartTests.CloseNoteGroup[1..^1] + "," + StartTests.UndoThatGroup[1..^1] + "]"));
+        public readonly SpeakerServer Server = new SpeakerServer((UserSettingsConstants.SpecialtyId, "Cardiology"), (UserSettingsConstants.CoreMacrosJsonSerialization,
+            "[" + StartTests.CloseNoteGroup[1..^1] + "," + StartTests.UndoThatGroup[1..^1] + "," + TestMacros.SignNoteGroup.Replace("sign note", StartTests.Command).Replace("\"Notes\"", "\"Review\"").Replace("3f2504e0", "4f2504e0")[1..^1] + "]"));
         readonly string settingsFile, userSettings;
 
         public StartedProgram()
