@@ -195,7 +195,9 @@ static App *front;
 static SelfReader self_reader;
 static Activated activated;
 
-void MacStandIn_SetSelfHandlers(SelfReader r, Activated a) { self_reader = r; activated = a; }
+static void focus_from_environment(void);
+
+void MacStandIn_SetSelfHandlers(SelfReader r, Activated a) { self_reader = r; activated = a; focus_from_environment(); }
 
 /* The UTF-16 length of UTF-8 text, and the byte offset of a UTF-16 position. */
 static int64_t utf16_length(const char *s) {
@@ -808,8 +810,9 @@ int sysctlbyname(const char *name, void *oldp, size_t *oldlenp, void *newp, size
 
 /* MAC_STAND_IN_FOCUS names an application whose text field has the focus from the start (as
    MacStandIn_FocusTextField opens it), holding MAC_STAND_IN_FOCUS_TEXT, so that a program started
-   from a shell finds it focused, for example a remote-desktop viewer ("Citrix Viewer"). */
-__attribute__((constructor)) static void focus_from_environment(void) {
+   from a shell finds it focused, for example a remote-desktop viewer ("Citrix Viewer"). It comes to
+   the front once the program has registered its handlers, so the program knows it is not in front. */
+static void focus_from_environment(void) {
     const char *app = getenv("MAC_STAND_IN_FOCUS");
     if (app && *app) MacStandIn_FocusTextField(app, getenv("MAC_STAND_IN_FOCUS_TEXT"));
 }
