@@ -16,8 +16,9 @@ namespace SelsaLia.Core.ButtonMapping
         LocalHIDButton,
 
         // The mapping editor: the device a captured button or key came from, and the device icons.
-        Keyboard,
-        Microphone,
+        // A captured key is a stored keyboard trigger, so the record box shows a saved key again.
+        Keyboard = KEYBOARD,
+        Microphone = LocalHIDButton + 2,
         FootPedal,
         FootControl,
         HandControl,

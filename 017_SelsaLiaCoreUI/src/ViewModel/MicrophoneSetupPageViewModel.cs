@@ -791,7 +791,6 @@ namespace SelsaLia.Core.UI.ViewModel
                 switch (TriggerDeviceType)
                 {
                     case TriggerDeviceType.KEYBOARD:
-                    case TriggerDeviceType.Keyboard:
                         if (TriggerKeyStrokes.Count > 0)
                         {
                             primaryMapping.Trigger = new MapTriggerKeyboard(TriggerKeyStrokes[0]);

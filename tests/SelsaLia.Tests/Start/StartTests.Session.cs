@@ -143,6 +143,13 @@ namespace SelsaLia.Tests.Start
             Assert.Equal(new VirtualKey(FdKey.F8), ((MapTriggerKeyboard)mapping.Trigger).Key);
             Assert.Equal(RecordingDeviceType.Microphone, ((ApplicationControl.Core.ButtonMapping.Actions.MapActionRecording)mapping.Action).DeviceType);
 
+            // Opened again, the record box shows the saved key.
+            program.OnMain(() => { setup.PerformClose(null); return 0; });
+            StartedProgram.WaitFor(() => !program.OnMain(() => setup.IsVisible));
+            program.OnMain(() => { Pill.ViewModel.OpenMicSetup.Execute(null); return 0; });
+            var reopened = WindowTitled(Localization.Get("MicSetup.Main.WindowTitle"));
+            Assert.Equal("F8", program.OnMain(() => Views(reopened.ContentView).OfType<NSTextField>().Single(f => f.Editable).StringValue).Trim());
+
             // The saved key toggles recording at once.
             program.OnMain(() => { PressF8(); return 0; });
             StartedProgram.WaitFor(() => Mic.IsCurrentlyRecording());

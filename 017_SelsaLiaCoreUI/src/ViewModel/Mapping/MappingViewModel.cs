@@ -305,7 +305,6 @@ namespace SelsaLia.Core.UI.ViewModel.Mapping
             switch (TriggerDeviceType)
             {
                 case TriggerDeviceType.Keyboard:
-                case TriggerDeviceType.KEYBOARD:
                     return TriggerKeyStrokes.Any() ? new MapTriggerKeyboard(TriggerKeyStrokes[0]) : null;
             }
 
@@ -419,7 +418,6 @@ namespace SelsaLia.Core.UI.ViewModel.Mapping
             switch (deviceType)
             {
                 case TriggerDeviceType.Keyboard:
-                case TriggerDeviceType.KEYBOARD:
                     return RecordingDeviceType.Keyboard;
                 case TriggerDeviceType.Microphone:
                 case TriggerDeviceType.SPEECHMIKE:
