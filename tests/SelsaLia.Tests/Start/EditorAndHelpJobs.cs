@@ -31,12 +31,11 @@ namespace SelsaLia.Tests.Start
         /// <summary>Signs alice in, runs the job and signs her out again.</summary>
         void SignedIn(Action<SpeakerServer> job)
         {
-            var server = program.Server;
             var login = program.OnMain(() => AppContainer.Container.Resolve<LoginManager>());
-            program.OnMain(() => { server.Login(login, SpeakerServer.Password); return 0; });
+            program.SignIn();
             try
             {
-                job(server);
+                job(program.Server);
             }
             finally
             {

@@ -47,14 +47,8 @@ namespace SelsaLia.Tests.Start
         [Fact]
         public void Job3c_1_SignInGivesTheRecognizerTheDomainOfTheChosenSpecialty()
         {
-            program.OnMain(() =>
-            {
-                Pill.FindByName<TrayOpenButton>("downArrow").SendClicked();
-                Pill.FindByName<TrayEntry>("usernameEntry").Text = SpeakerServer.LoginName;
-                Pill.FindByName<TrayEntry>("passwordEntry").Text = SpeakerServer.Password;
-                Pill.FindByName<TrayEntry>("passwordEntry").SendCompleted();
-                return 0;
-            });
+            SignIn(SpeakerServer.Password);
+            StartedProgram.WaitFor(() => Pill.IsLoggedIn);
 
             Assert.True(Pill.IsLoggedIn);
             var recognizer = (AsyncRecognizer)CommonResourceProvider.Instance.GetBundle().AsyncRecognizer;

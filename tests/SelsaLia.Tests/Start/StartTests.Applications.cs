@@ -137,7 +137,8 @@ namespace SelsaLia.Tests.Start
             var field = Focus("TextEdit", "Plan: ");
             Get<IBuiltInCommandExecutor>().Execute(Client_BuiltInCommandExecutor.ShowSpeechBoxId, "", null);
             var box = (SpeechBoxViewModel)WaitForPage<SpeechBoxPage>().BindingContext;
-            StartedProgram.WaitFor(() => Get<IApplicationTextFieldMonitor>().GetActiveApp()?.AppWindowData?.ProcessId == (uint)Environment.ProcessId);
+            // The speech box itself, not another window of this program focused before it.
+            StartedProgram.WaitFor(() => Get<IApplicationTextFieldMonitor>().GetActiveApp()?.AppWindowData is var data && data?.ProcessId == (uint)Environment.ProcessId && data.TopWindowTitle == "SpeechBox");
 
             server.Say("rest and fluids");
 

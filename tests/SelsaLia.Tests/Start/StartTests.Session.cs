@@ -68,12 +68,6 @@ namespace SelsaLia.Tests.Start
                 view.Window.SendEvent(NSEvent.MouseEvent(type, point, 0, 0, view.Window.WindowNumber, null, 0, 1, 1));
         }
 
-        static void PressF8()
-        {
-            CGEvent.Post(new CGEvent(null, (ushort)NSKey.F8, true), CGEventTapLocation.HID);
-            CGEvent.Post(new CGEvent(null, (ushort)NSKey.F8, false), CGEventTapLocation.HID);
-        }
-
         NSWindow WindowTitled(string title) => program.OnMain(() => NSApplication.SharedApplication.Windows.LastOrDefault(w => w.IsVisible && w.Title == title));
 
         [Fact]
@@ -151,9 +145,9 @@ namespace SelsaLia.Tests.Start
             Assert.Equal("F8", program.OnMain(() => Views(reopened.ContentView).OfType<NSTextField>().Single(f => f.Editable).StringValue).Trim());
 
             // The saved key toggles recording at once.
-            program.OnMain(() => { PressF8(); return 0; });
+            program.OnMain(() => { PressKey(FdKey.F8); return 0; });
             StartedProgram.WaitFor(() => Mic.IsCurrentlyRecording());
-            program.OnMain(() => { PressF8(); return 0; });
+            program.OnMain(() => { PressKey(FdKey.F8); return 0; });
             StartedProgram.WaitFor(() => !Mic.IsCurrentlyRecording());
         }
 
