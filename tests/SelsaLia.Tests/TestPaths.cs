@@ -12,7 +12,9 @@ namespace SelsaLia.Tests
     /// </summary>
     public class TestPaths : FileSystemPaths
     {
-        public static readonly string Root = Path.Combine(Path.GetTempPath(), "SelsaLiaTests-" + Environment.ProcessId);
+        // A new folder for each run: a fresh machine repeats process ids, so a folder named after one
+        // may hold an earlier run's files.
+        public static readonly string Root = Directory.CreateTempSubdirectory("SelsaLiaTests-").FullName;
 
         public override string ProgramDataDirectory => Path.Combine(Root, "ProgramData");
         public override string UserDataDirectory => Path.Combine(Root, "UserData");
