@@ -283,6 +283,8 @@ namespace SelsaLia.Core.UI
                 // first resolve.
                 obj.Instance.SSOUserUpdated += OnSSOUserUpdated;
             }).SingleInstance();
+            // One current application state, which each of its users reads.
+            cb.RegisterType<ApplicationStateChangeManager>().SingleInstance();
 
             // for pages that register viewmodels inside of thier constructors can be registered here
             cb.RegisterType<SelsaLia.Core.UI.ViewModel.MainViewModel>();

@@ -6,9 +6,11 @@
 // whose user name and password its user directory accepts (the accounts subfolder, see Cds.cs);
 // a user's account there also gives the speaker's language ("language", for example "en-US"),
 // for the speaker that is the account itself or the author it maps to (CDS_KEY_USRMAPPING).
+// The annotations a recognizer logs for its speaker are kept in annotations/<speakerId>.jsonl.
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 
 namespace Interop.AnyModalCaptureCLR
 {
@@ -49,6 +51,15 @@ namespace Interop.AnyModalCaptureCLR
                 throw new AmccException($"The profile server has no language for speakerId={speakerId}.");
             }
             return language;
+        }
+
+        /// <summary>
+        /// One JSON line per annotation: the recognizer's session, the annotation's id, key and value.
+        /// </summary>
+        internal static void AddAnnotation(IServerConnection connection, string speakerId, string sessionId, int id, string key, string value)
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(FolderOf(connection), "annotations")).FullName;
+            File.AppendAllText(Path.Combine(folder, speakerId + ".jsonl"), JsonSerializer.Serialize(new { sessionId, id, key, value }) + "\n");
         }
 
         /// <summary>

@@ -69,7 +69,6 @@ namespace Interop.AnyModalCaptureCLR
         private readonly Dictionary<string, Field> _pendingFields = new Dictionary<string, Field>();
         private Dictionary<string, Field> _fields = new Dictionary<string, Field>();
         private readonly ConcurrentQueue<string> _markers = new ConcurrentQueue<string>();
-        private readonly List<(int Id, string Key, string Value)> _annotations = new List<(int, string, string)>();
         // The texts of the results with alternatives, newest last, and the words dictated so far.
         private readonly List<(string Text, string[] Alternatives)> _textAlternatives = new List<(string, string[])>();
         private readonly HashSet<string> _dictatedWords = new HashSet<string>(StringComparer.Ordinal);
@@ -319,13 +318,14 @@ namespace Interop.AnyModalCaptureCLR
         }
 
         /// <summary>
-        /// Kept with the session, as the engine keeps them with the results it logs.
+        /// Kept with the session on the profile server (ProfileServer.AddAnnotation), as the engine
+        /// keeps them with the results it logs.
         /// </summary>
         public void addResultAnnotationLog(int arg1, string arg2, string arg3)
         {
             lock (_lock)
             {
-                _annotations.Add((arg1, arg2, arg3));
+                ProfileServer.AddAnnotation(userManager.serverConnection, speakerId, currentSessionId, arg1, arg2, arg3);
             }
         }
 

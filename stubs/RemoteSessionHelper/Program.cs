@@ -4,7 +4,8 @@
 // VDM_CLIENT_ENTRY_PORT and holds one text field in memory: TEXT to start with, in APPLICATION,
 // whose signed-on user is USER. It prints the field's text ("field: " and the text as a JSON
 // string) whenever it changes. A line "command ID [PARAMETER]" on its input sends the built-in
-// command ID to the program; the end of its input (Ctrl-D) ends it.
+// command ID to the program, a line "event NAME ARGUMENT..." raises the program's event NAME
+// (EventArguments.cs reads its arguments); the end of its input (Ctrl-D) ends it.
 using System;
 
 namespace RemoteSessionHelper
@@ -30,9 +31,13 @@ namespace RemoteSessionHelper
                 {
                     session.SendBuiltInCommand(words[1], words.Length > 2 ? words[2] : string.Empty);
                 }
+                else if (words.Length >= 2 && words[0] == "event")
+                {
+                    session.RaiseEvent(words[1], words.Length > 2 ? words[2] : string.Empty);
+                }
                 else if (words.Length > 0)
                 {
-                    Console.WriteLine("unknown: " + line + " (command ID [PARAMETER])");
+                    Console.WriteLine("unknown: " + line + " (command ID [PARAMETER], event NAME ARGUMENT...)");
                 }
             }
             return 0;

@@ -1,13 +1,15 @@
 // Stand-in for the helper's session services: what the program asks of the session over its client
 // channel (the helper's version, the current application with its signed-on user, the machine name,
 // and the application's text field, served by the project's ApplicationTextField) and over its
-// single sign-on channel (the signed-on user). Each virtual channel the driver stand-in connects is
+// single sign-on channel (the signed-on user); it raises the program's events (IEvents,
+// IRecorderEvents) as the session's helper does. Each virtual channel the driver stand-in connects is
 // served with the project's own ServiceChannel or SimpleMsgRuntime.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Xml;
 using ApplicationInterfaceLib.Core;
@@ -35,6 +37,7 @@ namespace RemoteSessionHelper
         readonly string _user;
         readonly ApplicationTextField _field;
         IEvents _events;
+        IRecorderEvents _recorderEvents;
 
         public RemoteSession(string application, string user, string text)
         {
@@ -77,6 +80,36 @@ namespace RemoteSessionHelper
             }
         }
 
+        /// <summary>
+        /// Raises the program's event NAME (a member of IEvents or IRecorderEvents) over the client
+        /// channel last connected, with the arguments EventArguments reads from the text.
+        /// </summary>
+        public void RaiseEvent(string name, string arguments)
+        {
+            MethodInfo member = typeof(IEvents).GetMethod(name) ?? typeof(IRecorderEvents).GetMethod(name);
+            object events = member?.DeclaringType == typeof(IEvents) ? _events : _recorderEvents;
+            if (member == null)
+            {
+                Console.WriteLine("unknown event: " + name);
+                return;
+            }
+            if (events == null)
+            {
+                Console.WriteLine("no program connected");
+                return;
+            }
+            try
+            {
+                member.Invoke(events, EventArguments.Read(arguments, member.GetParameters()));
+                Console.WriteLine("event sent: " + name);
+            }
+            catch (Exception e)
+            {
+                e = (e as TargetInvocationException)?.InnerException ?? e;
+                Console.WriteLine($"event {name} failed: {e.GetType().Name}: {e.Message}");
+            }
+        }
+
         /// <summary>Reads the driver's hello (channel, process id, packet size) and serves the channel.</summary>
         void Serve(TcpClient client)
         {
@@ -101,13 +134,16 @@ namespace RemoteSessionHelper
                     service.AddService(this);
                     service.AddService(_field);
                     var events = service.CreateProxy<IEvents>();
+                    var recorderEvents = service.CreateProxy<IRecorderEvents>();
                     service.ChannelDisconnected += (s, e) =>
                     {
                         Interlocked.CompareExchange(ref _events, null, events);
+                        Interlocked.CompareExchange(ref _recorderEvents, null, recorderEvents);
                         Console.WriteLine("program disconnected: " + name);
                     };
                     service.OpenChannel();
                     _events = events;
+                    _recorderEvents = recorderEvents;
                 }
                 else if (end.Channel == SsoChannel)
                 {

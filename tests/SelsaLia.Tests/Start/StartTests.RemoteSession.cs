@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text.Json;
 using ApplicationControl.Core;
+using ApplicationControl.Core.ApplicationState;
 using ApplicationControl.Core.Recording;
 using Autofac;
 using DesktopDictation.DictationTarget;
@@ -111,6 +112,24 @@ namespace SelsaLia.Tests.Start
                 // Once with the session's current application, once over the sign-on channel.
                 StartedProgram.WaitFor(() => log.Messages.Contains("SSO user updated: user='bob' source=USER origin=DesktopDictationRemote")
                                              && log.Messages.Contains("SSO user updated: user='bob' source=USER origin=None"));
+            }
+        }
+
+        [Fact]
+        public void Job3_Remote5_ApplicationStateFromTheHelperBecomesTheCurrentStateAndAMalformedOneIsLogged()
+        {
+            var states = AppContainer.Container.Resolve<ApplicationStateChangeManager>();
+            using (var log = new LogWatch())
+            using (var helper = new Helper("USER", "alice", ""))
+            {
+                helper.Focus();
+
+                helper.Send("event TargetApplicationStateUpdated {\"patient\":{\"mrn\":\"MRN-5150\",\"lastName\":\"Okafor\"}}");
+                StartedProgram.WaitFor(() => states.GetCurrentState().Patient.MRN == "MRN-5150");
+
+                helper.Send("event TargetApplicationStateUpdated {\"patient\":");
+                StartedProgram.WaitFor(() => log.Messages.Contains("Couldn't parse ApplicationStateJson '{\"patient\":'"));
+                Assert.Equal("Okafor", states.GetCurrentState().Patient.LastName);
             }
         }
 
