@@ -162,6 +162,8 @@ namespace SelsaLia.Tests.Editors
             Assert.Same(editor, main.ChildWindow.BindingContext);
             editor.TriggerDeviceType = SelsaLia.Core.ButtonMapping.TriggerDeviceType.Keyboard;
             editor.TriggerKeyStrokes.Add(new VirtualKey(FdKey.F9));
+            // The keys change on the UI thread, which an earlier test may have marked as another one.
+            Start.StartedProgram.WaitFor(() => editor.TriggerKeyStrokes.Count == 1);
             editor.SelectedActionIndex = editor.ActionKinds.IndexOf(MappingViewModel.ActionKind.BuiltInCommand);
             editor.SelectedBuiltInCommandIndex = Array.IndexOf(ApplicationControl.Core.ButtonMapping.BuiltInCommandIds.GetKeys(), "SELECT_NEXT_FIELD");
             editor.SaveCommand.Execute(null);
