@@ -87,12 +87,12 @@ namespace RemoteSessionHelper
         public void RaiseEvent(string name, string arguments)
         {
             MethodInfo member = typeof(IEvents).GetMethod(name) ?? typeof(IRecorderEvents).GetMethod(name);
-            object events = member?.DeclaringType == typeof(IEvents) ? _events : _recorderEvents;
             if (member == null)
             {
                 Console.WriteLine("unknown event: " + name);
                 return;
             }
+            object events = member.DeclaringType == typeof(IEvents) ? _events : _recorderEvents;
             if (events == null)
             {
                 Console.WriteLine("no program connected");
