@@ -129,11 +129,11 @@ namespace FDScriptingContract
                     // Renames a "function run(...)" header line to the goMacroGo signature so the
                     // script's own body becomes the entry point; the header must end in a line
                     // break to match.
-                    clone.Code = Regex.Replace(clone.Code, @"function run\s?\(.*\)\s*\r?\n", "function goMacroGo(variablesJson, scriptUtils, variables)" + Environment.NewLine);
+                    clone.Code = Regex.Replace(clone.Code, @"function run\s?\(.*\)\s*\r?\n", "function goMacroGo(variablesJson, scriptUtils, variables)" + Environment.NewLine, RegexOptions.IgnoreCase);
 
                     // Without a run function the whole script becomes the body of goMacroGo,
                     // closed by "end function".
-                    if (!Code.Contains("function run"))
+                    if (Code.IndexOf("function run", StringComparison.OrdinalIgnoreCase) < 0)
                     {
                         clone.Code = "function goMacroGo(variablesJson, scriptUtils, variables)" + Environment.NewLine +
                                          Code + Environment.NewLine +
