@@ -21,6 +21,7 @@ namespace WelreVan.VCC.Channels.Runtime
         /// </summary>
         private int _prevChunkMsgId;
         private int _prevChunkNum;
+        private bool _bufferIntact;
 
         /// <summary>
         /// Id ranges are 0 to 9999 for unsynchronized requests, 10000 to 19999 for synchronized
@@ -140,10 +141,12 @@ namespace WelreVan.VCC.Channels.Runtime
             {
                 _messageBuffer = new List<byte>();
                 _messageBuffer.AddRange(dp.PayLoad.ToArray());
+                _bufferIntact = true;
             }
             else
             {
                 // Only logged, not thrown. This packet's payload is not added to the buffer.
+                _bufferIntact = false;
                 var ex = string.Format("Can't follow previous message: MsgNumber {0} Packet {1}", _prevChunkMsgId, _prevChunkNum);
                 _log.Error("Channel[" + _channel.ID + "](" + _channel.Name + ") DataPacket Error: " + ex);
 
@@ -152,7 +155,7 @@ namespace WelreVan.VCC.Channels.Runtime
 
 
             //if this is the last packet in the chunk, the message is complete. produce the event
-            if (dp.ChunkNumber == dp.TotalChunk)
+            if (dp.ChunkNumber == dp.TotalChunk && _bufferIntact)
             {
                 _log.DebugFormat(string.Format("ProcessMsg: Channel[{0}]({1}) Dispatch MsgNumber {2} MsgData[{3}]", _channel.ID, _channel.Name, dp.MsgNumber, _messageBuffer.Count));
 
