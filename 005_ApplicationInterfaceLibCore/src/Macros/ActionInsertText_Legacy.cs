@@ -22,7 +22,7 @@ namespace ApplicationInterfaceLib.Core.Macros
             {
                 RtfText = IsRtfText ? Text : textConversion.ConvertPlainTextToRtf(Text),
                 PlainText = IsRtfText ? textConversion.ConvertRtfToPlainText(Text) : Text,
-                Format = IsRtfText ? ActionText.FormatType.Rtf : ActionText.FormatType.PlainText,
+                Format = IsRtfText ? ActionText.FormatType.Rtf : ActionText.FormatType.Plain,
                 ParameterName = ParameterName,
                 ParameterValue = ParameterValue
             };
