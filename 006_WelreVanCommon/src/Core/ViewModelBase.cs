@@ -110,7 +110,7 @@ namespace WelreVan.Common.Core
             // is raised from there.
             if (Thread.CurrentThread.ManagedThreadId != _creationThreadId)
             {
-                _creationThread.Post(_ => ReevaluteCommands(), null);
+                _creationThread.Post(_ => _commands?.ForEach(c => c.TriggerCanExecuteReevaluation()), null);
                 return;
             }
 
