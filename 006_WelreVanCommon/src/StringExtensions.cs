@@ -19,7 +19,7 @@ namespace WelreVan.Common
                 return -1;
             }
 
-            for (var i = index - 1; i > 0; i--)
+            for (var i = index - 1; i >= 0; i--)
             {
                 if (str[i] == c)
                 {
