@@ -54,7 +54,7 @@ namespace WelreVan.VCC.Service
             }
 
             // cache T methods
-            typeof(T).GetMethods().ToList().ForEach(method =>
+            typeof(T).GetMethods().Concat(typeof(T).GetInterfaces().SelectMany(i => i.GetMethods())).ToList().ForEach(method =>
             {
                 _proxyMethods.Add(method.Name);
             });
@@ -77,7 +77,7 @@ namespace WelreVan.VCC.Service
 
                 if (_proxyMethods.Contains(method.Name) == false)
                 {
-                    retVal = method.Invoke(this, method.GetParameters());
+                    retVal = method.Invoke(this, args);
                 }
 
                 string propName = string.Empty;
@@ -109,7 +109,7 @@ namespace WelreVan.VCC.Service
                 if (retVal == null)
                 {
                     // Reached for every call that produced no local value, setters included.
-                    retVal = _proxyHost.Call(returnType, typeof(T), method.Name, args);
+                    retVal = _proxyHost.Call(returnType, method.DeclaringType, method.Name, args);
 
                     if (method.Name.StartsWith("get_"))
                     {
