@@ -179,14 +179,14 @@ namespace SelsaLia.Core.Echo
                     return false;
                 }
 
-                // The loop below compares the selection with an ordinal ==, so when ignoreCase
-                // matches "Foo" for "foo" the loop body never runs.
+                // The loop below compares the selection under the same case rule as ignoreCase,
+                // so a match of "Foo" for "foo" is replaced when ignoreCase is true.
                 var textFound = theApp.SelectTextIgnoreCaseOverload(existingText, ignoreCase);
 
                 // Each pass replaces the current selection and then selects again. If the
                 // replacement itself contains existingText, a replace-all can keep finding new
                 // matches.
-                while (textFound == existingText)
+                while (string.Equals(textFound, existingText, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal))
                 {
                     theApp.TransferText(replacementText);
 
