@@ -431,8 +431,11 @@ namespace SelsaLia.macOS.Lib
             var value = IntPtr.Zero;
             AXUIElementCopyAttributeValue(appElement, new CFString("AXValue").Handle, ref value);
 
-            // A missing AXValue leaves value as zero, and the string is built from that zero
-            // handle.
+            // A missing AXValue leaves value as zero, which gives an empty string.
+            if (value == IntPtr.Zero)
+            {
+                return new NSString();
+            }
             return new NSString(new NSObject(value).ToString());
         }
 
@@ -633,7 +636,7 @@ namespace SelsaLia.macOS.Lib
             var role = IntPtr.Zero;
             var result = AXUIElementCopyAttributeValue(appElement, new CFString("AXRole").Handle, ref role);
 
-            return new NSObject(role).ToString();
+            return role != IntPtr.Zero ? new NSObject(role).ToString() : string.Empty;
         }
 
         public IntPtr GetAttributeValue(IntPtr appElement, string attributeName)
