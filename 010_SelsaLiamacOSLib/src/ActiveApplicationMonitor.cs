@@ -53,11 +53,10 @@ namespace SelsaLia.macOS.Lib
 			}
 
 			/// <summary>
-			/// Chaining to this() already subscribes DidBecomeKey, so a window made from a native
-			/// handle records itself twice per key change; PreviousWindow then ends up equal to the
-			/// window itself.
+			/// Wraps an existing native window from its handle and subscribes DidBecomeKey once, so
+			/// the window records itself once per key change.
 			/// </summary>
-			public TrackableWindow(IntPtr ptr) : this()
+			public TrackableWindow(IntPtr ptr) : base(ptr)
 			{
 				WeakDelegate = null;
 				this.DidBecomeKey += (sender, args) =>
