@@ -168,7 +168,7 @@ namespace SelsaLia.macOS.Lib
             var isAdded = procIds.Add(procId);
             _log.Debug($"Added prodId from session: browserType={browserType} procId={procId} isAdded={isAdded}");
 
-            _typeToProcessNames[browserType]?.ForEach(name =>
+            (_typeToProcessNames.TryGetValue(browserType, out List<string> processNames) ? processNames : null)?.ForEach(name =>
             {
                 Process.GetProcessesByName(name).ToList().ForEach(p =>
                 {
@@ -310,7 +310,12 @@ namespace SelsaLia.macOS.Lib
             lock (_sessionLock)
             {
                 browserType = _typeToSession.FirstOrDefault(p => p.Value.ConnectionInfo.Id == session.ConnectionInfo.Id).Key;
-                procId = _typeToProcId[browserType];
+                if (!_typeToProcId.TryGetValue(browserType, out procId))
+                {
+                    // An ignored or already replaced session has no entry, and its messages are dropped.
+                    _log.Info($"sessionId={session.ConnectionInfo.Id} - message from an unregistered session ignored");
+                    return;
+                }
             }
 
             try
