@@ -26,8 +26,8 @@ namespace SelsaLia.macOS.Lib.HID
         }
 
         /// <summary>
-        /// Starts as None, meaning no report has been seen yet. On the first report every key is
-        /// treated as newly pressed.
+        /// Starts as None, meaning no report has been seen yet. On the first report every key that
+        /// is set is treated as newly pressed.
         /// </summary>
         PowerMicKey keyState = PowerMicKey.None;
 
@@ -119,13 +119,13 @@ namespace SelsaLia.macOS.Lib.HID
                     // A key raises a press when it is newly set compared with the previous report,
                     // and a release when it has just cleared. Each transition raises the preview
                     // event before the normal one.
-                    if ((keyState == PowerMicKey.None || (parsedFlags.HasFlag(key) && !keyState.HasFlag(key))))
+                    if (parsedFlags.HasFlag(key) && (keyState == PowerMicKey.None || !keyState.HasFlag(key)))
                     {
                         _log.Info($"PowerMic {hidInfo.Id} pressed {key}");
                         RaisePreviewButtonPressed(this, new PreviewHidButtonPressedEventArgs(this, hidInfo, keyButtonDict[key], false));
                         RaiseButtonPressed(this, new HidButtonPressedEventArgs(this, hidInfo, keyButtonDict[key], false));
                     }
-                    else if (!parsedFlags.HasFlag(key) && keyState.HasFlag(key))
+                    else if (!parsedFlags.HasFlag(key) && keyState != PowerMicKey.None && keyState.HasFlag(key))
                     {
                         _log.Info($"Olympus mic {hidInfo.Id} released {key}");
                         RaisePreviewButtonPressed(this, new PreviewHidButtonPressedEventArgs(this, hidInfo, keyButtonDict[key], true));
