@@ -210,6 +210,23 @@ namespace SelsaLia.macOS.Lib.HID
                 // It ends every running process whose name contains either listed string.
                 KillOlympusProcesses();
             }
+            if (_normenexHandler != null)
+            {
+                try
+                {
+                    _normenexHandler.DeviceConnected -= HidHandler_DeviceConnected;
+                    _normenexHandler.DeviceDisconnected -= HidHandler_DeviceDisconnected;
+                    _normenexHandler.PreviewButtonPressed -= HidHandler_PreviewButtonPressed;
+                    _normenexHandler.ButtonPressed -= HidHandler_ButtonPressed;
+                    _normenexHandler.BarcodeScanned -= HidHandler_BarcodeScanned;
+                    _normenexHandler.Dispose();
+                }
+                catch (System.Exception e)
+                {
+                    _log.Error("failed to de-initialize Normenex device handler", e);
+                }
+                _normenexHandler = null;
+            }
             _log.Info("de-initialized HID handlers");
 
             _isInitialized = false;
