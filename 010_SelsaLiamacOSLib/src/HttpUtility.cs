@@ -111,7 +111,10 @@ namespace SelsaLia.macOS.Lib
                     namePos = separatorPos + 1;
                 }
                 string value = WebUtility.UrlDecode(decoded.Substring(valuePos, separatorPos - valuePos));
-                result.Add(name, value);
+                if (name != null)
+                {
+                    result[name] = value;
+                }
                 if (namePos == -1)
                 {
                     break;
