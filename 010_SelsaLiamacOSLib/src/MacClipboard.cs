@@ -59,9 +59,9 @@ namespace SelsaLia.macOS.Lib
             var plainTextResult = (NSArray)dataDictionary[PasteboardTextDataFormatMap[TextDataFormat.Text]];
             var rtfResult = (NSArray)dataDictionary[PasteboardTextDataFormatMap[TextDataFormat.Rtf]];
             var htmlResult = (NSArray)dataDictionary[PasteboardTextDataFormatMap[TextDataFormat.Html]];
-            var plainTextValue = plainTextResult.Count > 0 ? (NSString)plainTextResult.GetItem<NSString>(0) : null;
-            var rtfValue = rtfResult.Count > 0 ? (NSString)rtfResult.GetItem<NSString>(0) : null;
-            var htmlValue = htmlResult.Count > 0 ? (NSString)htmlResult.GetItem<NSString>(0) : null;
+            var plainTextValue = plainTextResult.Count > 0 ? plainTextResult.GetItem<NSObject>(0) as NSString : null;
+            var rtfValue = rtfResult.Count > 0 ? rtfResult.GetItem<NSObject>(0) as NSString : null;
+            var htmlValue = htmlResult.Count > 0 ? htmlResult.GetItem<NSObject>(0) as NSString : null;
 
             // Each value is compressed again on the way in and then wrapped for the caller.
             var mtd = new MacClipboardData();
