@@ -94,7 +94,7 @@ namespace SelsaLia.macOS.Lib {
 		}
 
 		private List<int> GetAllWindowNumbers() {
-			var windowsInfo = Runtime.GetNSObject<NSArray>(CGWindowListCopyWindowInfo(CGWindowListOption_ExcludeDesktopElements, kCGNullWindowID));
+			var windowsInfo = Runtime.GetNSObject<NSArray>(CGWindowListCopyWindowInfo(CGWindowListOption_ExcludeDesktopElements, kCGNullWindowID), true);
 
 			var numWindows = (int) windowsInfo.Count;
 
@@ -112,7 +112,7 @@ namespace SelsaLia.macOS.Lib {
 
 		private List<NSDictionary<NSString,NSObject>> GetAllWindowInfos()
 		{
-			var windowsInfo = Runtime.GetNSObject<NSArray>(CGWindowListCopyWindowInfo(CGWindowListOption_ExcludeDesktopElements, kCGNullWindowID));
+			var windowsInfo = Runtime.GetNSObject<NSArray>(CGWindowListCopyWindowInfo(CGWindowListOption_ExcludeDesktopElements, kCGNullWindowID), true);
 
 			var numWindows = (int) windowsInfo.Count;
 

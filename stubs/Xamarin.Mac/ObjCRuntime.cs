@@ -51,6 +51,9 @@ namespace ObjCRuntime
 
         public static T GetNSObject<T>(IntPtr handle) where T : NSObject => GetNSObject(handle) as T;
 
+        /// <summary>As above; owns says the caller's +1 reference passes to the object (the stand-in's native objects are not counted).</summary>
+        public static T GetNSObject<T>(IntPtr handle, bool owns) where T : NSObject => GetNSObject<T>(handle);
+
         public static T GetINativeObject<T>(IntPtr handle, bool owns) where T : class, INativeObject => HandleTable.Lookup(handle) as T;
     }
 
