@@ -1,3 +1,4 @@
+using System.Text;
 using ApplicationInterfaceLib.Core;
 using Foundation;
 
@@ -28,6 +29,7 @@ namespace SelsaLia.macOS.Lib
 				.Replace("{", "\\{")
 				.Replace("}", "\\}")
 				.Replace("\r\n", "\\par\r\n");
+			escape = EscapeNonAscii(escape);
 
 			// We will be putting our text within the HERE marks.
 			return ("{\\"
@@ -35,6 +37,21 @@ namespace SelsaLia.macOS.Lib
 			    + "HERE"
 			    + "}\\li0\\ri0\\sa0\\sb0\\fi0\\ql\\par}}}")
 			    .Replace("HERE", escape);
+		}
+
+		private static string EscapeNonAscii(string text)
+		{
+			if (text == null)
+				return null;
+			var builder = new StringBuilder(text.Length);
+			foreach (char c in text)
+			{
+				if (c > 127)
+					builder.Append("\\u").Append((int)(short)c).Append('?');
+				else
+					builder.Append(c);
+			}
+			return builder.ToString();
 		}
 
 		public string ConvertRtfToPlainText(string rtf)
