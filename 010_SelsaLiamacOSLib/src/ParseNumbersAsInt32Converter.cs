@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 
 namespace SelsaLia.macOS.Lib
@@ -14,6 +15,11 @@ namespace SelsaLia.macOS.Lib
                    objectType == typeof(object);
         }
 
+        public override bool CanWrite
+        {
+            get { return false; }
+        }
+
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             serializer.Serialize(writer, value);
@@ -21,12 +27,21 @@ namespace SelsaLia.macOS.Lib
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            // Read JSON integers as Int32, passing other values (including null) through
+            // Nested objects and arrays are read whole as JObject or JArray.
+            if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray)
+            {
+                return JToken.Load(reader);
+            }
+            // Read JSON integers as Int32 for untyped values, passing other values (including null) through
             if (reader.Value != null && reader.Value is long)
             {
-                // Convert.ToInt32 throws OverflowException for values outside the Int32 range,
-                // e.g. 3000000000.
-                return Convert.ToInt32(reader.Value);
+                // Values outside the Int32 range, e.g. 3000000000, and long members stay long.
+                long number = (long)reader.Value;
+                if (objectType == typeof(object) && number >= int.MinValue && number <= int.MaxValue)
+                {
+                    return (int)number;
+                }
+                return number;
             }
             // Strings, doubles, booleans and null are returned as read.
             return reader.Value;
