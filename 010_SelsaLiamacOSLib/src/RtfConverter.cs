@@ -20,9 +20,9 @@ namespace SelsaLia.macOS.Lib
 				NSMutableAttributedString x = new NSMutableAttributedString(
 					NSAttributedString.CreateWithRTF(NSData.FromString(rtfString), out var doc));
 				// Replacing all attributes over the full range, 0 to Length, leaves only the
-				// characters, so ToString yields plain text.
+				// characters, so Value yields plain text.
 				x.SetAttributes(new CTStringAttributes(), new NSRange(0, x.Length));
-				return x.ToString();
+				return x.Value;
 			}
 
 			return rtfString;
