@@ -85,6 +85,9 @@ namespace Interop.AnyModalCaptureCLR
 		/// </summary>
 		~Conversation()
 		{
+			IntPtr ex = IntPtr.Zero;
+			if (_connectionStateChanged != null) ConversationCLR_RemoveConnectionStateChangedCallback(GetObjectPtr(), ref ex);
+			if (_recordingStateChanged != null) ConversationCLR_RemoveRecordingStateChangedCallback(GetObjectPtr(), ref ex);
 			Dispose(false);
 		}
 		#endregion
