@@ -353,12 +353,12 @@ namespace Interop.AnyModalCaptureCLR
                 while (nRead < cb)
                 {
 
-                    // The remaining byte count is passed straight to read, which takes a sample
-                    // count, and the cast to int cuts off counts above int.MaxValue.
-                    int nBytesToRead = (int)(cb - nRead); //maximum number of bytes we want to read next
+                    // The remaining byte count is capped at int.MaxValue and halved, because read
+                    // takes a sample count of two bytes each.
+                    int nBytesToRead = (int)Math.Min(cb - nRead, int.MaxValue); //maximum number of bytes we want to read next
 
                     //read from OriginalStream
-                    short[] samples = _originalStream.read(nBytesToRead);
+                    short[] samples = _originalStream.read(nBytesToRead / 2);
 
                     //check if there are data to read from sample stream, if none then we are done
                     int sampleCount = samples?.Length ?? 0;
