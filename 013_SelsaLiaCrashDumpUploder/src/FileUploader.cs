@@ -220,9 +220,16 @@ namespace SelsaLia.CrashDumpUploder
                 foreach (var file in filesToUpload)
                 {
                     var url = file.BuildUploadUrl(server, customer, fdUsername, file.Filename, authorOidRoot);
-                    UploadFile(file, url);
-                    // The move runs even when UploadFile logged an exception, because UploadFile
-                    // catches everything and does not report failure.
+                    try
+                    {
+                        UploadFile(file, url);
+                    }
+                    catch (Exception)
+                    {
+                        // UploadFile has already logged the exception; the file stays in place
+                        // so a later run offers it again.
+                        continue;
+                    }
                     MoveUploadedFile(file);
                 }
             }
@@ -248,6 +255,7 @@ namespace SelsaLia.CrashDumpUploder
             catch (Exception ex)
             {
                 log.Error(ex);
+                throw;
             }
         }
 
