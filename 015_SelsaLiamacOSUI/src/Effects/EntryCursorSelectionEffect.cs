@@ -29,7 +29,9 @@ namespace SelsaLia.macOS.UI.Effects
             if (args.PropertyName == Entry.CursorPositionProperty.PropertyName || args.PropertyName == Entry.SelectionLengthProperty.PropertyName)
             {
                 // For example, CursorPosition 3 and SelectionLength 2 select characters 3 and 4.
-                AControl.CurrentEditor.SelectedRange = new Foundation.NSRange(AElement.CursorPosition, AElement.SelectionLength);
+                var editor = AControl.CurrentEditor;
+                if (editor != null)
+                    editor.SelectedRange = new Foundation.NSRange(AElement.CursorPosition, AElement.SelectionLength);
             }
         }
     }
