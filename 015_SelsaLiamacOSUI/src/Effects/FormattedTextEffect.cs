@@ -49,6 +49,10 @@ namespace SelsaLia.macOS.UI.Effects
                     nfloat threshold = 0;
                     var index = (nint)layoutManager.GetCharacterIndex(point.ToPointF(), textContainer, out threshold);
 
+                    // An empty label has no character to read attributes from.
+                    if (control.AttributedStringValue.Length == 0)
+                        return;
+
                     var attrRange = new NSRange();
                     var attributedString = control.AttributedStringValue.GetAttributes(index, out attrRange);
                     // Clicks on text without a Command attribute do nothing.
@@ -76,14 +80,16 @@ namespace SelsaLia.macOS.UI.Effects
                 {
                     NSTextField control = Control as NSTextField;
                     var attrString = new NSMutableAttributedString(control.AttributedStringValue);
+                    nint spanStart = 0;
                     (this.Element as Label).FormattedText.Spans.ForEach(obj =>
                     {
+                        nint spanLength = obj.Text?.Length ?? 0;
                         if(!string.IsNullOrWhiteSpace(obj.AutomationId))
                         {
-                            // Each span's command is applied to the whole string, not only to that
-                            // span, so a later span's command overwrites earlier ones everywhere.
-                            attrString.AddAttribute(new NSString("Command"), new NSString(obj.AutomationId), new NSRange(0, attrString.Length));
+                            // Each span's command is applied only to the characters of that span.
+                            attrString.AddAttribute(new NSString("Command"), new NSString(obj.AutomationId), new NSRange(spanStart, spanLength));
                         }
+                        spanStart += spanLength;
                     });
                     control.AttributedStringValue = attrString;
                 }
