@@ -33,6 +33,10 @@ namespace SelsaLia.macOS.UI.Effects
 
         protected override void OnDetached()
         {
+            if (Element is VisualElement visualElement)
+            {
+                visualElement.SizeChanged -= VisualElement_SizeChanged;
+            }
             RemoveMouseClickView();
         }
 
@@ -45,7 +49,7 @@ namespace SelsaLia.macOS.UI.Effects
             if (view.Width > 0 && view.Height > 0 )
             {
                 RemoveMouseClickView();
-                var mouseView = new MouseClickView(new CGRect(view.X, view.Y, view.Width, view.Height));
+                var mouseView = new MouseClickView(new CGRect(0, 0, view.Width, view.Height));
                 mouseView.SetInteractionEffect(view);
                 control.AddSubview(mouseView);
             }
