@@ -59,7 +59,7 @@ namespace SelsaLia.macOS.UI.Effects
                     {
                         NeedsDisplayOnBoundsChange = true,
                         Colors = new CGColor[] { NSColor.FromRgb(179, 179, 179).CGColor, NSColor.FromRgb(247, 247, 247).CGColor },
-                        Frame = new CGRect(control.Frame.X, control.Frame.Y, (nfloat)visualElement.Width, (nfloat)visualElement.Height)
+                        Frame = new CGRect(0, 0, (nfloat)visualElement.Width, (nfloat)visualElement.Height)
                     };
 
                     // On the first pass there is no previous gradient, so it is inserted at index
