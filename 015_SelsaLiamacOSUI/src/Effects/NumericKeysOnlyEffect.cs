@@ -25,10 +25,9 @@ namespace SelsaLia.macOS.UI.Effects
 
         protected override void OnDetached()
         {
-            using (var textField = Control as NSTextField)
-            {
+            var textField = Control as NSTextField;
+            if (textField != null)
                 textField.Changed -= OnTextChanged;
-            }
         }
 
         private void OnTextChanged(object sender, EventArgs args)
