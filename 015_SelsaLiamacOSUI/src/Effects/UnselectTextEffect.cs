@@ -24,7 +24,7 @@ namespace SelsaLia.macOS.UI.Effects
         protected override void OnElementPropertyChanged(System.ComponentModel.PropertyChangedEventArgs args)
         {
             base.OnElementPropertyChanged(args);
-            if (args.PropertyName == Entry.TextProperty.PropertyName && AElement.Text.Length == 1)
+            if (args.PropertyName == Entry.TextProperty.PropertyName && AElement.Text?.Length == 1)
             {
                 if (AControl.CurrentEditor != null)
                 {
