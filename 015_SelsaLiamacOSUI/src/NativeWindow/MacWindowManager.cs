@@ -532,7 +532,16 @@ namespace SelsaLia.macOS.UI.NativeWindow
                     setupInitialVoiceFieldsAndRestoreFocus();
                 }
 
+                windowDictionary.Add(modalWindow.Identifier, new Tuple< NSWindow, ContentPage, ModalWindowOptions>(modalWindow, page, options));
                 NSApplication.SharedApplication.RunModalForWindow(modalWindow);
+                windowDictionary.Remove(modalWindow.Identifier);
+
+                // A window closed while its modal session ran is neither shown again nor
+                // registered.
+                if (windowClosed)
+                {
+                    return guid.ToString();
+                }
 
                 // Cleared so the deferred setup below does not run a second time after the modal
                 // session ends.
@@ -558,9 +567,8 @@ namespace SelsaLia.macOS.UI.NativeWindow
             {
                 UiThreadUtil.BeginInvoke(setupInitialVoiceFieldsAndRestoreFocus);
             }
-            // The window is registered only at the end. For an app-modal dialog that means after
-            // the modal run returns, so while the modal runs, Escape and CloseWindow cannot find
-            // it by identifier.
+            // The window is registered here; an app-modal dialog also while its modal run lasts
+            // (above), so Escape and CloseWindow can find it by identifier.
             windowDictionary.Add(modalWindow.Identifier, new Tuple< NSWindow, ContentPage, ModalWindowOptions>(modalWindow, page, options));
             return modalWindow.Identifier;
         }
