@@ -51,9 +51,8 @@ namespace SelsaLia.macOS.UI.Renderers
 
             if (e.PropertyName == AutoCompleteTextView.HasErrorsProperty.PropertyName)
             {
-                // Only the error state is handled here; clearing HasErrors leaves the border as it
-                // was.
-                if (Element.HasErrors)
+                // The border turns red on error and transparent again once HasErrors is cleared.
+                if (Element.HasErrors || Control.Layer != null)
                 {
                     Control.WantsLayer = true;
                     Control.Layer.BorderColor = Element.HasErrors ? Color.Red.ToCGColor() : Color.Transparent.ToCGColor();
@@ -65,9 +64,9 @@ namespace SelsaLia.macOS.UI.Renderers
 
         private void Element_SizeChanged(object sender, EventArgs e)
         {
-            // Every positive size change builds a new combo box and passes it to SetNativeControl,
-            // so the data source and handlers are set up again each time.
-            if (Element.Width > 0 && Element.Height > 0)
+            // The first positive size change builds the combo box and passes it to SetNativeControl;
+            // later size changes reuse it.
+            if (Control == null && Element.Width > 0 && Element.Height > 0)
             {
                 var width = Element.Width;
                 var height = Element.Height;
