@@ -21,6 +21,8 @@ namespace SelsaLia.macOS.UI.Renderers
         private bool _disposed;
         private IElementController ElementController => Element;
         private NSColor _defaultBackgroundColor;
+        private NSMenuItem _coloredItem;
+        private NSAttributedString _coloredItemTitle;
 
         protected override void OnElementChanged(ElementChangedEventArgs<DropDown> e)
         {
@@ -198,6 +200,12 @@ namespace SelsaLia.macOS.UI.Renderers
             if (Control == null || Element == null)
                 return;
 
+            if (_coloredItem != null)
+            {
+                _coloredItem.AttributedTitle = _coloredItemTitle ?? new NSAttributedString(_coloredItem.Title);
+                _coloredItem = null;
+            }
+
             Color textColor = Element.TextColor;
             // With Color.Default or no selection the title stays as the menu item drew it.
             if (textColor == Color.Default || Control.SelectedItem == null)
@@ -214,15 +222,14 @@ namespace SelsaLia.macOS.UI.Renderers
             {
                 Alignment = NSTextAlignment.Left
             };
-            var attributedString = new NSAttributedString(
-                text,
-                font: null,
-                foregroundColor: color,
-                underlineStyle: underlineStyle,
-                strikethroughStyle: strikethroughStyle,
-                paragraphStyle: paragraphStyle,
-                ligature: NSLigatureType.Default,
-                baselineOffset: baselineOffset);
+            _coloredItem = Control.SelectedItem;
+            _coloredItemTitle = Control.SelectedItem.AttributedTitle;
+            var attributedString = new NSMutableAttributedString(_coloredItemTitle ?? new NSAttributedString(text));
+            var fullRange = new NSRange(0, attributedString.Length);
+            // The item's fonts stay; the text colour, paragraph style and offset are laid over them.
+            attributedString.AddAttribute(NSStringAttributeKey.ForegroundColor, color, fullRange);
+            attributedString.AddAttribute(NSStringAttributeKey.ParagraphStyle, paragraphStyle, fullRange);
+            attributedString.AddAttribute(NSStringAttributeKey.BaselineOffset, NSNumber.FromFloat(baselineOffset), fullRange);
             Control.SelectedItem.AttributedTitle = attributedString;
         }
 
