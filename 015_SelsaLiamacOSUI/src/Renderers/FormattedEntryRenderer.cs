@@ -33,15 +33,15 @@ namespace SelsaLia.macOS.UI.Renderers
             var element = Element as FormattedEntry;
             if (element == null || Control == null)
                 return;
-            // The styled value is rebuilt only for these property names; other changes leave it as
-            // it is.
-            if (e.PropertyName == "PropertyName" ||
+            // The styled value is rebuilt only for these property names, and not for text typed
+            // while editing; other changes leave it as it is.
+            if ((e.PropertyName == "Text" && Control.CurrentEditor == null) ||
                 e.PropertyName == "Renderer" ||
                 e.PropertyName == "Bold" ||
                 e.PropertyName == "Italic" ||
                 e.PropertyName == "Underline")
             {
-                Control.AttributedStringValue = GetAttrString(Element.Text,
+                Control.AttributedStringValue = GetAttrString(Element.Text ?? string.Empty,
                     element.Bold, element.Italic, element.Underline);
             }
         }
