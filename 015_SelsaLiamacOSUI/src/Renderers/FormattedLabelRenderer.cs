@@ -134,6 +134,11 @@ namespace SelsaLia.macOS.UI.Renderers
 
             // Links carry a "Command" attribute set in GetNSAttributedString; its presence at the
             // hit character decides cursor and hover.
+            if (Control.AttributedStringValue.Length == 0)
+            {
+                NSCursor.ArrowCursor.Set();
+                return;
+            }
             NSDictionary attribs = Control.AttributedStringValue.GetAttributes(characterIndex, out var r);
 
 
@@ -187,6 +192,10 @@ namespace SelsaLia.macOS.UI.Renderers
                 nfloat fraction = 0;
                 var characterIndex = (nint)layoutManager.GetCharacterIndex(point.ToPointF(), textContainer, ref fraction);
 
+                if (tv.AttributedStringValue.Length == 0)
+                {
+                    return;
+                }
                 NSDictionary attribs = tv.AttributedStringValue.GetAttributes(characterIndex, out var r);
 
                 if (attribs["Command"] is not null)
@@ -244,7 +253,7 @@ namespace SelsaLia.macOS.UI.Renderers
                     }
                     if (f.Format.HasFlag(FormattedLabel.FormattedLabelText.FormatType.Italic) || f.Format.HasFlag(FormattedLabel.FormattedLabelText.FormatType.EM))
                     {
-                        attributedText.ApplyFontTraits(NSFontTraitMask.Bold, new NSRange(f.Start, f.Text.Length));
+                        attributedText.ApplyFontTraits(NSFontTraitMask.Italic, new NSRange(f.Start, f.Text.Length));
                     }
                     if (f.Format.HasFlag(FormattedLabel.FormattedLabelText.FormatType.Underline))
                     {
