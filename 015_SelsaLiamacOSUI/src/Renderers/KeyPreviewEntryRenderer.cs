@@ -532,9 +532,10 @@ public class KeyPreviewEntryRenderer : ViewRenderer<KeyPreviewEntry, NSTextField
 
         // MaxLength is assumed non-negative here; a negative value would make the range slice
         // throw.
-        if (currentControlText.Length > Element.MaxLength)
+        var paddingLength = !string.IsNullOrWhiteSpace(currentControlText) && currentControlText.StartsWith("         ") ? 9 : 0;
+        if (currentControlText.Length - paddingLength > Element.MaxLength)
         {
-            Control.StringValue = currentControlText[..Element.MaxLength];
+            Control.StringValue = currentControlText[..(paddingLength + Element.MaxLength)];
         }
     }
 
@@ -571,6 +572,7 @@ public class KeyPreviewEntryRenderer : ViewRenderer<KeyPreviewEntry, NSTextField
 
         static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private bool _windowEventsSet;
+        private NSWindow _eventsWindow;
         private bool _disposed;
         private bool _reportedFocused;
         private CALayer redSublayer, blueSublayer;
@@ -689,6 +691,7 @@ public class KeyPreviewEntryRenderer : ViewRenderer<KeyPreviewEntry, NSTextField
             if (!_windowEventsSet)
             {
                 _windowEventsSet = true;
+                _eventsWindow = Window;
                 Window.DidResignKey += HandleWindowDidResignKey;
                 Window.DidBecomeKey += HandleWindowDidBecomeKey;
             }
@@ -770,10 +773,11 @@ public class KeyPreviewEntryRenderer : ViewRenderer<KeyPreviewEntry, NSTextField
             if (disposing && !_disposed)
             {
                 _disposed = true;
-                if (Window != null)
+                if (_eventsWindow != null)
                 {
-                    Window.DidResignKey -= HandleWindowDidResignKey;
-                    Window.DidBecomeKey -= HandleWindowDidBecomeKey;
+                    _eventsWindow.DidResignKey -= HandleWindowDidResignKey;
+                    _eventsWindow.DidBecomeKey -= HandleWindowDidBecomeKey;
+                    _eventsWindow = null;
                 }
             }
 
