@@ -176,7 +176,7 @@ namespace SelsaLia.macOS.UI.Renderers
                     }
                 }
 
-                _text += _text.Length == 0 ? "" : ", ";
+                _text += _text.Trim().Length == 0 ? "" : ", ";
                 _text += GetText(theEvent);
 
                 return _text;
@@ -284,7 +284,7 @@ namespace SelsaLia.macOS.UI.Renderers
                     }
                 }
 
-                _text += _text.Length == 0 ? "" : ", ";
+                _text += _text.Trim().Length == 0 ? "" : ", ";
                 _text += GetText(commandName);
 
                 return _text;
