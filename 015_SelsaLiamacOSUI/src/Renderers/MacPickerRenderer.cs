@@ -316,9 +316,13 @@ namespace SelsaLia.macOS.UI.Renderers
                     // saved and put back.
                     var savedMenu = Control.Menu;
                     var savedIdx = Control.IndexOfSelectedItem;
+                    var savedTarget = Control.Target;
+                    var savedAction = Control.Action;
 
                     lcell = new LightPopUpButtonCell();
                     Control.Cell = lcell;
+                    Control.Target = savedTarget;
+                    Control.Action = savedAction;
 
                     if (savedMenu != null)
                     {
