@@ -25,6 +25,7 @@ namespace SelsaLia.macOS.UI.Renderers
 
             NSTextView _textView;
             SpeechBoxRulerView _rulerView;
+            NSObject _boundsObserver;
 
             public SpeechBoxScrollView(
                 SpeechBoxNativeTextView nativeTextView,
@@ -43,11 +44,21 @@ namespace SelsaLia.macOS.UI.Renderers
                 // On every scroll of the content view the element's effects are cleared and its
                 // spell-check layer is redrawn so underlines stay with the text.
                 this.ContentView.PostsBoundsChangedNotifications = true;
-                NSNotificationCenter.DefaultCenter.AddObserver(NSView.BoundsChangedNotification, obj =>
+                _boundsObserver = NSNotificationCenter.DefaultCenter.AddObserver(NSView.BoundsChangedNotification, obj =>
                 {
                     element.Effects.Clear();
                     element.RedrawSpellCheckLayer();
-                });
+                }, ContentView);
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing && _boundsObserver != null)
+                {
+                    NSNotificationCenter.DefaultCenter.RemoveObserver(_boundsObserver);
+                    _boundsObserver = null;
+                }
+                base.Dispose(disposing);
             }
 
             public void AttachRulerView()
@@ -172,7 +183,7 @@ namespace SelsaLia.macOS.UI.Renderers
                     scroller.AttachRulerView();
                 
 
-                if (Control != null)
+                if (Element.Text != null)
                 {
                     scroller.TextView.Value = Element.Text ?? string.Empty;
                 }
