@@ -60,7 +60,7 @@ namespace SelsaLia.macOS.UI.Renderers
             // Only newly added ranges are painted onto the current text, so removed ranges keep
             // their color until the text is rebuilt.
             var text2 = new NSMutableAttributedString(Control.AttributedStringValue);
-            foreach (RtfLabel.Range range in e.NewItems)
+            foreach (RtfLabel.Range range in e.NewItems ?? Array.Empty<object>())
             {
                 text2.AddAttribute(NSStringAttributeKey.BackgroundColor, NSColor.FromRgb(170, 216, 255), new NSRange(range.StartIndex, range.Length));
             }
@@ -118,6 +118,12 @@ namespace SelsaLia.macOS.UI.Renderers
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && AElement != null)
+            {
+                (AElement.Highlights as ObjectModel.ObservableCollection<RtfLabel.Range>).CollectionChanged -= UpdateHighlights;
+            }
+
+            base.Dispose(disposing);
         }
     }
 }
