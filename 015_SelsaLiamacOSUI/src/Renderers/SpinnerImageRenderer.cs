@@ -20,10 +20,15 @@ namespace SelsaLia.macOS.UI.Renderers
         
         int _currSpriteIndex;
         NSImageView _nsImageView;
+        bool _spinning;
+        bool _disposed;
 
         protected override async void OnElementChanged(ElementChangedEventArgs<View> e)
         {
             base.OnElementChanged(e);
+
+            if (e.NewElement == null)
+                return;
 
             var view = new NSView(new CGRect(new CGPoint(0, 0), new CGSize(SpinnerWidth, SpinnerHeight)));
 
@@ -33,8 +38,16 @@ namespace SelsaLia.macOS.UI.Renderers
             view.AddSubview(_nsImageView);
             SetNativeControl(view);
 
-            // The loop below never ends, so this awaited call never returns.
+            // The loop below runs until the element is cleared or the renderer is disposed.
+            if (_spinning)
+                return;
             await SpinImage();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            _disposed = true;
+            base.Dispose(disposing);
         }
 
 
@@ -45,7 +58,8 @@ namespace SelsaLia.macOS.UI.Renderers
 
         async Task SpinImage()
         {
-            while (true)
+            _spinning = true;
+            while (!_disposed && Element != null)
             {
                 SpinImage(_currSpriteIndex);
                 // Wraps back to frame 0 after frame 15; at 100 ms a frame a full turn takes 1.6
@@ -53,6 +67,7 @@ namespace SelsaLia.macOS.UI.Renderers
                 _currSpriteIndex = (_currSpriteIndex + 1) % MaxNumSpinnerSprites;
                 await Task.Delay(100);
             }
+            _spinning = false;
         }
 
         void SpinImage(int spriteIndex)
