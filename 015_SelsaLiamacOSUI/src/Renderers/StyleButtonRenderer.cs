@@ -21,6 +21,8 @@ namespace SelsaLia.macOS.UI.Renderers
 
         private CALayer _currentOverlay;
 
+        private DragSourceView _currentDragSource;
+
         protected override void OnElementChanged(ElementChangedEventArgs<Button> e)
         {
             base.OnElementChanged(e);
@@ -36,8 +38,14 @@ namespace SelsaLia.macOS.UI.Renderers
                 e.NewElement.SizeChanged += NewElement_SizeChanged;
                 var button = e.NewElement as StyleButton;
                 // The custom cell shifts the image 10 points and the title 15 points to the right
-                // of where AppKit places them.
+                // of where AppKit places them. The click target and font lived on the old cell.
+                var target = Control.Target;
+                var action = Control.Action;
+                var font = Control.Font;
                 Control.Cell = new CustomButtonCell();
+                Control.Target = target;
+                Control.Action = action;
+                Control.Font = font;
                 Control.SetButtonType(NSButtonType.MomentaryLight);
                 Control.BezelStyle = NSBezelStyle.RegularSquare;
                 Control.Bordered = false;
@@ -89,6 +97,12 @@ namespace SelsaLia.macOS.UI.Renderers
             {
                 // The drag source covers the whole element with the same corner radius, and only
                 // an enabled button gets one.
+                if (_currentDragSource != null)
+                {
+                    _currentDragSource.RemoveFromSuperview();
+                    _currentDragSource = null;
+                }
+
                 if (button.IsEnabled)
                 {
                     var view = new DragSourceView(Element);
@@ -98,6 +112,7 @@ namespace SelsaLia.macOS.UI.Renderers
                     view.Layer.MasksToBounds = true;
                     view.Layer.MaskedCorners = CACornerMask.MinXMinYCorner | CACornerMask.MaxXMaxYCorner | CACornerMask.MaxXMinYCorner | CACornerMask.MinXMaxYCorner;
                     NativeView.AddSubview(view);
+                    _currentDragSource = view;
                 }
 
                 var startColor = button.StartColor;
