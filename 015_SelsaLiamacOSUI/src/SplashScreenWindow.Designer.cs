@@ -55,7 +55,7 @@ namespace SelsaLia.macOS.UI
 		{
 			
 			var osVersion = NSProcessInfo.ProcessInfo.OperatingSystemVersion;
-			if (osVersion.Major == 10 && osVersion.Minor >= 14)
+			if (osVersion.Major > 10 || (osVersion.Major == 10 && osVersion.Minor >= 14))
 			{
 				
 				SetActivityLabel("Detecting Microphone Access..");
