@@ -71,9 +71,9 @@ namespace HidControl
 			// An empty or missing setting disables the keyboard-mode list entirely.
 			if (string.IsNullOrEmpty(AltMicNames)) return false;
 			// The setting is a comma-separated list; entries are trimmed, so "a, b" matches "b".
-			// An empty entry such as from a trailing comma matches every name; a null deviceName
+			// An empty entry such as from a trailing comma is skipped; a null deviceName
 			// throws.
-			return !string.IsNullOrEmpty(AltMicNames.Split(',').Select(m => m.Trim()).ToList().FirstOrDefault(e => deviceName.Contains(e)));
+			return !string.IsNullOrEmpty(AltMicNames.Split(',').Select(m => m.Trim()).ToList().FirstOrDefault(e => e.Length > 0 && deviceName.Contains(e)));
 		}
 
 		// Examples of names we've seen are:
