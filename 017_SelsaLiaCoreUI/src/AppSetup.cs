@@ -148,7 +148,7 @@ namespace SelsaLia.Core.UI
                     {
                         // Each request creates a new page and view model, because both are
                         // registered per dependency.
-                        Autofac.ResolutionExtensions.Resolve<SelsaLia.Core.UI.Pages.IPageFactory>(args.Context).Create<MicrophoneSetupPage, MicrophoneSetupPageViewModel>().Show();
+                        Autofac.ResolutionExtensions.Resolve<SelsaLia.Core.UI.Pages.IPageFactory>(AppContainer.Container).Create<MicrophoneSetupPage, MicrophoneSetupPageViewModel>().Show();
                     };
                 });
             cb.RegisterType<RecordingStateManager>().UsingConstructor(typeof(RecordingState), typeof(RecordingDevicesMonitor), typeof(RecordingControl), typeof(MicrophoneStatus), typeof(IUnifiedHidHandler)).SingleInstance();
@@ -244,7 +244,7 @@ namespace SelsaLia.Core.UI
                     // The page factory is resolved when the event fires, not when the monitor is
                     // built. This avoids a construction cycle between the monitor and the pages
                     // that depend on it.
-                    Autofac.ResolutionExtensions.Resolve<SelsaLia.Core.UI.Pages.IPageFactory>(c).Create<MicrophoneSetupPage, MicrophoneSetupPageViewModel>().Show();
+                    Autofac.ResolutionExtensions.Resolve<SelsaLia.Core.UI.Pages.IPageFactory>(AppContainer.Container).Create<MicrophoneSetupPage, MicrophoneSetupPageViewModel>().Show();
                 };
                 return recordingDeviceMonitor;
             }).SingleInstance();
