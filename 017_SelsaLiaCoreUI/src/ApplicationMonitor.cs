@@ -144,7 +144,7 @@ namespace SelsaLia.Core.UI
 
             // Yields null when that process has registered no grammar fields, in which case
             // nothing is sent.
-            var fieldIdToProcessIdHash = _webSocketGrammars.FirstOrDefault(p => p.Key == procId).Value;
+            var fieldIdToProcessIdHash = _webSocketGrammars?.FirstOrDefault(p => p.Key == procId).Value;
             if (WebSocketServer != null && fieldIdToProcessIdHash != null && fieldIdToProcessIdHash.Contains(fieldId))
             {
                 // If the connection is not ready the result is dropped, not queued for later.
