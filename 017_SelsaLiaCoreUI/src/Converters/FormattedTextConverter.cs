@@ -94,6 +94,7 @@ namespace SelsaLia.Core.UI.Converters
 				var index = mod.IndexOf(matched, StringComparison.CurrentCultureIgnoreCase);
 				if (index > -1)
 				{
+					ShiftStarts(links, index, m[i].Groups[1].Index - m[i].Index, matched.Length, replacement.Length);
 					mod = mod.Substring(0, index) + replacement + mod.Substring(index + matched.Length);
 					links.Add(new FormattedLabelText(replacement, string.Empty, index, FormattedLabelText.FormatType.SemiBold));
 				}
@@ -111,12 +112,27 @@ namespace SelsaLia.Core.UI.Converters
 				var index = mod.IndexOf(matched, StringComparison.CurrentCultureIgnoreCase);
 				if (index > -1)
 				{
+					ShiftStarts(links, index, m[i].Groups[1].Index - m[i].Index, matched.Length, replacement.Length);
 					mod = mod.Substring(0, index) + replacement + mod.Substring(index + matched.Length);
 					links.Add(new FormattedLabelText(replacement, string.Empty, index, FormattedLabelText.FormatType.Bold));
 				}
 			}
 
 			return mod;
+		}
+
+		// Moves runs recorded after a stripped tag back: runs inside it by the opening tag's length,
+		// runs after it by the length of both tags.
+		private static void ShiftStarts(System.Collections.Generic.List<FormattedLabelText> links, int index, int openLength, int matchedLength, int replacementLength)
+		{
+			for (int i = 0; i < links.Count; i++)
+			{
+				if (links[i].Start > index)
+				{
+					var removed = links[i].Start >= index + matchedLength ? matchedLength - replacementLength : openLength;
+					links[i] = new FormattedLabelText(links[i].Text, links[i].Command, links[i].Start - removed, links[i].Format);
+				}
+			}
 		}
 
 		FormattedString GetFormattedString(string rawText, Label label)
@@ -126,13 +142,14 @@ namespace SelsaLia.Core.UI.Converters
 
 			if (text != null)
 			{
-				// Splits on single spaces; each span's Start is the word's first occurrence in the
+				// Splits on single spaces; each span's Start is the word's position in the
 				// stripped text.
 				var words = text.Split(' ');
+				var pos = 0;
 
 				var spans = words.Select(w => new SpanPlus
 				{
-					Span = new Span { Text = w, TextColor = label.TextColor, FontSize = label.FontSize, FontFamily = label.FontFamily, FontAttributes = label.FontAttributes }, Start = text.IndexOf(w, StringComparison.CurrentCulture)
+					Span = new Span { Text = w, TextColor = label.TextColor, FontSize = label.FontSize, FontFamily = label.FontFamily, FontAttributes = label.FontAttributes }, Start = (pos += w.Length + 1) - w.Length - 1
 				}).ToArray();
 
 				links.ForEach(ft =>
