@@ -22,14 +22,13 @@ namespace SelsaLia.Core.UI.Element
         }
 
         /// <summary>
-        /// Instance fields rather than static, so each editor registers its own property; the
-        /// declaring type given is NativeText, not this class.
+        /// Static fields shared by all editors, with this class as the declaring type.
         /// </summary>
-        public readonly BindableProperty SelectedTextRangeProperty =
-            BindableProperty.Create("SelectedTextRange", typeof(Range), typeof(NativeText), new Range());
+        public static readonly BindableProperty SelectedTextRangeProperty =
+            BindableProperty.Create("SelectedTextRange", typeof(Range), typeof(ActivityLogText), new Range());
 
-        public readonly BindableProperty ShowLineNumbersProperty =
-            BindableProperty.Create("ShowLineNumbers", typeof(bool), typeof(NativeText), false);
+        public static readonly BindableProperty ShowLineNumbersProperty =
+            BindableProperty.Create("ShowLineNumbers", typeof(bool), typeof(ActivityLogText), false);
 
         public Range SelectedTextRange
         {
