@@ -39,11 +39,10 @@ namespace SelsaLia.Core.UI.Element
         {
             double height = 0;
 
-            // Each iteration measures the whole layout rather than the child, so the total is the
-            // layout height times the child count.
+            // Each iteration measures one child, so the total is the sum of the child heights.
             foreach (var child in view.Children)
             {
-                var childSize = view.Measure(Width, Double.PositiveInfinity);
+                var childSize = ((VisualElement)child).Measure(Width, Double.PositiveInfinity);
 
                 // Takes the larger of requested and minimum height, e.g. request 40 and minimum 50
                 // adds 50.
