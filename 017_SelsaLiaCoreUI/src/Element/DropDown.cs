@@ -200,10 +200,17 @@ namespace SelsaLia.Core.UI.Element
         {
             UiThreadUtil.Invoke(() =>
             {
-                var idx = e.OldStartingIndex < Items.Count ? e.OldStartingIndex : Items.Count;
+                var idx = e.OldStartingIndex;
                 foreach (var item in e.OldItems)
                 {
-                    Items.RemoveAt(idx--);
+                    if (idx >= 0 && idx < Items.Count)
+                    {
+                        Items.RemoveAt(idx);
+                    }
+                    else
+                    {
+                        Items.Remove((DropDownItem)item);
+                    }
                 }
             });
             
@@ -222,7 +229,8 @@ namespace SelsaLia.Core.UI.Element
             {
                 Items.Add(item);
             }
-            // Re-derives SelectedItem from the unchanged SelectedIndex against the new contents.
+            // Bounds SelectedIndex to the new contents and re-derives SelectedItem from it.
+            SelectedIndex = SelectedIndex.Clamp(-1, Items.Count - 1);
             UpdateSelectedItem();
         }
 
