@@ -75,12 +75,19 @@ namespace SelsaLia.Core.UI.Element.Mapping
         }
 
         /// <summary>
-        /// The default collection is created once and shared by every instance that never sets
-        /// KeyStrokes, so clearing or adding on one such box affects all of them.
+        /// Each instance that never sets KeyStrokes gets its own default collection, watched for
+        /// changes so the text stays current.
         /// </summary>
         public static readonly BindableProperty KeyStrokesProperty = BindableProperty.Create("KeyStrokes",
             typeof(SafeObservableCollection<VirtualKey>), typeof(KeyMapTextBox),
-            new SafeObservableCollection<VirtualKey>(), BindingMode.OneWay, null, OnKeyStrokesPropertyChanged);
+            null, BindingMode.OneWay, null, OnKeyStrokesPropertyChanged,
+            defaultValueCreator: b =>
+            {
+                var strokes = new SafeObservableCollection<VirtualKey>();
+                if (b is KeyMapTextBox box)
+                    strokes.CollectionChanged += box.KeyStrokes_CollectionChanged;
+                return strokes;
+            });
 
         public SafeObservableCollection<VirtualKey> KeyStrokes
         {
@@ -308,9 +315,10 @@ namespace SelsaLia.Core.UI.Element.Mapping
             if (viewModel == null && BindingContext != null)
                 throw new Exception("Must have the DataContext implement IKeyMapTextBoxViewModel");
 
+            if (_hidHandler != null)
+                _hidHandler.PreviewButtonPressed -= UnifiedHidHandler_PreviewButtonPressed;
             _hidHandler = viewModel.GetHidHandler();
-            // The handler is subscribed each time the context changes, and nothing unsubscribes an
-            // earlier one.
+            // The earlier handler is unsubscribed before the new one is subscribed.
             _hidHandler.PreviewButtonPressed += UnifiedHidHandler_PreviewButtonPressed;
 
             KeyCaptureEntry.PreviewKeyDown = Keyboard_PreviewKeyDown;
