@@ -121,12 +121,12 @@ namespace SelsaLia.Core.UI.Element
     {
       ApplicationControl.Core.UiThreadUtil.Invoke(() =>
       {
-        // Removes from the start index downward, one per removed item, clamped to Count; for
-        // example, two items removed at index 3 from five highlights remove positions 3 then 2.
-        var removeAt = e.OldStartingIndex < Highlights.Count ? e.OldStartingIndex : Highlights.Count;
+        // Removes at the start index once per removed item, shifted so the run fits within Count;
+        // for example, two items removed at index 3 from five highlights remove positions 3 and 4.
+        var removeAt = e.OldStartingIndex + e.OldItems.Count <= Highlights.Count ? e.OldStartingIndex : Highlights.Count - e.OldItems.Count;
         foreach(var item in e.OldItems)
         {
-          Highlights.RemoveAt(removeAt--);
+          Highlights.RemoveAt(removeAt);
         }
       });
     }
