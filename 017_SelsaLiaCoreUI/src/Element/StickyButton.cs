@@ -9,14 +9,14 @@ namespace SelsaLia.Core.UI.Element
     /// </summary>
     public class StickyButton : Button
     {
-        public readonly BindableProperty OffColorProperty = BindableProperty.Create(nameof(OffColor), typeof(Color), typeof(StickyButton), Color.Silver, defaultBindingMode: BindingMode.TwoWay, propertyChanged: null);
+        public static readonly BindableProperty OffColorProperty = BindableProperty.Create(nameof(OffColor), typeof(Color), typeof(StickyButton), Color.Silver, defaultBindingMode: BindingMode.TwoWay, propertyChanged: null);
         public Color OffColor
         {
             get => (Color)GetValue(OffColorProperty);
             set => SetValue(OffColorProperty, value);
         }
 
-        public readonly BindableProperty OnColorProperty = BindableProperty.Create(nameof(OnColor), typeof(Color), typeof(StickyButton), Color.Gray, defaultBindingMode: BindingMode.TwoWay, propertyChanged: null);
+        public static readonly BindableProperty OnColorProperty = BindableProperty.Create(nameof(OnColor), typeof(Color), typeof(StickyButton), Color.Gray, defaultBindingMode: BindingMode.TwoWay, propertyChanged: null);
         public Color OnColor
         {
             get => (Color)GetValue(OnColorProperty);
