@@ -83,8 +83,8 @@ namespace SelsaLia.Core.UI.Pages.Abbreviations
             if (awFrame == Rectangle.Zero)
                 ResizeWindow(this, System.EventArgs.Empty);
 
-            // These handlers are added again on each Show and never removed, so repeated shows
-            // stack them.
+            // The close and minimize handlers are added again on each Show and never removed, so
+            // repeated shows stack them.
             ViewModel.CloseWindow += (sender, args) =>
             {
                 Close();
@@ -95,6 +95,7 @@ namespace SelsaLia.Core.UI.Pages.Abbreviations
                 _windowManager.MinimizeWindow(_identifier);
             };
 
+            ViewModel.ResizeWindow -= new System.EventHandler(ResizeWindow);
             ViewModel.ResizeWindow += new System.EventHandler(ResizeWindow);
         }
 
