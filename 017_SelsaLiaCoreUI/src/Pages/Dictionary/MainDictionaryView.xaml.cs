@@ -164,14 +164,11 @@ namespace SelsaLia.Core.UI.Pages.Dictionary
             }
 
             // Closing from the view model goes through Close, so the position is stored.
-            ViewModel.CloseWindow += (sender, e) =>
-            {
-                Close();
-            };
-            ViewModel.MinimizeWindow += (sender, e) =>
-            {
-                _windowManager.MinimizeWindow(ViewModel.WindowIdentifier);
-            };
+            ViewModel.CloseWindow -= CloseButtonTapped;
+            ViewModel.CloseWindow += CloseButtonTapped;
+            ViewModel.MinimizeWindow -= MinimizeTapped;
+            ViewModel.MinimizeWindow += MinimizeTapped;
+            ViewModel.ResizeWindow -= ResizeWindow;
             ViewModel.ResizeWindow += ResizeWindow;
         }
 
