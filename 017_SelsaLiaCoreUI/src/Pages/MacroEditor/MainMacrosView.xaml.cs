@@ -125,11 +125,24 @@ namespace SelsaLia.Core.UI.Pages.MacroEditor
             //this needs to be done after ShowModalWindow -- OS dependent seemingly
             if (location == Rectangle.Zero) HandleResize(this, EventArgs.Empty);
 
-            // These handlers are added on each fresh Show and never removed.
-            ViewModel.CloseWindow += (sender, e) => Close();
-            ViewModel.MinimizeWindow += (sender, e) => _windowManager.MinimizeWindow(_identifier);
+            // These handlers are attached on each fresh Show; any earlier subscription is removed first.
+            ViewModel.CloseWindow -= ViewModel_CloseWindow;
+            ViewModel.CloseWindow += ViewModel_CloseWindow;
+            ViewModel.MinimizeWindow -= ViewModel_MinimizeWindow;
+            ViewModel.MinimizeWindow += ViewModel_MinimizeWindow;
+            ViewModel.ResizeWindow -= HandleResize;
             ViewModel.ResizeWindow += HandleResize;
 
+        }
+
+        private void ViewModel_CloseWindow(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        private void ViewModel_MinimizeWindow(object sender, EventArgs e)
+        {
+            _windowManager.MinimizeWindow(_identifier);
         }
 
         /// <summary>
