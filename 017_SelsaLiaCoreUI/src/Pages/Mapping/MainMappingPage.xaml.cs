@@ -100,8 +100,8 @@ namespace SelsaLia.Core.UI.Pages.Mapping
                 this.Maximize();
             }
 
-            // These handlers are added on every Show, so a view model that is reused across calls
-            // collects one handler per call.
+            // The close and minimize handlers are added on every Show, so a view model that is reused
+            // across calls collects one of each per call.
             this.ViewModel.OnClose += () =>
             {
                 this.Close();
@@ -112,6 +112,7 @@ namespace SelsaLia.Core.UI.Pages.Mapping
                 this._windowManager.MinimizeWindow(windowIdentifier);
             };
 
+            this.ViewModel.MaximizeWindow -= this.Maximize;
             this.ViewModel.MaximizeWindow += this.Maximize;
         }
         public FieldManagerGeneric GetFieldManagerGeneric(ApplicationControl.Core.Recording.IRecordingControl recordingControl, DictationResultManager dictationResultManager)
