@@ -55,8 +55,8 @@ namespace SelsaLia.Core.UI.Pages
             SkiaSharp.SKCanvas canvas = args.Surface.Canvas;
             canvas.Clear();
 
-            // Each dot is 6 wide; e.g. 5 steps gives 5*6 + (5-7) = 28.
-            WidthRequest = TotalSteps * circleSize + (TotalSteps - 7);
+            // Each dot is 6 wide with a 7 gap; e.g. 5 steps draws 6 dots: 6*6 + 5*7 = 71.
+            WidthRequest = (TotalSteps + 1) * circleSize + TotalSteps * 7;
 
             var colorButtonSKPaint = new SkiaSharp.SKPaint
             {
