@@ -26,7 +26,7 @@ namespace SelsaLia.Core.UI.Pages
             double return_height = 0;
             foreach (Xamarin.Forms.Element element in view.Children)
             {
-                SizeRequest sizeRequest = view.Measure(WidthRequest, Double.PositiveInfinity);
+                SizeRequest sizeRequest = ((VisualElement)element).Measure(WidthRequest, Double.PositiveInfinity);
                 return_height += sizeRequest.Request.Height > sizeRequest.Minimum.Height ? sizeRequest.Request.Height : sizeRequest.Minimum.Height;
             }
             return return_height;
