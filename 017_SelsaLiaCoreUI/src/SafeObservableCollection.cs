@@ -107,15 +107,19 @@ namespace SelsaLia.Core.UI
 		{
 			// -1 waits without a timeout; the event is raised while the writer lock is held.
 			_sync.AcquireWriterLock(-1);
-
-			_collection.Add(item);
-			CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item));
-			if (item is INotifyPropertyChanged)
+			try
 			{
-				(item as INotifyPropertyChanged).PropertyChanged += Item_PropertyChanged;
+				_collection.Add(item);
+				CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item));
+				if (item is INotifyPropertyChanged)
+				{
+					(item as INotifyPropertyChanged).PropertyChanged += Item_PropertyChanged;
+				}
 			}
-
-			_sync.ReleaseWriterLock();
+			finally
+			{
+				_sync.ReleaseWriterLock();
+			}
 		}
 
 		private void Item_PropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
@@ -138,9 +142,15 @@ namespace SelsaLia.Core.UI
 		private void DoClear()
 		{
 			_sync.AcquireWriterLock(-1);
-			_collection.Clear();
-			CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-			_sync.ReleaseWriterLock();
+			try
+			{
+				_collection.Clear();
+				CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+			}
+			finally
+			{
+				_sync.ReleaseWriterLock();
+			}
 		}
 
 		public bool Contains(T item)
@@ -212,20 +222,25 @@ namespace SelsaLia.Core.UI
 		private bool DoRemove(T item)
 		{
 			_sync.AcquireWriterLock(-1);
-			if (_collection.IndexOf(item) == -1)
+			try
+			{
+				if (_collection.IndexOf(item) == -1)
+				{
+					return false;
+				}
+
+				var result = _collection.Remove(item);
+
+				// Sort sets _suppressNotification so its many moves raise no Reset each.
+				if (result && !_suppressNotification)
+					CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+
+				return result;
+			}
+			finally
 			{
 				_sync.ReleaseWriterLock();
-				return false;
 			}
-
-			var result = _collection.Remove(item);
-
-			// Sort sets _suppressNotification so its many moves raise no Reset each.
-			if (result && !_suppressNotification)
-				CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-
-			_sync.ReleaseWriterLock();
-			return result;
 		}
 
 		public IEnumerator<T> GetEnumerator()
@@ -261,13 +276,17 @@ namespace SelsaLia.Core.UI
 		private void DoInsert(int index, T item)
 		{
 			_sync.AcquireWriterLock(-1);
+			try
+			{
+				_collection.Insert(index, item);
 
-			_collection.Insert(index, item);
-
-			if (!_suppressNotification)
-				CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
-
-			_sync.ReleaseWriterLock();
+				if (!_suppressNotification)
+					CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
+			}
+			finally
+			{
+				_sync.ReleaseWriterLock();
+			}
 		}
 
 		public void RemoveAt(int index)
@@ -288,15 +307,20 @@ namespace SelsaLia.Core.UI
 		private void DoRemoveAt(int index)
 		{
 			_sync.AcquireWriterLock(-1);
-			if (_collection.Count == 0 || _collection.Count <= index)
+			try
+			{
+				if (_collection.Count == 0 || _collection.Count <= index)
+				{
+					return;
+				}
+
+				_collection.RemoveAt(index);
+				CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+			}
+			finally
 			{
 				_sync.ReleaseWriterLock();
-				return;
 			}
-
-			_collection.RemoveAt(index);
-			CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-			_sync.ReleaseWriterLock();
 		}
 
 		public T this[int index]
@@ -339,7 +363,11 @@ namespace SelsaLia.Core.UI
 			{
 				// IndexOf is re-read each pass because earlier moves shift positions.
 				int oldIndex = IndexOf(entry);
-				Move(oldIndex, ordered.IndexOf(entry));
+				int newIndex = ordered.IndexOf(entry);
+				if (UiThreadUtil.IsMainUiThread())
+					Move(oldIndex, newIndex);
+				else
+					UiThreadUtil.Invoke(delegate { Move(oldIndex, newIndex); });
 			}
 			_suppressNotification = false;
 
@@ -359,7 +387,11 @@ namespace SelsaLia.Core.UI
 			foreach (var entry in ordered)
 			{
 				int oldIndex = IndexOf(entry);
-				Move(oldIndex, ordered.IndexOf(entry));
+				int newIndex = ordered.IndexOf(entry);
+				if (UiThreadUtil.IsMainUiThread())
+					Move(oldIndex, newIndex);
+				else
+					UiThreadUtil.Invoke(delegate { Move(oldIndex, newIndex); });
 			}
 			_suppressNotification = false;
 
