@@ -838,12 +838,13 @@ namespace SelsaLia.Core.UI
         private void HandlehelpButtonExited(object sender, EventArgs args)
         {
             // Closes the submenu after one second unless its token was cancelled in the meantime.
-            Task.Delay(1000, submenuTokenSource.Token)
+            var submenuToken = submenuTokenSource.Token;
+            Task.Delay(1000, submenuToken)
            .ContinueWith(
                task =>
                {
                     // Stay as long as token not triggered and mouse hasn't hovered again.
-                    if (!submenuTokenSource.IsCancellationRequested)
+                    if (!submenuToken.IsCancellationRequested)
                     {
                        _windowManager.CloseWindow(helpSubMenuWindowId);
                     }
