@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Runtime.CompilerServices;
 using ApplicationControl.Core;
 using SelsaLia.Core.UI.Element;
 using SelsaLia.Core.UI.ViewModel.Dictionary;
@@ -13,17 +14,30 @@ namespace SelsaLia.Core.UI
             InitializeComponent();
         }
         
+        SpellModeOverlayViewModel _attachedViewModel;
+        readonly ConditionalWeakTable<SpellModeOverlayViewModel, object> _handlersAttached = new ConditionalWeakTable<SpellModeOverlayViewModel, object>();
+
         /// <summary>
-        /// Every binding-context change adds further handlers to ViewModel, and earlier ones are
-        /// never removed. Repeated changes therefore run refreshes and commands more than once. A
-        /// null context throws at the first ViewModel access.
+        /// Handlers are attached to each view model once and act only while that view model is
+        /// the current binding context. A null context attaches nothing.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
 
-            ViewModel.CommandRecognized += (sender, e) =>
+            _attachedViewModel = ViewModel;
+            if (_attachedViewModel == null)
+                return;
+            var viewModel = _attachedViewModel;
+            var attachHandlers = !_handlersAttached.TryGetValue(viewModel, out _);
+            if (attachHandlers)
+                _handlersAttached.Add(viewModel, new object());
+
+            if (attachHandlers)
+            viewModel.CommandRecognized += (sender, e) =>
             {
+                if (_attachedViewModel != viewModel)
+                    return;
                 // Only the exact lowercase words "save" and "cancel" are acted on. Other
                 // recognized commands are ignored.
                 if(e.Value == "save")
@@ -37,18 +51,20 @@ namespace SelsaLia.Core.UI
 
             // Primary Alphabet
             RefreshPrimaryAlphabet();
-            ViewModel.PropertyChanged += (sender, e) =>
+            if (attachHandlers)
+            viewModel.PropertyChanged += (sender, e) =>
             {
-                if (e.PropertyName == nameof(ViewModel.PrimaryAlphabet))
+                if (_attachedViewModel == viewModel && e.PropertyName == nameof(ViewModel.PrimaryAlphabet))
                 {
                     RefreshPrimaryAlphabet();
                 }
             };
 
             RefreshNumbers();
-            ViewModel.PropertyChanged += (sender, e) =>
+            if (attachHandlers)
+            viewModel.PropertyChanged += (sender, e) =>
             {
-                if (e.PropertyName == nameof(ViewModel.Numbers))
+                if (_attachedViewModel == viewModel && e.PropertyName == nameof(ViewModel.Numbers))
                 {
                     RefreshNumbers();
                 }
@@ -56,9 +72,10 @@ namespace SelsaLia.Core.UI
 
 
             RefreshSymbols();
-            ViewModel.PropertyChanged += (sender, e) =>
+            if (attachHandlers)
+            viewModel.PropertyChanged += (sender, e) =>
             {
-                if (e.PropertyName == nameof(ViewModel.Symbols))
+                if (_attachedViewModel == viewModel && e.PropertyName == nameof(ViewModel.Symbols))
                 {
                     RefreshSymbols();
                 }
