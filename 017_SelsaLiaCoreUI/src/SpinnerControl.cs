@@ -95,13 +95,19 @@ namespace SelsaLia.Core.UI
 
 				_isShowing = _spinner.Visible = true;
 
+				// A new Show supersedes any pending fade-out from an earlier one.
+				_tokenSource.Cancel();
+				_tokenSource.Dispose();
+				_tokenSource = new CancellationTokenSource();
+
 				// Zero or a negative value keeps the spinner up until some later hide.
 				if (closeAfterMillis > 0)
 				{
+					var token = _tokenSource.Token;
 					// The continuation runs even if the delay is cancelled, and off the UI thread.
-					Task.Delay(closeAfterMillis, _tokenSource.Token).ContinueWith((t) =>
+					Task.Delay(closeAfterMillis, token).ContinueWith((t) =>
 					{
-						if (!string.IsNullOrEmpty(_spinnerWindowId))
+						if (!token.IsCancellationRequested && !string.IsNullOrEmpty(_spinnerWindowId))
 						{
 							_windowManager.FadeOutWindow(_spinnerWindowId, 1f);
 							_isShowing = false;
