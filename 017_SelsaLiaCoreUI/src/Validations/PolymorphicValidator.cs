@@ -29,7 +29,7 @@ namespace SelsaLia.Core.UI.Validations
             {
                 return Enumerable.Empty<ValidationFailure>();
             }
-            using (var collection = context.PropertyValue as SafeObservableCollection<TBaseClass>)
+            var collection = context.PropertyValue as SafeObservableCollection<TBaseClass>;
             {
                 if (collection == null)
                 {
