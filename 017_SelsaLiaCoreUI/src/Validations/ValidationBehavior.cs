@@ -92,6 +92,7 @@ namespace SelsaLia.Core.UI.Validations
             {
                 if (GetValidateEachKeyPress(view))
                 {
+                    ((Entry)element).TextChanged -= Entry_TextChanged;
                     ((Entry)element).TextChanged += Entry_TextChanged;
                 }
                 else
@@ -103,6 +104,7 @@ namespace SelsaLia.Core.UI.Validations
             {
                 if (GetValidateEachKeyPress(view))
                 {
+                    ((ExtendedEntry)element).TextChanged -= Entry_TextChanged;
                     ((ExtendedEntry)element).TextChanged += Entry_TextChanged;
                 }
                 else
@@ -114,6 +116,7 @@ namespace SelsaLia.Core.UI.Validations
             {
                 if (GetValidateEachKeyPress(view))
                 {
+                    ((ExtendedEditor)element).TextChanged -= Entry_TextChanged;
                     ((ExtendedEditor)element).TextChanged += Entry_TextChanged;
                 }
                 else
@@ -124,20 +127,42 @@ namespace SelsaLia.Core.UI.Validations
 
             // Re-applies the effect whenever the bound view model's HasErrors changes, so errors
             // set without a text change still appear.
-            element.BindingContextChanged += (sender, e) => {
-                var viewModel = (sender as VisualElement)?.BindingContext as BaseViewModel;
-                if (viewModel == null)
-                {
-                    return;
-                }
+            element.BindingContextChanged -= Element_BindingContextChanged;
+            element.BindingContextChanged += Element_BindingContextChanged;
+        }
 
-                viewModel.PropertyChanged += (s, args) => {
-                    if (args.PropertyName == nameof(viewModel.HasErrors))
-                    {
-                        OnAttachBehaviorChanged(element, null, null);
-                    }
-                };
+        static readonly BindableProperty ViewModelHandlerProperty = BindableProperty.CreateAttached(
+            "ViewModelHandler", typeof(System.Tuple<BaseViewModel, System.ComponentModel.PropertyChangedEventHandler>), typeof(ValidationBehavior), null);
+
+        static void Element_BindingContextChanged(object sender, System.EventArgs e)
+        {
+            var element = sender as VisualElement;
+            if (element == null)
+            {
+                return;
+            }
+
+            var previous = (System.Tuple<BaseViewModel, System.ComponentModel.PropertyChangedEventHandler>)element.GetValue(ViewModelHandlerProperty);
+            if (previous != null)
+            {
+                previous.Item1.PropertyChanged -= previous.Item2;
+                element.ClearValue(ViewModelHandlerProperty);
+            }
+
+            var viewModel = element.BindingContext as BaseViewModel;
+            if (viewModel == null)
+            {
+                return;
+            }
+
+            System.ComponentModel.PropertyChangedEventHandler handler = (s, args) => {
+                if (args.PropertyName == nameof(viewModel.HasErrors))
+                {
+                    OnAttachBehaviorChanged(element, null, null);
+                }
             };
+            viewModel.PropertyChanged += handler;
+            element.SetValue(ViewModelHandlerProperty, System.Tuple.Create(viewModel, handler));
         }
 
         /// <summary>
