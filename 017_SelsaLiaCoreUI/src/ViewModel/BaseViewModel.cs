@@ -173,7 +173,7 @@ namespace SelsaLia.Core.UI.ViewModel
             {
                 _creationThread.Post(_ =>
                 {
-                    ReevaluteCommands();
+                    _commands.ForEach(c => c.ChangeCanExecute());
                 }, null);
             }
             else
@@ -251,7 +251,7 @@ namespace SelsaLia.Core.UI.ViewModel
         {
             // only validate the changed property and not all rules
             var vc = new ValidationContext<object>( this , new PropertyChain() , ValidatorOptions.Global.ValidatorSelectors.MemberNameValidatorSelectorFactory( new[] { propertyName } ) );
-            var result = new ValidationResult(_validator?.Validate(vc)?.Errors.Where(x => x.PropertyName == propertyName));
+            var result = new ValidationResult(_validator?.Validate(vc)?.Errors.Where(x => x.PropertyName == propertyName) ?? Enumerable.Empty<ValidationFailure>());
 
             return result;
         }
