@@ -413,8 +413,15 @@ namespace SelsaLia.Core.UI.ViewModel
 						         UserAccountStatusManager userAccountStatusManager = new UserAccountStatusManager( _cdsFactory );
 						         // Runs after the window has closed and replaces the session's
 						         // AccountSettings with freshly read values.
-						         var uas = userAccountStatusManager.GetUserAccountSettings( _connection , _sessionDetails.LoginName , true , _isLoggedUsrAdmin );
-						         _sessionDetails.AccountSettings = uas;
+						         try
+						         {
+							         var uas = userAccountStatusManager.GetUserAccountSettings( _connection , _sessionDetails.LoginName , true , _isLoggedUsrAdmin );
+							         _sessionDetails.AccountSettings = uas;
+						         }
+						         catch ( Exception reloadException )
+						         {
+							         _log.Error( "ChangePasswordControl::applyPasswordChange: account settings reload failed" , reloadException );
+						         }
 					         } , TaskScheduler.Default )
 			          .Catch( ( Exception exception ) =>
 			                  {
