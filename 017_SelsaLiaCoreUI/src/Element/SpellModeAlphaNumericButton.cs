@@ -9,21 +9,13 @@ namespace SelsaLia.Core.UI.Element
     /// SpellModeAlphaNumericButtonEffect and passes each click to the given action with itself as
     /// sender.
     /// </summary>
-    public class SpellModeAlphaNumericButton : Button, IDisposable
+    public class SpellModeAlphaNumericButton : Button
     {
         public SpellModeAlphaNumericButton(SpellingGlyph glyph, Action<object, EventArgs> clicked)
         {
             Text = glyph.Text;
             Effects.Add(new SpellModeAlphaNumericButtonEffect());
             Clicked += (sender, e) => clicked(sender, e);
-        }
-
-        /// <summary>
-        /// The click action disposes its sender after every click, so the button stays usable
-        /// afterwards; it holds nothing that needs releasing.
-        /// </summary>
-        public void Dispose()
-        {
         }
     }
 }

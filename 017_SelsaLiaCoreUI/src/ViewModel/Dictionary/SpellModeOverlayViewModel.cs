@@ -392,7 +392,7 @@ namespace SelsaLia.Core.UI.ViewModel.Dictionary
 
         public Action<object, EventArgs> SpellButtonClicked => (sender, e) =>
                                                                {
-                                                                   using var button = sender as SpellModeAlphaNumericButton;
+                                                                   var button = sender as SpellModeAlphaNumericButton;
                                                                    var character = button.Text.FirstOrDefault();
                                                                    _incomingKeysQueue.Enqueue(character);
                                                                };
