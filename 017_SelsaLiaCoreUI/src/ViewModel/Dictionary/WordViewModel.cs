@@ -727,9 +727,8 @@ namespace SelsaLia.Core.UI.ViewModel.Dictionary
         }
 
         /// <summary>
-        /// Leaves the loop only through cancellation. A successful pass calls UpdatePron, which
-        /// sets CancellationPending, so the next check breaks out. Failed passes wait 250 ms and
-        /// try again.
+        /// Leaves the loop on cancellation or after a successful pass. Failed passes wait 250 ms
+        /// and try again.
         /// </summary>
         private void GeneratePronUntilSuccess(DDUserWord word)
         {
@@ -743,6 +742,7 @@ namespace SelsaLia.Core.UI.ViewModel.Dictionary
                 try
                 {
                     InitialPronGeneration(word);
+                    break;
                 }
                 catch
                 {
