@@ -152,16 +152,14 @@ namespace SelsaLia.Core.UI.ViewModel
             // Dictation is switched off during the save so no result arrives while settings are
             // written, then switched back on.
             SetEnabled(false);
-            // Only the first save seeds progress from the current page's audio; after that the
-            // running total comes from ShowCurrentSnippit and SkipToNextSnippet.
-            if (_enrollmentProgress == 0)
+            // The saved total includes the current page's audio; the running total itself
+            // comes from ShowCurrentSnippit and SkipToNextSnippet.
+            var progressToSave = _enrollmentProgress;
+            if (EnrollmentDictationField.MillisecondsOfNonSilentRecognizableDictation > 0)
             {
-                if (EnrollmentDictationField.MillisecondsOfNonSilentRecognizableDictation > 0)
-                {
-                    _enrollmentProgress = EnrollmentDictationField.MillisecondsOfNonSilentRecognizableDictation;
-                }
+                progressToSave += EnrollmentDictationField.MillisecondsOfNonSilentRecognizableDictation;
             }
-            _userSettings.setIntProperty("DD.enrollmentProgress", _enrollmentProgress);
+            _userSettings.setIntProperty("DD.enrollmentProgress", progressToSave);
             _userSettings.setIntProperty("DD.enrollmentPage", snippetCurrentlyOn);
 
             try
