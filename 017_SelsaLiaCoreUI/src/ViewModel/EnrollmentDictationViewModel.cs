@@ -182,8 +182,10 @@ namespace SelsaLia.Core.UI.ViewModel
 
             int spanIndex = 0;
 
+            string textWithoutMarkup = LoadTextWithoutMarkup(_rawText);
+
             // test spans
-            _rawText.Split(' ').Select(s => new Xamarin.Forms.Span { Text = s }).ToList().ForEach(s =>
+            textWithoutMarkup.Split(' ').Select(s => new Xamarin.Forms.Span { Text = s }).ToList().ForEach(s =>
             {
                 for (int i = 0; i < s.Text.Length; i++)
                 {
@@ -196,11 +198,6 @@ namespace SelsaLia.Core.UI.ViewModel
                 _spanIndexDict[spanIndex] = space;
                 spanIndex++;
             });
-
-            EnrollmentText.Spans.Clear();
-            EnrollmentText.Spans.Add(new Xamarin.Forms.Span { Text = _rawText });
-
-            string textWithoutMarkup = LoadTextWithoutMarkup(_rawText);
 
             // A fresh marker and counters start each page from zero highlighted.
             _textMarker = new EnrollmentTextMarker(textWithoutMarkup);
