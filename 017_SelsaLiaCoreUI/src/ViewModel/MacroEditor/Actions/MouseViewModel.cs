@@ -233,12 +233,14 @@ namespace SelsaLia.Core.UI.ViewModel.MacroEditor.Actions
 
 		public override object Clone()
 		{
-			// Built from the original action, then overwritten with the current edits; X and Y
-			// keep the original action's values, not a later capture.
+			// Built from the original action, then overwritten with the current edits, including
+			// the current X and Y.
 			var viewModel = new MouseViewModel(_mouseAction) {ActionType = ActionType, OriginalWindowWidth = OriginalWindowWidth, OriginalWindowHeight = OriginalWindowHeight};
-			// Looked up by enum value because the clone has its own item list. Throws if Origin is
-			// null.
-			viewModel.Origin = viewModel.CoordinatesOrgins.FirstOrDefault(x => (CoordinatesOrigin)x.Value == (CoordinatesOrigin)Origin.Value);
+			viewModel.X = X;
+			viewModel.Y = Y;
+			// Looked up by enum value because the clone has its own item list. Stays null if Origin
+			// is null.
+			viewModel.Origin = Origin == null ? null : viewModel.CoordinatesOrgins.FirstOrDefault(x => (CoordinatesOrigin)x.Value == (CoordinatesOrigin)Origin.Value);
 			viewModel.ParameterName = ParameterName;
 			viewModel.ParameterValue = ParameterValue;
 			viewModel.XStrForGui = XStrForGui;
@@ -268,7 +270,12 @@ namespace SelsaLia.Core.UI.ViewModel.MacroEditor.Actions
 				UiThreadUtil.Invoke(async () =>
 				{
 					await Task.Delay(100);
-					// Throws if no origin has been chosen, because Origin is null until set.
+					// Capture is not started if no origin has been chosen, because Origin is null until set.
+					if (Origin == null)
+					{
+						ClickAreaEnabled = true;
+						return;
+					}
 					_mouseCapture.Start(new CoordinatesWindowPage(), (CoordinatesOrigin)Origin.Value);
 				});
 			}, () => true);
