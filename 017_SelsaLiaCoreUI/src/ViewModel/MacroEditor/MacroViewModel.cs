@@ -899,13 +899,18 @@ namespace SelsaLia.Core.UI.ViewModel.MacroEditor
                     return;
                 }
 
-                // The index is read before a cut step is removed, so when the cut step sat before
-                // the target, the paste lands one place later than the target's new index.
+                // The index is read before a cut step is removed, and shifted down by one when the
+                // cut step sat before the target.
                 var oldIndex = Actions.IndexOf((BaseActionViewModel)parameter);
                 if (_removeOnPaste)
                 {
                     _removeOnPaste = false;
+                    var cutIndex = Actions.IndexOf(_copiedAction);
                     Actions.Remove(_copiedAction);
+                    if (cutIndex >= 0 && cutIndex < oldIndex)
+                    {
+                        oldIndex--;
+                    }
                 }
 
                 // A clone is always inserted, so pasting again after a cut inserts another copy
@@ -926,13 +931,17 @@ namespace SelsaLia.Core.UI.ViewModel.MacroEditor
                 if (_removeOnPaste)
                 {
                     _removeOnPaste = false;
+                    var cutIndex = Actions.IndexOf(_copiedAction);
                     Actions.Remove(_copiedAction);
+                    if (cutIndex >= 0 && cutIndex <= oldIndex)
+                    {
+                        oldIndex--;
+                    }
                 }
 
                 var toAdd = _copiedAction.Clone() as BaseActionViewModel; // make sure we don't insert the same instance
 
-                // This guards against the index moving past the end after a cut step was removed
-                // from before the target.
+                // Guards against an index past the end of the list.
                 if (Actions.Count >= oldIndex + 1)
                 {
                     Actions.Insert(oldIndex + 1, toAdd);
