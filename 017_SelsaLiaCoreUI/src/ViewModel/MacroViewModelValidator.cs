@@ -22,7 +22,7 @@ namespace SelsaLia.Core.UI.ViewModel
             RuleFor(macroVm => macroVm.Name).NotEmpty().WithMessage(Localization.Get("Macros.Edit.Error.NoName"));
             // The space is demanded only when DoNotRequirePauses is set; otherwise the rule always
             // passes.
-            RuleFor(macroVm => macroVm.Name).Must((arg1, arg2) => !arg1.DoNotRequirePauses || arg2.Contains(" ")).WithMessage(Localization.Get("Macros.Edit.Error.NameWithoutPauses"));
+            RuleFor(macroVm => macroVm.Name).Must((arg1, arg2) => !arg1.DoNotRequirePauses || arg2?.Contains(" ") == true).WithMessage(Localization.Get("Macros.Edit.Error.NameWithoutPauses"));
             // The upper bound is inclusive, so 99 characters pass and 100 fail.
             RuleFor(macroVm => macroVm.Name).Length(0, 99).WithMessage(Localization.Get("Macros.Edit.Error.LongName"));
             // A null name passes this rule.
