@@ -591,7 +591,7 @@ namespace SelsaLia.Core.UI.ViewModel
 
         private void HandleUserSettingsChange(object sender, EventArgs args)
         {
-            RefreshPrimaryMapping(SelectedDevice.Value);
+            RefreshPrimaryMapping(SelectedDevice?.Value);
         }
 
         private void HandleDeviceConnected(RecordingDevicesMonitor devicesMonitor, RecordingDevice recordingDevice)
