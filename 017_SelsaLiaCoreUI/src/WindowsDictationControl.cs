@@ -691,10 +691,10 @@ namespace SelsaLia.Core.UI
                 return;
             }
 
-            // The macros view model is disposed when this block ends, after the snippet page has
-            // been shown.
-            using (var currentmainMacrosVM = new MainMacrosViewModel(_pageFactory, _settingsMonitor, _sessionDetails,
-                _recordingControl, _btnExecutor, _unifiedHidHandler, _mouseCapture))
+            // The macros view model stays alive while the snippet page is open, since applying
+            // changes on that page saves through it, and is disposed when the page closes.
+            var currentmainMacrosVM = new MainMacrosViewModel(_pageFactory, _settingsMonitor, _sessionDetails,
+                _recordingControl, _btnExecutor, _unifiedHidHandler, _mouseCapture);
             {
                 var textClip = clip.GetPlainText();
                 var jsonClip = clip.GetRtf();
@@ -713,6 +713,7 @@ namespace SelsaLia.Core.UI
                     // view model, into the group chosen from its current groups.
                     mvm.ApplyingChanges += currentmainMacrosVM.SaveMacroUsing;
                     var cpage = _pageFactory.Create<MacroView>();
+                    cpage.Closing += currentmainMacrosVM.Dispose;
                     cpage.BindingContext = mvm; ;
                     cpage.Show();
                     return;
@@ -730,6 +731,7 @@ namespace SelsaLia.Core.UI
               
                 currentvm.ApplyingChanges += currentmainMacrosVM.SaveMacroUsing;
                 var currentpage = _pageFactory.Create<MacroView>();
+                currentpage.Closing += currentmainMacrosVM.Dispose;
                 currentpage.BindingContext = currentvm; ;
                 currentpage.Show();
             }
