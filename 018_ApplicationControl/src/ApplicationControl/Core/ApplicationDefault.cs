@@ -172,6 +172,7 @@ namespace ApplicationControl.Core
             // After select all, the next insertion replaces the whole document, so the tracked
             // text starts again from empty.
             InternalLeftContext = string.Empty;
+            _recentDictation.Clear();
         }
 
         protected override void DoInsertCorrection(string leftContext, string adjustedLeftContext, string text, string adjustedText, string rightContext, string adjustedRightContext, bool bold = false, bool italics = false, bool underline = false)
@@ -280,7 +281,7 @@ namespace ApplicationControl.Core
             // Undo assumes the tracked text still ends with the last insertion. For example, if
             // the tracked text is "hello world" and the last insertion was " world", it becomes
             // "hello" and 6 backspaces are sent.
-            InternalLeftContext = InternalLeftContext.Substring(0, InternalLeftContext.Length - lastDictation.Length);
+            InternalLeftContext = InternalLeftContext.Substring(0, Math.Max(0, InternalLeftContext.Length - lastDictation.Length));
             _log.Info("removing lastDictation='" + TextUtil.EscapeCRLF(lastDictation) + "', newLeftContext='" + TextUtil.EscapeCRLF(InternalLeftContext) + "'");
             _keyboard.SendKeys(FdKey.VK_BACK, SendKeyOptions.PressMultipleTimes, lastDictation.Length);
         }
@@ -313,6 +314,7 @@ namespace ApplicationControl.Core
         {
             _log.Info("Internal left context cleared");
             InternalLeftContext = string.Empty;
+            _recentDictation.Clear();
         }
 
         #endregion
