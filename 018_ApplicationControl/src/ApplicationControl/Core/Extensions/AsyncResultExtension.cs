@@ -8,6 +8,7 @@ using log4net;
 using System;
 using System.Collections;
 using System.Linq;
+using System.Globalization;
 using ApplicationControl.Core.DictationTarget;
 using IAsyncResult = Interop.AnyModalCaptureCLR.IAsyncResult;
 
@@ -332,7 +333,7 @@ namespace ApplicationControl.Core.Extensions
                     var tokenArray = tokenData as JArray;
                     if (tokenArray != null && tokenArray.Count >= 7)
                     {
-                        if (float.TryParse(tokenArray[6].Value<string>("confidence"), out var confidence))
+                        if (float.TryParse(tokenArray[6].Value<string>("confidence"), NumberStyles.Float, CultureInfo.InvariantCulture, out var confidence))
                         {
                             sumConfidences += confidence;
                         }
