@@ -132,9 +132,9 @@ namespace ApplicationControl.Core.Macros
                     {
                         if (UiThreadUtil.IsMainUiThread())
                         {
-                            // From the UI thread, off-thread steps start on the pool so the UI is
-                            // not blocked while they run; Wait below still blocks.
-                            taskData.Task.Start();
+                            // From the UI thread, off-thread steps run inline so any step that
+                            // needs the UI thread can still reach it.
+                            taskData.Task.RunSynchronously();
                         }
                         else
                         {
