@@ -71,6 +71,7 @@ namespace ApplicationControl.Core.Macros
                 {
                     titles[i] = titles[i].Trim();
                 }
+                titles.RemoveAll(string.IsNullOrEmpty);
 
                 Stopwatch stopwatch = Stopwatch.StartNew();
 
