@@ -52,6 +52,7 @@ namespace ApplicationControl.Core
 
             KeysConverted = (FdKey) new FdKeyConverter()
                 .ConvertFromString(trimmedKeyStr);
+            Key = KeysConverted;
         }
 
         public VirtualKey(VirtualKey key)
