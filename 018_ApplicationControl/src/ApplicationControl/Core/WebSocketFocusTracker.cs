@@ -123,9 +123,16 @@ namespace ApplicationControl.Core
             }
             finally
             {
-                if (!_stopTimer)
+                Timer pollTimer = _pollTimer;
+                if (!_stopTimer && pollTimer != null)
                 {
-                    _pollTimer.Change(PollFrequenceyInMs, Timeout.Infinite);
+                    try
+                    {
+                        pollTimer.Change(PollFrequenceyInMs, Timeout.Infinite);
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                    }
                 }
             }
         }
