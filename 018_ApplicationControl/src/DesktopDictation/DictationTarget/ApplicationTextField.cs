@@ -2011,13 +2011,13 @@ namespace DesktopDictation.DictationTarget {
                             var lo = match.Index;
                             var hi = match.Index + match.Length;
 
-                            if (hi < selectedRange.Start) {
+                            if (hi <= selectedRange.Start) {
                                 numBracketFieldIndexesBeforeSelectionStart += 2;
                             } else if (lo < selectedRange.Start) {
                                 numBracketFieldIndexesBeforeSelectionStart++;
                             }
 
-                            if (hi < selectedRange.End) {
+                            if (hi <= selectedRange.End) {
                                 numBracketFieldIndexesBeforeSelectionEnd += 2;
                             } else if (lo < selectedRange.End) {
                                 numBracketFieldIndexesBeforeSelectionEnd++;
