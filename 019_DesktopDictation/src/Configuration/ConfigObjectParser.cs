@@ -49,14 +49,22 @@ namespace Configuration
 		public virtual string ToXml<T>(string key, T value)
 		{
 			var serializer = new XmlSerializer(typeof(T));
+			var writerSettings = new XmlWriterSettings { OmitXmlDeclaration = true };
+			var namespaces = new XmlSerializerNamespaces();
+			namespaces.Add("", "");
 			using (TextWriter writer = new StringWriter())
+			using (XmlWriter xmlWriter = XmlWriter.Create(writer, writerSettings))
 			{
-				serializer.Serialize(writer, value);
+				serializer.Serialize(xmlWriter, value, namespaces);
+				xmlWriter.Flush();
 				var xml = writer.ToString();
+				// A value without content serializes as an empty root element, an empty fragment.
+				if (xml.EndsWith("/>"))
+					return string.Empty;
 				// Assumes the serialized text starts with "<" + rootTag + ">"; for "xml" that
-				// skips 5 characters, and the last character is dropped.
+				// skips 5 characters, and the closing root tag is dropped.
 				var xmlStart = _rootTag.Length + 2; // < >
-				return xml.Substring(xmlStart, xml.Length - (xmlStart + 1));
+				return xml.Substring(xmlStart, xml.Length - xmlStart - (xmlStart + 1));
 			}
 		}
 
