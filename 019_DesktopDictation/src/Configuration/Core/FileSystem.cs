@@ -52,12 +52,12 @@ namespace Configuration.Core
 
 		public static string VirtualProgFilesDirectory
 		{
-			get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "\\VirtualStore\\Program Files (x86)\\WelreVan\\WelreVan SelsaLia"); }
+			get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "\\VirtualStore\\Program Files (x86)\\WelreVan\\WelreVan SelsaLia".TrimStart('\\')); }
 		}
 
 		public static string VirtualProgDataDirectory
 		{
-			get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "\\VirtualStore\\ProgramData\\WelreVan\\DesktopDictationClient"); }
+			get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "\\VirtualStore\\ProgramData\\WelreVan\\DesktopDictationClient".TrimStart('\\')); }
 		}
 
 		public static string UserDataDirectory
