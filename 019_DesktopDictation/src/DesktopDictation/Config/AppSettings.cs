@@ -549,7 +549,7 @@ namespace DesktopDictation.Config
         }
 
         /// <summary>
-        /// A missing server file returns after clearing the layer but without reapplying.
+        /// A missing server file returns after clearing the layer and reapplying the others.
         /// </summary>
         public static void LoadServerConfigs (string xmlStr = "")
         {
@@ -560,6 +560,7 @@ namespace DesktopDictation.Config
                 if (!File.Exists (GetServerConfigFileName ()))
                 {
                     _log.Info ("No serversettings.config file available to load");
+                    ApplyConfigs ();
                     return;
                 }
                 xmlStr = File.ReadAllText (GetServerConfigFileName ());
@@ -673,7 +674,7 @@ namespace DesktopDictation.Config
         {
             foreach (var config in configsFromClient)
             {
-                _fdClientConfigs[config.Key] = new FdClientConfig (config.Key, config.Value);
+                _fdClientConfigs[config.Key.ToLower ()] = new FdClientConfig (config.Key, config.Value);
             }
             ApplyConfigs ();
         }
@@ -724,12 +725,12 @@ namespace DesktopDictation.Config
 
                 if (!source.Contains("localSettings") && _localConfigs.ContainsKey(keyValuePair.Key))
                 {
-                    var localConfigVal = _localConfigs[keyValuePair.Key].Value.Replace ("\\", "\\\\").Replace ("\"", "\\\"");
+                    var localConfigVal = _localConfigs[keyValuePair.Key].Value?.Replace ("\\", "\\\\").Replace ("\"", "\\\"");
                     source = source + ",localSettingsValue=" + localConfigVal;
                 }
 
                 var key = keyValuePair.Key;
-                var value = keyValuePair.Value.Value.Replace ("\\", "\\\\").Replace ("\"", "\\\"");
+                var value = keyValuePair.Value.Value?.Replace ("\\", "\\\\").Replace ("\"", "\\\"");
                 sb.Append ("\"" + key + "\":\"" + value + ":::[" + source + "]\"");
 
                 // The comma is omitted only after the entry whose key equals the last key.
