@@ -215,7 +215,7 @@ namespace SelsaLia.macOS.UI.Controls
 
             // The option and relative window arguments are passed to the native call as they
             // stand.
-            var arr = Runtime.GetNSObject<NSArray>(CGWindowListCopyWindowInfo(1, 1));
+            var arr = Runtime.GetNSObject<NSArray>(CGWindowListCopyWindowInfo(1, 1), true);
 
             var showOverlayWindow = false;
             for (nuint idx = 0; idx <= (arr.Count - 1); idx++)
@@ -234,7 +234,8 @@ namespace SelsaLia.macOS.UI.Controls
                     float h3 = ((NSNumber) dict2["Height"]).FloatValue;
 
                     var bounds1 = new CGRect(x3, y3, w3, h3);
-                    if (bounds1.Contains(currentMouseLocation))
+                    if (bounds1.Contains(new CGPoint(currentMouseLocation.X,
+                            NSScreen.Screens.First().Frame.GetMaxY() - currentMouseLocation.Y)))
                     {
                         _log.Info("Found Window");
                         ShowOverlayWindow(point, currentMouseLocation, bounds1, dict["kCGWindowName"]?.ToString(), true);
