@@ -152,9 +152,9 @@ namespace SelsaLia.macOS.UI.Controls
             searchFor = "  ";
             attributedString = attributedString.Replace(searchFor, "\n");
             
-            // The inner group is greedy, so one match runs from the first opening span to the last
-            // closing span in the text.
-            searchFor = "<Span Foreground=\"(.*?)\">(((.|\\n)*))</Span>";
+            // The inner group is lazy, so each match ends at the nearest closing span in the
+            // text.
+            searchFor = "<Span Foreground=\"(.*?)\">(((.|\\n)*?))</Span>";
             var matches = Regex.Matches(attributedString, searchFor);
 
             var spans = new List<Tuple<string, int, int, NSColor>>();
