@@ -34,7 +34,9 @@ namespace SelsaLia.macOS.UI.Effects
             {
                 // This needs an active field editor, so it applies only while the field is being
                 // edited.
-                AControl.CurrentEditor.SelectedRange = new NSRange(AElement.CursorPosition, AElement.SelectionLength);
+                var editor = AControl?.CurrentEditor;
+                if(editor != null)
+                    editor.SelectedRange = new NSRange(AElement.CursorPosition, AElement.SelectionLength);
             }
         }
     }
