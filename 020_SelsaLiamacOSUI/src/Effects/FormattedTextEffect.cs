@@ -50,6 +50,10 @@ namespace SelsaLia.macOS.UI.Effects
                     var characterIndex = (nint)layoutManager.CharacterIndexForPoint(pt.ToPointF(), textContainer,
                                                                               ref fraction);
 
+                    // An empty label has no character to read attributes from.
+                    if (aView.AttributedStringValue.Length == 0)
+                        return;
+
                     NSRange range;
                     var attributes = aView.AttributedStringValue.GetAttributes(characterIndex, out range);
 
@@ -79,16 +83,18 @@ namespace SelsaLia.macOS.UI.Effects
                 {
                     var aView = (Control as NSTextField);
                     var attrString = new NSMutableAttributedString(aView.AttributedStringValue);
+                    nint spanStart = 0;
 
                     (Element as Label).FormattedText.Spans.ForEach(obj =>
                     {
+                        nint spanLength = obj.Text?.Length ?? 0;
                         if (!string.IsNullOrWhiteSpace(obj.AutomationId))
                         {
                             // Each span's AutomationId is used as the command name. It is applied
-                            // to the full string length, so a later span's command overrides
-                            // earlier ones everywhere.
-                            attrString.AddAttribute(new NSString("Command"), new NSString(obj.AutomationId), new NSRange(0, attrString.Length));
+                            // only to the characters of that span.
+                            attrString.AddAttribute(new NSString("Command"), new NSString(obj.AutomationId), new NSRange(spanStart, spanLength));
                         }
+                        spanStart += spanLength;
                     });
 
                     aView.AttributedStringValue = attrString;
