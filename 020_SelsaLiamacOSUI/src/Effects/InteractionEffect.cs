@@ -30,6 +30,10 @@ namespace SelsaLia.macOS.UI.Effects
 
         protected override void OnDetached()
         {
+            if (Element is VisualElement element)
+            {
+                element.SizeChanged -= VisualElement_SizeChanged;
+            }
             RemoveMouseClickView();
         }
 
@@ -43,7 +47,7 @@ namespace SelsaLia.macOS.UI.Effects
             if (element.Width > 0 && element.Height > 0)
             {
                 RemoveMouseClickView();
-                var clickView = new MouseClickView(new CGRect(element.X, element.Y, element.Width, element.Height));
+                var clickView = new MouseClickView(new CGRect(0, 0, element.Width, element.Height));
                 clickView.SetInteractionEffect(element);
                 section.AddSubview(clickView);
             }
