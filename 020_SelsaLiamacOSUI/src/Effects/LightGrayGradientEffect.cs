@@ -61,7 +61,7 @@ namespace SelsaLia.macOS.UI.Effects
                             NSColor.FromRgb(179, 179, 179).CGColor,
                             NSColor.FromRgb(247, 247, 247).CGColor                            
                         },
-                        Frame = new CGRect(control.Frame.X, control.Frame.Y, (nfloat)element.Width, (nfloat)element.Height),
+                        Frame = new CGRect(0, 0, (nfloat)element.Width, (nfloat)element.Height),
                     };
 
                     // An existing gradient is replaced in place, so repeated resizes never stack
