@@ -65,7 +65,7 @@ namespace SelsaLia.macOS.UI.Effects
                     aControl.RemoveTrackingArea(_nsTrackingArea);
                 }
 
-                _nsTrackingArea = new NSTrackingArea(new CGRect(aControl.Frame.X, aControl.Frame.Y, xformsElement.Width, xformsElement.Height),
+                _nsTrackingArea = new NSTrackingArea(new CGRect(0, 0, xformsElement.Width, xformsElement.Height),
                                                                    NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveAlways, _nsTrackingAreaOwner, null);
 
                 aControl.AddTrackingArea(_nsTrackingArea);
