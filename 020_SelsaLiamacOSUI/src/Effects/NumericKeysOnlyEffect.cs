@@ -25,7 +25,8 @@ namespace SelsaLia.macOS.UI.Effects
 
         protected override void OnDetached()
         {
-            using (var aView = Control as NSTextField)
+            var aView = Control as NSTextField;
+            if (aView != null)
             {
                 aView.Changed -= OnTextChanged;
             }
