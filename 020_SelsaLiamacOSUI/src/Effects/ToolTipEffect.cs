@@ -68,7 +68,7 @@ namespace SelsaLia.macOS.UI.Effects
                     AControl.RemoveTrackingArea(_nsTrackingArea);
                 }
 
-                _nsTrackingArea = new NSTrackingArea(new CGRect(AControl.Frame.X, AControl.Frame.Y, xformsElement.Width, xformsElement.Height),
+                _nsTrackingArea = new NSTrackingArea(new CGRect(AControl.Bounds.X, AControl.Bounds.Y, xformsElement.Width, xformsElement.Height),
                                                                    NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveAlways, _nsTrackingAreaOwner, null);
 
                 AControl.AddTrackingArea(_nsTrackingArea);
