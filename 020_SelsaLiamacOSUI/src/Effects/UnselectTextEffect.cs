@@ -34,7 +34,7 @@ namespace SelsaLia.macOS.UI.Effects
             {
                 // CurrentEditor is null when the field is not being edited, so there is no
                 // selection to change.
-                if (AElement.Text.Length == 1 && AControl.CurrentEditor != null)
+                if (AElement.Text?.Length == 1 && AControl.CurrentEditor != null)
                 {
                     AControl.CurrentEditor.SelectedRange = new NSRange(1, 0);
                 }
