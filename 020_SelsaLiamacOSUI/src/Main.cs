@@ -110,6 +110,8 @@ namespace SelsaLia.macOS.UI
                                 // The dock menu can be opened before the checks pass, when _window
                                 // is still null; the item only works once OnChecksPassed has
                                 // created the pill.
+                                if (_window == null)
+                                        return;
                                 var frame = _window.Screen.VisibleFrame;
                                 // This puts the window's origin, which is its bottom-left corner
                                 // in AppKit coordinates, at the centre of the visible frame, so
