@@ -329,8 +329,8 @@ namespace SelsaLia.macOS.UI.NativeWindow
         /// Static, so every MacWindowManager instance and every nested window class shares one
         /// registry keyed by the window's Identifier string. Item1 is the native window, Item2 the
         /// page it hosts, Item3 the options it was opened with (null for sheets and the pill
-        /// window). Entries are removed only by CloseWindow, so a window closed any other way stays
-        /// listed.
+        /// window). Entries are removed by CloseWindow, and an AppModal window's when its modal
+        /// loop ends; a non-modal window closed any other way stays listed.
         /// </summary>
         private static readonly Dictionary<string, Tuple<NSWindow, ContentPage, ModalWindowOptions>> windowDictionary = new Dictionary<string, Tuple<NSWindow, ContentPage, ModalWindowOptions>>();
 
@@ -351,8 +351,8 @@ namespace SelsaLia.macOS.UI.NativeWindow
 
         /// <summary>
         /// Builds, positions and shows a borderless-looking window for the page and returns its new
-        /// GUID identifier. The window is registered only at the end, so for an AppModal window the
-        /// Add runs after the modal loop returns.
+        /// GUID identifier. The window is registered at the end, except that an AppModal window is
+        /// registered only while its modal loop runs.
         /// </summary>
         public string ShowModalWindow(ContentPage page, WindowFrame frame, ModalWindowOptions options)
         {
@@ -556,9 +556,13 @@ namespace SelsaLia.macOS.UI.NativeWindow
             }
             else
             {
-                // RunModalForWindow blocks until StopModal, so the activation and registration
-                // below happen only after the modal session ends.
+                // The window is registered while the modal session runs. RunModalForWindow blocks
+                // until StopModal, after which the window is being closed, so it is unregistered
+                // and not shown again.
+                windowDictionary.Add(window.Identifier, new Tuple<NSWindow, ContentPage, ModalWindowOptions>(window, page, options));
                 NSApplication.SharedApplication.RunModalForWindow(window);
+                windowDictionary.Remove(window.Identifier);
+                return window.Identifier;
             }
 
             if (options.Activate)
