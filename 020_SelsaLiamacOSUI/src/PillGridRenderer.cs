@@ -228,15 +228,14 @@ namespace SelsaLia.macOS.UI
 		}
 
 		/// <summary>
-		/// Height comes from HeightRequest and x from the native frame, while y is always 0.
+		/// Height comes from HeightRequest, while x and y are always 0.
 		/// </summary>
 		CAGradientLayer MakeGradientLayer(float? width = null)
 		{
 			// Assumes the element sits exactly two levels below a SelsaLia_Core_UIPage; any
 			// other nesting makes this cast throw.
 			var page = (SelsaLia_Core_UIPage) Element.Parent.Parent;
-			var rect = this.NativeView.Frame;
-			var x = rect.X;
+			nfloat x = 0;
 			double y = 0;
 			var h = this.Element.HeightRequest;
 			// Without an explicit width the pill spans the whole window width, which needs the
