@@ -163,12 +163,13 @@ namespace SelsaLia.macOS.UI
                 var isValidStart = IsLocationOnScreen(macStartPosition, wasSquare);
 
                 // The move decision runs off the UI thread, and every frame change goes back
-                // through BeginInvoke. The equality test reads Frame from this background task.
+                // through BeginInvoke. The equality test reads a copy of Frame taken on the UI thread.
+                var currentFrame = Frame;
                 Task.Run(() =>
                 {
                     // Only X and Top are compared. Top here is the frame's edge value, not the
                     // origin Y used for macStartPosition.
-                    if (macStartPosition.X == Frame.Left && macStartPosition.Y == Frame.Top)
+                    if (macStartPosition.X == currentFrame.Left && macStartPosition.Y == currentFrame.Top)
                     {
                         _log.Info("Pill is already in the saved position");
                         return;
