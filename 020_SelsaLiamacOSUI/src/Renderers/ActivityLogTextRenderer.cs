@@ -197,6 +197,7 @@ namespace SelsaLia.macOS.UI.Renderers
         {
             NSTextView _textView;
             NSTextRulerView _rulerView;
+            NSObject _boundsObserver;
             public NSTextView TextView => _textView;
 
             public NSTextScrollView(ActivityLogNativeTextView nativeTextView, ActivityLogText element, CGSize contentSize)
@@ -209,15 +210,23 @@ namespace SelsaLia.macOS.UI.Renderers
                 AutoresizingMask = NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable;
                 DocumentView = nativeTextView;
                 ContentView.PostsBoundsChangedNotifications = true;
-                // Observes bounds changes from every view in the app, not only this content view,
-                // because the object filter is null.
-                NSNotificationCenter.DefaultCenter.AddObserver(NSView.BoundsChangedNotification, delegate (NSNotification obj)
+                // Observes bounds changes of this scroll view's content view only.
+                _boundsObserver = NSNotificationCenter.DefaultCenter.AddObserver(NSView.BoundsChangedNotification, delegate (NSNotification obj)
                 {
                     // Scrolling invalidates overlay positions, so effects are dropped and the
                     // spell-check layer redrawn.
                     element.Effects.Clear();
                     element.RedrawSpellCheckLayer();
-                });
+                }, ContentView);
+            }
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing && _boundsObserver != null)
+                {
+                    NSNotificationCenter.DefaultCenter.RemoveObserver(_boundsObserver);
+                    _boundsObserver = null;
+                }
+                base.Dispose(disposing);
             }
             public void AttachRulerView()
             {
