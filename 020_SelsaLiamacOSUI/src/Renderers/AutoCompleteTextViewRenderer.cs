@@ -58,21 +58,27 @@ namespace SelsaLia.macOS.UI.Renderers
 				{
 					Control.WantsLayer = true;
 					// Only reached when HasErrors is true, so the border is always red here;
-					// clearing the error leaves the border in place.
+					// clearing the error removes the border below.
 					Control.Layer.BorderColor = (Element.HasErrors ? Color.Red : Color.Transparent).ToCGColor();
 					Control.Layer.BorderWidth = 1.5f;
+					Control.NeedsDisplay = true;
+				}
+				else if (Control.Layer is not null)
+				{
+					Control.Layer.BorderColor = Color.Transparent.ToCGColor();
+					Control.Layer.BorderWidth = 0f;
 					Control.NeedsDisplay = true;
 				}
 			}
 		}
 
 		/// <summary>
-		/// A new combo box is built on every size change with a positive width and height, so the
-		/// native control and its handlers are recreated each time.
+		/// The first size change with a positive width and height builds the combo box; later size
+		/// changes reuse it.
 		/// </summary>
 		private void Element_SizeChanged(object sender, EventArgs e)
 		{
-			if (Element.Width > 0 && Element.Height > 0)
+			if (Control == null && Element.Width > 0 && Element.Height > 0)
 			{
 				var width = Element.Width;
 				var height = Element.Height;
