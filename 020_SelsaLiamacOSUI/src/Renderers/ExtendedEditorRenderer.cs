@@ -30,10 +30,11 @@ namespace SelsaLia.macOS.UI.Renderers
 		}
 
 		/// <summary>
-		/// This override leaves out the base call, so base disposal never runs for this renderer.
+		/// This override makes the base call, so base disposal runs for this renderer.
 		/// </summary>
 		protected override void Dispose (bool disposing)
 		{
+			base.Dispose (disposing);
 		}
 	}
 }
