@@ -18,8 +18,9 @@ namespace SelsaLia.macOS.UI.Renderers
         {
             base.OnElementChanged(e);
 
-            // This runs without a null check, so it requires a non-null Element and Control.
-            Control.PlaceholderString = this.Element.Placeholder;
+            // This is skipped when the Element or Control is null, as after the renderer is detached.
+            if (Control != null && this.Element != null)
+                Control.PlaceholderString = this.Element.Placeholder;
 
         }
 
