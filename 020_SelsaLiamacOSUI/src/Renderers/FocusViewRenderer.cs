@@ -28,15 +28,17 @@ namespace SelsaLia.macOS.UI.Renderers
             base.OnElementPropertyChanged(sender, e);
 
             // These if statements prevent this method from being invoked more than necessary
-            if (Element.Width > 1 && Element.Height > 1 && NativeView.TrackingAreas().Length == 0)
+            if (Element.Width > 1 && Element.Height > 1 && _nsFocusView == null)
             {
-                _nsFocusView = new FocusNSView(Element, new CGRect(NativeView.Frame.X, NativeView.Frame.Y, Element.Width, Element.Height));
+                _nsFocusView = new FocusNSView(Element, new CGRect(0, 0, Element.Width, Element.Height));
+                // Made once, so it follows the later size changes of the element's view.
+                _nsFocusView.AutoresizingMask = NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable;
 
                 NativeView.AddSubview(_nsFocusView);
 
                 // The tracking area is sized to match the overlay, using the element's width and
                 // height.
-                var trackingArea = new NSTrackingArea(new CGRect(NativeView.Frame.X, NativeView.Frame.Y, Element.Width, Element.Height), NSTrackingAreaOptions.ActiveAlways | NSTrackingAreaOptions.MouseEnteredAndExited, _nsFocusView, null);
+                var trackingArea = new NSTrackingArea(new CGRect(0, 0, Element.Width, Element.Height), NSTrackingAreaOptions.ActiveAlways | NSTrackingAreaOptions.MouseEnteredAndExited, _nsFocusView, null);
                 _nsFocusView.AddTrackingArea(trackingArea);
             }
         }
