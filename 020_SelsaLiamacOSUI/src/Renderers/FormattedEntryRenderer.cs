@@ -37,8 +37,10 @@ namespace SelsaLia.macOS.UI.Renderers
                 return;
             }
 
-            // The attributed string is rebuilt only for these property names.
+            // The attributed string is rebuilt only for these property names; text the user types
+            // keeps its attributes in the field editor, so it is not rebuilt while editing.
             if (e.PropertyName == "PropertyName" ||
+                (e.PropertyName == global::Xamarin.Forms.Entry.TextProperty.PropertyName && this.Control.CurrentEditor == null) ||
                 e.PropertyName == "Renderer" ||
                 e.PropertyName == "Bold" ||
                 e.PropertyName == "Italic" ||
