@@ -117,6 +117,12 @@ namespace SelsaLia.macOS.UI.Renderers
             nfloat fraction = 0;
             nint characterIndex = (nint)layoutManager.CharacterIndexForPoint(cg.ToPointF(), textContainer, ref fraction);
 
+            if (textField.AttributedStringValue.Length == 0)
+            {
+                NSCursor.ArrowCursor.Set();
+                return;
+            }
+
             NSRange range;
             NSDictionary dict = textField.AttributedStringValue.GetAttributes(characterIndex, out range);
             string command = String.Empty;
@@ -163,6 +169,10 @@ namespace SelsaLia.macOS.UI.Renderers
                 nint characterIndex = (nint)layoutManager.CharacterIndexForPoint(cg.ToPointF(), textContainer, ref fraction);
 
                 NSRange range;
+                if (textField.AttributedStringValue.Length == 0)
+                {
+                    return;
+                }
                 NSDictionary dict = textField.AttributedStringValue.GetAttributes(characterIndex, out range);
                 if (dict["Command"] != null)
                 {
@@ -221,7 +231,12 @@ namespace SelsaLia.macOS.UI.Renderers
                         }
                     }
 
-                    if (formatText.Format.HasFlag(FormattedLabel.FormattedLabelText.FormatType.Italic) || formatText.Format.HasFlag(FormattedLabel.FormattedLabelText.FormatType.Bold))
+                    if (formatText.Format.HasFlag(FormattedLabel.FormattedLabelText.FormatType.Italic))
+                    {
+                        nsMutAttribString.ApplyFontTraits(NSFontTraitMask.Italic, new NSRange(formatText.Start, formatText.Text.Length));
+                    }
+
+                    if (formatText.Format.HasFlag(FormattedLabel.FormattedLabelText.FormatType.Bold))
                     {
                         nsMutAttribString.ApplyFontTraits(NSFontTraitMask.Bold, new NSRange(formatText.Start, formatText.Text.Length));
                     }
