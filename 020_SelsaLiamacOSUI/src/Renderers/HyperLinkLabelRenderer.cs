@@ -57,15 +57,16 @@ namespace SelsaLia.macOS.UI.Renderers
 		private void _nsTrackingAreaOwner_RaiseMouseExited(object sender, EventArgs e)
 		{
 			NSCursor.ArrowCursor.Set();
-			// Resetting to a plain attributed string drops the underline but also any other
-			// attributes the label had.
-			Control.AttributedStringValue = new NSAttributedString(this.Element.Text);
+			// Only the underline is removed; the other attributes the label had are kept.
+			NSMutableAttributedString plainString = new NSMutableAttributedString(Control.AttributedStringValue);
+			plainString.RemoveAttribute(NSStringAttributeKey.UnderlineStyle, new NSRange(0, plainString.Length));
+			Control.AttributedStringValue = plainString;
 		}
 
 		private void _nsTrackingAreaOwner_RaiseMouseEntered(object sender, EventArgs e)
 		{
 			NSCursor.PointingHandCursor.Set();
-			NSMutableAttributedString underlinedString = new NSMutableAttributedString(this.Element.Text);
+			NSMutableAttributedString underlinedString = new NSMutableAttributedString(Control.AttributedStringValue);
 			// The underline covers the whole text, from index 0 to its full length.
 			underlinedString.AddAttribute(NSStringAttributeKey.UnderlineStyle, new NSNumber(1), new NSRange(0, underlinedString.Length));
 			Control.AttributedStringValue = underlinedString;
