@@ -125,6 +125,12 @@ namespace SelsaLia.macOS.UI.Renderers
             if (disposing && !_disposed) {
                 _disposed = true;
 
+                if (eventMonitor != null)
+                {
+                    NSEvent.RemoveMonitor(eventMonitor);
+                    eventMonitor = null;
+                }
+
 				if (Control != null)
                 {
                     Control.EditingBegan -= OnEditingBegan;
@@ -380,6 +386,7 @@ namespace SelsaLia.macOS.UI.Renderers
         {
             public Func<ApplicationInterfaceLib.Core.FdKey, bool> PreviewKeyDown;
             private bool _windowEventsSet;
+            private NSWindow _eventsWindow;
             private bool _disposed;
 
             public EventHandler<EventArgs<bool>> FocusChanged;
@@ -499,6 +506,7 @@ namespace SelsaLia.macOS.UI.Renderers
                 if (!_windowEventsSet)
                 {
                     _windowEventsSet = true;
+                    _eventsWindow = Window;
                     Window.DidResignKey += HandleWindowDidResignKey;
                     Window.DidBecomeKey += HandleWindowDidBecomeKey;
                 }
@@ -563,10 +571,11 @@ namespace SelsaLia.macOS.UI.Renderers
                 if (disposing && !_disposed)
                 {
                     _disposed = true;
-                    if (Window != null)
+                    if (_eventsWindow != null)
                     {
-                        Window.DidResignKey -= HandleWindowDidResignKey;
-                        Window.DidBecomeKey -= HandleWindowDidBecomeKey;
+                        _eventsWindow.DidResignKey -= HandleWindowDidResignKey;
+                        _eventsWindow.DidBecomeKey -= HandleWindowDidBecomeKey;
+                        _eventsWindow = null;
                     }
                 }
                 base.Dispose(disposing);
