@@ -39,7 +39,7 @@ namespace SelsaLia.macOS.UI.Renderers
                     NSColor.FromRgb(247, 247, 247).CGColor,
 
                 },
-                Frame = new CoreGraphics.CGRect(NativeView.Frame.X, NativeView.Frame.Y, Element.Width, Element.Height)
+                Frame = new CoreGraphics.CGRect(0, 0, Element.Width, Element.Height)
             };
 
             var newLayer = backgroundColorLayer;
