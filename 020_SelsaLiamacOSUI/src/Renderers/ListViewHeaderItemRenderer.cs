@@ -34,6 +34,7 @@ namespace SelsaLia.macOS.UI.Renderers
         /// </summary>
         private CAGradientLayer _currentGradient;
         private CALayer _currentOverlay;
+        private MouseClickView _currentClickView;
 
         protected override void OnElementChanged(ElementChangedEventArgs<ListViewHeaderItem> e)
         {
@@ -94,9 +95,10 @@ namespace SelsaLia.macOS.UI.Renderers
                     // Inserted at index 0 so the gradient stays behind the header's content.
                     NativeView.Layer.InsertSublayer(gradient, 0);
                 }
-                // Every rebuild adds another click view on top, and the earlier click views are
-                // never removed.
-                NativeView.AddSubview(new MouseClickView(new Rectangle(0, 0, element.Width, element.Height),element));
+                // Every rebuild replaces the earlier click view with a new one on top.
+                _currentClickView?.RemoveFromSuperview();
+                _currentClickView = new MouseClickView(new Rectangle(0, 0, element.Width, element.Height),element);
+                NativeView.AddSubview(_currentClickView);
 
                 _currentGradient = gradient;
 
@@ -111,7 +113,7 @@ namespace SelsaLia.macOS.UI.Renderers
                             NeedsDisplayOnBoundsChange = true,
                             BackgroundColor = NSColor.White.CGColor,
                             Opacity = 0.2f,
-                            Frame = new Rectangle(NativeView.Frame.X, NativeView.Frame.Y, this.Element.Width, this.Element.Height)
+                            Frame = new Rectangle(0, 0, this.Element.Width, this.Element.Height)
                         };
                         // The first overlay goes directly above the gradient, and any later
                         // overlay takes the position of the placeholder.
