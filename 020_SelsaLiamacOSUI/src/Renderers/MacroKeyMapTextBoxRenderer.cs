@@ -136,5 +136,15 @@ namespace SelsaLia.macOS.UI.Renderers
 				});
 			}
         }
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && eventMonitor != null)
+			{
+				NSEvent.RemoveMonitor(eventMonitor);
+				eventMonitor = null;
+			}
+			base.Dispose(disposing);
+		}
 	}
 }
