@@ -60,9 +60,8 @@ namespace SelsaLia.macOS.UI.Renderers
 					scrollView.AttachRulerView ();
 				}
 
-				if (Control != null) {
-					// Control is still null on the first attach, so the initial text is copied
-					// only when a native control already exists.
+				if (Element.Text != null) {
+					// The element's initial text is copied into the new native view.
 					scrollView.TextView.Value = Element.Text ?? string.Empty;
 				}
 
@@ -99,6 +98,7 @@ namespace SelsaLia.macOS.UI.Renderers
 		{
 			private NSTextView _textView;
 			private SpeechBoxRulerView _rulerView;
+			private NSObject _boundsObserver;
 			public NSTextView TextView {
 				get {
 					return _textView;
@@ -121,12 +121,21 @@ namespace SelsaLia.macOS.UI.Renderers
 				// text.
 				ContentView.PostsBoundsChangedNotifications = true;
 
-				NSNotificationCenter.DefaultCenter.AddObserver (NSView.BoundsChangedNotification,(obj) => 
+				_boundsObserver = NSNotificationCenter.DefaultCenter.AddObserver (NSView.BoundsChangedNotification,(obj) => 
 				{
 					element.Effects.Clear();
 					element.RedrawSpellCheckLayer();
-				});		
+				}, ContentView);		
 
+			}
+
+			protected override void Dispose (bool disposing)
+			{
+				if (disposing && _boundsObserver != null) {
+					NSNotificationCenter.DefaultCenter.RemoveObserver (_boundsObserver);
+					_boundsObserver = null;
+				}
+				base.Dispose (disposing);
 			}
 
 			public void AttachRulerView ()
