@@ -166,6 +166,11 @@ namespace SelsaLia.macOS.UI.Renderers
 
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing && AElement != null)
+			{
+				(AElement.Highlights as ObservableCollection<RtfLabel.Range>).CollectionChanged -= UpdateHighlights;
+			}
+			base.Dispose(disposing);
 		}
 	}
 }
