@@ -19,10 +19,11 @@ namespace SelsaLia.macOS.UI.Renderers
 		private const int SpinnerHeight = 27;
 		private int _currSpriteIndex;
 		private NSImageView _nsImageView;
+		private int _spinGeneration;
 
 		/// <summary>
-		/// The async void handler awaits an endless loop, so it never completes. A later element
-		/// change starts a second loop.
+		/// The async void handler awaits the spin loop. A later element change starts a new loop
+		/// and ends the previous one; disposing the renderer ends it too.
 		/// </summary>
 		protected override async void OnElementChanged (ElementChangedEventArgs<View> e)
 		{
@@ -41,9 +42,17 @@ namespace SelsaLia.macOS.UI.Renderers
 			base.OnElementPropertyChanged (sender, e);
 		}
 
+		protected override void Dispose (bool disposing)
+		{
+			base.Dispose (disposing);
+			// After the base call, whose SetElement (null) runs OnElementChanged, which starts a loop.
+			_spinGeneration++;
+		}
+
 		async Task SpinImage()
 		{
-			while (true)
+			var generation = ++_spinGeneration;
+			while (generation == _spinGeneration)
 			{
 				SpinImage (_currSpriteIndex);
 				// Loops through sprite indexes 0 to 11 and changes frame every 100 ms.
