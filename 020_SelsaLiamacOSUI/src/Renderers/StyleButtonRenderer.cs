@@ -43,6 +43,7 @@ namespace SelsaLia.macOS.UI.Renderers
 
         CAGradientLayer _currentGradient;
         CALayer _currentOverlay;
+        DragSourceView _currentDragView;
 
         /// <summary>
         /// The old element's SizeChanged handler is removed first so a reused renderer does not
@@ -66,7 +67,13 @@ namespace SelsaLia.macOS.UI.Renderers
                 var styleButton = e.NewElement as StyleButton;
                 // The custom cell must be set before the other properties, because they are stored
                 // on the cell and would be lost when it is replaced.
+                var target = Control.Target;
+                var action = Control.Action;
+                var font = Control.Font;
                 Control.Cell = new CustomButtonCell();
+                Control.Target = target;
+                Control.Action = action;
+                Control.Font = font;
                 Control.SetButtonType(NSButtonType.MomentaryLightButton);
                 Control.BezelStyle = NSBezelStyle.RegularSquare;
                 Control.Bordered = false;
@@ -116,11 +123,14 @@ namespace SelsaLia.macOS.UI.Renderers
             var newStyle = Element as StandardButton;
             if (newStyle != null)
             {
+                // The earlier DragSourceView is removed first, so a disabled button keeps none.
+                _currentDragView?.RemoveFromSuperview();
+                _currentDragView = null;
                 if (Element.IsEnabled)
                 {
-                    // A new DragSourceView is added on every call while enabled, and earlier ones
-                    // are not removed here.
+                    // A new DragSourceView is added on every call while enabled.
                     var dragView = new DragSourceView(Element);
+                    _currentDragView = dragView;
                     dragView.Frame = new CoreGraphics.CGRect(0, 0, Element.Width, Element.Height);
                     dragView.WantsLayer = true;
                     dragView.Layer.CornerRadius = (nfloat)Element.CornerRadius;
