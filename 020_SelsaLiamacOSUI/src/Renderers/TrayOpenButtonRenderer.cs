@@ -107,9 +107,9 @@ namespace SelsaLia.macOS.UI.Renderers
 			rectanglePath.MoveTo(new CGPoint(rectangleRect.GetMinX(), rectangleRect.GetMinY()));
 			rectanglePath.LineTo(new CGPoint(rectangleRect.GetMaxX(), rectangleRect.GetMinY()));
 			// Arcs run counterclockwise from 360 to 90 degrees and from 90 to 180 degrees with a
-			// radius of 10, which rounds the corners on the MinY side.
+			// radius of 10, which rounds the corners on the MaxY side.
 			rectanglePath.AppendPathWithArc(new CGPoint(rectangleRect.GetMaxX() - 10, //  X
-				rectangleRect.GetMinY()),                                             //  Y
+				rectangleRect.GetMaxY() - 10),                                        //  Y
 			                                10,                                       //  radius
 			                                360, // startAngle
 			                                90, //  endAngle
@@ -117,7 +117,7 @@ namespace SelsaLia.macOS.UI.Renderers
 			               );  //  clockwise
 
 			rectanglePath.AppendPathWithArc(new CGPoint(rectangleRect.GetMinX() + 10, //  X
-			                                            rectangleRect.GetMinY()),     //  Y
+			                                            rectangleRect.GetMaxY() - 10), //  Y
 			                                10,                                       //  radius
 			                                90, // startAngle
 			                                180, //  endAngle
@@ -133,8 +133,9 @@ namespace SelsaLia.macOS.UI.Renderers
 		{
 			var rectanglePath = new NSBezierPath();
 
+			rectanglePath.MoveTo(new CGPoint(rect.GetMaxX(), rect.GetMinY()));
 			rectanglePath.AppendPathWithArc(new CGPoint(rect.GetMaxX() - 10, //  X
-				rect.GetMinY()),                                                  //  Y
+				rect.GetMaxY() - 10),                                             //  Y
 			                                10,                               //  radius
 			                                360, // startAngle
 			                                90, //  endAngle
@@ -154,13 +155,14 @@ namespace SelsaLia.macOS.UI.Renderers
 			var rectanglePath = new NSBezierPath();
 
 			rectanglePath.AppendPathWithArc(new CGPoint(rect.GetMinX() + 10, //  X
-				rect.GetMinY()),                                              //  Y
+				rect.GetMaxY() - 10),                                         //  Y
 			                                10,  //  radius
 			                                90,  // startAngle
 			                                180, //  endAngle
 			                                false
 			               );
 
+			rectanglePath.LineTo(new CGPoint(rect.GetMinX(), rect.GetMinY()));
 			rectanglePath.LineTo(new CGPoint(rect.GetMaxX(), rect.GetMinY()));
 			rectanglePath.LineTo(new CGPoint(rect.GetMaxX(), rect.GetMaxY()));
 			rectanglePath.ClosePath();
