@@ -64,9 +64,9 @@ namespace SelsaLia.macOS.UI
         {
             var version = NSProcessInfo.ProcessInfo.OperatingSystemVersion;
 
-            // The microphone prompt applies only to 10.x releases from 10.14; any other major
-            // version skips the check.
-            if (version.Major == 10 && version.Minor >= 14) {
+            // The microphone prompt applies to macOS 10.14 and later; earlier releases skip the
+            // check.
+            if (version.Major > 10 || (version.Major == 10 && version.Minor >= 14)) {
                 SetActivityLabel ("Detecting Microphone Access..");
 
                 var microphoneAuthorization = AVCaptureDevice.GetAuthorizationStatus (AVAuthorizationMediaType.Audio);
