@@ -124,6 +124,9 @@ namespace SelsaLia.macOS.UI
             NSMenu menu = new NSMenu("FDMenu");
             NSMenuItem menuItemCenterPill = new NSMenuItem("Center Pill", (s, a) =>
             {
+                // The dock menu can be opened before the pill window exists.
+                if (_window == null)
+                    return;
                 // The new origin is the centre of the visible frame plus its offset, so on a
                 // screen whose visible frame is at (0, 25) with size 1440 by 875, the pill's
                 // lower-left corner moves to (720, 462.5). The window's own size is not
