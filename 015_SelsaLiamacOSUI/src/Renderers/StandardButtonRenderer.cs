@@ -683,8 +683,8 @@ namespace SelsaLia.macOS.UI.Renderers
 			rectanglePath.LineTo(new CGPoint(rectangleRect.GetMaxX(), rectangleRect.GetMinY()));
 			// Arc angles are in degrees; each corner arc uses a radius of 10 centred 10 points in
 			// from the side.
-			rectanglePath.AppendPathWithArc(new CGPoint(rectangleRect.GetMaxX() - 10, rectangleRect.GetMinY()), 10, 360, 90);
-			rectanglePath.AppendPathWithArc(new CGPoint(rectangleRect.GetMinX() + 10, rectangleRect.GetMinY()), 10, 90, 180);
+			rectanglePath.AppendPathWithArc(new CGPoint(rectangleRect.GetMaxX() - 10, rectangleRect.GetMaxY() - 10), 10, 360, 90);
+			rectanglePath.AppendPathWithArc(new CGPoint(rectangleRect.GetMinX() + 10, rectangleRect.GetMaxY() - 10), 10, 90, 180);
 			rectanglePath.ClosePath();
 			rectanglePath.LineCapStyle = NSLineCapStyle.Round;
 			return rectanglePath;
@@ -698,7 +698,8 @@ namespace SelsaLia.macOS.UI.Renderers
 		NSBezierPath GetFlatTopLeftPath(CGRect rect)
 		{
 			var topLeftPath = new NSBezierPath();
-			topLeftPath.AppendPathWithArc(new CGPoint(rect.GetMaxX() - 10, rect.GetMinY()), 10, 360, 90);
+			topLeftPath.MoveTo(new CGPoint(rect.GetMaxX(), rect.GetMinY()));
+			topLeftPath.AppendPathWithArc(new CGPoint(rect.GetMaxX() - 10, rect.GetMaxY() - 10), 10, 360, 90);
 			topLeftPath.LineTo(new CGPoint(rect.GetMinX(), rect.GetMaxY()));
 			topLeftPath.LineTo(new CGPoint(rect.GetMinX(), rect.GetMinY()));
 			topLeftPath.ClosePath();
@@ -714,7 +715,8 @@ namespace SelsaLia.macOS.UI.Renderers
 		NSBezierPath GetFlatTopRightPath(CGRect rect)
 		{
 			var topRightPath = new NSBezierPath();
-			topRightPath.AppendPathWithArc(new CGPoint(rect.GetMinX() + 10, rect.GetMinY()), 10, 90, 180);
+			topRightPath.AppendPathWithArc(new CGPoint(rect.GetMinX() + 10, rect.GetMaxY() - 10), 10, 90, 180);
+			topRightPath.LineTo(new CGPoint(rect.GetMinX(), rect.GetMinY()));
 			topRightPath.LineTo(new CGPoint(rect.GetMaxX(), rect.GetMinY()));
 			topRightPath.LineTo(new CGPoint(rect.GetMaxX(), rect.GetMaxY()));
 			topRightPath.ClosePath();
