@@ -43,7 +43,7 @@ namespace SelsaLia.macOS.UI.Renderers
                     NSColor.FromRgb(247, 247, 247).CGColor
                 },
                 Locations = [new(0.025), new(0.05), new(1.0)],
-                Frame = new CoreGraphics.CGRect(NativeView.Frame.X, bounds.Y, Element.Width, Element.Height)
+                Frame = new CoreGraphics.CGRect(0, bounds.Y, Element.Width, Element.Height)
             };
 
             var newLayer = backgroundColorLayer;
