@@ -56,7 +56,7 @@ namespace SelsaLia.macOS.UI.Renderers
 						  // color changes to third
 					1d
 				},
-				Frame = new CGRect(NativeView.Frame.X, b.Y, Element.Width, Element.Height)
+				Frame = new CGRect(0, b.Y, Element.Width, Element.Height)
 			};
 
 			// Index 0 keeps the gradient behind other content, and the replace call avoids
