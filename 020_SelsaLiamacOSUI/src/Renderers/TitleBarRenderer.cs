@@ -65,7 +65,7 @@ namespace SelsaLia.macOS.UI.Renderers
                     new NSNumber(0.025), new NSNumber(0.050), new NSNumber(1)
                 };
 
-                focusedCaGradientLayer.Frame = new CoreGraphics.CGRect(NativeView.Frame.X, bounds.Y, Element.Width, Element.Height);
+                focusedCaGradientLayer.Frame = new CoreGraphics.CGRect(0, bounds.Y, Element.Width, Element.Height);
                 gradientLayer = focusedCaGradientLayer;
             } else if (Element.ThemeColor == TitleBar.Theme.Light) {
                 var unFocusedCaGradientLayer = new CAGradientLayer();
@@ -79,7 +79,7 @@ namespace SelsaLia.macOS.UI.Renderers
                     new NSNumber(0.025), new NSNumber(0.050), new NSNumber(1)
                 };
 
-                unFocusedCaGradientLayer.Frame = new CoreGraphics.CGRect(NativeView.Frame.X, bounds.Y, Element.Width, Element.Height);
+                unFocusedCaGradientLayer.Frame = new CoreGraphics.CGRect(0, bounds.Y, Element.Width, Element.Height);
                 gradientLayer = unFocusedCaGradientLayer;
             }
 
