@@ -44,7 +44,7 @@ namespace SelsaLia.macOS.UI.Renderers
                     NSColor.FromRgb(247, 247, 247).CGColor
                 },
                 Locations = new NSNumber[] { 0.025, 0.05, 1d},
-                Frame = new CGRect(NativeView.Frame.X, frame.Y, Element.Width, Element.Height)
+                Frame = new CGRect(0, frame.Y, Element.Width, Element.Height)
             };
 
             // Replacing the previous layer rather than adding one keeps exactly one gradient
