@@ -34,8 +34,8 @@ namespace SelsaLia.macOS.UI.Renderers
 			// Adds the hover tracking area once, after layout has given real size, because its
 			// rectangle comes from WidthRequest and HeightRequest at that moment.
 			if (Element.Width > 1 && Element.Height > 1 && NativeView.TrackingAreas().Length == 0) {
-				var trackingArea = new NSTrackingArea(new CGRect(NativeView.Frame.X,
-					                       NativeView.Frame.Y,
+				var trackingArea = new NSTrackingArea(new CGRect(0,
+					                       0,
 					                       Element.WidthRequest,
 					                       Element.HeightRequest),
 					                       NSTrackingAreaOptions.ActiveAlways | NSTrackingAreaOptions.MouseEnteredAndExited,
