@@ -99,11 +99,11 @@ namespace ApplicationInterfaceLib.Core.Scripting {
                     break;
                 }
                 case ScriptLanguage.VBScript: {
-                    // Replaces every "function run(...)" header line with the goMacroGo header.
-                    // Matching is case-sensitive.
-                    script.Code = Regex.Replace(script.Code, @"function run\s?\(.*\)\s*\r?\n", "function goMacroGo(variablesJson, scriptUtils, variables)" + Environment.NewLine);
+                    // Replaces every "function run(...)" header line with the goMacroGo header,
+                    // in any letter case, as VBScript reads keywords.
+                    script.Code = Regex.Replace(script.Code, @"function run\s?\(.*\)\s*\r?\n", "function goMacroGo(variablesJson, scriptUtils, variables)" + Environment.NewLine, RegexOptions.IgnoreCase);
                     // Code with no run function becomes the whole body of goMacroGo.
-                    if (!Code.Contains("function run")) {
+                    if (Code.IndexOf("function run", StringComparison.OrdinalIgnoreCase) < 0) {
                         script.Code = "function goMacroGo(variablesJson, scriptUtils, variables)" + Environment.NewLine
                                       + Code + Environment.NewLine
                                       + "end function";
