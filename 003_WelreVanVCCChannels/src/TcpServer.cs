@@ -122,7 +122,8 @@ namespace WelreVan.VCC.Channels
             if (server == null) return;
             
             // TcpClient.Close also closes its stream; GetStream throws once the client has gone.
-            channel.Close();
+            // channel is null when Start or AcceptTcpClient failed in Open.
+            channel?.Close();
  
 
             server.Stop();
