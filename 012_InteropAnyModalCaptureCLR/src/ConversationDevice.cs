@@ -110,6 +110,12 @@ namespace Interop.AnyModalCaptureCLR
 
 		~ConversationDevice()
 		{
+			IntPtr ex = IntPtr.Zero;
+			if (_connectionStateChanged != null) ConversationDeviceCLR_RemoveConnectionStateChangedCallback(GetObjectPtr(), ref ex);
+			if (_conversationStreamAvailable != null) ConversationDeviceCLR_RemoveConversationStreamAvailableCallback(GetObjectPtr(), ref ex);
+			if (_audioAlert != null) ConversationDeviceCLR_RemoveAudioAlertCallback(GetObjectPtr(), ref ex);
+			if (_recordingStateChanged != null) ConversationDeviceCLR_RemoveRecordingStateChangedCallback(GetObjectPtr(), ref ex);
+			if (_audioLevel != null) ConversationDeviceCLR_RemoveAudioLevelCallback(GetObjectPtr(), ref ex);
 			Dispose(false);
 		}
 		#endregion
