@@ -222,7 +222,7 @@ namespace SelsaLia.Core.Macros
 
             if (windowNames != null && windowNames.Any())
             {
-                return windowNames.Any(n => title.IndexOf(n, StringComparison.CurrentCultureIgnoreCase) >= 0);
+                return windowNames.Any(n => !string.IsNullOrEmpty(n) && title.IndexOf(n, StringComparison.CurrentCultureIgnoreCase) >= 0);
             }
 
             bool IsProcessOf(MacroApplication app) =>
