@@ -15,6 +15,7 @@ namespace SelsaLia.macOS.UI.Effects
     {
         protected override void OnAttached()
         {
+            OnElementPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(Label.TextProperty.PropertyName));
         }
 
         protected override void OnDetached()
