@@ -346,9 +346,10 @@ namespace SelsaLia.macOS.UI.Renderers
         {
             var currentControlText = Control?.StringValue;
             // When Control or Element is null the lifted comparison is false, so nothing is
-            // truncated.
-            if (currentControlText?.Length > Element?.MaxLength) {
-                Control.StringValue = currentControlText.Substring(0, Element.MaxLength);
+            // truncated. The nine leading spaces UpdateText adds do not count.
+            var paddingLength = !string.IsNullOrWhiteSpace(currentControlText) && currentControlText.StartsWith("         ") ? 9 : 0;
+            if (currentControlText?.Length - paddingLength > Element?.MaxLength) {
+                Control.StringValue = currentControlText.Substring(0, paddingLength + Element.MaxLength);
             }
         }
 
