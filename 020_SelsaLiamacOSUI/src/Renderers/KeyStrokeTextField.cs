@@ -178,7 +178,7 @@ namespace SelsaLia.macOS.UI.Renderers
                 }
             }
 
-            this._text += (this._text.Length == 0 ? "" : ", ");
+            this._text += (this._text.Trim().Length == 0 ? "" : ", ");
             this._text += this.GetText(theEvent);
 
             return this._text;
@@ -287,7 +287,7 @@ namespace SelsaLia.macOS.UI.Renderers
                 }
             }
 
-            this._text += (this._text.Length == 0 ? "" : ", ");
+            this._text += (this._text.Trim().Length == 0 ? "" : ", ");
             this._text += this.GetText(commandName);
 
             return this._text;
