@@ -4,7 +4,7 @@ namespace SelsaLia.Core.UI.Element
 {
     public class TrayCloseButton : Button
     {
-        public readonly BindableProperty IsUpperButtonProperty = BindableProperty.Create(
+        public static readonly BindableProperty IsUpperButtonProperty = BindableProperty.Create(
             "IsUpperButton", typeof(bool), typeof(TrayCloseButton), false, BindingMode.OneWay);
         public bool IsUpperButton
         {
