@@ -12,11 +12,7 @@ namespace SelsaLia.Core.UI.Pages
     {
         private readonly IWindowManager _windowManager;
 
-        /// <summary>
-        /// An instance field rather than the usual static one, so each page creates its own
-        /// property object.
-        /// </summary>
-        public readonly BindableProperty IsBubbleAboveProperty =
+        public static readonly BindableProperty IsBubbleAboveProperty =
             BindableProperty.Create("IsBubbleAbove", typeof(bool), typeof(MessageBubblePage), true, BindingMode.OneWay);
 
         public bool IsBubbleAbove
