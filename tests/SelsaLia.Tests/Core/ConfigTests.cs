@@ -27,6 +27,14 @@ namespace SelsaLia.Tests.Core
             Assert.Equal("server", AppSettings.Get("Open"));
             Assert.Equal(7, AppSettings.Get("Missing", 7));
 
+            // The remote client's settings are found by any case of their keys; without a server
+            // file the server layer is gone again.
+            AppSettings.SetFDClientConfigs(new System.Collections.Generic.Dictionary<string, string> { ["Client.Key"] = "client" });
+            Assert.Equal("client", AppSettings.Get("Client.Key"));
+            AppSettings.DeleteServerConfig();
+            AppSettings.LoadServerConfigs();
+            Assert.Equal("local", AppSettings.Get("Open"));
+
             Assert.True(AppSettings.Set("Saved", "yes"));
             Assert.False(AppSettings.Set("Saved", "yes"));
             Assert.Contains("key=\"Saved\" value=\"yes\"", File.ReadAllText(AppSettings.GetLocalConfigFileName()));

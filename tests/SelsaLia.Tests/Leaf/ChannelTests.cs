@@ -57,6 +57,16 @@ namespace SelsaLia.Tests.Leaf
                 Assert.True(received.TryTake(out var got, TimeSpan.FromSeconds(10)));
                 Assert.Equal(id, got.Item1);
                 Assert.Equal(message, got.Item2);
+
+                // A message whose middle chunk is lost is not dispatched; the next one is.
+                var broken = DataChunker.Chunk(message, 2044, client.GetNextRequestId(true));
+                client.SendBytes(broken[0].ToByteArray());
+                client.SendBytes(broken[^1].ToByteArray());
+                int next = client.GetNextRequestId(true);
+                client.SendRequest(new byte[] { 42 }, next);
+                Assert.True(received.TryTake(out got, TimeSpan.FromSeconds(10)));
+                Assert.Equal(next, got.Item1);
+                Assert.Equal(new byte[] { 42 }, got.Item2);
             }
             finally
             {

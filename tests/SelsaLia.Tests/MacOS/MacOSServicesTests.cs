@@ -119,8 +119,9 @@ namespace SelsaLia.Tests.MacOS
             using var extension = new ClientWebSocket();
             try
             {
-                extension.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/?pid={browser.Id}"), CancellationToken.None).Wait(5000);
-                // The extension answers each request; the focused field is "note-body" in tab 7.
+                extension.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/?pid={browser.Id}&debug"), CancellationToken.None).Wait(5000);
+                // The extension (its address holds a flag without a value) answers each request, one answer
+                // with a nested object and a number past Int32; the focused field is "note-body" in tab 7.
                 _ = Task.Run(async () =>
                 {
                     var buffer = new byte[65536];
@@ -132,7 +133,7 @@ namespace SelsaLia.Tests.MacOS
                         var request = JObject.Parse(Encoding.UTF8.GetString(buffer, 0, received.Count));
                         object result = (string)request["msg"] switch
                         {
-                            "GetFocusedControlId" => new { success = true, focusedControlId = "note-body" },
+                            "GetFocusedControlId" => new { success = true, focusedControlId = "note-body", frame = new { x = 1 }, sent = 3000000000L },
                             "GetTabId" => new { tabId = "7" },
                             "InsertText" => new { success = true },
                             _ => new { success = true },
@@ -256,6 +257,22 @@ namespace SelsaLia.Tests.MacOS
             Assert.Equal(FdKey.CapsLock, MacKeyboard.HexFdKeyMapping[NSKey.CapsLock]);
             foreach (var key in MacKeyboard.FdKeyHexMapping)
                 Assert.Equal(key.Value, MacKeyboard.FdKeyHexMapping[MacKeyboard.HexFdKeyMapping[key.Value]]);
+        }
+
+        class PowerMic : SelsaLia.macOS.Lib.HID.NormenexPowerMicHandler
+        {
+            public void Report(uint flags) => RaiseButtonStateChanged(flags, new HidControl.HidInfo { Id = "1" });
+        }
+
+        [Fact]
+        public void PowerMicFirstReportPressesOnlyTheHeldKey()
+        {
+            var mic = new PowerMic();
+            var events = new List<(HidControl.HidButton, bool)>();
+            mic.ButtonPressed += (s, e) => events.Add((e.Button, e.IsReleased));
+            mic.Report(0x00040000);
+            mic.Report(0);
+            Assert.Equal(new[] { (HidControl.HidButton.MicrophoneRecord, false), (HidControl.HidButton.MicrophoneRecord, true) }, events);
         }
 
         static HashSet<int> Listening() =>

@@ -47,10 +47,13 @@ namespace SelsaLia.Tests.Uploader
             free.Stop();
             try
             {
+                var zips = FileUploader.ZipFiles(FileUploader.FindLogFilesToUpload(true, 2));
+                // With no server listening the zips stay to be offered again.
+                FileUploader.UploadFiles(zips, "alice", "demo", "http://127.0.0.1:" + port, "1.2.3");
+                Assert.Equal(3, Directory.GetFiles(home, "*.zip").Length);
                 using (var server = new UploadListener(port, received))
                 {
                     server.Start();
-                    var zips = FileUploader.ZipFiles(FileUploader.FindLogFilesToUpload(true, 2));
                     FileUploader.UploadFiles(zips, "alice", "demo", "http://127.0.0.1:" + port, "1.2.3");
                 }
             }

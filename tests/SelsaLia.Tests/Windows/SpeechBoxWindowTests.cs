@@ -1,5 +1,9 @@
+using SelsaLia.Core.UI.Element;
 using SelsaLia.Core.UI.Pages;
 using SelsaLia.Core.UI.ViewModel;
+using SelsaLia.macOS.UI.Renderers;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.MacOS;
 using Xunit;
 
 namespace SelsaLia.Tests.Windows
@@ -25,6 +29,12 @@ namespace SelsaLia.Tests.Windows
 
             vm.RecallTextCommand.Execute(null);
             Assert.Equal("no known allergies", vm.SpeechBoxText);
+
+            // Drawn with text already in it, the box shows that text.
+            var input = page.FindByName<NativeText>("textInput");
+            input.Text = "no known allergies";
+            var box = (NativeTextRenderer)Platform.CreateRenderer(input);
+            Assert.Equal("no known allergies", box.Control.TextView.Value);
         }
     }
 }
