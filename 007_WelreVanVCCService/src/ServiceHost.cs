@@ -119,7 +119,7 @@ namespace WelreVan.VCC.Service
                 // An error reply starts with the type name of Exception, which tells it apart from
                 // a normal return type. The exception info follows as JSON.
                 writer.Write(typeof(Exception).ToString() + "\n");
-                JsonTextWriter s = new JsonTextWriter(writer);
+                JsonTextWriter jsonWriter = new JsonTextWriter(writer);
                 // If there is an inner exception, most likely it is the root cause
                 if (ex.InnerException != null)
                 {
@@ -130,7 +130,7 @@ namespace WelreVan.VCC.Service
                 info.Message = ex.Message;
                 info.ExceptionType = ex.GetType();
                 info.StackTrace = ex.StackTrace;
-                serializer.Serialize(s, info);
+                serializer.Serialize(jsonWriter, info);
                 responseString = writer.GetStringBuilder().ToString();
             }
 

@@ -30,13 +30,13 @@ namespace SelsaLia.Core
 
             try
             {
-                var sw = DateTime.Now;
+                var startTime = DateTime.Now;
                 ClientInfo clientInfo = new ClientInfo(new UserSessionDetails() { LoginName = speakerStr });
                 settings = userManager.getUserSettingsWithClientInfo(speakerStr, clientInfo.ToJsonString());
                 // Set only after the server call returns, so it stays false when the cache hit or
                 // the call threw.
                 RetrievedFromServer = true;
-                _log.Info("took " + (int)(DateTime.Now - sw).TotalMilliseconds + "ms");
+                _log.Info("took " + (int)(DateTime.Now - startTime).TotalMilliseconds + "ms");
             }
             catch (Exception ex)
             {

@@ -23,12 +23,12 @@ namespace SelsaLia.Core
 
             try
             {
-                DateTime sw = DateTime.Now;
+                DateTime startTime = DateTime.Now;
                 ClientInfo clientInfo = new ClientInfo(new UserSessionDetails() { LoginName = speakerStr });
                 // On success this replaces the cached value even if the server returns null.
                 settings = userManager.getUserSettingsWithClientInfo(speakerStr, clientInfo.ToJsonString());
                 RetrievedFromServer = true;
-                _log.Info("took " + (int)(DateTime.Now - sw).TotalMilliseconds + "ms");
+                _log.Info("took " + (int)(DateTime.Now - startTime).TotalMilliseconds + "ms");
             }
             catch (Exception ex)
             {

@@ -668,7 +668,7 @@ namespace SelsaLia.macOS.Lib
         [DllImport(CoreGraphicsLibrary)]
         static extern long CFArrayGetCount(IntPtr array);
 
-        internal bool SetFocus(IntPtr handle, bool v)
+        internal bool SetFocus(IntPtr handle, bool focused)
         {
             var role = GetAttributeStringValue(handle, "AXRole");
             var focus = 0;
@@ -678,16 +678,16 @@ namespace SelsaLia.macOS.Lib
             // application is brought forward before the element gets AXFocused.
             if (role.Equals("AXApplication", StringComparison.OrdinalIgnoreCase))
             {
-                focus = AXUIElementSetAttributeValue(handle, new CFString("AXFrontmost").Handle, new NSNumber(v).Handle);
+                focus = AXUIElementSetAttributeValue(handle, new CFString("AXFrontmost").Handle, new NSNumber(focused).Handle);
             }
             else if (role.Equals("AXWindow", StringComparison.OrdinalIgnoreCase))
             {
                 var applicationHandle = new IntPtr();
                 focus = AXUIElementCopyAttributeValue(handle, new CFString("AXParent").Handle, ref applicationHandle);
-                focus = AXUIElementSetAttributeValue(applicationHandle, new CFString("AXFrontmost").Handle, new NSNumber(v).Handle);
+                focus = AXUIElementSetAttributeValue(applicationHandle, new CFString("AXFrontmost").Handle, new NSNumber(focused).Handle);
                 // Status codes are added together, so the result is 0 only when both sets succeed.
                 // An error from a parent lookup is overwritten and does not count.
-                focus += AXUIElementSetAttributeValue(handle, new CFString("AXFocused").Handle, new NSNumber(v).Handle);
+                focus += AXUIElementSetAttributeValue(handle, new CFString("AXFocused").Handle, new NSNumber(focused).Handle);
             }
             else
             {
@@ -695,8 +695,8 @@ namespace SelsaLia.macOS.Lib
                 focus = AXUIElementCopyAttributeValue(handle, new CFString("AXWindow").Handle, ref window);
                 var applicationHandle = new IntPtr();
                 focus = AXUIElementCopyAttributeValue(window, new CFString("AXParent").Handle, ref applicationHandle);
-                focus = AXUIElementSetAttributeValue(applicationHandle, new CFString("AXFrontmost").Handle, new NSNumber(v).Handle);
-                focus += AXUIElementSetAttributeValue(handle, new CFString("AXFocused").Handle, new NSNumber(v).Handle);
+                focus = AXUIElementSetAttributeValue(applicationHandle, new CFString("AXFrontmost").Handle, new NSNumber(focused).Handle);
+                focus += AXUIElementSetAttributeValue(handle, new CFString("AXFocused").Handle, new NSNumber(focused).Handle);
             }
 
             // Success means the last frontmost set and the focused set both returned 0.

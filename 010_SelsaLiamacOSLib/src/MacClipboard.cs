@@ -64,12 +64,12 @@ namespace SelsaLia.macOS.Lib
             var htmlValue = htmlResult.Count > 0 ? htmlResult.GetItem<NSObject>(0) as NSString : null;
 
             // Each value is compressed again on the way in and then wrapped for the caller.
-            var mtd = new MacClipboardData();
-            mtd.SetPlainText((string)plainTextValue);
-            mtd.SetRtf((string)rtfValue);
-            mtd.SetHtml((string)htmlValue);
+            var clipboardData = new MacClipboardData();
+            clipboardData.SetPlainText((string)plainTextValue);
+            clipboardData.SetRtf((string)rtfValue);
+            clipboardData.SetHtml((string)htmlValue);
 
-            return new ApplicationInterfaceLib.Core.CompressedClipboardData(mtd);
+            return new ApplicationInterfaceLib.Core.CompressedClipboardData(clipboardData);
         }
 
         /// <summary>
@@ -96,43 +96,43 @@ namespace SelsaLia.macOS.Lib
             // therefore see none of the standard text types from this call.
             pasteboard.DeclareTypes(new[] { "DynamicClipboard" }, null);
 
-            var mtd = new MacClipboardData();
+            var clipboardData = new MacClipboardData();
 
             // Null, empty or whitespace-only parts are skipped, so they are absent from the stored
             // dictionary rather than saved as empty entries.
             if (!string.IsNullOrWhiteSpace(data.GetPlainText()))
             {
-                mtd.SetData(ClipboardDataFormat.Text, data.GetPlainText());
+                clipboardData.SetData(ClipboardDataFormat.Text, data.GetPlainText());
             }
 
             if (!string.IsNullOrWhiteSpace(data.GetRtf()))
             {
-                mtd.SetData(ClipboardDataFormat.Rtf, data.GetRtf());
+                clipboardData.SetData(ClipboardDataFormat.Rtf, data.GetRtf());
             }
 
             if (!string.IsNullOrWhiteSpace(data.GetHtml()))
             {
-                mtd.SetData(ClipboardDataFormat.Html, data.GetHtml());
+                clipboardData.SetData(ClipboardDataFormat.Html, data.GetHtml());
             }
 
-            var test = new NSMutableDictionary();
-            if (mtd.GetPlainText() != null)
+            var formatEntries = new NSMutableDictionary();
+            if (clipboardData.GetPlainText() != null)
             {
-                test.Add(PasteboardTextDataFormatMap[TextDataFormat.Text], NSObject.FromObject(mtd.GetPlainText()));
+                formatEntries.Add(PasteboardTextDataFormatMap[TextDataFormat.Text], NSObject.FromObject(clipboardData.GetPlainText()));
             }
 
-            if (mtd.GetRtf() != null)
+            if (clipboardData.GetRtf() != null)
             {
-                test.Add(PasteboardTextDataFormatMap[TextDataFormat.Rtf], NSObject.FromObject(mtd.GetRtf()));
+                formatEntries.Add(PasteboardTextDataFormatMap[TextDataFormat.Rtf], NSObject.FromObject(clipboardData.GetRtf()));
             }
 
-            if (mtd.GetHtml() != null)
+            if (clipboardData.GetHtml() != null)
             {
-                test.Add(PasteboardTextDataFormatMap[TextDataFormat.Html], NSObject.FromObject(mtd.GetHtml()));
+                formatEntries.Add(PasteboardTextDataFormatMap[TextDataFormat.Html], NSObject.FromObject(clipboardData.GetHtml()));
             }
 
             // Wrapped in a one-element array because GetData reads values through an array.
-            var dictionaryArray = NSArray.FromNSObjects(test);
+            var dictionaryArray = NSArray.FromNSObjects(formatEntries);
             NSPasteboard.GeneralPasteboard.SetPropertyListForType(dictionaryArray, "DynamicClipboard");
         }
 

@@ -17,12 +17,12 @@ namespace SelsaLia.macOS.Lib
 			// We don't want to try to convert rtf that's not rtf.
 			if (rtfString.StartsWith(@"{\rtf", StringComparison.Ordinal))
 			{
-				NSMutableAttributedString x = new NSMutableAttributedString(
+				NSMutableAttributedString attributedText = new NSMutableAttributedString(
 					NSAttributedString.CreateWithRTF(NSData.FromString(rtfString), out var doc));
 				// Replacing all attributes over the full range, 0 to Length, leaves only the
 				// characters, so Value yields plain text.
-				x.SetAttributes(new CTStringAttributes(), new NSRange(0, x.Length));
-				return x.Value;
+				attributedText.SetAttributes(new CTStringAttributes(), new NSRange(0, attributedText.Length));
+				return attributedText.Value;
 			}
 
 			return rtfString;

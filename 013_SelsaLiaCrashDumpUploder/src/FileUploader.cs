@@ -360,12 +360,12 @@ namespace SelsaLia.CrashDumpUploder
                 var maxUploadedFilesToKeep = 10;
                 var uploadedFileDirectoryInfo = new DirectoryInfo($"{userDir.FullName}/{"uploaded"}");
                 var uploadedFilesCount = 0;
-                // Sorted newest first despite the variable name, so indexes 0..9 are the ten
+                // Sorted newest first, so indexes 0..9 are the ten
                 // newest files and everything from index 10 on is older and gets deleted.
-                var oldestToNewestUploadedFileInfos = uploadedFileDirectoryInfo.GetFiles().OrderByDescending(file => file.CreationTimeUtc).ToList();
+                var newestToOldestUploadedFileInfos = uploadedFileDirectoryInfo.GetFiles().OrderByDescending(file => file.CreationTimeUtc).ToList();
                 // This counts the same files GetFiles returned; zero files or ten or fewer deletes
                 // nothing.
-                oldestToNewestUploadedFileInfos.ForEach(file => { uploadedFilesCount++; });
+                newestToOldestUploadedFileInfos.ForEach(file => { uploadedFilesCount++; });
                 if (uploadedFilesCount > maxUploadedFilesToKeep)
                 {
                     log.Info(string.Format("Deleting oldest uploaded files because uploadedFilesCount({0}) > maxUploadedFilesToKeep({1})", uploadedFilesCount, maxUploadedFilesToKeep));
@@ -376,8 +376,8 @@ namespace SelsaLia.CrashDumpUploder
                     {
                         try
                         {
-                            log.Info("Deleting file=" + oldestToNewestUploadedFileInfos[i].Name);
-                            oldestToNewestUploadedFileInfos[i].Delete();
+                            log.Info("Deleting file=" + newestToOldestUploadedFileInfos[i].Name);
+                            newestToOldestUploadedFileInfos[i].Delete();
                         }
                         catch (Exception ex)
                         {

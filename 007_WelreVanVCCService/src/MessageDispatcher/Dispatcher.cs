@@ -462,11 +462,11 @@ namespace WelreVan.VCC.Service.MessageDispatcher
         public readonly byte[] data;
         public readonly DateTime rcvd;
 
-        public CallInfo(int i, byte[] b, DateTime d)
+        public CallInfo(int id, byte[] data, DateTime rcvd)
         {
-            this.id = i;
-            this.data = b;
-            this.rcvd = d;
+            this.id = id;
+            this.data = data;
+            this.rcvd = rcvd;
         }
     }
 

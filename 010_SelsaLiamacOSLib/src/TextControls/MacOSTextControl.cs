@@ -285,12 +285,12 @@ namespace SelsaLia.macOS.Lib.TextControls
                     // zero-width space is appended and the current length is recorded so the paste
                     // can be checked and the extra character removed.
                     var endsWithParagraph = text.EndsWith(ParagraphMarker);
-                    var keepOutIsUsedToDetermineClipboardMsg = 0;
+                    var lengthBeforePaste = 0;
                     _log.Debug($"using clipboard to insert text {text}");
                     if (endsWithParagraph)
                     {
                         text += "\u200B"; // Zero width space character allows speech editors to know it was paragraph should be inserted
-                        keepOutIsUsedToDetermineClipboardMsg = GetText()?.Length ?? 0;
+                        lengthBeforePaste = GetText()?.Length ?? 0;
                     }
 
                     _clipboard.SetText(text, DesktopDictation.TextDataFormat.Text);
@@ -304,7 +304,7 @@ namespace SelsaLia.macOS.Lib.TextControls
                     // Delete is sent only once the field length shows the whole pasted text,
                     // including the zero-width space, arrived; otherwise nothing is removed.
                     if (endsWithParagraph &&
-                        TestClipboardedText(text, keepOutIsUsedToDetermineClipboardMsg))
+                        TestClipboardedText(text, lengthBeforePaste))
                     {
                         SendKeyCode(NSKey.Delete, processId: processId);
                     }
@@ -563,19 +563,19 @@ namespace SelsaLia.macOS.Lib.TextControls
         /// </summary>
         bool TestClipboardedText(string insertedText, int length)
         {
-            var found = 0;
+            var currentLength = 0;
             const int maxCount = 5;
             const int millisecondTimeout = 50;
             var countSoFar = 0;
 
-            while (found != length + insertedText.Length)
+            while (currentLength != length + insertedText.Length)
             {
                 if (countSoFar++ >= maxCount)
                 {
-                    _log.Info($"Could not determine if text was inserted using clipboard, last text checked was '{insertedText.EscapeCRLF()}, length was {found} looking for {length + insertedText.Length}'... returning false");
+                    _log.Info($"Could not determine if text was inserted using clipboard, last text checked was '{insertedText.EscapeCRLF()}, length was {currentLength} looking for {length + insertedText.Length}'... returning false");
                     return false;
                 }
-                found = GetText()?.Length ?? 0;
+                currentLength = GetText()?.Length ?? 0;
                 Thread.Sleep(millisecondTimeout);
             }
 

@@ -299,13 +299,13 @@ namespace SelsaLia.macOS.Lib.TextFields
             if ((format & TextFormat.BOLD) != 0)
             {
                 _log.Info(FormattableString.Invariant($"handle={_appWin.WindowHandle} id={Id} bolding text"));
-                var m2 = new System.Collections.Generic.Dictionary<string, object>();
-                m2.Add("msg", "BoldSelection");
-                m2.Add("controlId", _controlId);
-                var r2 = SendMessage(m2);
+                var msg = new System.Collections.Generic.Dictionary<string, object>();
+                msg.Add("msg", "BoldSelection");
+                msg.Add("controlId", _controlId);
+                var resMsg = SendMessage(msg);
                 // When the extension asks for keystrokes, shortcut keys go to whichever window has
                 // focus. The focus check stops formatting from landing in another app.
-                bool sendKeysFromFD = (bool)r2["sendKeysFromFD"];
+                bool sendKeysFromFD = (bool)resMsg["sendKeysFromFD"];
                 if (sendKeysFromFD)
                 {
                     _log.Info(FormattableString.Invariant($"handle={_appWin.WindowHandle} id={Id} sending bold keys"));
@@ -320,11 +320,11 @@ namespace SelsaLia.macOS.Lib.TextFields
             if ((format & TextFormat.ITALIC) != 0)
             {
                 _log.Info(FormattableString.Invariant($"handle={_appWin.WindowHandle} id={Id} italicizing text"));
-                var m2 = new System.Collections.Generic.Dictionary<string, object>();
-                m2.Add("msg", "ItalicizeSelection");
-                m2.Add("controlId", _controlId);
-                var r2 = SendMessage(m2);
-                bool sendKeysFromFD = (bool)r2["sendKeysFromFD"];
+                var msg = new System.Collections.Generic.Dictionary<string, object>();
+                msg.Add("msg", "ItalicizeSelection");
+                msg.Add("controlId", _controlId);
+                var resMsg = SendMessage(msg);
+                bool sendKeysFromFD = (bool)resMsg["sendKeysFromFD"];
                 if (sendKeysFromFD)
                 {
                     _log.Info(FormattableString.Invariant($"handle={_appWin.WindowHandle} id={Id} sending italic keys"));
@@ -339,11 +339,11 @@ namespace SelsaLia.macOS.Lib.TextFields
             if ((format & TextFormat.UNDERLINE) != 0)
             {
                 _log.Info(FormattableString.Invariant($"handle={_appWin.WindowHandle} id={Id} underlining text"));
-                var m2 = new System.Collections.Generic.Dictionary<string, object>();
-                m2.Add("msg", "UnderlineSelection");
-                m2.Add("controlId", _controlId);
-                var r2 = SendMessage(m2);
-                bool sendKeysFromFD = (bool)r2["sendKeysFromFD"];
+                var msg = new System.Collections.Generic.Dictionary<string, object>();
+                msg.Add("msg", "UnderlineSelection");
+                msg.Add("controlId", _controlId);
+                var resMsg = SendMessage(msg);
+                bool sendKeysFromFD = (bool)resMsg["sendKeysFromFD"];
                 if (sendKeysFromFD)
                 {
                     _log.Info(FormattableString.Invariant($"handle={_appWin.WindowHandle} id={Id} sending underline keys"));
