@@ -193,8 +193,7 @@ namespace SelsaLia.macOS.Lib
             AXUIElementCopyAttributeValue(focusedElement, new CFString("AXSize").Handle, ref handleSize);
             var size = CGSize.Empty;
             AXValueGetValue(handleSize, 2, ref size);
-            CGRect rect = new CGRect(point, size);
-            return rect;
+            return new CGRect(point, size);
         }
 
         public int ObserveFocusedUIElementChanged(IntPtr appElement, AXObserverCallBack callback)
@@ -732,8 +731,7 @@ namespace SelsaLia.macOS.Lib
             AXValueGetValue(handlePoint, 1, ref point);
             var size = new CGSize();
             AXValueGetValue(handleSize, 2, ref size);
-            CGRect rect = new CGRect(point, size);
-            return rect;
+            return new CGRect(point, size);
         }
 
         public IntPtr GetWindowOfElement(IntPtr axUIElementRef)
@@ -759,8 +757,7 @@ namespace SelsaLia.macOS.Lib
 
             foreach (var item in nsWindows)
             {
-                var handle = item.Handle;
-                resultList.Add(handle);
+                resultList.Add(item.Handle);
             }
 
             return resultList;

@@ -59,9 +59,7 @@ namespace SelsaLia.macOS.Lib
 			// The RTF is parsed into an attributed string; its Value holds the characters without
 			// formatting.
 			NSAttributedString attributedString = new NSAttributedString(NSData.FromString(rtf), (NSAttributedStringDocumentAttributes)null, out _);
-			var plainText = attributedString.Value;
-
-			return (plainText);
+			return attributedString.Value;
 		}
 	}
 }

@@ -452,7 +452,7 @@ namespace Interop.AnyModalCaptureCLR
 
             pstatstg = new STATSTG
             {
-                type = (int)STGTY_STREAM
+                type = STGTY_STREAM
             };
 
             try

@@ -50,11 +50,9 @@ namespace ApplicationInterfaceLib.Core.Macros
                 return false;
             }
 
-            var res = other.Format == this.Format &&
-                      other.RtfText == this.RtfText &&
-                      other.PlainText == this.PlainText;
-
-            return res;
+            return other.Format == this.Format &&
+                   other.RtfText == this.RtfText &&
+                   other.PlainText == this.PlainText;
         }
         public List<KeyValuePair<string, object>> UnknownProperties { get; set; } = new List<KeyValuePair<string, object>>();
 

@@ -39,9 +39,7 @@ namespace ApplicationInterfaceLib.Core.Macros
                 return false;
             }
 
-            var res = other.Type == this.Type && other.WindowTitle == this.WindowTitle;
-
-            return res;
+            return other.Type == this.Type && other.WindowTitle == this.WindowTitle;
         }
     }
 }

@@ -293,8 +293,7 @@ namespace WelreVan.VCC.Service.MessageDispatcher
 
             DateTime dtNow = System.DateTime.UtcNow;
 
-            DispatchData dd = new DispatchData(data, 0);
-            data = dd.ToByteArray();
+            data = new DispatchData(data, 0).ToByteArray();
 
             DispatchResult result = new DispatchResult();
 
@@ -434,9 +433,8 @@ namespace WelreVan.VCC.Service.MessageDispatcher
                 if (call.id >= 10000)
                 {
                     // The call id becomes the response id the caller matches on.
-                    DispatchData rDD = new DispatchData(rData, call.id);
-                    byte[] wb = rDD.ToByteArray();
-                    int responseId = _runtime.SendResponse(wb, wb.Length);
+                    byte[] responseBytes = new DispatchData(rData, call.id).ToByteArray();
+                    int responseId = _runtime.SendResponse(responseBytes, responseBytes.Length);
                     // A negative id from the runtime means sending failed.
                     if (responseId < 0)
                     {

@@ -234,8 +234,7 @@ namespace SelsaLia.macOS.Lib.TextFields
                 var msg = new System.Collections.Generic.Dictionary<string, object>();
                 msg.Add("msg", "GetTabId");
                 var resMsg = SendMessage(msg);
-                string tabId = (string)resMsg["tabId"];
-                return tabId;
+                return (string)resMsg["tabId"];
             }
             catch
             {

@@ -18,8 +18,7 @@ namespace SelsaLia.Core.DictationTarget.DictationResultGenerator
             get {
                 // Each read copies the list into a new array, so changing the returned array does
                 // not affect this result.
-                Interop.AnyModalCaptureCLR.IAsyncResultAlternative[] alts = _resultAlts.ToArray();
-                return alts;
+                return _resultAlts.ToArray();
             } 
         }
         public Interop.AnyModalCaptureCLR.ISampleStream resultAudio { get { return null; } }
