@@ -15,7 +15,7 @@ namespace WelreVan.VCC.Channels.Runtime
 
             var chunkList = new List<DataPacket>();
 
-            int metaDataSize = 16;
+            int metaDataSize = DataPacket.SizeOfMetadata;
 
             // -16 bytes for metadata 
             int sizeOfChunk = maxChannelSize - metaDataSize;

@@ -429,8 +429,8 @@ namespace WelreVan.VCC.Service.MessageDispatcher
                         _channel.ID, _channel.Name, call.id, dispatchMS));
                 }
 
-                // Only calls with an id of at least 10000 get a reply sent back.
-                if (call.id >= 10000)
+                // Only calls with an id of at least IDREQUEST get a reply sent back.
+                if (call.id >= SendAndRecieveRuntime.IDREQUEST)
                 {
                     // The call id becomes the response id the caller matches on.
                     byte[] responseBytes = new DispatchData(rData, call.id).ToByteArray();
