@@ -38,7 +38,7 @@ namespace SelsaLia.macOS.Lib
         private string _lastFocusedRole;
         private int _lastFocusedProcessId;
 
-        // Deferred AXWebArea suppression state — see FDMAC-2056
+        // Deferred AXWebArea suppression state
         private DateTime _pendingSuppressTime;
         private IntPtr _pendingSuppressElement;
         /// <summary>
@@ -160,7 +160,7 @@ namespace SelsaLia.macOS.Lib
                     string currentRole = _axService.GetRole(systemFocusedElement);
                     int currentProcessId = _axService.GetProcessId(systemFocusedElement);
 
-                    // FDMAC-2056: VoiceOver fires a transient AXWebArea between word boundaries
+                    // VoiceOver fires a transient AXWebArea between word boundaries
                     // in rich text controls (AXTextField, AXTextArea). Defer the change briefly —
                     // if focus returns to the text control within DeferredTimeoutMs, suppress it.
                     if (currentRole == "AXWebArea" && currentProcessId == _lastFocusedProcessId)
@@ -169,7 +169,7 @@ namespace SelsaLia.macOS.Lib
                         // move or the timeout can raise the change.
                         if (_lastFocusedRole == "AXTextField" || _lastFocusedRole == "AXTextArea")
                         {
-                            _log.Info($"FDMAC-2056: Deferring focus change from {_lastFocusedRole} to AXWebArea in processId={currentProcessId}");
+                            _log.Info($"Deferring focus change from {_lastFocusedRole} to AXWebArea in processId={currentProcessId}");
                             _pendingSuppressElement = systemFocusedElement;
                             _pendingSuppressTime = DateTime.UtcNow;
                             _hasPendingSuppress = true;
@@ -187,9 +187,9 @@ namespace SelsaLia.macOS.Lib
                         // Any other change ends the deferral; the returned text control, or
                         // whatever else it is, is reported as usual below.
                         if (currentRole == "AXTextField" || currentRole == "AXTextArea")
-                            _log.Info($"FDMAC-2056: Suppressed transient AXWebArea bounce — focus returned to {currentRole} within {deferredMsSoFar:F0}ms");
+                            _log.Info($"Suppressed transient AXWebArea bounce — focus returned to {currentRole} within {deferredMsSoFar:F0}ms");
                         else
-                            _log.Info($"FDMAC-2056: Discarding deferred AXWebArea — focus moved to {currentRole} within {deferredMsSoFar:F0}ms");
+                            _log.Info($"Discarding deferred AXWebArea — focus moved to {currentRole} within {deferredMsSoFar:F0}ms");
                         _hasPendingSuppress = false;
                     }
 
@@ -226,7 +226,7 @@ namespace SelsaLia.macOS.Lib
             if (_hasPendingSuppress && deferredMsSoFar >= DeferredTimeoutMs)
             {
                 // Timeout elapsed with no return to text control — accept the deferred AXWebArea focus
-                _log.Info($"FDMAC-2056: Deferred AXWebArea focus accepted after {DeferredTimeoutMs}ms timeout");
+                _log.Info($"Deferred AXWebArea focus accepted after {DeferredTimeoutMs}ms timeout");
                 _hasPendingSuppress = false;
                 // Uses the stored web-area element, which matches _lastFocusedElement, so the next
                 // tick sees no change.

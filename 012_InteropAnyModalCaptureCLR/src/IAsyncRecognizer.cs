@@ -81,7 +81,7 @@ public interface IAsyncRecognizer : IRefObject, System.IDisposable
     /// <summary>
     /// Marked obsolete; callers compiling against it get a warning.
     /// </summary>
-    [System.Obsolete("Inefficient method that was intended for a now-removed dictionary autocomplete feature in FD (per FD-7680)")]
+    [System.Obsolete("Inefficient method that was intended for a now-removed dictionary autocomplete feature in FD")]
     Interop.AnyModalCaptureCLR.IUserWord[] getWordsByPrefix(string arg1, int arg2);
     Interop.AnyModalCaptureCLR.IUserWord[] getWordSequence(string arg1);
     bool isEnabled(string arg1, bool arg2);

@@ -549,7 +549,7 @@ namespace Interop.AnyModalCaptureCLR
         public void finalizeResult(int arg1, int arg2, int arg3, IAsyncResultAlternative arg4) => throw EngineStandIn.Unavailable();
         public int getConnectionState() => throw EngineStandIn.Unavailable();
         public int getVadLoadState() => throw EngineStandIn.Unavailable();
-        [Obsolete("Inefficient method that was intended for a now-removed dictionary autocomplete feature in FD (per FD-7680)")]
+        [Obsolete("Inefficient method that was intended for a now-removed dictionary autocomplete feature in FD")]
         public IUserWord[] getWordsByPrefix(string arg1, int arg2) => throw EngineStandIn.Unavailable();
         public IUserWord[] getWordSequence(string arg1) => throw EngineStandIn.Unavailable();
         public bool isSameChannel(string arg1) => throw EngineStandIn.Unavailable();

@@ -320,7 +320,7 @@ namespace SelsaLia.macOS.Lib.TextControls
                     if (!string.IsNullOrEmpty(rawText) &&
                         rawText.Trim('\uFEFF', '\u200B', '\n', '\r').Length == 0)
                     {
-                        _log.Debug($"FDMAC-2056: Stripping zero-width placeholders from empty field (was {rawText.Length} chars)");
+                        _log.Debug($"Stripping zero-width placeholders from empty field (was {rawText.Length} chars)");
                         mutableText = new NSMutableAttributedString("");
                         cursorRange = new NSRange(0, 0);
                     }
