@@ -103,21 +103,21 @@ namespace UploadServer
         static byte[] FilePart(byte[] body, string boundary)
         {
             byte[] delimiter = Encoding.ASCII.GetBytes("\r\n--" + boundary);
-            byte[] headerEnd = Encoding.ASCII.GetBytes("\r\n\r\n");
+            byte[] blankLine = Encoding.ASCII.GetBytes("\r\n\r\n");
             // The first delimiter may start the body without the CRLF before it.
             int start = IndexOf(body, delimiter.AsSpan(2), 0);
             while (start >= 0)
             {
                 int partStart = start + delimiter.Length - 2;
                 if (partStart + 2 > body.Length || (body[partStart] == '-' && body[partStart + 1] == '-')) return null;
-                int headersEnd = IndexOf(body, headerEnd, partStart);
+                int headersEnd = IndexOf(body, blankLine, partStart);
                 if (headersEnd < 0) return null;
-                int next = IndexOf(body, delimiter, headersEnd + headerEnd.Length);
+                int next = IndexOf(body, delimiter, headersEnd + blankLine.Length);
                 if (next < 0) return null;
                 string headers = Encoding.UTF8.GetString(body, partStart, headersEnd - partStart);
                 if (headers.Contains("filename=", StringComparison.OrdinalIgnoreCase))
                 {
-                    int from = headersEnd + headerEnd.Length;
+                    int from = headersEnd + blankLine.Length;
                     return body.AsSpan(from, next - from).ToArray();
                 }
                 start = next + 2;

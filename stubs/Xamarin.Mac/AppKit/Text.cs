@@ -105,16 +105,16 @@ namespace AppKit
         internal void EditorTextChanged(string text)
         {
             BaseCell.StringValue = text;
-            var n = new NSNotification("NSControlTextDidChangeNotification", this, null);
+            var didChange = new NSNotification("NSControlTextDidChangeNotification", this, null);
             if (!editingBegan)
             {
                 editingBegan = true;
-                var b = new NSNotification("NSControlTextDidBeginEditingNotification", this, null);
-                Delegate?.EditingBegan(b);
-                EditingBegan?.Invoke(this, new NSNotificationEventArgs(b));
+                var didBegin = new NSNotification("NSControlTextDidBeginEditingNotification", this, null);
+                Delegate?.EditingBegan(didBegin);
+                EditingBegan?.Invoke(this, new NSNotificationEventArgs(didBegin));
             }
-            Delegate?.Changed(n);
-            Changed?.Invoke(this, new NSNotificationEventArgs(n));
+            Delegate?.Changed(didChange);
+            Changed?.Invoke(this, new NSNotificationEventArgs(didChange));
         }
 
         internal void EditorEnded()

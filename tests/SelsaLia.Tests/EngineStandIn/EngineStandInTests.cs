@@ -44,15 +44,15 @@ namespace SelsaLia.Tests.EngineStandIn
             {
                 Field = new MemoryTextControl(text);
                 var processing = new DictationTextProcessing();
-                var field = ApplicationTextField.GetInstance(Field, new MemoryAppWindow(), null, null, null, null, processing);
-                Monitor = Fake.Create<IApplicationTextFieldMonitor>(out var monitor);
-                monitor.Answers[nameof(IApplicationTextFieldMonitor.GetActiveApp)] = args => field;
+                var textField = ApplicationTextField.GetInstance(Field, new MemoryAppWindow(), null, null, null, null, processing);
+                Monitor = Fake.Create<IApplicationTextFieldMonitor>(out var monitorFake);
+                monitorFake.Answers[nameof(IApplicationTextFieldMonitor.GetActiveApp)] = args => textField;
                 var inserter = new TextFieldTextInserter(processing);
                 var history = new HistoryStore();
-                var fields = _fields = new FieldManagers(history, Monitor, null, null, null, null, null, processing,
+                _fields = new FieldManagers(history, Monitor, null, null, null, null, null, processing,
                     new FieldExecutorTextField(Monitor, inserter, history, null), inserter, Results, null, null);
                 Devices = new RecordingDevicesMonitor(null, Session, null, null, Results, AmccFactories.CaptureFactory);
-                Recording = new RecordingControl(fields, Devices, Session, new RecordingState(), Results);
+                Recording = new RecordingControl(_fields, Devices, Session, new RecordingState(), Results);
                 Login = new LoginManager(Session);
             }
 

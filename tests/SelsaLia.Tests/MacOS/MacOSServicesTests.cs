@@ -145,12 +145,12 @@ namespace SelsaLia.Tests.MacOS
                     }
                 });
 
-                var browserWindow = Fake.Create<IAppWindow>(out var window);
-                window.Answers["IsValid"] = a => true;
-                window.Answers["GetProcessId"] = a => (uint)browser.Id;
-                window.Answers["get_WindowHandle"] = a => (nint)0x51;
-                window.Answers["get_AppWindowData"] = a => new AppWindowData((IntPtr)0x51, (uint)browser.Id, "Google Chrome", "AXWebArea", "Chart", (IntPtr)0x50);
-                StartedWhen(() => server.IsReady(browserWindow.AppWindowData));
+                var browserWindow = Fake.Create<IAppWindow>(out var windowFake);
+                windowFake.Answers["IsValid"] = a => true;
+                windowFake.Answers["GetProcessId"] = a => (uint)browser.Id;
+                windowFake.Answers["get_WindowHandle"] = a => (nint)0x51;
+                windowFake.Answers["get_AppWindowData"] = a => new AppWindowData((IntPtr)0x51, (uint)browser.Id, "Google Chrome", "AXWebArea", "Chart", (IntPtr)0x50);
+                WaitUntil(() => server.IsReady(browserWindow.AppWindowData));
 
                 // As ApplicationTextFieldFactory makes it for a browser window.
                 ITextControl field = TextControlWebSocket.GetInstance(browserWindow, server, new MacKeyboard(), new KeySender());
@@ -198,13 +198,13 @@ namespace SelsaLia.Tests.MacOS
             {
                 using var http = new HttpClient();
                 Assert.Equal(HttpStatusCode.OK, http.GetAsync($"http://127.0.0.1:{port}/?id=1.2.3.7&setting=dictionary").Result.StatusCode);
-                StartedWhen(() => { lock (logins) return logins.Count == 1; });
+                WaitUntil(() => { lock (logins) return logins.Count == 1; });
                 Assert.Equal("1.2.3.7", logins[0].SpeakerOid.ToString());
                 Assert.Equal(LoginOrigin.Remote, logins[0].Origin);
 
                 // Without an id the request is refused with the failed-settings dialog.
                 http.GetAsync($"http://127.0.0.1:{port}/?setting=options").Wait();
-                StartedWhen(() => { lock (dialogs) return dialogs.Count == 1; });
+                WaitUntil(() => { lock (dialogs) return dialogs.Count == 1; });
                 Assert.Equal(Localization.Get("Login.FailedToLoadImpersonatedSettings"), dialogs[0].Message);
                 Assert.Single(logins);
             }
@@ -280,14 +280,14 @@ namespace SelsaLia.Tests.MacOS
 
         static int FreePort()
         {
-            var l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
             return port;
         }
 
-        static void StartedWhen(Func<bool> condition)
+        static void WaitUntil(Func<bool> condition)
         {
             var end = DateTime.UtcNow.AddSeconds(10);
             while (!condition())

@@ -19,7 +19,7 @@ namespace SelsaLia.Tests.Setup
         {
             var host = new WindowsHost("");
             var userSettings = AmccFactories.RecognizerFactory.constructUserSettings("spk");
-            var userManager = Fake.Create<IUserManager>(out var server);
+            var userManager = Fake.Create<IUserManager>(out var userManagerFake);
             CommonResourceProvider.Instance.SetBundle(new CommonResourcesBundle(null, userManager, userSettings));
             try
             {
@@ -37,11 +37,11 @@ namespace SelsaLia.Tests.Setup
                 Assert.Equal("True", userSettings.getProperty(UserSettingsConstants.AutomaticallySleep));
                 Assert.True(closed);
                 var deadline = DateTime.Now.AddSeconds(10);
-                while (!server.Calls.Any(c => c.Name == nameof(IUserManager.saveUserSettingsWithClientInfo)) && DateTime.Now < deadline)
+                while (!userManagerFake.Calls.Any(c => c.Name == nameof(IUserManager.saveUserSettingsWithClientInfo)) && DateTime.Now < deadline)
                 {
                     Thread.Sleep(50);
                 }
-                Assert.Same(userSettings, server.Calls.First(c => c.Name == nameof(IUserManager.saveUserSettingsWithClientInfo)).Args[0]);
+                Assert.Same(userSettings, userManagerFake.Calls.First(c => c.Name == nameof(IUserManager.saveUserSettingsWithClientInfo)).Args[0]);
             }
             finally
             {

@@ -77,7 +77,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3_1_CalibrationCompletesWhenItsTextIsRead()
+        public void T03_CalibrationCompletesWhenItsTextIsRead()
         {
             var server = Recording();
             Get<IBuiltInCommandExecutor>().Execute(Client_BuiltInCommandExecutor.ShowMicSetupId, "", null);
@@ -96,7 +96,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3_2_ProfileTrainingAdvancesAPage()
+        public void T04_ProfileTrainingAdvancesAPage()
         {
             var server = Recording();
             Get<IBuiltInCommandExecutor>().Execute(Client_BuiltInCommandExecutor.ShowProfileTrainingId, "", null);
@@ -114,7 +114,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3_3_CorrectionWindowListsTheAlternativesGivenWithTheUtterance()
+        public void T05_CorrectionWindowListsTheAlternativesGivenWithTheUtterance()
         {
             var server = Recording();
             var field = Focus("TextEdit", "The patient has a ");
@@ -131,7 +131,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3_4_DictationIntoTheSpeechBoxIsTransferredToTheOtherApplication()
+        public void T06_DictationIntoTheSpeechBoxIsTransferredToTheOtherApplication()
         {
             var server = Recording();
             var field = Focus("TextEdit", "Plan: ");
@@ -151,7 +151,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3_5_FocusChangeFromOneApplicationToAnotherIsReported()
+        public void T07_FocusChangeFromOneApplicationToAnotherIsReported()
         {
             Focus("TextEdit", "");
             var tracker = Get<IFocusTracker>();
@@ -168,7 +168,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3_6_CommandWithATextStepAndAnEnterStepTypesBothIntoTheField()
+        public void T08_CommandWithATextStepAndAnEnterStepTypesBothIntoTheField()
         {
             var server = Recording();
             var field = Focus("TextEdit", "Plan: rest. ");

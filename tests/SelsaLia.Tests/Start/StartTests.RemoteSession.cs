@@ -41,7 +41,7 @@ namespace SelsaLia.Tests.Start
         static IApplicationTextFieldMonitor Monitor => AppContainer.Container.Resolve<IApplicationTextFieldMonitor>();
 
         [Fact]
-        public void Job3_Remote1_WithoutTheHelperTheViewerKeepsItsLocalField()
+        public void T10_WithoutTheHelperTheViewerKeepsItsLocalField()
         {
             int port = FreePort();
             using (var log = new LogWatch())
@@ -54,7 +54,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3_Remote2_UtterancesArriveInTheHelpersFieldAndUndoRemovesTheLast()
+        public void T11_UtterancesArriveInTheHelpersFieldAndUndoRemovesTheLast()
         {
             var server = program.Server;
             using (var log = new LogWatch())
@@ -86,7 +86,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3_Remote3_BuiltInCommandFromTheHelperRunsInTheProgram()
+        public void T12_BuiltInCommandFromTheHelperRunsInTheProgram()
         {
             using (var helper = new Helper("USER", "alice", "Plan: rest"))
             {
@@ -102,7 +102,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3_Remote4_SsoUserTheHelperReportsReachesTheListener()
+        public void T13_SsoUserTheHelperReportsReachesTheListener()
         {
             using (var log = new LogWatch())
             using (var helper = new Helper("USER", "bob", ""))
@@ -116,7 +116,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3_Remote5_ApplicationStateFromTheHelperBecomesTheCurrentStateAndAMalformedOneIsLogged()
+        public void T14_ApplicationStateFromTheHelperBecomesTheCurrentStateAndAMalformedOneIsLogged()
         {
             var states = AppContainer.Container.Resolve<ApplicationStateChangeManager>();
             using (var log = new LogWatch())

@@ -26,7 +26,7 @@ using Xunit;
 namespace SelsaLia.Tests.Start
 {
     /// <summary>
-    /// The started program's jobs for a user: alice (with the command "patient reviewed") on the
+    /// The started program's tests for a user: alice (with the command "patient reviewed") on the
     /// program's profile server, signing in and out through the pill.
     /// </summary>
     public partial class StartTests
@@ -71,7 +71,7 @@ namespace SelsaLia.Tests.Start
         NSWindow WindowTitled(string title) => program.OnMain(() => NSApplication.SharedApplication.Windows.LastOrDefault(w => w.IsVisible && w.Title == title));
 
         [Fact]
-        public void Job3a_1_AWrongPasswordShowsTheErrorDialogWhoseOkClosesIt()
+        public void T15_AWrongPasswordShowsTheErrorDialogWhoseOkClosesIt()
         {
             SignIn("wrong");
 
@@ -86,7 +86,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3a_2_ASignedInClickOnTheMicButtonTurnsRecordingOnAndOff()
+        public void T16_ASignedInClickOnTheMicButtonTurnsRecordingOnAndOff()
         {
             SignIn(SpeakerServer.Password);
             StartedProgram.WaitFor(() => Pill.IsLoggedIn);
@@ -99,7 +99,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3a_3_TheActivityLogListsACommandRunBeforeItWasOpened()
+        public void T17_TheActivityLogListsACommandRunBeforeItWasOpened()
         {
             var ran = Localization.GetFormat("ActivityLog.Log.Command.NameHeader", Command);
             var mic = program.OnMain(() => Platform.GetRenderer(Pill.FindByName<MicButton>("micButton")).NativeView);
@@ -117,7 +117,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3a_4_MicrophoneSetupOfANewUserSavesTheChosenRecordKeyWhichThenRecords()
+        public void T18_MicrophoneSetupOfANewUserSavesTheChosenRecordKeyWhichThenRecords()
         {
             program.OnMain(() => { Pill.ViewModel.OpenMicSetup.Execute(null); return 0; });
             var setup = WindowTitled(Localization.Get("MicSetup.Main.WindowTitle"));
@@ -152,7 +152,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3a_5_SignOutAfterTheSettingsWindowWasOpenedSignsOut()
+        public void T19_SignOutAfterTheSettingsWindowWasOpenedSignsOut()
         {
             program.OnMain(() => { Pill.ViewModel.OpenSettings.Execute(null); return 0; });
             var settings = WindowTitled(Localization.Get("AcctSettings.Title.Standalone"));

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace SelsaLia.Tests.Start
 {
-    /// <summary>The program started by its entry point on the host stand-in; the jobs run in name order, Terminate last.</summary>
+    /// <summary>The program started by its entry point on the host stand-in; the tests run in name order (ByNameOrderer), Terminate last.</summary>
     [Collection("settings")]
     [TestCaseOrderer("SelsaLia.Tests.Start.ByNameOrderer", "SelsaLia.Tests")]
     public partial class StartTests : IClassFixture<StartedProgram>
@@ -30,7 +30,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job1_StartShowsThePillAsMainPageAfterTheChecks()
+        public void T01_StartShowsThePillAsMainPageAfterTheChecks()
         {
             program.OnMain(() =>
             {
@@ -50,7 +50,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job2_ModalWindowIsHostedFoundByIdAndClosed()
+        public void T02_ModalWindowIsHostedFoundByIdAndClosed()
         {
             var manager = program.OnMain(() => (MacWindowManager)AppContainer.Container.Resolve<IWindowManager>());
             var page = program.OnMain(() => new AboutPage(manager));
@@ -75,7 +75,7 @@ namespace SelsaLia.Tests.Start
             program.OnMain(() =>
             {
                 NSApplication.SharedApplication.SendEvent(NSEvent.KeyEvent(NSEventType.KeyDown, CGPoint.Empty, 0, 0,
-                    closableWindow.WindowNumber, null, "\u001b", "\u001b", false, 53));
+                    closableWindow.WindowNumber, null, "\u001b", "\u001b", false, (ushort)NSKey.Escape));
                 return 0;
             });
             StartedProgram.WaitFor(() => !manager.IsWindowAlive(closableId));
@@ -83,7 +83,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3_DockMenuCentresThePill()
+        public void T09_DockMenuCentresThePill()
         {
             program.OnMain(() =>
             {
@@ -97,7 +97,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job4_TerminateEndsTheProgramAndSavesThePillPosition()
+        public void T28_TerminateEndsTheProgramAndSavesThePillPosition()
         {
             var frame = program.OnMain(() => program.Pill.Frame);
             var screenHeight = NSScreen.MainScreen.Frame.Height;

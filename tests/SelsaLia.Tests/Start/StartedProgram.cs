@@ -28,8 +28,8 @@ namespace SelsaLia.Tests.Start
     /// <summary>
     /// Starts the program once, through its entry point (MainClass.Main) on its own main thread, as
     /// the README's start command does, and waits until the pill is the application's main page.
-    /// The host has one main loop per process and Terminate ends it for good, so the start's jobs
-    /// share this program and run in order, Terminate last.
+    /// The host has one main loop per process and Terminate ends it for good, so the start tests
+    /// share this program and run in name order, Terminate last.
     /// </summary>
     public class StartedProgram : IDisposable
     {
@@ -37,11 +37,11 @@ namespace SelsaLia.Tests.Start
 
         /// <summary>
         /// The profile server the local settings name: alice, a new user who chose the specialty
-        /// Cardiology, with the command groups of the jobs.
+        /// Cardiology, with the command groups the start tests use.
         /// </summary>
         public readonly SpeakerServer Server = new SpeakerServer((UserSettingsConstants.SpecialtyId, "Cardiology"), (UserSettingsConstants.CoreMacrosJsonSerialization,
             "[" + StartTests.CloseNoteGroup[1..^1] + "," + StartTests.UndoThatGroup[1..^1] + "," + TestMacros.SignNoteGroup.Replace("sign note", StartTests.Command).Replace("\"Notes\"", "\"Review\"").Replace("3f2504e0", "4f2504e0")[1..^1] + "]"));
-        readonly string settingsFile, userSettings;
+        readonly string settingsFile, previousLocalSettings;
 
         public StartedProgram()
         {
@@ -49,9 +49,9 @@ namespace SelsaLia.Tests.Start
             // naming the profile server) and the strings.
             var folder = new MacFileSystemPaths();
             Directory.CreateDirectory(folder.LocalizationDirectory);
-            var settings = settingsFile = Path.Combine(folder.ProgramDataDirectory, "localSettings.config");
-            userSettings = File.Exists(settings) ? File.ReadAllText(settings) : "<AppSettings/>";
-            File.WriteAllText(settings, $"<AppSettings><config key='{SettingKeys.ServerConnEndpoint}' value='{Server.Endpoint}'/></AppSettings>");
+            settingsFile = Path.Combine(folder.ProgramDataDirectory, "localSettings.config");
+            previousLocalSettings = File.Exists(settingsFile) ? File.ReadAllText(settingsFile) : "<AppSettings/>";
+            File.WriteAllText(settingsFile, $"<AppSettings><config key='{SettingKeys.ServerConnEndpoint}' value='{Server.Endpoint}'/></AppSettings>");
             File.WriteAllText(Path.Combine(Server.Folder, "specialties.json"), "{\"Cardiology\":{\"domain\":\"cardiology\",\"displayNames\":{\"en-US\":\"Cardiology\"}}}");
             // No auto-login left from an earlier run: the program starts signed out.
             FileSystem.Paths = folder;
@@ -107,7 +107,7 @@ namespace SelsaLia.Tests.Start
             // thread; the other tests use their own.
             FileSystem.Paths = new TestPaths();
             UiThreadUtil.UnsetMainUiThread();
-            File.WriteAllText(settingsFile, userSettings);
+            File.WriteAllText(settingsFile, previousLocalSettings);
             Server.Dispose();
         }
     }

@@ -28,7 +28,7 @@ using Switch = Xamarin.Forms.Switch;
 
 namespace SelsaLia.Tests.Start
 {
-    /// <summary>The signed-in jobs of the started program: alice signs in through the pill's tray first.</summary>
+    /// <summary>The signed-in tests of the started program: alice signs in through the pill's tray first.</summary>
     public partial class StartTests
     {
         SelsaLia_Core_UIPage Pill => (SelsaLia_Core_UIPage)App.CorePage;
@@ -45,7 +45,7 @@ namespace SelsaLia.Tests.Start
         T Page<T>() where T : Page => program.OnMain(() => (T)Windows.RetrieveExistingPageIfNotDisposed(typeof(T)));
 
         [Fact]
-        public void Job3c_1_SignInGivesTheRecognizerTheDomainOfTheChosenSpecialty()
+        public void T23_SignInGivesTheRecognizerTheDomainOfTheChosenSpecialty()
         {
             SignIn(SpeakerServer.Password);
             StartedProgram.WaitFor(() => Pill.IsLoggedIn);
@@ -56,7 +56,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3c_2_ChangePasswordOpensWithItsRulesAndRefusesAMismatchedConfirmation()
+        public void T24_ChangePasswordOpensWithItsRulesAndRefusesAMismatchedConfirmation()
         {
             Tray(vm => vm.OpenChangePassword);
 
@@ -80,7 +80,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3c_3_AnAccountSettingChangedOnThePageIsSaved()
+        public void T25_AnAccountSettingChangedOnThePageIsSaved()
         {
             Tray(vm => vm.OpenSettings);
 
@@ -100,7 +100,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3c_4_PairingOpensWithARelayAddressSet()
+        public void T26_PairingOpensWithARelayAddressSet()
         {
             AppSettings.Set(SettingKeys.RemoteHid_Relay_Address, "localhost");
             AppSettings.Set(SettingKeys.RemoteHid_Relay_Port, "9443");
@@ -133,7 +133,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3c_5_TheNextStartSignsTheAutoLoginUserIn()
+        public void T27_TheNextStartSignsTheAutoLoginUserIn()
         {
             // This start kept alice's sign-in; the next one runs as its own process.
             Assert.Equal(SpeakerServer.LoginName, MachineUserSettings.Get(MachineUserSettingsKeys.AutoLoginUserName, string.Empty));

@@ -28,14 +28,14 @@ namespace SelsaLia.Tests.Start
     /// <summary>The started program's editors and help, with alice signed in through the program's own sign-in.</summary>
     public partial class StartTests
     {
-        /// <summary>Signs alice in, runs the job and signs her out again.</summary>
-        void SignedIn(Action<SpeakerServer> job)
+        /// <summary>Signs alice in, runs the test body and signs her out again.</summary>
+        void SignedIn(Action<SpeakerServer> body)
         {
             var login = program.OnMain(() => AppContainer.Container.Resolve<LoginManager>());
             program.SignIn();
             try
             {
-                job(program.Server);
+                body(program.Server);
             }
             finally
             {
@@ -52,7 +52,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3b_1_ANewlyMappedKeyTogglesRecordingAtOnce()
+        public void T20_ANewlyMappedKeyTogglesRecordingAtOnce()
         {
             SignedIn(server =>
             {
@@ -83,7 +83,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3b_2_AnEditedCommandReplacesTheOriginal()
+        public void T21_AnEditedCommandReplacesTheOriginal()
         {
             SignedIn(server =>
             {
@@ -130,7 +130,7 @@ namespace SelsaLia.Tests.Start
         }
 
         [Fact]
-        public void Job3b_3_SpokenOpenHelpHandsTheHelpAddressToTheWorkspace()
+        public void T22_SpokenOpenHelpHandsTheHelpAddressToTheWorkspace()
         {
             SignedIn(server =>
             {
