@@ -21,15 +21,15 @@ namespace SelsaLia.Core.UI
 		{
 			// Only the first behavior whose MouseAction matches is used; further matches are
 			// ignored, and a null Behaviors collection means nothing runs.
-			var b = element.Behaviors?.FirstOrDefault(x => x is ElementBehavior && ((ElementBehavior)x).MouseAction == mouseAction) as ElementBehavior;
+			var behavior = element.Behaviors?.FirstOrDefault(x => x is ElementBehavior && ((ElementBehavior)x).MouseAction == mouseAction) as ElementBehavior;
 
-			if (b != null)
+			if (behavior != null)
 			{
 				// A null command counts as not executable, so the command runs only when
 				// CanExecute returns true for the same parameter.
-				if (b.Command?.CanExecute(b.CommandParameter) ?? false)
+				if (behavior.Command?.CanExecute(behavior.CommandParameter) ?? false)
 				{
-					b.Command?.Execute(b.CommandParameter);
+					behavior.Command?.Execute(behavior.CommandParameter);
 				}
 			}
 		}

@@ -74,8 +74,7 @@ namespace SelsaLia.Core.UI
 			}
 			else
 			{
-				T newItem = item;
-				InvokeMe(delegate { DoAdd(newItem); });
+				InvokeMe(delegate { DoAdd(item); });
 			}
 		}
 
@@ -191,11 +190,9 @@ namespace SelsaLia.Core.UI
 				return DoRemove(item);
 			}
 
-			T newItem = item;
-
 			if (InvokeSynrchronously)
 			{
-				UiThreadUtil.Invoke(delegate { DoRemove(newItem); });
+				UiThreadUtil.Invoke(delegate { DoRemove(item); });
 				return true;
 			}
 
@@ -205,7 +202,7 @@ namespace SelsaLia.Core.UI
 			{
 				UiThreadUtil.BeginInvoke(delegate
 				{
-					DoRemove(newItem);
+					DoRemove(item);
 					ar.Set();
 				});
 

@@ -50,8 +50,7 @@ namespace SelsaLia.Core.UI
 					ToolTipVisible = !string.IsNullOrWhiteSpace(commandText)
 				};
 
-				var shouldMove = cursorPosition;
-				var position = new Rectangle(shouldMove ? _windowManager.GetScreenCaretPosition() : _windowManager.GetScreenCenterPosition(), new Size(0, 0));
+				var position = new Rectangle(cursorPosition ? _windowManager.GetScreenCaretPosition() : _windowManager.GetScreenCenterPosition(), new Size(0, 0));
 
 				// The window is created once and afterwards only repositioned and faded in.
 				if (_spinnerWindowId == null)

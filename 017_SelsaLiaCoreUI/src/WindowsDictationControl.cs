@@ -177,8 +177,8 @@ namespace SelsaLia.Core.UI
         {
             UiThreadUtil.Invoke(() =>
             {
-                var scratchpad = _pageFactory.Create<ActivityLogView, ActivityLogViewModel>();
-                scratchpad.Show();
+                var activityLogView = _pageFactory.Create<ActivityLogView, ActivityLogViewModel>();
+                activityLogView.Show();
             });
         }
 
@@ -186,8 +186,8 @@ namespace SelsaLia.Core.UI
         {
             UiThreadUtil.Invoke(() =>
             {
-                var scratchpad = _pageFactory.Create<FormattingPage, FormattingViewModel>();
-                scratchpad.Show();
+                var formattingPage = _pageFactory.Create<FormattingPage, FormattingViewModel>();
+                formattingPage.Show();
             });
         }
 

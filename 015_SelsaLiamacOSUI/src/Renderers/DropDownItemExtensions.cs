@@ -107,7 +107,7 @@ namespace SelsaLia.macOS.UI.Renderers
             return tokenType == MarkupNodeToken.Bold ?
             // Convert to bold. If font is already bold, it will remain bold
             NSFontManager.SharedFontManager.ConvertFont(font, NSFontTraitMask.Bold)
-                : (NSFont)font;
+                : font;
         }
     }
 }

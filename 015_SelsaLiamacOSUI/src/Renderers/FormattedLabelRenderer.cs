@@ -262,7 +262,7 @@ namespace SelsaLia.macOS.UI.Renderers
                 }
 
                 // Whole-label underline is applied last and covers every character.
-                if ((AElement as FormattedLabel).Underlined)
+                if (AElement.Underlined)
                 {
                     attributedText.AddAttribute(NSStringAttributeKey.UnderlineStyle, (NSNumber)1, new NSRange(0, attributedText.Length));
                 }

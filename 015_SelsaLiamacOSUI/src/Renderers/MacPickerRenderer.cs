@@ -334,7 +334,7 @@ namespace SelsaLia.macOS.UI.Renderers
                     }
                 }
                 lcell.DrawLightBezel = true;
-                ((NSButton)Control).Bordered = true;
+                Control.Bordered = true;
             }
             else if (lcell != null)
             {
@@ -342,7 +342,7 @@ namespace SelsaLia.macOS.UI.Renderers
                 lcell.DrawLightBezel = false;
             }
 
-            ((NSView)Control).NeedsDisplay = true;
+            Control.NeedsDisplay = true;
         }
 
         /// <summary>

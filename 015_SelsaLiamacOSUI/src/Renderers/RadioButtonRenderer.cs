@@ -32,7 +32,7 @@ namespace SelsaLia.macOS.UI.Renderers
 						Title = string.Empty
 					};
 
-					// MAC-1260: consistent radio button look with Windows (size + thinner stroke + filled selection)
+					// Consistent radio button look with Windows (size + thinner stroke + filled selection)
 					nsButton.Cell = new RadioButtonCell();
 					// Button type is set after the custom cell is assigned, so the radio behavior
 					// applies to that cell.
@@ -45,7 +45,7 @@ namespace SelsaLia.macOS.UI.Renderers
 					SetNativeControl(nsButton);
 				}
 
-				// MAC-1260: default to a square control if the XAML didn't set explicit size
+				// Default to a square control if the XAML didn't set explicit size
 				if (e.NewElement.WidthRequest < 0)
 				{
 					e.NewElement.WidthRequest = RadioSize;
@@ -119,7 +119,7 @@ namespace SelsaLia.macOS.UI.Renderers
 			Control.DisplayIfNeeded();
 		}
 
-		// MAC-1260: draws radio as a small circle with a thinner outline + filled blue dot when checked,
+		// Draws radio as a small circle with a thinner outline + filled blue dot when checked,
 		// matching the Windows radio glyph instead of AppKit's default large stroke.
 		private class RadioButtonCell : NSButtonCell
 		{

@@ -209,14 +209,11 @@ namespace SelsaLia.macOS.UI.Renderers
 
                     NSColor nsColor = color.ToNSColor();
 
-                    NSUnderlineStyle none = NSUnderlineStyle.None;
-                    NSUnderlineStyle none2 = NSUnderlineStyle.None;
-
                     NSMutableParagraphStyle paragraphStyle = new NSMutableParagraphStyle();
                     // Alignment takes effect through the paragraph style of the attributed title.
                     paragraphStyle.Alignment = GetNSTextAlignment(button.HorizontalTextAlignment);
 
-                    var attributedString = new Foundation.NSAttributedString(str, font, nsColor, null, null, null, null, none, none2, paragraphStyle, 0f, null, null, false, null, NSLigatureType.Default, 0f, 0f, 0f, 0f, null, null, 0, null, null, false, NSTextLayoutOrientation.Horizontal, null, NSSpellingState.None);
+                    var attributedString = new Foundation.NSAttributedString(str, font, nsColor, null, null, null, null, NSUnderlineStyle.None, NSUnderlineStyle.None, paragraphStyle, 0f, null, null, false, null, NSLigatureType.Default, 0f, 0f, 0f, 0f, null, null, 0, null, null, false, NSTextLayoutOrientation.Horizontal, null, NSSpellingState.None);
 
                     Control.AttributedTitle = attributedString;
                 }

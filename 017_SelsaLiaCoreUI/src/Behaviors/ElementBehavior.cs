@@ -226,11 +226,11 @@ namespace SelsaLia.Core.UI.Behaviors
         /// </summary>
         private static void MouseOverEffect_MouseOver(object sender, EventArgs<bool> e)
         {
-            var o = sender as BindableObject;
+            var bindable = sender as BindableObject;
 
-            if (o != null)
+            if (bindable != null)
             {
-                SetIsMouseOver(o, e.Value);
+                SetIsMouseOver(bindable, e.Value);
             }
         }
     }

@@ -285,8 +285,7 @@ namespace SelsaLia.Core.UI.Element
             public Font? SubTitleFont { get; set; } = null;
             public override bool Equals(object obj)
             {
-                var type = obj as DropDownItem;
-                return Equals(type);
+                return Equals(obj as DropDownItem);
             }
 
             /// <summary>

@@ -165,12 +165,12 @@ namespace SelsaLia.Core.UI.Element
                 }
             }
 
-            string semiBoldPattern2 = @"<Bold>(.*?)</Bold>";
-            MatchCollection matchesSemiBold2 = Regex.Matches(value, semiBoldPattern2, RegexOptions.IgnoreCase);
-            for (int i = 0; i < matchesSemiBold2.Count; i++)
+            string boldPattern = @"<Bold>(.*?)</Bold>";
+            MatchCollection matchesBold = Regex.Matches(value, boldPattern, RegexOptions.IgnoreCase);
+            for (int i = 0; i < matchesBold.Count; i++)
             {
-                string search = matchesSemiBold2[i].Groups[0].Value;
-                string attribute = matchesSemiBold2[i].Groups[1].Value;
+                string search = matchesBold[i].Groups[0].Value;
+                string attribute = matchesBold[i].Groups[1].Value;
                 int startIndex = value.IndexOf(search, StringComparison.CurrentCultureIgnoreCase);
                 if (startIndex > -1)
                 {
@@ -179,8 +179,8 @@ namespace SelsaLia.Core.UI.Element
                 }
             }
 
-            string semiUnderline = @"<Underline>(.*?)</Underline>";
-            MatchCollection matchesUnderline = Regex.Matches(value, semiUnderline, RegexOptions.IgnoreCase);
+            string underlinePattern = @"<Underline>(.*?)</Underline>";
+            MatchCollection matchesUnderline = Regex.Matches(value, underlinePattern, RegexOptions.IgnoreCase);
             for (int i = 0; i < matchesUnderline.Count; i++)
             {
                 string search = matchesUnderline[i].Groups[0].Value;

@@ -23,9 +23,7 @@ namespace SelsaLia.Core.UI.Element
     {
       get
       {
-        bool isReOrder = (bool)GetValue(IsDropEnabledProperty);
-
-        return isReOrder;
+        return (bool)GetValue(IsDropEnabledProperty);
       }
       set
       {
@@ -39,9 +37,7 @@ namespace SelsaLia.Core.UI.Element
     {
       get
       {
-        bool isReOrder = (bool)GetValue(IsDragEnabledProperty);
-
-        return isReOrder;
+        return (bool)GetValue(IsDragEnabledProperty);
 
       }
       set
@@ -58,9 +54,7 @@ namespace SelsaLia.Core.UI.Element
     {
       get
       {
-        bool isDragIsSustainable = (bool)GetValue(DropOnItemProperty);
-
-        return isDragIsSustainable;
+        return (bool)GetValue(DropOnItemProperty);
       }
       set
       {
@@ -77,9 +71,7 @@ namespace SelsaLia.Core.UI.Element
     {
       get
       {
-        var noScroll = (bool)GetValue(MMListView.NoScrollProperty);
-
-        return noScroll;
+        return (bool)GetValue(MMListView.NoScrollProperty);
       }
       set
       {

@@ -199,8 +199,8 @@ namespace SelsaLia.Core.UI.Validations
 
             if (viewModel.HasErrors)
             {
-                var temp = viewModel.GetErrors(fieldName);
-                if (temp != null && temp.Count > 0)
+                var errors = viewModel.GetErrors(fieldName);
+                if (errors != null && errors.Count > 0)
                 {
                     // Existing validation effects are removed first so the new one replaces rather
                     // than stacks on them.

@@ -251,9 +251,7 @@ namespace SelsaLia.Core.UI.ViewModel
         {
             // only validate the changed property and not all rules
             var vc = new ValidationContext<object>( this , new PropertyChain() , ValidatorOptions.Global.ValidatorSelectors.MemberNameValidatorSelectorFactory( new[] { propertyName } ) );
-            var result = new ValidationResult(_validator?.Validate(vc)?.Errors.Where(x => x.PropertyName == propertyName) ?? Enumerable.Empty<ValidationFailure>());
-
-            return result;
+            return new ValidationResult(_validator?.Validate(vc)?.Errors.Where(x => x.PropertyName == propertyName) ?? Enumerable.Empty<ValidationFailure>());
         }
 
         private void RaiseErrorsChanged()

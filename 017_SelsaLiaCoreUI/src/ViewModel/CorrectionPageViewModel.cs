@@ -549,8 +549,7 @@ namespace SelsaLia.Core.UI.ViewModel
         public List<AddWordSuggestion> updatePostCorrectionActions(string correctedText)
         {
             var asyncRecognizer = CommonResourceProvider.Instance.GetBundle().AsyncRecognizer;
-            var suggestions = SuggestNewWords.Suggest(correctedText, asyncRecognizer, _dictionaryWords).Select(w =>new AddWordSuggestion { Text = w }).ToList();
-            return suggestions;
+            return SuggestNewWords.Suggest(correctedText, asyncRecognizer, _dictionaryWords).Select(w =>new AddWordSuggestion { Text = w }).ToList();
         }
 
         private void MergeCheckedStatusForNewSuggestions(List<AddWordSuggestion> newSuggestions)

@@ -227,18 +227,18 @@ namespace SelsaLia.macOS.UI.Controls
                 // app's status-level overlay.
                 if (dict["kCGWindowLayer"] == NSNumber.FromNInt(0))
                 {
-                    var dict2 = dict["kCGWindowBounds"] as NSDictionary;
-                    float x3 = ((NSNumber) dict2["X"]).FloatValue;
-                    float y3 = ((NSNumber) dict2["Y"]).FloatValue;
-                    float w3 = ((NSNumber) dict2["Width"]).FloatValue;
-                    float h3 = ((NSNumber) dict2["Height"]).FloatValue;
+                    var boundsInfo = dict["kCGWindowBounds"] as NSDictionary;
+                    float x = ((NSNumber) boundsInfo["X"]).FloatValue;
+                    float y = ((NSNumber) boundsInfo["Y"]).FloatValue;
+                    float width = ((NSNumber) boundsInfo["Width"]).FloatValue;
+                    float height = ((NSNumber) boundsInfo["Height"]).FloatValue;
 
-                    var bounds1 = new CGRect(x3, y3, w3, h3);
-                    if (bounds1.Contains(new CGPoint(currentMouseLocation.X,
+                    var windowBounds = new CGRect(x, y, width, height);
+                    if (windowBounds.Contains(new CGPoint(currentMouseLocation.X,
                             NSScreen.Screens.First().Frame.GetMaxY() - currentMouseLocation.Y)))
                     {
                         _log.Info("Found Window");
-                        ShowOverlayWindow(point, currentMouseLocation, bounds1, dict["kCGWindowName"]?.ToString(), true);
+                        ShowOverlayWindow(point, currentMouseLocation, windowBounds, dict["kCGWindowName"]?.ToString(), true);
                         showOverlayWindow = true;
                         break;
                     }

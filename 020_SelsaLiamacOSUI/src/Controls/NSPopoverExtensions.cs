@@ -143,36 +143,36 @@ namespace SelsaLia.macOS.UI.Controls
                     NSSpellingState.None));
             }
             
-            var attributedString = text;
+            var plainText = text;
             var searchFor = "<LineBreak />"; //Mac doesn't support line break tag atm :/
-            attributedString = attributedString.Replace(searchFor, "\n");
+            plainText = plainText.Replace(searchFor, "\n");
             searchFor = "<LineBreak/>"; //so we try without space then...
-            attributedString = attributedString.Replace(searchFor, "\n");
+            plainText = plainText.Replace(searchFor, "\n");
             
             searchFor = "  ";
-            attributedString = attributedString.Replace(searchFor, "\n");
+            plainText = plainText.Replace(searchFor, "\n");
             
             // The inner group is lazy, so each match ends at the nearest closing span in the
             // text.
             searchFor = "<Span Foreground=\"(.*?)\">(((.|\\n)*?))</Span>";
-            var matches = Regex.Matches(attributedString, searchFor);
+            var matches = Regex.Matches(plainText, searchFor);
 
             var spans = new List<Tuple<string, int, int, NSColor>>();
 
             for (var i = 0; i < matches.Count; i++)
             {
                 var oldValue = matches[i].Groups[0].Value;
-                var newValue = matches[i].Groups[1].Value;
-                var capture2 = matches[i].Groups[2].Value;
+                var colorName = matches[i].Groups[1].Value;
+                var spanText = matches[i].Groups[2].Value;
 
                 // A case-insensitive search finds the first copy of the match, and removing the
                 // tags there keeps the later positions right.
-                var pos = attributedString.IndexOf(oldValue, System.StringComparison.CurrentCultureIgnoreCase);
+                var pos = plainText.IndexOf(oldValue, System.StringComparison.CurrentCultureIgnoreCase);
                 if (pos > -1)
                 {
-                    spans.Add(new Tuple<string, int, int, NSColor>(capture2, pos, capture2.Length, NSColor.FromName(newValue)));
-                    attributedString = attributedString.Substring(0, pos) + capture2 +
-                                       attributedString.Substring(pos + oldValue.Length);
+                    spans.Add(new Tuple<string, int, int, NSColor>(spanText, pos, spanText.Length, NSColor.FromName(colorName)));
+                    plainText = plainText.Substring(0, pos) + spanText +
+                                plainText.Substring(pos + oldValue.Length);
                 }
             }
 
@@ -180,7 +180,7 @@ namespace SelsaLia.macOS.UI.Controls
                 .MutableCopy();
                 defaultStyling.LineBreakMode = NSLineBreakMode.ByWordWrapping;
  
-            var returnValue = new NSMutableAttributedString(new NSAttributedString(attributedString ?? "", font,
+            var returnValue = new NSMutableAttributedString(new NSAttributedString(plainText ?? "", font,
                 foregroundColor, null, null, null, null, 0, 0, defaultStyling, 0, null, null, false, null,
                 NSLigatureType.Default, 0.0f, 0.0f, 0, 0, null, null,
                 0, null, null, false, NSTextLayoutOrientation.Horizontal, null,

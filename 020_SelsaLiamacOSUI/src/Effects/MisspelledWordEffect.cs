@@ -114,9 +114,7 @@ namespace SelsaLia.macOS.UI.Effects
                 var origin = textArea.TextContainerOrigin;
                 NSRange aRange;
                 manager.GlyphRangeForCharacterRange(new NSRange(index, 0), out aRange);
-                var boundingRect = manager.BoundingRectForGlyphRange(aRange, textArea.TextContainer);
-
-                result = boundingRect;
+                result = manager.BoundingRectForGlyphRange(aRange, textArea.TextContainer);
             }
 
             return result;    

@@ -377,7 +377,7 @@ namespace SelsaLia.macOS.UI.NativeWindow
                 nSWindowStyle |= NSWindowStyle.Resizable;
             }
 
-            var g = Guid.NewGuid();
+            var windowId = Guid.NewGuid();
 
             if (options.CanBeKey)
             {
@@ -393,7 +393,7 @@ namespace SelsaLia.macOS.UI.NativeWindow
                     IsMovable = options.Movable,
                     HasShadow = options.HasShadow,
                     IsOpaque = options.Opaque,
-                    Identifier = g.ToString()
+                    Identifier = windowId.ToString()
                 };
             }
             else
@@ -410,7 +410,7 @@ namespace SelsaLia.macOS.UI.NativeWindow
                     IsMovable = options.Movable,
                     HasShadow = options.HasShadow,
                     IsOpaque = options.Opaque,
-                    Identifier = g.ToString()
+                    Identifier = windowId.ToString()
                 };
             }
 
@@ -637,9 +637,9 @@ namespace SelsaLia.macOS.UI.NativeWindow
             });
             panel.MakeKeyWindow();
 
-            var splashFrame = panel.Frame;
+            var panelFrame = panel.Frame;
             // After the sheet is attached, it is moved 24 points lower, without animation.
-            panel.SetFrame(new CGRect(splashFrame.X, splashFrame.Y - 24, splashFrame.Width, splashFrame.Height), false);
+            panel.SetFrame(new CGRect(panelFrame.X, panelFrame.Y - 24, panelFrame.Width, panelFrame.Height), false);
 
             windowDictionary.Add(panel.Identifier, new Tuple<NSWindow, ContentPage, ModalWindowOptions>(panel, page, null));
             return panel.Identifier;
@@ -978,8 +978,7 @@ namespace SelsaLia.macOS.UI.NativeWindow
         /// </summary>
         public Xamarin.Forms.Page RetrieveExistingPageIfNotDisposed(Type pageType)
         {
-            var windows = windowDictionary.Values.FirstOrDefault(x => x.Item2.GetType() == pageType);
-            return windows?.Item2;
+            return windowDictionary.Values.FirstOrDefault(x => x.Item2.GetType() == pageType)?.Item2;
         }
 
         /// <summary>

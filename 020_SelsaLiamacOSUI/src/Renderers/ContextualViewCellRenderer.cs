@@ -50,10 +50,10 @@ namespace SelsaLia.macOS.UI.Renderers
                 var count = viewCell.MenuItems.Count;
                 if (count > 0)
                 {
-                    var d = new NSMenu();
+                    var contextMenu = new NSMenu();
                     // Turning off auto-enabling lets each item's Enabled value, taken from
                     // CanExecute, decide its state.
-                    d.AutoEnablesItems = false;
+                    contextMenu.AutoEnablesItems = false;
 
                     for (int i = 0; i < count; i++)
                     {
@@ -65,10 +65,10 @@ namespace SelsaLia.macOS.UI.Renderers
                         // The original index is passed on, so a tag still matches the position in
                         // MenuItems even when hidden items are skipped.
                         var item = ToNSMenuItem(menuItem, i);
-                        d.AddItem(item);
+                        contextMenu.AddItem(item);
                     }
 
-                    NSMenu.PopUpContextMenu(d, theEvent, this);
+                    NSMenu.PopUpContextMenu(contextMenu, theEvent, this);
                 }
             }
 

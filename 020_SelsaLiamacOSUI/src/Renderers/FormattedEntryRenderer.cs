@@ -82,9 +82,9 @@ namespace SelsaLia.macOS.UI.Renderers
             return result;
         }
 
-        private NSFont ToNSFont(global::Xamarin.Forms.Entry label)
+        private NSFont ToNSFont(global::Xamarin.Forms.Entry entry)
         {
-            var values = label.GetValues(global::Xamarin.Forms.Entry.FontFamilyProperty, global::Xamarin.Forms.Entry.FontSizeProperty, global::Xamarin.Forms.Entry.FontAttributesProperty);
+            var values = entry.GetValues(global::Xamarin.Forms.Entry.FontFamilyProperty, global::Xamarin.Forms.Entry.FontSizeProperty, global::Xamarin.Forms.Entry.FontAttributesProperty);
 
             var familyName = (string)values[0] ?? "";
             // FontSize is a double in Xamarin.Forms and must be narrowed to float for AppKit.

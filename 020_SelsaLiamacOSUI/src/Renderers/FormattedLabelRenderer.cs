@@ -276,7 +276,7 @@ namespace SelsaLia.macOS.UI.Renderers
             bool isBold = ((fontAttributes & FontAttributes.Bold) != 0);
             bool isItalic = ((fontAttributes & FontAttributes.Italic) != 0);
 
-            var systemFont = new NSFontDescriptor().FontDescriptorWithFamily(fontFamily);
+            var fontDescriptor = new NSFontDescriptor().FontDescriptorWithFamily(fontFamily);
             var fontToReturn = NSFont.SystemFontOfSize(fontSize);
 
             if (isBold || isItalic)
@@ -292,9 +292,9 @@ namespace SelsaLia.macOS.UI.Renderers
                     symbolicTraits |= NSFontSymbolicTraits.ItalicTrait;
                 }
 
-                systemFont = systemFont.FontDescriptorWithSymbolicTraits(symbolicTraits) ?? systemFont;
+                fontDescriptor = fontDescriptor.FontDescriptorWithSymbolicTraits(symbolicTraits) ?? fontDescriptor;
 
-                fontToReturn = NSFont.FromDescription(systemFont, fontSize);
+                fontToReturn = NSFont.FromDescription(fontDescriptor, fontSize);
             }
 
             return fontToReturn ?? NSFont.SystemFontOfSize(NSFont.SystemFontSize);

@@ -28,7 +28,7 @@ namespace SelsaLia.macOS.UI.Renderers
 					SetNativeControl(new WindowHeaderView());
 				}
 
-				((Xamarin.Forms.VisualElement)e.NewElement).SizeChanged += OnSizeChanged;
+				e.NewElement.SizeChanged += OnSizeChanged;
 			}
 		}
 
@@ -37,7 +37,7 @@ namespace SelsaLia.macOS.UI.Renderers
 			// A backing layer has to exist before a sublayer can be inserted.
 			NativeView.WantsLayer = true;
 
-			var b = NativeView.Bounds;
+			var bounds = NativeView.Bounds;
 
 			var newLayer = new CAGradientLayer
 			{
@@ -56,7 +56,7 @@ namespace SelsaLia.macOS.UI.Renderers
 						  // color changes to third
 					1d
 				},
-				Frame = new CGRect(0, b.Y, Element.Width, Element.Height)
+				Frame = new CGRect(0, bounds.Y, Element.Width, Element.Height)
 			};
 
 			// Index 0 keeps the gradient behind other content, and the replace call avoids

@@ -324,14 +324,14 @@ namespace SelsaLia.macOS.UI.Renderers
         /// </summary>
         private void UpdateText()
         {
-            var oldText = "";
+            var padding = "";
 
             if (!string.IsNullOrWhiteSpace(Element.Text)) {
-                oldText = "         ";
+                padding = "         ";
             }
 
             if (Control.StringValue != Element.Text) {
-                Control.StringValue = oldText + Element.Text;
+                Control.StringValue = padding + Element.Text;
             }
 
             // NOTE: if we don't set the selection, we end up with the cursor at the beginning of the text

@@ -31,7 +31,7 @@ namespace SelsaLia.macOS.UI.Renderers
 
             var bounds = NativeView.Bounds;
 
-            var backgroundColorLayer = new CAGradientLayer
+            var newLayer = new CAGradientLayer
             {
                 NeedsDisplayOnBoundsChange = true,
                 Colors = new CoreGraphics.CGColor[] {
@@ -42,7 +42,6 @@ namespace SelsaLia.macOS.UI.Renderers
                 Frame = new CoreGraphics.CGRect(0, 0, Element.Width, Element.Height)
             };
 
-            var newLayer = backgroundColorLayer;
             // Falls back to inserting at index 0 when the layer has no sublayers, so a missing old
             // layer is never replaced.
             if (NativeView.Layer.Sublayers is not null && currentLayer is not null)

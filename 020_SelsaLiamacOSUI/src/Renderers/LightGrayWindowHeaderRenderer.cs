@@ -34,7 +34,7 @@ namespace SelsaLia.macOS.UI.Renderers
 
             var bounds = NativeView.Bounds;
 
-            var backgroundColorLayer = new CAGradientLayer
+            var newLayer = new CAGradientLayer
             {
                 NeedsDisplayOnBoundsChange = true,
                 Colors = new CoreGraphics.CGColor[] {
@@ -45,8 +45,6 @@ namespace SelsaLia.macOS.UI.Renderers
                 Locations = [new(0.025), new(0.05), new(1.0)],
                 Frame = new CoreGraphics.CGRect(0, bounds.Y, Element.Width, Element.Height)
             };
-
-            var newLayer = backgroundColorLayer;
 
             // Replacing the previous layer keeps only one gradient behind the header content.
             if (currentLayer is null)

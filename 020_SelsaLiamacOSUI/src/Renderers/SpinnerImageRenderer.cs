@@ -67,7 +67,7 @@ namespace SelsaLia.macOS.UI.Renderers
 			// The sheet is loaded again for every frame. Sprites sit side by side, so frame 3
 			// starts at x = 66.
 			var spriteImage = new NSImage("spinner.png");
-			var rectangle = new CGRect (spriteIndex * SpinnerWidth, 0, 22, 27);
+			var rectangle = new CGRect (spriteIndex * SpinnerWidth, 0, SpinnerWidth, SpinnerHeight);
 			CGImage spriteFrame = spriteImage.CGImage.WithImageInRect (rectangle);
 			_nsImageView.Image = new NSImage (spriteFrame, new CGSize (SpinnerWidth, SpinnerHeight));
 		}

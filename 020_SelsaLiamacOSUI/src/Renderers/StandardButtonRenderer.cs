@@ -225,19 +225,17 @@ namespace SelsaLia.macOS.UI.Renderers
 			if (element != null) {
 				// With the default text color the plain Title is used, and the alignment setting
 				// is ignored; alignment is applied only in the attributed branch.
-				var textColor = ((Button)Element).TextColor;
+				var textColor = Element.TextColor;
 				if (textColor == Color.Default) {
-					Control.Title = ((Button)Element).Text ?? "";
+					Control.Title = Element.Text ?? "";
 				} else {
 					NSStringAttributes attributes = new NSStringAttributes();
-					var title = ((Button)Element).Text ?? "";
-					var font = ((Button)Element).Font.ToNSFont();
+					var title = Element.Text ?? "";
+					var font = Element.Font.ToNSFont();
 					var color = textColor.ToNSColor();
 					NSMutableParagraphStyle paragraphStyle = new NSMutableParagraphStyle();
 					paragraphStyle.Alignment = GetNSTextAlignment(element.HorizontalTextAlignment);
-					var underlineStyle = 0;
-					var styleAttribute = 0;
-					var attributedTitle = new NSAttributedString(title, font, color, null, null, null, null, (NSUnderlineStyle)underlineStyle, (NSUnderlineStyle)styleAttribute, paragraphStyle);
+					var attributedTitle = new NSAttributedString(title, font, color, null, null, null, null, NSUnderlineStyle.None, NSUnderlineStyle.None, paragraphStyle);
 					Control.AttributedTitle = attributedTitle;
 					// Both the title and the string value are set so the cell shows the same
 					// colored, aligned text.

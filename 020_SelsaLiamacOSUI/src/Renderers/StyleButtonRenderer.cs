@@ -148,15 +148,13 @@ namespace SelsaLia.macOS.UI.Renderers
 
                 // The gradient runs top to bottom from StartColor to EndColor and is sized from
                 // Element, which can differ from the native frame during layout.
-                var backgroundColorLayer = new CAGradientLayer
+                var newGradient = new CAGradientLayer
                 {
                     NeedsDisplayOnBoundsChange = true,
                     Colors = new CGColor[] { startColor.ToCGColor(), endColor.ToCGColor() },
 
                     Frame = new CoreGraphics.CGRect(Control.Frame.X, Control.Frame.Y, Element.Width, Element.Height)
                 };
-
-                var newGradient = backgroundColorLayer;
 
                 Control.WantsLayer = true;
                 // Replacing the previous gradient keeps a single gradient layer; inserting at
@@ -191,20 +189,19 @@ namespace SelsaLia.macOS.UI.Renderers
                             Frame = new CoreGraphics.CGRect(Control.Frame.X, Control.Frame.Y, Element.Width, Element.Height)
                         };
 
-                        var currentOverlay = newOverlay;
                         if (_currentOverlay == null)
                         {
 
                             // Placed directly above the gradient so the 20% white lightens the
                             // background but stays under the content.
-                            Control.Layer.InsertSublayerAbove(currentOverlay, _currentGradient);
+                            Control.Layer.InsertSublayerAbove(newOverlay, _currentGradient);
                         }
                         else
                         {
-                            Control.Layer.ReplaceSublayer(_currentOverlay, currentOverlay);
+                            Control.Layer.ReplaceSublayer(_currentOverlay, newOverlay);
                         }
 
-                        _currentOverlay = currentOverlay;
+                        _currentOverlay = newOverlay;
                     }
                 }
                 else if (_currentOverlay is not null)
@@ -250,14 +247,14 @@ namespace SelsaLia.macOS.UI.Renderers
                 NSCursor cursor = null;
                 NSGlyphInfo myGlyphInfo = null;
                 NSArray strings = null;
-                NSUnderlineStyle strikethroughStyle = NSUnderlineStyle.None;
                 NSUnderlineStyle underlineStyle = NSUnderlineStyle.None;
+                NSUnderlineStyle strikethroughStyle = NSUnderlineStyle.None;
                 NSMutableParagraphStyle align = new NSMutableParagraphStyle
                 {
                     Alignment = textAlignment
                 };
                 NSAttributedString newTitle = new NSAttributedString(
-                        text, font, foregroundColor, null, null, null, null, strikethroughStyle, underlineStyle, align, 0f, shadow, null, false, attachment, NSLigatureType.Default, 0, 0, 0, 0, cursor, null, 0, myGlyphInfo, strings, false, NSTextLayoutOrientation.Horizontal, null, NSSpellingState.None);
+                        text, font, foregroundColor, null, null, null, null, underlineStyle, strikethroughStyle, align, 0f, shadow, null, false, attachment, NSLigatureType.Default, 0, 0, 0, 0, cursor, null, 0, myGlyphInfo, strings, false, NSTextLayoutOrientation.Horizontal, null, NSSpellingState.None);
 
                 Control.AttributedTitle = newTitle;
 

@@ -73,14 +73,11 @@ namespace SelsaLia.macOS.UI.Renderers
 		{
 			if (Element is TabItemButton controlButton)
 			{
-				var START_COLOR = controlButton.StartColor;
-				var END_COLOR = controlButton.EndColor;
-
 				// Create gradient layer with native sizing
 				var gradientLayer = new CAGradientLayer
 				{
 					NeedsDisplayOnBoundsChange = true,
-					Colors = [START_COLOR.ToCGColor(), END_COLOR.ToCGColor()],
+					Colors = [controlButton.StartColor.ToCGColor(), controlButton.EndColor.ToCGColor()],
 					Frame = new CGRect(
 						Control.Frame.X,
 						Control.Frame.Y,

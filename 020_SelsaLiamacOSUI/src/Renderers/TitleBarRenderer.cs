@@ -52,35 +52,35 @@ namespace SelsaLia.macOS.UI.Renderers
             var gradientLayer = new CAGradientLayer();
 
             if (Element.ThemeColor == TitleBar.Theme.Dark) {
-                var focusedCaGradientLayer = new CAGradientLayer();
-                focusedCaGradientLayer.NeedsDisplayOnBoundsChange = true;
-                focusedCaGradientLayer.Colors = new[] {
+                var darkGradientLayer = new CAGradientLayer();
+                darkGradientLayer.NeedsDisplayOnBoundsChange = true;
+                darkGradientLayer.Colors = new[] {
                     NSColor.FromRgb(85, 85, 85).CGColor,
                     NSColor.FromRgb(79, 79, 79).CGColor,
                     NSColor.FromRgb(150, 150, 150).CGColor
                 };
                 // The first two stops sit at 2.5% and 5% of the height, giving a thin band at one
                 // edge before the long blend to the third colour.
-                focusedCaGradientLayer.Locations = new[] {
+                darkGradientLayer.Locations = new[] {
                     new NSNumber(0.025), new NSNumber(0.050), new NSNumber(1)
                 };
 
-                focusedCaGradientLayer.Frame = new CoreGraphics.CGRect(0, bounds.Y, Element.Width, Element.Height);
-                gradientLayer = focusedCaGradientLayer;
+                darkGradientLayer.Frame = new CoreGraphics.CGRect(0, bounds.Y, Element.Width, Element.Height);
+                gradientLayer = darkGradientLayer;
             } else if (Element.ThemeColor == TitleBar.Theme.Light) {
-                var unFocusedCaGradientLayer = new CAGradientLayer();
-                unFocusedCaGradientLayer.NeedsDisplayOnBoundsChange = true;
-                unFocusedCaGradientLayer.Colors = new[] {
+                var lightGradientLayer = new CAGradientLayer();
+                lightGradientLayer.NeedsDisplayOnBoundsChange = true;
+                lightGradientLayer.Colors = new[] {
                     NSColor.FromRgb(184, 184, 184).CGColor,
                     NSColor.FromRgb(213, 213, 213).CGColor,
                     NSColor.FromRgb(247, 247, 247).CGColor
                 };
-                unFocusedCaGradientLayer.Locations = new[] {
+                lightGradientLayer.Locations = new[] {
                     new NSNumber(0.025), new NSNumber(0.050), new NSNumber(1)
                 };
 
-                unFocusedCaGradientLayer.Frame = new CoreGraphics.CGRect(0, bounds.Y, Element.Width, Element.Height);
-                gradientLayer = unFocusedCaGradientLayer;
+                lightGradientLayer.Frame = new CoreGraphics.CGRect(0, bounds.Y, Element.Width, Element.Height);
+                gradientLayer = lightGradientLayer;
             }
 
             // Index 0 puts the gradient beneath other sublayers; later sizes replace the previous

@@ -126,10 +126,8 @@ namespace SelsaLia.Core.UI.Pages.MacroEditor
 			base.OnBindingContextChanged();
 			// The top margins leave room above the content, 70 for the macro layout and 44 for the
 			// tab layout.
-			var height2 = 70;
-			var height = 44;
-			MacroLayout.Margin = new Thickness(15, height2, 15, 15);
-			TabLayout.Margin = new Thickness(15, height, 15, 15);
+			MacroLayout.Margin = new Thickness(15, 70, 15, 15);
+			TabLayout.Margin = new Thickness(15, 44, 15, 15);
 			// Inherited macros get 26 extra units of height, 544 against 518, and the minimum
 			// matches so the window cannot shrink below it.
 			HeightRequest = ViewModel.IsInherited ? 544 : 518;
@@ -147,7 +145,7 @@ namespace SelsaLia.Core.UI.Pages.MacroEditor
 			ViewModel.ShowAccessibilityTapped += ViewModel_ShowAccessibilityTapped;
 			ViewModel.ShowGrammar += ViewModel_ShowGrammar;
 			// Assigned rather than added, so only this page answers validation prompts.
-			ViewModel.ShowError = HandleFunc;
+			ViewModel.ShowError = ConfirmSaveDespiteFailureAsync;
 			ViewModel.ClosePageTriggered += ViewModel_ClosePageTriggered;
 		}
 
@@ -210,12 +208,12 @@ namespace SelsaLia.Core.UI.Pages.MacroEditor
 		/// Asks whether to save despite a validation failure; the task completes with the dialog's
 		/// answer.
 		/// </summary>
-		private Task<bool> HandleFunc(ValidationFailure arg)
+		private Task<bool> ConfirmSaveDespiteFailureAsync(ValidationFailure failure)
 		{
 			TaskCompletionSource<bool> result = new TaskCompletionSource<bool>();
 			var dialogPage = _pageFactory.Create<Dialog, DialogViewModel>();
 			dialogPage.ViewModel.Title = Localization.Get("Common.AreYouSureTitle");
-			dialogPage.ViewModel.Message = arg.ErrorMessage + " " + Localization.Get("Common.AreYouSureSavePrompt");
+			dialogPage.ViewModel.Message = failure.ErrorMessage + " " + Localization.Get("Common.AreYouSureSavePrompt");
 			dialogPage.ViewModel.PositiveButtonText = Localization.Get("Common.SaveAnyway");
 			dialogPage.ViewModel.NegativeButtonText = Localization.Get("Common.Cancel");
 

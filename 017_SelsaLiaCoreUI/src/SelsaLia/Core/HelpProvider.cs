@@ -79,16 +79,16 @@ namespace SelsaLia.Core
         {
             (string username, string password) = _helpCredentialsGenerator.GenerateKeyPassword();
             // Every call builds fresh credentials, so each URL carries the current timestamp.
-            string c = $"k={username}&p={password}";
+            string credentials = $"k={username}&p={password}";
             password = null;
-            return c;
+            return credentials;
         }
 
         private static string GetHelpUrl(HelpTopicIds topic)
         {
             string cId = GetContextId(topic);
-            string j = GetTopicJump(topic);
-            return BuildHelpUrl(cId, j);
+            string topicJump = GetTopicJump(topic);
+            return BuildHelpUrl(cId, topicJump);
         }
 
         /// <summary>

@@ -544,9 +544,9 @@ namespace SelsaLia.Core.UI.ViewModel.Dictionary
             }
             else
             {
-                var x = SpellText.Remove(SpellTextCursorPosition, SpellTextSelectionLength);
-                x = x.Insert(SpellTextCursorPosition, glyphAsString);
-                SpellText = x;
+                var editedText = SpellText.Remove(SpellTextCursorPosition, SpellTextSelectionLength);
+                editedText = editedText.Insert(SpellTextCursorPosition, glyphAsString);
+                SpellText = editedText;
                 SpellTextSelectionLength = 0;
                 SpellTextCursorPosition += glyphAsString.Length;
             }

@@ -239,15 +239,15 @@ namespace SelsaLia.Core.UI.ViewModel.Settings
 
         private void NextPage()
         {
-            var nti = GetCurrentPageIndex() + 1;
+            var nextIndex = GetCurrentPageIndex() + 1;
             // Throws ArgumentOutOfRangeException when called on the last page.
-            CurrentPage = _pages[nti];
+            CurrentPage = _pages[nextIndex];
         }
 
         private void PreviousPage()
         {
-            var nti = GetCurrentPageIndex() - 1;
-            CurrentPage = _pages[nti];
+            var previousIndex = GetCurrentPageIndex() - 1;
+            CurrentPage = _pages[previousIndex];
         }
 
         public bool CanClose()

@@ -189,15 +189,13 @@ namespace ApplicationControl.Core
         protected override void DoUppercaseSelection()
         {
             string selectedText = GetSelectedTextFromClipboard();
-            string uppercaseText = selectedText.ToUpper();
-            InsertText(uppercaseText);
+            InsertText(selectedText.ToUpper());
         }
 
         protected override void DoLowercaseSelection()
         {
             string selectedText = GetSelectedTextFromClipboard();
-            string lowercaseText = selectedText.ToLower();
-            InsertText(lowercaseText);
+            InsertText(selectedText.ToLower());
         }
 
         protected override void DoPropercaseSelection()
@@ -205,8 +203,7 @@ namespace ApplicationControl.Core
             string selectedText = GetSelectedTextFromClipboard();
             // The text is lowered first because ToTitleCase leaves words that are all capitals
             // unchanged.
-            string propercaseText = Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(selectedText.ToLower());
-            InsertText(propercaseText);
+            InsertText(Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(selectedText.ToLower()));
         }
 
         protected override void DoCutSelection()

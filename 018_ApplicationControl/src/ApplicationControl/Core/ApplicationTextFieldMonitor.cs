@@ -219,7 +219,7 @@ namespace ApplicationControl.Core
             try
             {
                 //see if anyone cares
-                bool bTest = _activeApp.IsSupportedApp;
+                _ = _activeApp.IsSupportedApp;
             }
             catch (Exception ex)
             {

@@ -359,24 +359,24 @@ namespace ApplicationControl.Core
             string sBase = FileSystem.UserDataDirectory;
             // Merged in this order, so a key present in both files keeps the LocalSettings.xml
             // value.
-            var f1 = Path.Combine(sBase, "AutoLogin.xml");
-            var f2 = Path.Combine(sBase, "LocalSettings.xml");
+            var autoLoginFile = Path.Combine(sBase, "AutoLogin.xml");
+            var localSettingsFile = Path.Combine(sBase, "LocalSettings.xml");
 
-            CopySettingsFromLegacyFile(f1);
-            CopySettingsFromLegacyFile(f2);
+            CopySettingsFromLegacyFile(autoLoginFile);
+            CopySettingsFromLegacyFile(localSettingsFile);
 
-            string f3;
+            string recogModesFile;
             sBase = FileSystem.ProgramDataDirectory;
             // The base and file name are joined as one string, so the file is only found if the
             // directory ends with a separator.
-            f3 = Path.Combine(sBase + "recogModes.data");
+            recogModesFile = Path.Combine(sBase + "recogModes.data");
             if (isRemoteSession)
             {
                 sBase = FileSystem.UserDataDirectory;
-                f3 = Path.Combine(sBase + "recogModes.data");
+                recogModesFile = Path.Combine(sBase + "recogModes.data");
             }
 
-            CopySettingsFromLegacyFile(f3);
+            CopySettingsFromLegacyFile(recogModesFile);
         }
 
         private static void CopySettingsFromLegacyFile(string fileName)

@@ -52,7 +52,7 @@ namespace ApplicationControl.Core
                 _hash = pbkdf2Obj.GetBytes(HashSize);
                 sw.Stop();
                 long elapsedMs = sw.ElapsedMilliseconds;
-                _log.Warn("HashPBKDF2 took (in ms): " + elapsedMs); // The slow down is to prevent bruteforce (SSO-2868)
+                _log.Warn("HashPBKDF2 took (in ms): " + elapsedMs); // The slow down is to prevent bruteforce
             }
         }
 

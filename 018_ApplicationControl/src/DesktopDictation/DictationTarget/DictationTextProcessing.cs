@@ -571,7 +571,7 @@ namespace DesktopDictation.DictationTarget
         {
             // NAK (0x15) is treated as a line break everywhere this check is used, including word,
             // sentence and paragraph detection.
-            char[] splitChars = new[] { '\r', '\n', (char)0x15 };  // 0x15 = negative acknowledge
+            char[] splitChars = new[] { '\r', '\n', NegativeAckChar };
             return splitChars.Contains(c);
         }
 
@@ -1975,8 +1975,8 @@ namespace DesktopDictation.DictationTarget
                     char c = text[i];
                     // The flag is true for the first character that is neither whitespace nor NAK,
                     // which is where the next paragraph begins.
-                    var isWhiteSpace = !char.IsWhiteSpace(c) && c != NegativeAckChar;
-                    if (isWhiteSpace)
+                    var isVisibleChar = !char.IsWhiteSpace(c) && c != NegativeAckChar;
+                    if (isVisibleChar)
                     {
                         nextParagraphStart = i;
                         break;
@@ -2040,8 +2040,8 @@ namespace DesktopDictation.DictationTarget
                     char c = text[i];
                     // The flag is true for the last visible character before the marker, which
                     // ends the previous paragraph.
-                    var isWhiteSpace = !char.IsWhiteSpace(c) && c != NegativeAckChar;
-                    if (isWhiteSpace)
+                    var isVisibleChar = !char.IsWhiteSpace(c) && c != NegativeAckChar;
+                    if (isVisibleChar)
                     {
                         previousParagraphEnd = i + 1;
                         break;

@@ -124,12 +124,12 @@ namespace DesktopDictation.DictationTarget
 				// Quote indexes are character positions in text and must be inside its length, or
 				// the array write throws. Right quotes are written last, so they win when an index
 				// appears in both lists.
-				var temp = text.ToCharArray();
+				var chars = text.ToCharArray();
 				if (leftQuotes != null)
 				{
 					foreach (int quote in leftQuotes)
 					{
-						temp[quote] = '“';
+						chars[quote] = '“';
 					}
 				}
 
@@ -137,11 +137,11 @@ namespace DesktopDictation.DictationTarget
 				{
 					foreach (int quote in rightQuotes)
 					{
-						temp[quote] = '”';
+						chars[quote] = '”';
 					}
 				}
 
-				text = new String(temp);
+				text = new String(chars);
 			}
 
 			InsertText = text;

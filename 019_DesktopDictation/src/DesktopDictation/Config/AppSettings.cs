@@ -419,8 +419,7 @@ namespace DesktopDictation.Config
                 configGroupSb.Append ("$" + manualGroups);
             }
 
-            var configGroups = configGroupSb.ToString ();
-            return configGroups;
+            return configGroupSb.ToString ();
         }
         
         /// <summary>
@@ -448,8 +447,7 @@ namespace DesktopDictation.Config
                 configGroupSb.Append ("$" + manualGroups);
             }
 
-            var configGroups = configGroupSb.ToString ();
-            return configGroups;
+            return configGroupSb.ToString ();
         }
 
         /// <summary>

@@ -253,7 +253,7 @@ namespace ApplicationControl.Core.DictationHistory
       //
       // Get the last sentence.
       //
-      text = dtp.GetCurrentSentence(text, text.Length - 1, out int dummy1, out int dummy2);
+      text = dtp.GetCurrentSentence(text, text.Length - 1, out _, out _);
 
       //
       // Remove any trailing punctuation.

@@ -112,9 +112,7 @@ namespace ApplicationControl.Core.Remote {
         // It needs to be a method so the config value gets re-read
         private bool IsEnabled() {
             // Defaults to enabled when the setting is absent.
-            var remoteHandlerEnabled = _remoteApps != null && AppSettings.Get(SettingKeys.RemoteHandlerEnabled, true);
-
-            return remoteHandlerEnabled;
+            return _remoteApps != null && AppSettings.Get(SettingKeys.RemoteHandlerEnabled, true);
         }
     }
 
