@@ -1,5 +1,5 @@
 // Stand-in for the speech engine's speech control for editors that speak its editor protocol (AME),
-// which the tree names through part 012's interface and does not hold. No such editor runs beside
+// which the tree names through Interop.AnyModalCaptureCLR's interface and does not hold. No such editor runs beside
 // the stand-in, so none is ever connected: a command sent to the editor is refused as the engine
 // refuses it without one. What nothing in the program calls reports that the engine is not available.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for speech-engine classes that part 012's interfaces name and the tree does not hold:
+// Stand-in for speech-engine classes that Interop.AnyModalCaptureCLR's interfaces name and the tree does not hold:
 // the local-storage action. (The recognizer is in Recognizer.cs, the user manager in UserManager.cs.)
 using System;
 

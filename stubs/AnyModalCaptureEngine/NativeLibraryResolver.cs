@@ -1,5 +1,5 @@
 // Stand-in for how the speech engine's native library AnyModalCaptureCLR is found: the tree's
-// P/Invoke wrappers (part 012) import it by that bare name, and the stand-in library
+// P/Invoke wrappers (Interop.AnyModalCaptureCLR) import it by that bare name, and the stand-in library
 // libAnyModalCaptureCLR.so (stubs/AnyModalCaptureNative, built by its build.sh) lives outside the
 // program's folder. This assembly's imports of that name are sent to it.
 using System;

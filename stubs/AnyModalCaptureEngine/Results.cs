@@ -1,4 +1,4 @@
-// Stand-in for the speech engine's recognition results, which the tree names through part 012's
+// Stand-in for the speech engine's recognition results, which the tree names through Interop.AnyModalCaptureCLR's
 // interfaces and does not hold: a result with its alternatives, best first, as the recognizer
 // stand-in (Recognizer.cs) makes them. An alternative's detail is the engine's JSON detail:
 //   { "tokensWithTimeStamps": [ [ "word", startMs, endMs, "", null, null, { "confidence": 1.0 } ], ... ],

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the speech engine's native library AnyModalCaptureCLR, which the tree's P/Invoke
- * wrappers (part 012) call and which is not part of the tree. It holds only what the program and its tests
+ * wrappers (Interop.AnyModalCaptureCLR) call and which is not part of the tree. It holds only what the program and its tests
  * reach: the server connection the factory constructs (it keeps the twelve strings it is given),
  * the reference counting every wrapper does, and the exception object through which a failure is
  * reported. Objects start with no reference; a wrapper's IncrementRef takes one and its
@@ -22,7 +22,7 @@ typedef struct {
     char *fields[CONNECTION_FIELDS];      /* connection: the strings it was constructed with */
 } Obj;
 
-/* What a string getter fills: the owning object and the UTF-8 text (part 012's SingleStringStruct). */
+/* What a string getter fills: the owning object and the UTF-8 text (Interop.AnyModalCaptureCLR's SingleStringStruct). */
 typedef struct {
     void *pRefObject;
     const char *pData;

@@ -25,7 +25,7 @@ namespace RemoteSessionHelper
 {
     public class RemoteSession : IApplicationControl, IConfigSystem
     {
-        /// <summary>Channel numbers of the driver (part 003's VdmClientEntryWrapper.ChannelEnum).</summary>
+        /// <summary>Channel numbers of the driver (WelreVan.VCC.Channels's VdmClientEntryWrapper.ChannelEnum).</summary>
         const int ClientChannel = 1;
         const int SsoChannel = 2;
 

@@ -1,5 +1,5 @@
 /*
- * Stand-in for vdmClientEntry, the remote-desktop client's virtual-channel driver that part 003
+ * Stand-in for vdmClientEntry, the remote-desktop client's virtual-channel driver that WelreVan.VCC.Channels
  * (VdmClientEntryWrapper) calls and that is not part of the tree. A virtual channel is named by its
  * number (ChannelEnum: 1 client, 2 single sign-on, 3 audio) and the process id of the remote-desktop
  * viewer; here each such channel is a loopback TCP connection to the helper stand-in

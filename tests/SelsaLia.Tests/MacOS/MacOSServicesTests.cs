@@ -43,7 +43,7 @@ using Xunit;
 namespace SelsaLia.Tests.MacOS
 {
     /// <summary>
-    /// The macOS services of part 010 against the host stand-ins (Xamarin.Mac, the system-library
+    /// The macOS services of SelsaLia.macOS.Lib against the host stand-ins (Xamarin.Mac, the system-library
     /// stand-in, Fleck). They share the static host (event taps, accessibility, pasteboard,
     /// settings, common resources), so they run one at a time.
     /// </summary>

@@ -18,7 +18,7 @@ namespace SelsaLia.Tests.Strings
             while (!File.Exists(Path.Combine(root, "SelsaLia.sln")))
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             var texts = JsonSerializer.Deserialize<Dictionary<string, string>>(
-                File.ReadAllText(Path.Combine(root, "018_ApplicationControl", "src", "ResourceManagement", "Localization", "en.json")));
+                File.ReadAllText(Path.Combine(root, "ApplicationControl", "ResourceManagement", "Localization", "en.json")));
 
             // Each key with the file that asks for it; a key built from a prefix in code is not whole here.
             IEnumerable<(string Key, string File)> Keys(string files, string regex) =>
