@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Runtime.CompilerServices;
 using ApplicationControl.Core;
 using SelsaLia.Core.UI.Element;
 using SelsaLia.Core.UI.ViewModel.Dictionary;
@@ -14,72 +13,61 @@ namespace SelsaLia.Core.UI
             InitializeComponent();
         }
         
-        SpellModeOverlayViewModel _attachedViewModel;
-        readonly ConditionalWeakTable<SpellModeOverlayViewModel, object> _handlersAttached = new ConditionalWeakTable<SpellModeOverlayViewModel, object>();
+        SpellModeOverlayViewModel _viewModel;
 
         /// <summary>
-        /// Handlers are attached to each view model once and act only while that view model is
-        /// the current binding context. A null context attaches nothing.
+        /// The handlers move from the earlier view model to the new one, so each runs once and an
+        /// earlier view model no longer drives this view. A null context attaches nothing.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
 
-            _attachedViewModel = ViewModel;
-            if (_attachedViewModel == null)
-                return;
-            var viewModel = _attachedViewModel;
-            var attachHandlers = !_handlersAttached.TryGetValue(viewModel, out _);
-            if (attachHandlers)
-                _handlersAttached.Add(viewModel, new object());
-
-            if (attachHandlers)
-            viewModel.CommandRecognized += (sender, e) =>
+            if (_viewModel != null)
             {
-                if (_attachedViewModel != viewModel)
-                    return;
-                // Only the exact lowercase words "save" and "cancel" are acted on. Other
-                // recognized commands are ignored.
-                if(e.Value == "save")
-                    ViewModel.SaveCommand.Execute(null);
-                else if (e.Value == "cancel")
-                    ViewModel.CancelCommand.Execute(null);
-            };
+                _viewModel.CommandRecognized -= ViewModel_CommandRecognized;
+                _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            }
+            _viewModel = ViewModel;
+            if (_viewModel == null)
+                return;
+
+            _viewModel.CommandRecognized += ViewModel_CommandRecognized;
             // Voice commands are enabled only after the handler is attached, so no recognized
             // command arrives unhandled.
             ViewModel.VoiceCommandsEnabled = true;
 
             // Primary Alphabet
             RefreshPrimaryAlphabet();
-            if (attachHandlers)
-            viewModel.PropertyChanged += (sender, e) =>
-            {
-                if (_attachedViewModel == viewModel && e.PropertyName == nameof(ViewModel.PrimaryAlphabet))
-                {
-                    RefreshPrimaryAlphabet();
-                }
-            };
-
             RefreshNumbers();
-            if (attachHandlers)
-            viewModel.PropertyChanged += (sender, e) =>
-            {
-                if (_attachedViewModel == viewModel && e.PropertyName == nameof(ViewModel.Numbers))
-                {
-                    RefreshNumbers();
-                }
-            };
-
-
             RefreshSymbols();
-            if (attachHandlers)
-            viewModel.PropertyChanged += (sender, e) =>
+            _viewModel.PropertyChanged += ViewModel_PropertyChanged;
+        }
+
+        void ViewModel_CommandRecognized(object sender, EventArgs<string> e)
+        {
+            // Only the exact lowercase words "save" and "cancel" are acted on. Other
+            // recognized commands are ignored.
+            if(e.Value == "save")
+                ViewModel.SaveCommand.Execute(null);
+            else if (e.Value == "cancel")
+                ViewModel.CancelCommand.Execute(null);
+        }
+
+        void ViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(ViewModel.PrimaryAlphabet))
             {
-                if (_attachedViewModel == viewModel && e.PropertyName == nameof(ViewModel.Symbols))
-                {
-                    RefreshSymbols();
-                }
-            };
+                RefreshPrimaryAlphabet();
+            }
+            else if (e.PropertyName == nameof(ViewModel.Numbers))
+            {
+                RefreshNumbers();
+            }
+            else if (e.PropertyName == nameof(ViewModel.Symbols))
+            {
+                RefreshSymbols();
+            }
         }
 
         public SpellModeOverlayViewModel ViewModel => BindingContext as SpellModeOverlayViewModel;

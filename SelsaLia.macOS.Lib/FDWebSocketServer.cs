@@ -168,7 +168,7 @@ namespace SelsaLia.macOS.Lib
             var isAdded = procIds.Add(procId);
             _log.Debug($"Added prodId from session: browserType={browserType} procId={procId} isAdded={isAdded}");
 
-            (_typeToProcessNames.TryGetValue(browserType, out List<string> processNames) ? processNames : null)?.ForEach(name =>
+            _typeToProcessNames.GetValueOrDefault(browserType)?.ForEach(name =>
             {
                 Process.GetProcessesByName(name).ToList().ForEach(p =>
                 {

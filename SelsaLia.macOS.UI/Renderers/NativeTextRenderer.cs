@@ -62,7 +62,7 @@ namespace SelsaLia.macOS.UI.Renderers
 
 				if (Element.Text != null) {
 					// The element's initial text is copied into the new native view.
-					scrollView.TextView.Value = Element.Text ?? string.Empty;
+					scrollView.TextView.Value = Element.Text;
 				}
 
 				SetNativeControl (scrollView);

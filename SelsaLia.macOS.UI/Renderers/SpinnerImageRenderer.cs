@@ -45,7 +45,7 @@ namespace SelsaLia.macOS.UI.Renderers
 		protected override void Dispose (bool disposing)
 		{
 			base.Dispose (disposing);
-			// After the base call, whose SetElement (null) runs OnElementChanged, which starts a loop.
+			// Counted after the base call, because its SetElement (null) runs OnElementChanged, which starts a loop.
 			_spinGeneration++;
 		}
 
