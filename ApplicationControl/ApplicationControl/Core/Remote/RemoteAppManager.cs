@@ -67,13 +67,14 @@ namespace ApplicationControl.Core.Remote
 
         private static readonly ILog _log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
-        /// These maps are static and shared by every RemoteAppManager instance. Access to them is
-        /// not locked, but they are used from the InitializeRunningProcesses background task as
-        /// well as from callers.
+        /// These maps are static and shared by every RemoteAppManager instance. They are used from
+        /// the InitializeRunningProcesses background task as well as from callers, so each access
+        /// holds _mapsLock.
         /// </summary>
         private static readonly Dictionary<uint, ApplicationRemoteService> _remoteApps = new Dictionary<uint, ApplicationRemoteService>();
         private static readonly Dictionary<uint, DesktopDictation.DictationTarget.RemoteSSO> _ssoChannels = new Dictionary<uint, DesktopDictation.DictationTarget.RemoteSSO>();
         private static readonly HashSet<IntPtr> _remoteWindows = new HashSet<IntPtr>();
+        private static readonly object _mapsLock = new object();
 
         public RemoteAppManager(IAppWindowFactory appWindowFactory, IEnvironmentExt environment, IActivityLogCollector activityLogCollector)
         {
@@ -89,95 +90,101 @@ namespace ApplicationControl.Core.Remote
         public IApplicationTextField GetInstance(IAppWindow appWin, bool isHostedTS)
         {
             var procId = getProcessId(appWin);
-            var remoteApp = getRemoteApp(procId);
-
-            // This is the first sight of this process. The checks run in a fixed order, Citrix,
-            // then terminal services, then VMware, then the local test connector, and the first
-            // match wins. A creation error is logged and leaves remoteApp null, so no channel is
-            // registered and null is returned.
-            if (remoteApp == null)
+            ApplicationRemoteService remoteApp;
+            // The lookup and the registration are one step under the maps' lock, so the startup
+            // scan and the focus tracker cannot both register the same process.
+            lock (_mapsLock)
             {
-                try
-                {
-                    if (ApplicationCitrix.isRemoteApp(appWin))
-                    {
-                        remoteApp = new ApplicationCitrix(procId, appWin.GetTopWindowHandle(), _environment);
-                    }
-                    else if (isHostedTS || ApplicationTerminalServices.isRemoteApp(appWin))
-                    {
-                        remoteApp = new ApplicationTerminalServices(procId, appWin.GetTopWindowHandle(), _environment);
-                    }
-                    else if (ApplicationVMWareBridged.isRemoteApp(appWin))
-                    {
-                        remoteApp = new ApplicationVMWareBridged(procId, appWin.GetTopWindowHandle(), _environment);
-                    }
-                    else if(LocalConnectorFactory?.IsRemoteApp(appWin) == true)
-                    {
-                        remoteApp = new ApplicationFDConnectTest(procId, appWin.GetTopWindowHandle(), _environment, LocalConnectorFactory.CreateChannel());
-                    }
-                }
-                catch (Exception e)
-                {
-                    _log.Error($"{e.GetType()} creating RemoteApp for ProcId {procId} ({appWin}): {e.Message}");
-                }
+                remoteApp = getRemoteApp(procId);
 
-                if (remoteApp != null)
+                // This is the first sight of this process. The checks run in a fixed order, Citrix,
+                // then terminal services, then VMware, then the local test connector, and the first
+                // match wins. A creation error is logged and leaves remoteApp null, so no channel is
+                // registered and null is returned.
+                if (remoteApp == null)
                 {
-                    _log.Info($"Channel[{procId}] Adding ApplicationRemoteService {getProcessName(appWin)}");
-                    // Dictionary.Add throws on a duplicate key. It is reached only when
-                    // getRemoteApp returned null for this procId, so each process has at most one
-                    // channel. Two threads doing the lookup and add at once are not guarded here.
-                    _remoteApps.Add(procId, remoteApp);
-                    _remoteWindows.Add(remoteApp.WinHandle);
-                    remoteApp.ConnectedToServer += remoteApp_ConnectedToServer;
-                    remoteApp.ActiveWindowChanged += RemoteApp_ActiveWindowChanged;
-                    remoteApp.ScriptFieldAdded += RemoteApp_ScriptFieldAdded;
-                    remoteApp.ScriptFieldRemoved += RemoteApp_ScriptFieldRemoved;
-                    remoteApp.SSOUserUpdated += remoteApp_SSOUserUpdated;
-                    remoteApp.EmrApplicationClosed += RemoteApp_EmrApplicationClosed;
-                    remoteApp.TargetApplicationStateUpdated += remoteApp_TargetApplicationStateUpdated;
-                    remoteApp.TargetApplicationStateUpdated2 += remoteApp_TargetApplicationStateUpdated2;
-                    remoteApp.ChannelDisconnected += remoteApp_ChannelDisconnected;
-                    remoteApp.ShowNotification += RemoteApp_ShowNotification;
-                    remoteApp.ShowLocalizedNotification += RemoteApp_ShowLocalizedNotification;
-                    remoteApp.AddRAL += RemoteApp_AddRal;
-                    // Forwarded events are re-raised with this manager as the sender, so
-                    // subscribers cannot tell which channel raised them. The lambdas are never
-                    // unsubscribed, and a channel dropped on disconnect keeps them attached.
-                    remoteApp.ExecuteBuiltInCommand += (s, args) => ExecuteBuiltInCommand?.Invoke(this, args);
-                    remoteApp.SetTargetWindow += (s, args) => SetTargetWindow?.Invoke(this, args);
-                    remoteApp.HeardWord += (s, args) => HeardWord?.Invoke(this, args);
-                    remoteApp.SetMicrophone += (s, args) => SetMicrophone?.Invoke(this, args);
-                    remoteApp.AddCapdAlertJson += (s, args) => AddCapdAlertJson?.Invoke(this, args);
-                    remoteApp.RemoveCapdAlert += (s, args) => RemoveCapdAlert?.Invoke(this, args);
-                    remoteApp.ShowCapd += (s, args) => ShowCapd?.Invoke(this, args);
-                    remoteApp.HideCapd += (s, args) => HideCapd?.Invoke(this, args);
-                    remoteApp.SpeakText += (s, args) => SpeakText?.Invoke(this, args);
-                    remoteApp.InterruptAnySpeechPlayback += (s, args) => InterruptAnySpeechPlayback?.Invoke(this, args);
-                    remoteApp.SetCompletedState += (s, args) => SetCompletedState?.Invoke(this, args);
-                    remoteApp.CloseConversation += (s, args) => CloseConversation?.Invoke(this, args);
-                    remoteApp.RecallConversation += (s, args) => RecallConversation?.Invoke(this, args);
-                    remoteApp.StartNewConversation += (s, args) => StartNewConversation?.Invoke(this, args);
-                    remoteApp.ShowList += (s, args) => ShowList?.Invoke(this, args);
-                    remoteApp.ShowSentMessage += (s, args) => ShowSentMessage?.Invoke(this, args);
-                    remoteApp.ShowWaitingMessage += (s, args) => ShowWaitingMessage?.Invoke(this, args);
-                    remoteApp.ShowReceivedMessage += (s, args) => ShowReceivedMessage?.Invoke(this, args);
-                    remoteApp.AcknowledgeActionDone += (s, args) => AcknowledgeActionDone?.Invoke(this, args);
-                    remoteApp.ShowPatient += (s, args) => ShowPatient?.Invoke(this, args);
-                    remoteApp.ShowSuggestions += (s, args) => ShowSuggestions?.Invoke(this, args);
-                    remoteApp.WriteToActivityLog += RemoteApp_WriteToActivityLog;
-                    remoteApp.CommandExeuctionFailed += (s, args) => CommandExecutionFailed?.Invoke(this, args);
-                    remoteApp.BuiltInCommandExeuctionFailed += (s, args) => BuiltInCommandExecutionFailed?.Invoke(this, args);
-                    remoteApp.ScriptComplete += (s, args) => ScriptComplete?.Invoke(this, args);
-                    remoteApp.ScriptException += (s, args) => ScriptException?.Invoke(this, args);
-                    remoteApp.AssistantException += (s, args) => AssistantException?.Invoke(this, args);
+                    try
+                    {
+                        if (ApplicationCitrix.isRemoteApp(appWin))
+                        {
+                            remoteApp = new ApplicationCitrix(procId, appWin.GetTopWindowHandle(), _environment);
+                        }
+                        else if (isHostedTS || ApplicationTerminalServices.isRemoteApp(appWin))
+                        {
+                            remoteApp = new ApplicationTerminalServices(procId, appWin.GetTopWindowHandle(), _environment);
+                        }
+                        else if (ApplicationVMWareBridged.isRemoteApp(appWin))
+                        {
+                            remoteApp = new ApplicationVMWareBridged(procId, appWin.GetTopWindowHandle(), _environment);
+                        }
+                        else if(LocalConnectorFactory?.IsRemoteApp(appWin) == true)
+                        {
+                            remoteApp = new ApplicationFDConnectTest(procId, appWin.GetTopWindowHandle(), _environment, LocalConnectorFactory.CreateChannel());
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        _log.Error($"{e.GetType()} creating RemoteApp for ProcId {procId} ({appWin}): {e.Message}");
+                    }
+
+                    if (remoteApp != null)
+                    {
+                        _log.Info($"Channel[{procId}] Adding ApplicationRemoteService {getProcessName(appWin)}");
+                        // Dictionary.Add throws on a duplicate key. It is reached only when
+                        // getRemoteApp returned null for this procId, so each process has at most one
+                        // channel.
+                        _remoteApps.Add(procId, remoteApp);
+                        _remoteWindows.Add(remoteApp.WinHandle);
+                        remoteApp.ConnectedToServer += remoteApp_ConnectedToServer;
+                        remoteApp.ActiveWindowChanged += RemoteApp_ActiveWindowChanged;
+                        remoteApp.ScriptFieldAdded += RemoteApp_ScriptFieldAdded;
+                        remoteApp.ScriptFieldRemoved += RemoteApp_ScriptFieldRemoved;
+                        remoteApp.SSOUserUpdated += remoteApp_SSOUserUpdated;
+                        remoteApp.EmrApplicationClosed += RemoteApp_EmrApplicationClosed;
+                        remoteApp.TargetApplicationStateUpdated += remoteApp_TargetApplicationStateUpdated;
+                        remoteApp.TargetApplicationStateUpdated2 += remoteApp_TargetApplicationStateUpdated2;
+                        remoteApp.ChannelDisconnected += remoteApp_ChannelDisconnected;
+                        remoteApp.ShowNotification += RemoteApp_ShowNotification;
+                        remoteApp.ShowLocalizedNotification += RemoteApp_ShowLocalizedNotification;
+                        remoteApp.AddRAL += RemoteApp_AddRal;
+                        // Forwarded events are re-raised with this manager as the sender, so
+                        // subscribers cannot tell which channel raised them. The lambdas are never
+                        // unsubscribed, and a channel dropped on disconnect keeps them attached.
+                        remoteApp.ExecuteBuiltInCommand += (s, args) => ExecuteBuiltInCommand?.Invoke(this, args);
+                        remoteApp.SetTargetWindow += (s, args) => SetTargetWindow?.Invoke(this, args);
+                        remoteApp.HeardWord += (s, args) => HeardWord?.Invoke(this, args);
+                        remoteApp.SetMicrophone += (s, args) => SetMicrophone?.Invoke(this, args);
+                        remoteApp.AddCapdAlertJson += (s, args) => AddCapdAlertJson?.Invoke(this, args);
+                        remoteApp.RemoveCapdAlert += (s, args) => RemoveCapdAlert?.Invoke(this, args);
+                        remoteApp.ShowCapd += (s, args) => ShowCapd?.Invoke(this, args);
+                        remoteApp.HideCapd += (s, args) => HideCapd?.Invoke(this, args);
+                        remoteApp.SpeakText += (s, args) => SpeakText?.Invoke(this, args);
+                        remoteApp.InterruptAnySpeechPlayback += (s, args) => InterruptAnySpeechPlayback?.Invoke(this, args);
+                        remoteApp.SetCompletedState += (s, args) => SetCompletedState?.Invoke(this, args);
+                        remoteApp.CloseConversation += (s, args) => CloseConversation?.Invoke(this, args);
+                        remoteApp.RecallConversation += (s, args) => RecallConversation?.Invoke(this, args);
+                        remoteApp.StartNewConversation += (s, args) => StartNewConversation?.Invoke(this, args);
+                        remoteApp.ShowList += (s, args) => ShowList?.Invoke(this, args);
+                        remoteApp.ShowSentMessage += (s, args) => ShowSentMessage?.Invoke(this, args);
+                        remoteApp.ShowWaitingMessage += (s, args) => ShowWaitingMessage?.Invoke(this, args);
+                        remoteApp.ShowReceivedMessage += (s, args) => ShowReceivedMessage?.Invoke(this, args);
+                        remoteApp.AcknowledgeActionDone += (s, args) => AcknowledgeActionDone?.Invoke(this, args);
+                        remoteApp.ShowPatient += (s, args) => ShowPatient?.Invoke(this, args);
+                        remoteApp.ShowSuggestions += (s, args) => ShowSuggestions?.Invoke(this, args);
+                        remoteApp.WriteToActivityLog += RemoteApp_WriteToActivityLog;
+                        remoteApp.CommandExeuctionFailed += (s, args) => CommandExecutionFailed?.Invoke(this, args);
+                        remoteApp.BuiltInCommandExeuctionFailed += (s, args) => BuiltInCommandExecutionFailed?.Invoke(this, args);
+                        remoteApp.ScriptComplete += (s, args) => ScriptComplete?.Invoke(this, args);
+                        remoteApp.ScriptException += (s, args) => ScriptException?.Invoke(this, args);
+                        remoteApp.AssistantException += (s, args) => AssistantException?.Invoke(this, args);
+                    }
                 }
-            }
-            else if (!_remoteWindows.Contains(appWin.GetTopWindowHandle()))
-            {
-                _remoteWindows.Remove(remoteApp.WinHandle);
-                _remoteWindows.Add(appWin.GetTopWindowHandle());
-                remoteApp.WinHandle = appWin.GetTopWindowHandle();
+                else if (!_remoteWindows.Contains(appWin.GetTopWindowHandle()))
+                {
+                    _remoteWindows.Remove(remoteApp.WinHandle);
+                    _remoteWindows.Add(appWin.GetTopWindowHandle());
+                    remoteApp.WinHandle = appWin.GetTopWindowHandle();
+                }
             }
 
             IApplicationTextField instance = null;
@@ -198,19 +205,22 @@ namespace ApplicationControl.Core.Remote
                 if (remoteApp is ApplicationCitrix)
                 {
                     RemoteSSO remoteSSO = null;
-                    if (!_ssoChannels.TryGetValue(procId, out remoteSSO))
+                    lock (_mapsLock)
                     {
-                        remoteSSO = new RemoteSSO(procId);
-                        if (remoteSSO.StartSSOControl())
+                        if (!_ssoChannels.TryGetValue(procId, out remoteSSO))
                         {
-                            _log.Info($"Channel[{procId}] Adding RemoteSSO {getProcessName(appWin)}");
-                            remoteSSO.SSOUserUpdated += remoteApp_SSOUserUpdated;
-                            remoteSSO.ChannelDisconnected += remoteApp_ChannelDisconnected;
-                            _ssoChannels.Add(procId, remoteSSO);
-                        }
-                        else
-                        {
-                            remoteSSO = null;
+                            remoteSSO = new RemoteSSO(procId);
+                            if (remoteSSO.StartSSOControl())
+                            {
+                                _log.Info($"Channel[{procId}] Adding RemoteSSO {getProcessName(appWin)}");
+                                remoteSSO.SSOUserUpdated += remoteApp_SSOUserUpdated;
+                                remoteSSO.ChannelDisconnected += remoteApp_ChannelDisconnected;
+                                _ssoChannels.Add(procId, remoteSSO);
+                            }
+                            else
+                            {
+                                remoteSSO = null;
+                            }
                         }
                     }
 
@@ -230,7 +240,12 @@ namespace ApplicationControl.Core.Remote
             // A window counts as remote if its handle already belongs to a registered channel, or
             // if any connector type recognises it. This works even before GetInstance has been
             // called for it.
-            return _remoteWindows.Contains(appWin.GetTopWindowHandle()) ||
+            bool isKnownWindow;
+            lock (_mapsLock)
+            {
+                isKnownWindow = _remoteWindows.Contains(appWin.GetTopWindowHandle());
+            }
+            return isKnownWindow ||
                     ApplicationCitrix.isRemoteApp(appWin) ||
                     ApplicationTerminalServices.isRemoteApp(appWin) ||
                     ApplicationVMWareBridged.isRemoteApp(appWin) ||
@@ -265,7 +280,7 @@ namespace ApplicationControl.Core.Remote
         }
         public void SetScriptedApplicationHandlers(string scriptedAppHandlersJson)
         {
-            foreach (var remoteApp in _remoteApps.Values)
+            foreach (var remoteApp in Snapshot(_remoteApps.Values))
             {
                 try
                 {
@@ -398,14 +413,14 @@ namespace ApplicationControl.Core.Remote
         public void SetLogin(string user)
         {
             _loggedInUser = user;
-            foreach (var remoteSSO in _ssoChannels.Values)
+            foreach (var remoteSSO in Snapshot(_ssoChannels.Values))
             {
                 if (remoteSSO.StartSSOControl())
                 {
                     remoteSSO.SendDDUser(user);
                 }
             }
-            foreach (var remoteApp in _remoteApps.Values)
+            foreach (var remoteApp in Snapshot(_remoteApps.Values))
             {
                 remoteApp.LoggedInUser = user;
             }
@@ -602,14 +617,20 @@ namespace ApplicationControl.Core.Remote
             if (sender is ApplicationRemoteService)
             {
                 var remoteApp = (ApplicationRemoteService)sender;
-                _remoteApps.Remove(remoteApp.ProcId);
-                _remoteWindows.Remove(remoteApp.WinHandle);
+                lock (_mapsLock)
+                {
+                    _remoteApps.Remove(remoteApp.ProcId);
+                    _remoteWindows.Remove(remoteApp.WinHandle);
+                }
                 remoteApp.Close();
             }
             else if (sender is DesktopDictation.DictationTarget.RemoteSSO)
             {
                 var remoteSSO = (DesktopDictation.DictationTarget.RemoteSSO)sender;
-                _ssoChannels.Remove(remoteSSO.ProcId);
+                lock (_mapsLock)
+                {
+                    _ssoChannels.Remove(remoteSSO.ProcId);
+                }
                 remoteSSO.SSOUserUpdated -= remoteApp_SSOUserUpdated;
                 remoteSSO.ChannelDisconnected -= remoteApp_ChannelDisconnected;
             }
@@ -666,11 +687,25 @@ namespace ApplicationControl.Core.Remote
         private static ApplicationRemoteService getRemoteApp(uint procId)
         {
             ApplicationRemoteService remoteApp;
-            if (_remoteApps.TryGetValue(procId, out remoteApp))
+            lock (_mapsLock)
             {
-                return remoteApp;
+                if (_remoteApps.TryGetValue(procId, out remoteApp))
+                {
+                    return remoteApp;
+                }
             }
             return null;
+        }
+        /// <summary>
+        /// Loops over the maps take a copy under the lock, so a channel added or dropped meanwhile
+        /// does not break them.
+        /// </summary>
+        private static List<T> Snapshot<T>(IEnumerable<T> values)
+        {
+            lock (_mapsLock)
+            {
+                return values.ToList();
+            }
         }
     }
 }
