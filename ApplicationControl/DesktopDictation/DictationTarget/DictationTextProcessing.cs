@@ -206,8 +206,8 @@ namespace DesktopDictation.DictationTarget
                 AdjustCapitalization(criteria.InsertTextWords[criteria.InsertTextWords.Length - 1], criteria.RightContext);
 
             // Text that began a sentence before the insertion may now follow dictated words, so
-            // its capital can be dropped.
-            if (criteria.AutoLowercaseTextPreviouslyAtBeginOfSentence)
+            // its capital can be dropped, unless the dictated words end a sentence themselves.
+            if (criteria.AutoLowercaseTextPreviouslyAtBeginOfSentence && !criteria.InsertTextWords[criteria.InsertTextWords.Length - 1].CanUpperCaseNextWord)
                 AdjustCapitalizationDictatingBeginOfSentence(criteria.LeftContext, criteria.RightContext);
         }
 

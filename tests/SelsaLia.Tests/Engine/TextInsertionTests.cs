@@ -11,9 +11,10 @@ namespace SelsaLia.Tests.Engine
         static ApplicationTextField Field(MemoryTextControl control) =>
             ApplicationTextField.GetInstance(control, new MemoryAppWindow(), null, null, null, null, new DictationTextProcessing());
 
-        static string Dictate(MemoryTextControl control, string text)
+        static string Dictate(MemoryTextControl control, string text, bool recaseRightContext = false)
         {
             var field = Field(control);
+            field.AutoCapExistingTextAfterPeriod = field.AutoLowercaseTextPreviouslyAtBeginOfSentence = recaseRightContext;
             var inserter = new TextFieldTextInserter(new DictationTextProcessing());
             inserter.InsertText(field, inserter.GetContext(field, TextFieldTextInserter.LeftWordCt, TextFieldTextInserter.RightWordCt), text);
             return control.Text;
@@ -35,6 +36,11 @@ namespace SelsaLia.Tests.Engine
             control.SetSelection(15, 15);
 
             Assert.Equal("Patient denies chills and fever.", Dictate(control, "chills and"));
+
+            // A sentence dictated before a sentence's first word leaves that word capitalised.
+            control = new MemoryTextControl("Stable. Cough resolved.");
+            control.SetSelection(8, 8);
+            Assert.Equal("Stable.  No fever.  Cough resolved.", Dictate(control, "no fever.", true));
         }
 
         [Fact]
