@@ -408,9 +408,14 @@ namespace SelsaLia.macOS.Lib.TextFields
         {
             _log.Info(FormattableString.Invariant($"handle={_appWin.WindowHandle} id={Id}"));
             // For OncoEMR pages a single delete keystroke is sent instead of the extension
-            // message. That keystroke goes to the focused window, and no focus check is made here.
+            // message. That keystroke goes to the focused window, so it needs focus.
             if (IsOncoEMR)
             {
+                if (!_appWin.IsFocused())
+                {
+                    _log.Info(FormattableString.Invariant($"handle={_appWin.WindowHandle} id={Id} text cannot be deleted using SendKeys without focus"));
+                    throw new NotSupportedException("Text cannot be deleted using SendKeys without focus");
+                }
                 _keyboard.SendDeleteKey(1);
             }
             else

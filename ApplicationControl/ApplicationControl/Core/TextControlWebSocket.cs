@@ -378,9 +378,14 @@ namespace ApplicationControl.Core
             _log.Info(string.Format("handle={0} id={1}", _appWin.WindowHandle, Id));
 
             // For these pages the selection is removed with one Delete keystroke and not through
-            // the extension. No focus check is made on this path.
+            // the extension. The keystroke goes to the focused window, so it needs focus.
             if (IsOncoEMR)
             {
+                if (!_appWin.IsFocused())
+                {
+                    _log.Info(string.Format("handle={0} id={1} text cannot be deleted using SendKeys without focus", _appWin.WindowHandle, Id));
+                    throw new NotSupportedException("Text cannot be deleted using SendKeys without focus");
+                }
                 _keyboard.SendDeleteKey(1, -1, -1);
             }
             else

@@ -133,7 +133,7 @@ namespace SelsaLia.Tests.MacOS
                         var request = JObject.Parse(Encoding.UTF8.GetString(buffer, 0, received.Count));
                         object result = (string)request["msg"] switch
                         {
-                            "GetFocusedControlId" => new { success = true, focusedControlId = "note-body", frame = new { x = 1 }, sent = 3000000000L },
+                            "GetFocusedControlId" => new { success = true, focusedControlId = "note-body", isOncoEMR = true, frame = new { x = 1 }, sent = 3000000000L },
                             "GetTabId" => new { tabId = "7" },
                             "InsertText" => new { success = true },
                             _ => new { success = true },
@@ -159,6 +159,8 @@ namespace SelsaLia.Tests.MacOS
 
                 Assert.True(inserted.Task.Wait(10000));
                 Assert.Equal(("note-body", "Lungs are clear."), inserted.Task.Result);
+                // On this page a selection is deleted by a keystroke, which needs the browser window in focus.
+                Assert.Throws<NotSupportedException>(() => field.DeleteSelection());
             }
             finally
             {
