@@ -33,6 +33,7 @@ namespace SelsaLia.macOS.UI.Renderers
 				Control.Selectable = false;                
 				Control.DrawsBackground = false;           
 				Control.SetNeedsDisplay();   
+				UpdateText();
 			}
 
 			// Unsubscribing first keeps a repeated element change from attaching the handler twice
@@ -45,13 +46,15 @@ namespace SelsaLia.macOS.UI.Renderers
 		}
 
 		/// <summary>
-		/// Any property change rebuilds the attributed text, so highlights added earlier are
-		/// replaced by the freshly built string.
+		/// Only a change of the text or its font rebuilds the attributed text, which replaces
+		/// highlights added earlier; layout changes keep them.
 		/// </summary>
 		protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			base.OnElementPropertyChanged(sender, e);
-			UpdateText();
+			if (e.PropertyName == RtfLabel.RawRtfProperty.PropertyName || e.PropertyName == Editor.FontSizeProperty.PropertyName ||
+			    e.PropertyName == Editor.FontFamilyProperty.PropertyName || e.PropertyName == Editor.FontAttributesProperty.PropertyName)
+				UpdateText();
 		}
 
 		/// <summary>

@@ -35,6 +35,7 @@ namespace SelsaLia.macOS.UI.Renderers
                 Control.Selectable = false;
                 Control.DrawsBackground = false;
                 Control.SetNeedsDisplay();
+                UpdateText();
             }
 
             // Unsubscribing before subscribing keeps a single handler when the element is set
@@ -50,9 +51,11 @@ namespace SelsaLia.macOS.UI.Renderers
         {
             base.OnElementPropertyChanged(sender, e);
 
-            // The text is rebuilt on every property change, which also drops any highlights
-            // painted earlier.
-            UpdateText();
+            // Only a change of the text or its font rebuilds the text, which drops any highlights
+            // painted earlier; layout changes keep them.
+            if (e.PropertyName == RtfLabel.RawRtfProperty.PropertyName || e.PropertyName == Editor.FontSizeProperty.PropertyName ||
+                e.PropertyName == Editor.FontFamilyProperty.PropertyName || e.PropertyName == Editor.FontAttributesProperty.PropertyName)
+                UpdateText();
         }
 
         private void UpdateHighlights(object sender, NotifyCollectionChangedEventArgs e)

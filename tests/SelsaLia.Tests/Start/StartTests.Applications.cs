@@ -92,6 +92,13 @@ namespace SelsaLia.Tests.Start
             StartedProgram.WaitFor(() => calibration.ViewModel.CanSave);
             Get<IRecordingControl>().PauseRecording("test");
             Assert.True(text.HasDictationFinished);
+            // The words read stay highlighted after the text's other properties change.
+            var label = ((Xamarin.Forms.Grid)calibration.ViewModel.EnrollmentDictationView.Content).Children.OfType<SelsaLia.Core.UI.Element.RtfLabel>().Single();
+            Assert.True(program.OnMain(() =>
+            {
+                var shown = Native<AppKit.NSTextField>(label).AttributedStringValue;
+                return Enumerable.Range(0, (int)shown.Length).Count(i => shown.GetAttribute(NSAttributedString.BackgroundColorAttributeName, i, out _) != null);
+            }) > 0);
             program.OnMain(() => { calibration.ViewModel.CancelCommand.Execute(null); setup.Close(); return 0; });
         }
 
