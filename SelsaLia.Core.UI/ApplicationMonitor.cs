@@ -91,8 +91,12 @@ namespace SelsaLia.Core.UI
 
             //detect focus window changes
             this._focusTracker = focusTracker;
-            // textFieldMonitor is dereferenced here and in later calls, so it must not be null.
-            textFieldMonitor.FocusAppUpdated += AppTextFieldMonitor_FocusAppUpdated;
+            // The parameterless constructor passes no text field monitor; later calls that use it
+            // need one.
+            if (textFieldMonitor != null)
+            {
+                textFieldMonitor.FocusAppUpdated += AppTextFieldMonitor_FocusAppUpdated;
+            }
         }
 
         public void Dispose()
@@ -104,10 +108,10 @@ namespace SelsaLia.Core.UI
         {
             _log.Info($"starting...");
 
-            // The websocket server may be absent, but the focus tracker is always started and must
-            // be non-null.
+            // The websocket server and the focus tracker are absent after the parameterless
+            // constructor.
             WebSocketServer?.Start();
-            _focusTracker.Start();
+            _focusTracker?.Start();
         }
 
         public Type EmrType

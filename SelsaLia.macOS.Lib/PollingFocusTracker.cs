@@ -201,14 +201,14 @@ namespace SelsaLia.macOS.Lib
                     // For MS Office, redirect to the text descendant in the AX hierarchy
                     if (FocusedWindow.IsMsOfficeSuiteApp() && FocusedWindow.IsPossibleMSTextAncestor())
                     {
-                        // Focus state and the event both move to the text child, so listeners see
-                        // the text area, not its ancestor.
+                        // The focused window and the event move to the text child, so listeners
+                        // see the text area, not its ancestor. The ancestor stays the last focused
+                        // element, as the system keeps reporting it on the next ticks.
                         var textChild = _axService.GetTextDescendant(systemFocusedElement);
                         if (textChild != IntPtr.Zero)
                         {
                             _log.Info($"MS Word ancestor element ({currentRole}) detected, using child AXTextArea instead");
                             systemFocusedElement = textChild;
-                            _lastFocusedElement = systemFocusedElement;
                             _lastFocusedRole   = _axService.GetRole(systemFocusedElement);
                             _lastFocusedProcessId = _axService.GetProcessId(systemFocusedElement);
                             FocusedWindow = new AppWindow(systemFocusedElement, _axService);

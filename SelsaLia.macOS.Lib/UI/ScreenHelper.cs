@@ -10,11 +10,12 @@ namespace SelsaLia.macOS.Lib.UI
 	public static class ScreenHelper
 	{
 		/// <summary>
-		/// Copies X, Y, Width and Height unchanged. No axis flip or offset is applied.
+		/// Flips Y from the top-left origin of the menu-bar screen to Cocoa's bottom-left origin;
+		/// X, Width and Height are unchanged.
 		/// </summary>
 		public static Rectangle CocoaPointFromCarbonPoint(CGRect rect)
 		{
-			return new Rectangle((double)rect.X, (double)rect.Y, (double)rect.Width, (double)rect.Height);
+			return new Rectangle((double)rect.X, MenuScreenHeight() - (double)rect.Y - (double)rect.Height, (double)rect.Width, (double)rect.Height);
 		}
 
 		static float MenuScreenHeight() {

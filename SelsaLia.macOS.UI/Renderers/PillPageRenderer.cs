@@ -182,15 +182,14 @@ namespace SelsaLia.macOS.UI.Renderers
 				{
 					if (Page.TrayIsAbove)
 					{
-						// IsMicro is cleared after this one micro-width resize. The tray-below
-						// branch does not clear it.
+						// IsMicro stays set until the page resizes for macro width, as in the
+						// tray-below branch.
 						if (IsMicro)
 						{
 							NativeView.Window.SetFrame(new CGRect(NativeView.Window.Frame.X,
 							                                    NativeView.Window.Frame.Y,
 							                                    (nfloat)Page.MicroModeWidth,
 							                                    (nfloat)Page.PillWindowHeightWithNoTray), true);
-							IsMicro = false;
 						}
 						else
 						{

@@ -56,7 +56,7 @@ namespace SelsaLia.macOS.UI.Renderers
 			// tracking area that targets it.
 			_responder = new TrayButtonResponder (Control);
 
-			Control.Activated += OnButtonActivated;
+			// The base renderer already sends Clicked when the native button is activated.
 			// Clearing the background and dropping bezel and border leaves only the hover tint and
 			// the mask shape visible.
 			Control.Cell.BackgroundColor = NSColor.Clear;
@@ -116,11 +116,6 @@ namespace SelsaLia.macOS.UI.Renderers
 				Path = bezierPath.ToCGPath ()
 			};
 
-		}
-
-		private void OnButtonActivated (object sender, EventArgs eventArgs)
-		{
-			((IButtonController)Element)?.SendClicked ();
 		}
 
 		/// <summary>

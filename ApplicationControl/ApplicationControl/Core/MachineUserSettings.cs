@@ -140,10 +140,10 @@ namespace ApplicationControl.Core
         {
             _configFromServer.Clear();
 
-            // Removes every key with the username prefix, so it also removes keys for other users
-            // whose names start with the same text.
+            // Per-user keys are written as "{loginName}_...", so the prefix ends with the underscore
+            // and other users whose names start with the same text keep their keys.
             _configFromFile.Keys
-                .Where(k => k.StartsWith(username))
+                .Where(k => k.StartsWith(username + "_"))
                 .ToList()
                 .ForEach(key => _configFromFile.Remove(key));
 
